@@ -1,0 +1,21 @@
+using System;
+
+namespace ERPServer.Models.Dto
+{
+    /// <summary>
+    /// Selects a fiscal year for a user.
+    /// </summary>
+    public class PhiscalYear
+    {
+        public string PhiscalID { get; set; }
+        public string user { get; set; }
+    }
+    /// <summary>
+    /// Start and end dates of a fiscal year.
+    /// </summary>
+    public class phiscalYearInfo
+    {
+        public DateTime BeginDate { get; set; }
+        public DateTime EndDate { get; set; }
+    }
+}
