@@ -5,7 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using VellenoPosLibraryCore.Models;
+using ImsPosLibraryCore.Models;
 
 namespace ERPServer.Models
 {

@@ -9,7 +9,7 @@ namespace ERPServer.Models
     /// Fixed report menu tree. Entries form a tree by name: each parent holds the name of another
     /// entry, or "root" for a top-level heading.
     /// </summary>
-    public class ReportMenus_ReportMaster_J_Data
+    public partial class ReportMenus_ReportMaster_J_Data
     {
         public ObservableCollection<ReportMenus> ReportMenus_DataList;
         /// <summary>

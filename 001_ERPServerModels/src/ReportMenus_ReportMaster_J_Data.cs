@@ -8,10 +8,9 @@ namespace ERPServer.Models
     public partial class ReportMenus_ReportMaster_J_Data
     {
         /// <summary>
-        /// Public fields, not properties; Newtonsoft.Json still serializes them, and they stay null
-        /// unless assigned.
+        /// Public fields, not properties (ReportMenus_DataList stands in ReportMaster_J.cs); Newtonsoft.Json
+        /// still serializes them, and they stay null unless assigned.
         /// </summary>
         public ObservableCollection<ReportMaster_J> ReportMaster_J_DataList;
-        public ObservableCollection<ReportMenus> ReportMenus_DataList;
     }
 }

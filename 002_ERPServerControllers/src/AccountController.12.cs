@@ -24,7 +24,7 @@ namespace ERPServer.Controllers
     /// Sales-order, transaction-type and late-post endpoints; each returns the data-access result
     /// as JSON on "ok" and only its result field in a bad request otherwise.
     /// </summary>
-    public class AccountController : Controller
+    public partial class AccountController : Controller
     {
         private AppState _appState { get; }
         private AccountDal _divCon;

@@ -14,7 +14,7 @@ namespace ERPServer.Controllers
     /// Both actions have the same shape: resolve the caller, pass the raw JSON body to the data
     /// layer, then branch on its status string.
     /// </summary>
-    public class AccountController : Controller
+    public partial class AccountController : Controller
     {
         private AppState _appState { get; }
         AccountDal _divCon;

@@ -17,7 +17,7 @@ namespace ERPServer.Controllers
     /// Exposes signed-in lookups and the import save as JSON endpoints. Each action resolves the
     /// caller with _appState and passes that user to AccountDal.
     /// </summary>
-    public class AccountController : Controller
+    public partial class AccountController : Controller
     {
         private AppState _appState { get; }
         AccountDal _divCon;

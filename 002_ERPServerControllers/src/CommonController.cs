@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace ERPServer.Controllers
 {
-    public class CommonController : Controller
+    public partial class CommonController : Controller
     {
         private readonly CommonDal _commonDal;
         private JsonSerializerSettings _serializerSettings;

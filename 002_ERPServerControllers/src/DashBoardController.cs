@@ -13,7 +13,7 @@ namespace ERPServer.Controllers
     /// Both endpoints take date, div and fyid unparsed from the query and hand them straight to the
     /// data layer.
     /// </summary>
-    public class DashBoardController : Controller
+    public partial class DashBoardController : Controller
     {
         private DashBoardDAL _DashBoardDAL;
         private JsonSerializerSettings _serializerSettings;

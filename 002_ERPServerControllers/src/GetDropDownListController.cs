@@ -12,7 +12,7 @@ using Microsoft.Extensions.Configuration;
 
 namespace ERPServer.Controllers
 {
-    public class GetDropDownListController : Controller
+    public partial class GetDropDownListController : Controller
     {
         private GetDropDownListDal _DDCon;
 

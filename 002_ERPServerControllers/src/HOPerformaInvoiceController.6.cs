@@ -22,7 +22,7 @@ namespace ERPServer.Controllers
     /// Exposes head-office lookups for mobile purchase orders and product master details; each
     /// action works against the store of the user resolved from the request.
     /// </summary>
-    public class HOPerformaInvoiceController : Controller
+    public partial class HOPerformaInvoiceController : Controller
     {
         private AppState _appState { get; }
         private HOPerformaInvoiceDAL _performaInvoiceDal;

@@ -28,7 +28,7 @@ using System.Threading.Tasks;
 
 namespace ERPServer.Controllers
 {
-    public class TransactionController : Controller
+    public partial class TransactionController : Controller
     {
         private readonly IConnectionDbInfo _con;
         private readonly CommonDal _commonDal;

@@ -1,4 +1,3 @@
-using ImsPosLibraryCore.BusinessModels;
 using ImsPosLibraryCore.Models;
 using System;
 using System.Collections.Generic;

@@ -11,10 +11,11 @@ namespace ERPServer.Models.Dto
         public string user { get; set; }
     }
     /// <summary>
-    /// Start and end dates of a fiscal year.
+    /// The id and the start and end dates of a fiscal year.
     /// </summary>
     public class phiscalYearInfo
     {
+        public string PhiscalID { get; set; }
         public DateTime BeginDate { get; set; }
         public DateTime EndDate { get; set; }
     }

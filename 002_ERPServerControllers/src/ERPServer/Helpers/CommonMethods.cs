@@ -1,11 +1,8 @@
-using ERPServer.BusinessLogic;
 using ERPServer.DataAccess;
 using ERPServer.Options;
-using ImsPosLibraryCore.Common;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
-using static ERPServer.BusinessLogic.VM;
 using System.Web;
 
 namespace ERPServer.Helpers

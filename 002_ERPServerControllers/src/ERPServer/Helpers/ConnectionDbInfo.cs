@@ -8,7 +8,6 @@ using ImsPosLibraryCore.DataAccessLayer;
 using System.Threading.Tasks;
 using Dapper;
 using ERPServer.Models;
-using ImsPosLibraryCore.BusinessModels;
 using Newtonsoft.Json;
 using ERPServer.Options;
 using System.Runtime.CompilerServices;

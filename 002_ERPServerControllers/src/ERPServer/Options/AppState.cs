@@ -1,8 +1,6 @@
 using Dapper;
-using ERPServer.BusinessLogic;
 using ERPServer.DataAccess;
 using ERPServer.Helpers;
-using ImsPosLibraryCore.Common;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;

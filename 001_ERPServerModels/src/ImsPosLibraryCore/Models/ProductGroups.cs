@@ -1,0 +1,46 @@
+namespace ImsPosLibraryCore.Models
+{
+    // The records that the product DTOs carry. Their fields come with the controllers that read
+    // them.
+    public class MenuItemAttributes
+    {
+    }
+
+    public class ProductColorGroup
+    {
+    }
+
+    public class ProductSizeGroup
+    {
+    }
+
+    public class ProductVolumeGroup
+    {
+    }
+
+    /// <summary>
+    /// The price lists, alternate units and rates of an item in getPriceModel.
+    /// </summary>
+    public class PriceRate
+    {
+    }
+
+    public class AlternateUnit
+    {
+    }
+
+    public class Rates
+    {
+    }
+}
+
+namespace ImsPosLibraryCore.Models.Models
+{
+    /// <summary>
+    /// The batch chosen for an item line.
+    /// </summary>
+    public class BatchStock
+    {
+        public decimal MRP { get; set; }
+    }
+}

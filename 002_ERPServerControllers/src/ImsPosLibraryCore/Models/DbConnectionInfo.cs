@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Threading.Tasks;
+using Dapper;
+using Newtonsoft.Json.Linq;
+
+namespace ImsPosLibraryCore.Models
+{
+    /// <summary>
+    /// The shared save helpers: a request body { mode, data } is inserted ("add") or updated
+    /// (any other mode) in a table, with the SQL built from the record's fields and every value
+    /// sent as a parameter.
+    /// </summary>
+    public class DbConnectionInfo
+    {
+        public ConnectingUser GetUserConnection(ConnectingUser user)
+        {
+            return user;
+        }
+
+        public string GetConnectionString(ConnectingUser user)
+        {
+            return user?.userConnectionString;
+        }
+
+        public Task<FunctionResponse> SaveInDatabase(ConnectingUser conuser, dynamic bodyObj, string tableName, string PkField, string FormName)
+        {
+            JObject body = JObject.FromObject(bodyObj);
+            object data = body["data"] as JObject;
+            return Save(conuser, (string)body["mode"], data, tableName, PkField, FormName);
+        }
+
+        public Task<FunctionResponse> SaveInDatabase<T>(ConnectingUser conuser, FunctionRequest<T> bodyObj, string tableName, string PkField, string FormName)
+        {
+            return Save(conuser, bodyObj.mode, bodyObj.data, tableName, PkField, FormName);
+        }
+
+        private Task<FunctionResponse> Save(ConnectingUser conuser, string mode, object data, string tableName, string PkField, string FormName)
+        {
+            if (data == null)
+                return Task.FromResult(new FunctionResponse { status = "error", result = "No data to save in " + FormName });
+            return string.Equals(mode, "add", StringComparison.OrdinalIgnoreCase)
+                ? InsertInDatabase(conuser, data, tableName, PkField, FormName)
+                : UpdateInDatabase(conuser, data, tableName, PkField, FormName);
+        }
+
+        public async Task<FunctionResponse> InsertInDatabase(ConnectingUser conuser, object param, string tableName, string pkField, string FormName)
+        {
+            var values = Values(param, false);
+            object key = values.TryGetValue(pkField ?? "", out var k) ? k : null;
+            if (key == null || (key is string s && s == "") || (key is IConvertible && !(key is string) && Convert.ToDecimal(key) == 0))
+            {
+                values.Remove(pkField ?? "");
+                key = null;
+            }
+            string sql = InsertSql(values.Keys, tableName) + (key == null ? "; SELECT SCOPE_IDENTITY()" : "");
+            using (var con = new SqlConnection(conuser.userConnectionString))
+            {
+                var newKey = await con.ExecuteScalarAsync<object>(sql, new DynamicParameters(values));
+                return new FunctionResponse { status = "ok", result = FormName + " saved", result2 = key ?? newKey };
+            }
+        }
+
+        public async Task<FunctionResponse> UpdateInDatabase(ConnectingUser conuser, object param, string tableName, string PkField, string FormName)
+        {
+            var values = Values(param, false);
+            using (var con = new SqlConnection(conuser.userConnectionString))
+            {
+                int rows = await con.ExecuteAsync(UpdateSql(values.Keys, PkField, tableName), new DynamicParameters(values));
+                if (rows == 0)
+                    return new FunctionResponse { status = "error", result = FormName + " not found" };
+                return new FunctionResponse { status = "ok", result = FormName + " updated", result2 = values[PkField] };
+            }
+        }
+
+        public string getInsertStrings(object param, string tableName)
+        {
+            return InsertSql(Values(param, false).Keys, tableName);
+        }
+
+        public string getInsertStringsTyped(object param, string tableName)
+        {
+            return InsertSql(Values(param, true).Keys, tableName);
+        }
+
+        public string getUpdateStrings(object param, string IdField, string tableName)
+        {
+            return UpdateSql(Values(param, false).Keys, IdField, tableName);
+        }
+
+        public string getUpdateStringsTyped(object param, string IdField, string tableName)
+        {
+            return UpdateSql(Values(param, true).Keys, IdField, tableName);
+        }
+
+        /// <summary>
+        /// The condition that keeps the vouchers of one type.
+        /// </summary>
+        public string generateWhereClause(VoucherTypeClass qString)
+        {
+            return qString == null ? "" : " WHERE VoucherType = '" + qString.VoucherType + "'";
+        }
+
+        /// <summary>
+        /// An ORDER BY from "FIELD", "FIELD desc" or "-FIELD", comma separated; names that are
+        /// not plain column names are left out.
+        /// </summary>
+        public string generateOrderByClause(dynamic qString)
+        {
+            string sort = qString?.ToString();
+            if (string.IsNullOrWhiteSpace(sort))
+                return "";
+            var parts = new List<string>();
+            foreach (var item in sort.Split(','))
+            {
+                var words = item.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                    continue;
+                bool desc = words[0].StartsWith("-") || (words.Length > 1 && words[1].Equals("desc", StringComparison.OrdinalIgnoreCase));
+                string field = words[0].TrimStart('-', '+');
+                if (field.Length > 0 && field.All(c => char.IsLetterOrDigit(c) || c == '_'))
+                    parts.Add("[" + field + "]" + (desc ? " DESC" : " ASC"));
+            }
+            return parts.Count == 0 ? "" : " ORDER BY " + string.Join(", ", parts);
+        }
+
+        private static string InsertSql(IEnumerable<string> fields, string tableName)
+        {
+            return $"INSERT INTO {tableName} ({string.Join(", ", fields.Select(f => "[" + f + "]"))}) VALUES ({string.Join(", ", fields.Select(f => "@" + f))})";
+        }
+
+        private static string UpdateSql(IEnumerable<string> fields, string IdField, string tableName)
+        {
+            return $"UPDATE {tableName} SET {string.Join(", ", fields.Where(f => f != IdField).Select(f => "[" + f + "]=@" + f))} WHERE [{IdField}]=@{IdField}";
+        }
+
+        /// <summary>
+        /// The record's simple fields by name: a JSON object's values, or a class's properties.
+        /// Typed keeps the properties that are null too.
+        /// </summary>
+        private static Dictionary<string, object> Values(object param, bool typed)
+        {
+            var values = new Dictionary<string, object>();
+            if (param is JObject jo)
+            {
+                foreach (var p in jo.Properties())
+                    if (p.Value is JValue v && (typed || v.Value != null))
+                        values[p.Name] = v.Value;
+                return values;
+            }
+            foreach (var p in param.GetType().GetProperties())
+            {
+                var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+                if (!(type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid)) || p.GetIndexParameters().Length > 0)
+                    continue;
+                var value = p.GetValue(param);
+                if (typed || value != null)
+                    values[p.Name] = value;
+            }
+            return values;
+        }
+    }
+}

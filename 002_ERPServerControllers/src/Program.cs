@@ -1,0 +1,43 @@
+using System.Text;
+using ERPServer.Helpers;
+using ERPServer.Options;
+using ImsPosLibraryCore.Models;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.IdentityModel.Tokens;
+
+var builder = WebApplication.CreateBuilder(args);
+
+var jwtSection = builder.Configuration.GetSection(nameof(JwtIssuerOptions));
+var signingKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwtSection[nameof(JwtIssuerOptions.TokenSecretKey)]));
+builder.Services.Configure<JwtIssuerOptions>(options =>
+{
+    jwtSection.Bind(options);
+    options.SigningCredentials = new SigningCredentials(signingKey, SecurityAlgorithms.HmacSha256);
+});
+builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(options =>
+{
+    options.TokenValidationParameters = new TokenValidationParameters
+    {
+        ValidIssuer = jwtSection[nameof(JwtIssuerOptions.Issuer)],
+        ValidAudience = jwtSection[nameof(JwtIssuerOptions.Audience)],
+        IssuerSigningKey = signingKey,
+    };
+});
+
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddMemoryCache();
+builder.Services.AddSingleton<IInitialDal, InitialDal>();
+builder.Services.AddSingleton<AppState>();
+builder.Services.AddSingleton<DbConnectionInfo>();
+builder.Services.AddTransient<IConnectionDbInfo, ConnectionDbInfo>();
+builder.Services.AddControllers().AddNewtonsoftJson();
+
+var app = builder.Build();
+app.UseAuthentication();
+app.UseAuthorization();
+app.MapControllers();
+app.Run();
+
+public partial class Program
+{
+}
