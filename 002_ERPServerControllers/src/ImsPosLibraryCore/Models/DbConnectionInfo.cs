@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
+using ERPServerLibrary;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ImsPosLibraryCore.Models
@@ -11,7 +13,7 @@ namespace ImsPosLibraryCore.Models
     /// <summary>
     /// The shared save helpers: a request body { mode, data } is inserted ("add") or updated
     /// (any other mode) in a table, with the SQL built from the record's fields and every value
-    /// sent as a parameter.
+    /// sent as a parameter; and the paged list (getPagedList) that every paged route shares.
     /// </summary>
     public class DbConnectionInfo
     {
@@ -27,14 +29,14 @@ namespace ImsPosLibraryCore.Models
 
         public Task<FunctionResponse> SaveInDatabase(ConnectingUser conuser, dynamic bodyObj, string tableName, string PkField, string FormName)
         {
-            JObject body = JObject.FromObject(bodyObj);
+            JObject body = bodyObj == null ? new JObject() : JObject.FromObject(bodyObj);
             object data = body["data"] as JObject;
             return Save(conuser, (string)body["mode"], data, tableName, PkField, FormName);
         }
 
         public Task<FunctionResponse> SaveInDatabase<T>(ConnectingUser conuser, FunctionRequest<T> bodyObj, string tableName, string PkField, string FormName)
         {
-            return Save(conuser, bodyObj.mode, bodyObj.data, tableName, PkField, FormName);
+            return Save(conuser, bodyObj?.mode, bodyObj == null ? null : bodyObj.data, tableName, PkField, FormName);
         }
 
         private Task<FunctionResponse> Save(ConnectingUser conuser, string mode, object data, string tableName, string PkField, string FormName)
@@ -120,10 +122,60 @@ namespace ImsPosLibraryCore.Models
                     continue;
                 bool desc = words[0].StartsWith("-") || (words.Length > 1 && words[1].Equals("desc", StringComparison.OrdinalIgnoreCase));
                 string field = words[0].TrimStart('-', '+');
-                if (field.Length > 0 && field.All(c => char.IsLetterOrDigit(c) || c == '_'))
+                if (IsPlainName(field))
                     parts.Add("[" + field + "]" + (desc ? " DESC" : " ASC"));
             }
             return parts.Count == 0 ? "" : " ORDER BY " + string.Join(", ", parts);
+        }
+
+        /// <summary>
+        /// One page of the rows of sqlQuery (a SELECT without ORDER BY; param holds its values).
+        /// filters is a JSON list of { "field", "operator", "value" }: operator "eq" (the default),
+        /// "contains" or "startswith". sort is as generateOrderByClause reads it, else
+        /// defaultSortingField. currentPage counts from 1; a maxResultCount of 0 gives every row.
+        /// The result is { totalCount, items }.
+        /// </summary>
+        public async Task<FunctionResponse> getPagedList(ConnectingUser conuser, string sqlQuery, int currentPage, int maxResultCount, string sort, string filters, string defaultSortingField, object param = null)
+        {
+            try
+            {
+                var parameters = new DynamicParameters(param);
+                var conditions = new List<string>();
+                foreach (var filter in JsonConvert.DeserializeObject<List<Filter>>(filters ?? "") ?? new List<Filter>())
+                {
+                    if (!IsPlainName(filter.field))
+                        return new FunctionResponse { status = "error", result = "Invalid filter field " + filter.field };
+                    string name = "filter" + conditions.Count;
+                    switch ((filter.@operator ?? "eq").ToLowerInvariant())
+                    {
+                        case "eq": parameters.Add(name, filter.value); conditions.Add("[" + filter.field + "] = @" + name); break;
+                        case "contains": parameters.Add(name, "%" + filter.value + "%"); conditions.Add("[" + filter.field + "] LIKE @" + name); break;
+                        case "startswith": parameters.Add(name, filter.value + "%"); conditions.Add("[" + filter.field + "] LIKE @" + name); break;
+                        default: return new FunctionResponse { status = "error", result = "Invalid filter operator " + filter.@operator };
+                    }
+                }
+                string from = " FROM (" + sqlQuery + ") AS PagedQuery" + (conditions.Count == 0 ? "" : " WHERE " + string.Join(" AND ", conditions));
+                string orderBy = generateOrderByClause(sort);
+                if (orderBy == "")
+                    orderBy = generateOrderByClause(defaultSortingField);
+                parameters.Add("pageSkip", (Math.Max(currentPage, 1) - 1) * maxResultCount);
+                parameters.Add("pageTake", maxResultCount);
+                using (var con = new SqlConnection(conuser.userConnectionString))
+                {
+                    int totalCount = await con.ExecuteScalarAsync<int>("SELECT COUNT(*)" + from, parameters);
+                    var items = await con.QueryAsync("SELECT *" + from + orderBy + (maxResultCount > 0 ? " OFFSET @pageSkip ROWS FETCH NEXT @pageTake ROWS ONLY" : ""), parameters);
+                    return new FunctionResponse { status = "ok", result = new { totalCount, items } };
+                }
+            }
+            catch (Exception ex)
+            {
+                return new FunctionResponse { status = "error", result = ex.Message };
+            }
+        }
+
+        private static bool IsPlainName(string name)
+        {
+            return !string.IsNullOrEmpty(name) && name.All(c => char.IsLetterOrDigit(c) || c == '_');
         }
 
         private static string InsertSql(IEnumerable<string> fields, string tableName)
@@ -147,7 +199,7 @@ namespace ImsPosLibraryCore.Models
             {
                 foreach (var p in jo.Properties())
                     if (p.Value is JValue v && (typed || v.Value != null))
-                        values[p.Name] = v.Value;
+                        values[IsPlainName(p.Name) ? p.Name : throw new ArgumentException("Invalid field name " + p.Name)] = v.Value;
                 return values;
             }
             foreach (var p in param.GetType().GetProperties())
