@@ -1,4 +1,5 @@
 using System.Text;
+using ERPServer.DataAccess;
 using ERPServer.Helpers;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;
@@ -30,6 +31,12 @@ builder.Services.AddSingleton<IInitialDal, InitialDal>();
 builder.Services.AddSingleton<AppState>();
 builder.Services.AddSingleton<DbConnectionInfo>();
 builder.Services.AddTransient<IConnectionDbInfo, ConnectionDbInfo>();
+builder.Services.AddTransient<UnitDal>();
+builder.Services.AddTransient<WarehouseDal>();
+builder.Services.AddTransient<StateDAL>();
+builder.Services.AddTransient<CostCenterDal>();
+builder.Services.AddTransient<OccupationDal>();
+builder.Services.AddTransient<DesignationDal>();
 builder.Services.AddControllers().AddNewtonsoftJson();
 
 var app = builder.Build();

@@ -1,0 +1,52 @@
+-- Master data of the company database: units, warehouses, states, TDS details, cost centres,
+-- occupations and designations.
+CREATE TABLE [dbo].[UNIT] (
+    [UnitID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UnitName] VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE [dbo].[RMD_WAREHOUSE] (
+    [NAME] VARCHAR(100) NOT NULL PRIMARY KEY,
+    [ADDRESS] VARCHAR(200) NULL,
+    [ISDEFAULT] VARCHAR(1) NULL,
+    [DIVISION] VARCHAR(25) NULL,
+    [WarehouseType] VARCHAR(50) NULL,
+    [COMPANYID] VARCHAR(25) NULL,
+    [STATUS] INT NULL,
+    [STAMP] DATETIME NULL
+);
+
+CREATE TABLE [dbo].[STATE] (
+    [StateCode] VARCHAR(10) NOT NULL PRIMARY KEY,
+    [StateName] VARCHAR(100) NOT NULL,
+    [InputStateCode] VARCHAR(10) NULL,
+    [STATUS] SMALLINT NOT NULL,
+    [STAMP] DATETIME NULL,
+    [CreateBy] VARCHAR(50) NULL,
+    [UpdatedBy] VARCHAR(50) NULL
+);
+
+CREATE TABLE [dbo].[TDSDETAILS] (
+    [TDSCODE] VARCHAR(25) NOT NULL PRIMARY KEY,
+    [TDSNAME] VARCHAR(100) NOT NULL,
+    [RATE] DECIMAL(18,2) NULL
+);
+
+CREATE TABLE [dbo].[COSTCENTER] (
+    [CostCenterID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [CostCenterName] VARCHAR(100) NOT NULL,
+    [DIVISION] VARCHAR(25) NULL,
+    [PARENT] VARCHAR(100) NULL,
+    [type] VARCHAR(25) NULL,
+    [COMPANYID] VARCHAR(25) NULL
+);
+
+CREATE TABLE [dbo].[OCCUPATION] (
+    [OccupationID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OccupationName] VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE [dbo].[DESIGNATION] (
+    [DesignationID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [DesignationName] VARCHAR(100) NOT NULL
+);
