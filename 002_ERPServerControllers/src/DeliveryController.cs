@@ -6,7 +6,6 @@ using ERPServer.Options;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using ClosedXML.Excel;
-using ImsPosLibraryCore.BusinessModels;
 using Microsoft.AspNetCore.Authorization;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -6,14 +6,9 @@ using ERPServer.Helpers;
 using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.AspNetCore.Http;
-using ERPServer.Services;
 using System.Data.SqlClient;
 using ERPServer.DataAccess;
-using static ERPServer.DataAccess.LabDAL;
 using ERPServer.Models;
-using ERPServerApi.Model.Sales;
-using ERPServer.Model.Inventory;
-using ERPServerApi.Model.Marketing;
 namespace ERPServer.Controllers
 {
     public class JwtAuthTestController : Controller

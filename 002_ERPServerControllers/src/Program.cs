@@ -1,9 +1,11 @@
 using System.Text;
+using ERPServer.DataAccess;
 using ERPServer.Helpers;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json.Serialization;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -30,7 +32,13 @@ builder.Services.AddSingleton<IInitialDal, InitialDal>();
 builder.Services.AddSingleton<AppState>();
 builder.Services.AddSingleton<DbConnectionInfo>();
 builder.Services.AddTransient<IConnectionDbInfo, ConnectionDbInfo>();
-builder.Services.AddControllers().AddNewtonsoftJson();
+builder.Services.AddTransient<CommonMethods>();
+builder.Services.AddTransient<Login>();
+builder.Services.AddTransient<UserManagerDal>();
+builder.Services.AddTransient<RoleDataAccess>();
+builder.Services.AddTransient<CompanyInfoDal>();
+// Answers keep the property names as the models spell them, as the routes that send JSON text do.
+builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
 var app = builder.Build();
 app.UseAuthentication();

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 
 using ImsPosLibraryCore.Core;
-using ImsPosLibraryCore.BusinessModels;
 using ImsPosLibraryCore.DataAccessLayer;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;

@@ -4,9 +4,9 @@ using System.Text;
 
 namespace SqlServerStandIn;
 
-public enum TK { Word, Quoted, Str, Num, Param, Punct }
+enum TK { Word, Quoted, Str, Num, Param, Punct }
 
-public class Tok
+class Tok
 {
     public TK K;
     public string T;
@@ -19,7 +19,7 @@ public class Tok
     public override string ToString() => T;
 }
 
-public static class SqlRewriter
+static class SqlRewriter
 {
     public static List<Tok> Tokenize(string s)
     {
@@ -342,7 +342,6 @@ public static class SqlRewriter
                 else o.Add(new Tok(TK.Param, p));
                 continue;
             }
-            if (x.P("(") && i + 2 < b && t[i + 2].P(")") && Hints.Contains(t[i + 1].T.ToLowerInvariant()) && o.Count > 0 && !o[^1].P("(")) { i += 2; continue; }
             if (x.Is("WITH") && call && i + 2 < b && Hints.Contains(t[i + 2].T.ToLowerInvariant())) { i = Match(t, i + 1); continue; }
             if (x.Is("COLLATE") && next != null) { o.Add(x); o.Add(new Tok(TK.Word, "NOCASE")); i++; continue; }
             if (x.Is("SELECT"))
@@ -383,6 +382,7 @@ public static class SqlRewriter
             {
                 string fn = x.T.ToLowerInvariant();
                 int m = Match(t, i + 1);
+                if (m == i + 3 && Hints.Contains(t[i + 2].T.ToLowerInvariant())) { o.Add(x); i = m; continue; }
                 if (fn is "getdate" or "sysdatetime" or "getutcdate" or "sysutcdatetime" or "scope_identity")
                 {
                     o.Add(new Tok(TK.Word, fn == "scope_identity" ? "last_insert_rowid()" : fn.Contains("utc") ? UtcNow : LocalNow));
@@ -428,6 +428,7 @@ public static class SqlRewriter
             if (x.P("("))
             {
                 int m = Match(t, i);
+                if (m == i + 2 && t[i + 1].K == TK.Word && Hints.Contains(t[i + 1].T.ToLowerInvariant())) { i = m; continue; }
                 o.Add(x);
                 o.AddRange(Rw(t, i + 1, m, tranCount));
                 o.Add(t[m]);
@@ -453,7 +454,9 @@ public static class SqlRewriter
         if (type.Count >= 5 && type[1].P("(") && type[3].P(",")) int.TryParse(type[4].T, out scale);
         if (ty is "money" or "smallmoney") scale = 4;
         bool text = TextTypes.Contains(ty);
-        string tpl = text ? (style != null ? "fmtdate({0}, " + style[0].T + ")" : "CAST({0} AS TEXT)")
+        string txt = style != null ? "fmtdate({0}, " + style[0].T + ")" : "CAST({0} AS TEXT)";
+        if (type.Count >= 4 && type[1].P("(") && type[2].K == TK.Num) txt = "substr(" + txt + ", 1, " + type[2].T + ")";
+        string tpl = text ? txt
             : IntTypes.Contains(ty) ? "CAST({0} AS INTEGER)"
             : DecTypes.Contains(ty) ? "ROUND(CAST({0} AS REAL), " + scale + ")"
             : ty is "float" or "real" ? "CAST({0} AS REAL)"
@@ -483,6 +486,7 @@ public static class SqlRewriter
             if (x.P("("))
             {
                 int m = Match(t, i);
+                if (m == i + 2 && t[i + 1].K == TK.Word && Hints.Contains(t[i + 1].T.ToLowerInvariant())) { i = m; continue; }
                 bool inner = Concat(t, i + 1, m, textParams);
                 var prev = i > a ? t[i - 1] : null;
                 if (prev != null && prev.K == TK.Word && !prev.IsAny(Breaks))

@@ -45,4 +45,18 @@ namespace ImsPosLibraryCore.Models
         public string right { get; set; }
         public int value { get; set; }
     }
+
+    /// <summary>
+    /// A user as USERPROFILES keeps it: the password, the role whose rights the user has, and
+    /// the division and warehouse the user signs in to.
+    /// </summary>
+    public class Userprofile
+    {
+        public string username { get; set; }
+        public string password { get; set; }
+        public string role { get; set; }
+        public string division { get; set; }
+        public string warehouse { get; set; }
+        public string SalesHierarchyName { get; set; }
+    }
 }

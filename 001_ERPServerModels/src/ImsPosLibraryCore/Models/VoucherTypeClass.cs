@@ -5,8 +5,11 @@ namespace ImsPosLibraryCore.Models
     /// </summary>
     public enum VoucherTypeEnum
     {
+        NONE,
         SALESINVOICE,
         PURCHASEINVOICE,
+        CREDITNOTE,
+        DEBITNOTE,
         CHECKIN_INVOICE
     }
 

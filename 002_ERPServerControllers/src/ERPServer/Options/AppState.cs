@@ -249,7 +249,11 @@ namespace ERPServer.Options
                     res = dbconnection.Execute("DELETE FROM tokenvalidation WHERE token=@token", new { token = token });
                 }
             }
-
+            // checkUser falls back to USERLOGINTOKENLIST, so the token goes from there too.
+            using (IDbConnection dbconnection = new SqlConnection(_conString))
+            {
+                res += dbconnection.Execute("DELETE FROM USERLOGINTOKENLIST WHERE Domain=@domain and Token=@token", new { domain = domain, token = token });
+            }
 
             if (_Tuser != null)
             {

@@ -14,5 +14,6 @@ namespace ImsPosLibraryCore.Models
         string getMasterDbConnectionString();
         string getCentralConnectionString();
         string GetCurrentCompanyIdFromDomain();
+        string Encrypt(string txtValue, string Key = "ENCRYPTION_KEY_PLACEHOLDER");
     }
 }
