@@ -5,6 +5,7 @@ using ERPServer.Options;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json.Serialization;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -31,13 +32,19 @@ builder.Services.AddSingleton<IInitialDal, InitialDal>();
 builder.Services.AddSingleton<AppState>();
 builder.Services.AddSingleton<DbConnectionInfo>();
 builder.Services.AddTransient<IConnectionDbInfo, ConnectionDbInfo>();
+builder.Services.AddTransient<CommonMethods>();
+builder.Services.AddTransient<Login>();
+builder.Services.AddTransient<UserManagerDal>();
+builder.Services.AddTransient<RoleDataAccess>();
+builder.Services.AddTransient<CompanyInfoDal>();
 builder.Services.AddTransient<UnitDal>();
 builder.Services.AddTransient<WarehouseDal>();
 builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
-builder.Services.AddControllers().AddNewtonsoftJson();
+// Answers keep the property names as the models spell them, as the routes that send JSON text do.
+builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
 var app = builder.Build();
 app.UseAuthentication();
