@@ -56,22 +56,37 @@ namespace ImsPosLibraryCore.Models
                 key = null;
             }
             string sql = InsertSql(values.Keys, tableName) + (key == null ? "; SELECT SCOPE_IDENTITY()" : "");
-            using (var con = new SqlConnection(conuser.userConnectionString))
+            return await Run(conuser, async con =>
             {
                 var newKey = await con.ExecuteScalarAsync<object>(sql, new DynamicParameters(values));
                 return new FunctionResponse { status = "ok", result = FormName + " saved", result2 = key ?? newKey };
-            }
+            });
         }
 
         public async Task<FunctionResponse> UpdateInDatabase(ConnectingUser conuser, object param, string tableName, string PkField, string FormName)
         {
             var values = Values(param, false);
-            using (var con = new SqlConnection(conuser.userConnectionString))
+            return await Run(conuser, async con =>
             {
                 int rows = await con.ExecuteAsync(UpdateSql(values.Keys, PkField, tableName), new DynamicParameters(values));
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = FormName + " not found" };
                 return new FunctionResponse { status = "ok", result = FormName + " updated", result2 = values[PkField] };
+            });
+        }
+
+        private static async Task<FunctionResponse> Run(ConnectingUser conuser, Func<SqlConnection, Task<FunctionResponse>> work)
+        {
+            try
+            {
+                using (var con = new SqlConnection(conuser.userConnectionString))
+                {
+                    return await work(con);
+                }
+            }
+            catch (Exception ex)
+            {
+                return new FunctionResponse { status = "error", result = ex.Message };
             }
         }
 
@@ -133,16 +148,16 @@ namespace ImsPosLibraryCore.Models
 
         private static string UpdateSql(IEnumerable<string> fields, string IdField, string tableName)
         {
-            return $"UPDATE {tableName} SET {string.Join(", ", fields.Where(f => f != IdField).Select(f => "[" + f + "]=@" + f))} WHERE [{IdField}]=@{IdField}";
+            return $"UPDATE {tableName} SET {string.Join(", ", fields.Where(f => !f.Equals(IdField, StringComparison.OrdinalIgnoreCase)).Select(f => "[" + f + "]=@" + f))} WHERE [{IdField}]=@{IdField}";
         }
 
         /// <summary>
-        /// The record's simple fields by name: a JSON object's values, or a class's properties.
-        /// Typed keeps the properties that are null too.
+        /// The record's simple fields by name, in any case as SQL Server's names are: a JSON
+        /// object's values, or a class's properties. Typed keeps the properties that are null too.
         /// </summary>
         private static Dictionary<string, object> Values(object param, bool typed)
         {
-            var values = new Dictionary<string, object>();
+            var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             if (param is JObject jo)
             {
                 foreach (var p in jo.Properties())
