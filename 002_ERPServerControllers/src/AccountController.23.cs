@@ -19,9 +19,11 @@ namespace ERPServer.Controllers
     /// </summary>
     public partial class AccountController : Controller
     {
+        #if false // declared in AccountController.cs
         private AppState _appState { get; }
         AccountDal _divCon;
         JsonSerializerSettings _serializerSettings;
+        #endif
 
         [HttpPost]
         [Authorize]

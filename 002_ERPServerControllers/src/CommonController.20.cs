@@ -21,6 +21,7 @@ namespace ERPServer.Controllers
 {
     public partial class CommonController : Controller
     {
+        #if false // the routed copy stands in CommonController.6.cs
         /// <summary>
         /// Returns a paged list for the connecting user; any status other than "ok" becomes a
         /// BadRequest.
@@ -45,6 +46,7 @@ namespace ERPServer.Controllers
                 return BadRequest(JsonConvert.SerializeObject(response.result));
             }
         }
+        #endif
 
         public async Task<IActionResult> getItemPagedList(string prefix, int currentPage, int maxResultCount, string sort, string filters, dynamic OrderBy, string? billTo, bool isForCancelOrder)
         {

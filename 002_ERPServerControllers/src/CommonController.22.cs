@@ -59,6 +59,7 @@ namespace ERPServer.Controllers
 
         #region LIST
 
+        #if false // the routed copy stands in CommonController.6.cs
         [HttpGet("[action]")]
         public async Task<IActionResult> getUnapprovedStockSettlementPagedList(int currentPage, int maxResultCount, string sort, string filters, dynamic OrderBy, string billTo, bool isForCancelOrder)
         {
@@ -78,6 +79,7 @@ namespace ERPServer.Controllers
             { return BadRequest(JsonConvert.SerializeObject(responseObj.result)); }
 
         }
+        #endif
 
         #endregion
 

@@ -268,6 +268,7 @@ namespace ERPServer.Controllers
             }
             return new BadRequestObjectResult(JsonConvert.SerializeObject(res.result));
         }
+        #if false // the fuller copy stands in CommonController.17.cs
         [Authorize]
         [HttpPost]
         [Route("api/checkForceClosedVoucher")]
@@ -285,5 +286,6 @@ namespace ERPServer.Controllers
             }
             return new BadRequestObjectResult(JsonConvert.SerializeObject(res.result));
         }
+        #endif
     }
 }

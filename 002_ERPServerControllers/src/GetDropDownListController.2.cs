@@ -22,9 +22,11 @@ namespace ERPServer.Controllers
     public partial class GetDropDownListController:Controller
     {
         #region LoadDependency 
+        #if false // declared in GetDropDownListController.cs
         private AppState _appState { get; }
         private GetDropDownListDal _DDCon;
         private JsonSerializerSettings _serializerSettings;
+        #endif
         #endregion
 
 

@@ -24,9 +24,11 @@ namespace ERPServer.Controllers
     /// </summary>
     public partial class HOPerformaInvoiceController : Controller
     {
+        #if false // declared in HOPerformaInvoiceController.cs
         private AppState _appState { get; }
         private HOPerformaInvoiceDAL _performaInvoiceDal;
         private JsonSerializerSettings _serializerSettings;
+        #endif
 
         [Authorize]
         [HttpGet("api/getSAPProductMasterDetail")]

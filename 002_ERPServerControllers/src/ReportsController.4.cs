@@ -57,6 +57,7 @@ namespace ERPServer.Controllers
             }
         }
 
+        #if false // the fuller copy stands in ReportsController.11.cs
         [HttpPost] //api/saveReportColumnFormat
         [Authorize]
         [Route("api/saveReportColumnFormat")]
@@ -77,6 +78,7 @@ namespace ERPServer.Controllers
             }
 
         }
+        #endif
     }
 
 }
