@@ -1,5 +1,3 @@
-using System;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
@@ -21,7 +19,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCompanyInfo(ConnectingUser conUser)
         {
-            return Run(conUser, async con => await con.QueryFirstOrDefaultAsync("SELECT TOP 1 * FROM COMPANY"));
+            return _dbConnectionInfo.Run(conUser, async con => Ok(await con.QueryFirstOrDefaultAsync("SELECT TOP 1 * FROM COMPANY")));
         }
 
         /// <summary>
@@ -37,12 +35,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> loadCompanyInfo(ConnectingUser conUser)
         {
-            return Run(conUser, async con => new
+            return _dbConnectionInfo.Run(conUser, async con => Ok(new
             {
                 company = await con.QueryFirstOrDefaultAsync("SELECT TOP 1 * FROM COMPANY"),
                 divisions = (await con.QueryAsync("SELECT INITIAL, NAME FROM DIVISION ORDER BY INITIAL")).ToList(),
                 fiscalYears = (await con.QueryAsync("SELECT PhiscalID, BeginDate, EndDate FROM PhiscalYear ORDER BY BeginDate")).ToList()
-            });
+            }));
         }
 
         /// <summary>
@@ -50,22 +48,9 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getUserWiseDivision(ConnectingUser conUser)
         {
-            return Run(conUser, async con => (await con.QueryAsync("SELECT D.INITIAL, D.NAME FROM USERDIVISION U INNER JOIN DIVISION D ON U.DIVISION = D.INITIAL WHERE U.USERNAME = @user ORDER BY D.INITIAL", new { conUser.user })).ToList());
+            return _dbConnectionInfo.Run(conUser, async con => Ok((await con.QueryAsync("SELECT D.INITIAL, D.NAME FROM USERDIVISION U INNER JOIN DIVISION D ON U.DIVISION = D.INITIAL WHERE U.USERNAME = @user ORDER BY D.INITIAL", new { conUser.user })).ToList()));
         }
 
-        private static async Task<FunctionResponse> Run(ConnectingUser conUser, Func<SqlConnection, Task<object>> work)
-        {
-            try
-            {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    return new FunctionResponse { status = "ok", result = await work(con) };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
-        }
+        private static FunctionResponse Ok(object result) => new FunctionResponse { status = "ok", result = result };
     }
 }

@@ -20,55 +20,34 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        public async Task<FunctionResponse> getDesignationList(ConnectingUser conUser)
+        public Task<FunctionResponse> getDesignationList(ConnectingUser conUser)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var list = await con.QueryAsync(DesignationQuery + " ORDER BY [DesignationName]");
-                    return new FunctionResponse { status = "ok", result = list };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var list = await con.QueryAsync(DesignationQuery + " ORDER BY [DesignationName]");
+                return new FunctionResponse { status = "ok", result = list };
+            });
         }
 
-        public async Task<FunctionResponse> SaveDesignation(ConnectingUser conUser, object param)
+        public Task<FunctionResponse> SaveDesignation(ConnectingUser conUser, object param)
         {
-            try
-            {
-                return await _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[DESIGNATION]", "DesignationID", "Designation");
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[DESIGNATION]", "DesignationID", "Designation");
         }
 
         /// <summary>
         /// queryObj is { data: { DesignationID } } as the other reads take it, or the bare { DesignationID }.
         /// </summary>
-        public async Task<FunctionResponse> getDesignation(ConnectingUser conUser, object queryObj)
+        public Task<FunctionResponse> getDesignation(ConnectingUser conUser, object queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
                 JObject body = JObject.FromObject(queryObj);
                 var data = body["data"] as JObject ?? body;
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var record = await con.QueryFirstOrDefaultAsync(DesignationQuery + " WHERE [DesignationID] = @DesignationID", new { DesignationID = (int?)data["DesignationID"] });
-                    if (record == null)
-                        return new FunctionResponse { status = "error", result = "Designation not found" };
-                    return new FunctionResponse { status = "ok", result = record };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var record = await con.QueryFirstOrDefaultAsync(DesignationQuery + " WHERE [DesignationID] = @DesignationID", new { DesignationID = (int?)data["DesignationID"] });
+                if (record == null)
+                    return new FunctionResponse { status = "error", result = "Designation not found" };
+                return new FunctionResponse { status = "ok", result = record };
+            });
         }
     }
 }

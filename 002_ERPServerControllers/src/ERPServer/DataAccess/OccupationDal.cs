@@ -20,55 +20,34 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        public async Task<FunctionResponse> getOccupationList(ConnectingUser conUser)
+        public Task<FunctionResponse> getOccupationList(ConnectingUser conUser)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var list = await con.QueryAsync(OccupationQuery + " ORDER BY [OccupationName]");
-                    return new FunctionResponse { status = "ok", result = list };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var list = await con.QueryAsync(OccupationQuery + " ORDER BY [OccupationName]");
+                return new FunctionResponse { status = "ok", result = list };
+            });
         }
 
-        public async Task<FunctionResponse> saveOccupation(ConnectingUser conUser, object param)
+        public Task<FunctionResponse> saveOccupation(ConnectingUser conUser, object param)
         {
-            try
-            {
-                return await _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[OCCUPATION]", "OccupationID", "Occupation");
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[OCCUPATION]", "OccupationID", "Occupation");
         }
 
         /// <summary>
         /// queryObj is { data: { OccupationID } } as the other reads take it, or the bare { OccupationID }.
         /// </summary>
-        public async Task<FunctionResponse> getOccupation(ConnectingUser conUser, object queryObj)
+        public Task<FunctionResponse> getOccupation(ConnectingUser conUser, object queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
                 JObject body = JObject.FromObject(queryObj);
                 var data = body["data"] as JObject ?? body;
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var record = await con.QueryFirstOrDefaultAsync(OccupationQuery + " WHERE [OccupationID] = @OccupationID", new { OccupationID = (int?)data["OccupationID"] });
-                    if (record == null)
-                        return new FunctionResponse { status = "error", result = "Occupation not found" };
-                    return new FunctionResponse { status = "ok", result = record };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var record = await con.QueryFirstOrDefaultAsync(OccupationQuery + " WHERE [OccupationID] = @OccupationID", new { OccupationID = (int?)data["OccupationID"] });
+                if (record == null)
+                    return new FunctionResponse { status = "error", result = "Occupation not found" };
+                return new FunctionResponse { status = "ok", result = record };
+            });
         }
     }
 }

@@ -25,52 +25,31 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.getPagedList(conUser, StateQuery, currentPage, maxResultCount, sort, filters, "StateName");
         }
 
-        public async Task<FunctionResponse> getTDSDetails(ConnectingUser conUser)
+        public Task<FunctionResponse> getTDSDetails(ConnectingUser conUser)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var details = await con.QueryAsync("SELECT [TDSCODE], [TDSNAME], [RATE] FROM [dbo].[TDSDETAILS] ORDER BY [TDSNAME]");
-                    return new FunctionResponse { status = "ok", result = details };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var details = await con.QueryAsync("SELECT [TDSCODE], [TDSNAME], [RATE] FROM [dbo].[TDSDETAILS] ORDER BY [TDSNAME]");
+                return new FunctionResponse { status = "ok", result = details };
+            });
         }
 
-        public async Task<FunctionResponse> saveState(ConnectingUser conUser, FunctionRequest<TState> param)
+        public Task<FunctionResponse> saveState(ConnectingUser conUser, FunctionRequest<TState> param)
         {
-            try
-            {
-                if (param?.data != null)
-                    param.data.STAMP = DateTime.Now;
-                return await _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[STATE]", "StateCode", "State");
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+            if (param?.data != null)
+                param.data.STAMP = DateTime.Now;
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[STATE]", "StateCode", "State");
         }
 
-        public async Task<FunctionResponse> getState(ConnectingUser conUser, TState param)
+        public Task<FunctionResponse> getState(ConnectingUser conUser, TState param)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var state = await con.QueryFirstOrDefaultAsync<TState>(StateQuery + " WHERE [StateCode] = @StateCode", new { param.StateCode });
-                    if (state == null)
-                        return new FunctionResponse { status = "error", result = "State not found" };
-                    return new FunctionResponse { status = "ok", result = state };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var state = await con.QueryFirstOrDefaultAsync<TState>(StateQuery + " WHERE [StateCode] = @StateCode", new { param.StateCode });
+                if (state == null)
+                    return new FunctionResponse { status = "error", result = "State not found" };
+                return new FunctionResponse { status = "ok", result = state };
+            });
         }
 
         public FunctionResponse getActiveStateList(ConnectingUser conUser)

@@ -20,20 +20,13 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        public async Task<FunctionResponse> getUnitList(ConnectingUser conUser)
+        public Task<FunctionResponse> getUnitList(ConnectingUser conUser)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var units = await con.QueryAsync<Unit>(UnitQuery + " ORDER BY [UnitName]");
-                    return new FunctionResponse { status = "ok", result = units };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var units = await con.QueryAsync<Unit>(UnitQuery + " ORDER BY [UnitName]");
+                return new FunctionResponse { status = "ok", result = units };
+            });
         }
 
         public Task<FunctionResponse> getUnitPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -41,52 +34,31 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.getPagedList(conUser, UnitQuery, currentPage, maxResultCount, sort, filters, "UnitName");
         }
 
-        public async Task<FunctionResponse> saveUnit(ConnectingUser conUser, FunctionRequest<Unit> param)
+        public Task<FunctionResponse> saveUnit(ConnectingUser conUser, FunctionRequest<Unit> param)
         {
-            try
-            {
-                return await _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[UNIT]", "UnitID", "Unit");
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[UNIT]", "UnitID", "Unit");
         }
 
-        public async Task<FunctionResponse> getUnitMaster(ConnectingUser conUser, FunctionRequest<Unit> queryObj)
+        public Task<FunctionResponse> getUnitMaster(ConnectingUser conUser, FunctionRequest<Unit> queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var unit = await con.QueryFirstOrDefaultAsync<Unit>(UnitQuery + " WHERE [UnitID] = @UnitID", new { queryObj.data.UnitID });
-                    if (unit == null)
-                        return new FunctionResponse { status = "error", result = "Unit not found" };
-                    return new FunctionResponse { status = "ok", result = unit };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var unit = await con.QueryFirstOrDefaultAsync<Unit>(UnitQuery + " WHERE [UnitID] = @UnitID", new { queryObj.data.UnitID });
+                if (unit == null)
+                    return new FunctionResponse { status = "error", result = "Unit not found" };
+                return new FunctionResponse { status = "ok", result = unit };
+            });
         }
 
-        public async Task<FunctionResponse> deleteUnitMaster(ConnectingUser conUser, FunctionRequest<Unit> queryObj)
+        public Task<FunctionResponse> deleteUnitMaster(ConnectingUser conUser, FunctionRequest<Unit> queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    int rows = await con.ExecuteAsync("DELETE FROM [dbo].[UNIT] WHERE [UnitID] = @UnitID", new { queryObj.data.UnitID });
-                    if (rows == 0)
-                        return new FunctionResponse { status = "error", result = "Unit not found" };
-                    return new FunctionResponse { status = "ok", result = "Unit deleted" };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                int rows = await con.ExecuteAsync("DELETE FROM [dbo].[UNIT] WHERE [UnitID] = @UnitID", new { queryObj.data.UnitID });
+                if (rows == 0)
+                    return new FunctionResponse { status = "error", result = "Unit not found" };
+                return new FunctionResponse { status = "ok", result = "Unit deleted" };
+            });
         }
     }
 }

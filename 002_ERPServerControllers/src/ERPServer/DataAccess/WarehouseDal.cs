@@ -21,20 +21,13 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        public async Task<FunctionResponse> getWarehouseList(ConnectingUser conUser)
+        public Task<FunctionResponse> getWarehouseList(ConnectingUser conUser)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var warehouses = await con.QueryAsync<Warehouse>(WarehouseQuery + " ORDER BY [NAME]");
-                    return new FunctionResponse { status = "ok", result = warehouses };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var warehouses = await con.QueryAsync<Warehouse>(WarehouseQuery + " ORDER BY [NAME]");
+                return new FunctionResponse { status = "ok", result = warehouses };
+            });
         }
 
         public Task<FunctionResponse> getWarehousePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -55,54 +48,33 @@ namespace ERPServer.DataAccess
         /// <summary>
         /// queryObj is { data: { NAME } } as the other reads take it, or the bare { NAME }.
         /// </summary>
-        public async Task<FunctionResponse> getWarehouse(ConnectingUser conUser, object queryObj)
+        public Task<FunctionResponse> getWarehouse(ConnectingUser conUser, object queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
                 JObject body = JObject.FromObject(queryObj);
                 var data = body["data"] as JObject ?? body;
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    var warehouse = await con.QueryFirstOrDefaultAsync<Warehouse>(WarehouseQuery + " WHERE [NAME] = @NAME", new { NAME = (string)data["NAME"] });
-                    if (warehouse == null)
-                        return new FunctionResponse { status = "error", result = "Warehouse not found" };
-                    return new FunctionResponse { status = "ok", result = warehouse };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                var warehouse = await con.QueryFirstOrDefaultAsync<Warehouse>(WarehouseQuery + " WHERE [NAME] = @NAME", new { NAME = (string)data["NAME"] });
+                if (warehouse == null)
+                    return new FunctionResponse { status = "error", result = "Warehouse not found" };
+                return new FunctionResponse { status = "ok", result = warehouse };
+            });
         }
 
-        public async Task<FunctionResponse> SaveWarehouse(ConnectingUser conUser, object param)
+        public Task<FunctionResponse> SaveWarehouse(ConnectingUser conUser, object param)
         {
-            try
-            {
-                return await _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[RMD_WAREHOUSE]", "NAME", "Warehouse");
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[RMD_WAREHOUSE]", "NAME", "Warehouse");
         }
 
-        public async Task<FunctionResponse> deleteWarehouse(ConnectingUser conUser, FunctionRequest<Warehouse> queryObj)
+        public Task<FunctionResponse> deleteWarehouse(ConnectingUser conUser, FunctionRequest<Warehouse> queryObj)
         {
-            try
+            return _dbConnectionInfo.Run(conUser, async con =>
             {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    int rows = await con.ExecuteAsync("DELETE FROM [dbo].[RMD_WAREHOUSE] WHERE [NAME] = @NAME", new { queryObj.data.NAME });
-                    if (rows == 0)
-                        return new FunctionResponse { status = "error", result = "Warehouse not found" };
-                    return new FunctionResponse { status = "ok", result = "Warehouse deleted" };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                int rows = await con.ExecuteAsync("DELETE FROM [dbo].[RMD_WAREHOUSE] WHERE [NAME] = @NAME", new { queryObj.data.NAME });
+                if (rows == 0)
+                    return new FunctionResponse { status = "error", result = "Warehouse not found" };
+                return new FunctionResponse { status = "ok", result = "Warehouse deleted" };
+            });
         }
     }
 }

@@ -48,28 +48,28 @@ namespace ImsPosLibraryCore.Models
                 : UpdateInDatabase(conuser, data, tableName, PkField, FormName);
         }
 
-        public async Task<FunctionResponse> InsertInDatabase(ConnectingUser conuser, object param, string tableName, string pkField, string FormName)
+        public Task<FunctionResponse> InsertInDatabase(ConnectingUser conuser, object param, string tableName, string pkField, string FormName)
         {
-            var values = Values(param, false);
-            object key = values.TryGetValue(pkField ?? "", out var k) ? k : null;
-            if (key == null || (key is string s && s == "") || (key is IConvertible && !(key is string) && Convert.ToDecimal(key) == 0))
+            return Run(conuser, async con =>
             {
-                values.Remove(pkField ?? "");
-                key = null;
-            }
-            string sql = InsertSql(values.Keys, tableName) + (key == null ? "; SELECT SCOPE_IDENTITY()" : "");
-            return await Run(conuser, async con =>
-            {
+                var values = Values(param, false);
+                object key = values.TryGetValue(pkField ?? "", out var k) ? k : null;
+                if (key == null || (key is string s && s == "") || (key is IConvertible && !(key is string) && Convert.ToDecimal(key) == 0))
+                {
+                    values.Remove(pkField ?? "");
+                    key = null;
+                }
+                string sql = InsertSql(values.Keys, tableName) + (key == null ? "; SELECT SCOPE_IDENTITY()" : "");
                 var newKey = await con.ExecuteScalarAsync<object>(sql, new DynamicParameters(values));
                 return new FunctionResponse { status = "ok", result = FormName + " saved", result2 = key ?? newKey };
             });
         }
 
-        public async Task<FunctionResponse> UpdateInDatabase(ConnectingUser conuser, object param, string tableName, string PkField, string FormName)
+        public Task<FunctionResponse> UpdateInDatabase(ConnectingUser conuser, object param, string tableName, string PkField, string FormName)
         {
-            var values = Values(param, false);
-            return await Run(conuser, async con =>
+            return Run(conuser, async con =>
             {
+                var values = Values(param, false);
                 int rows = await con.ExecuteAsync(UpdateSql(values.Keys, PkField, tableName), new DynamicParameters(values));
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = FormName + " not found" };
@@ -77,7 +77,11 @@ namespace ImsPosLibraryCore.Models
             });
         }
 
-        private static async Task<FunctionResponse> Run(ConnectingUser conuser, Func<SqlConnection, Task<FunctionResponse>> work)
+        /// <summary>
+        /// Runs work on a connection to the user's company database; an exception becomes an
+        /// error answer with its message, as the data-access classes answer.
+        /// </summary>
+        public async Task<FunctionResponse> Run(ConnectingUser conuser, Func<SqlConnection, Task<FunctionResponse>> work)
         {
             try
             {
@@ -150,9 +154,9 @@ namespace ImsPosLibraryCore.Models
         /// defaultSortingField. currentPage counts from 1; a maxResultCount of 0 gives every row.
         /// The result is { totalCount, items }.
         /// </summary>
-        public async Task<FunctionResponse> getPagedList(ConnectingUser conuser, string sqlQuery, int currentPage, int maxResultCount, string sort, string filters, string defaultSortingField, object param = null)
+        public Task<FunctionResponse> getPagedList(ConnectingUser conuser, string sqlQuery, int currentPage, int maxResultCount, string sort, string filters, string defaultSortingField, object param = null)
         {
-            try
+            return Run(conuser, async con =>
             {
                 var parameters = new DynamicParameters(param);
                 var conditions = new List<string>();
@@ -175,17 +179,10 @@ namespace ImsPosLibraryCore.Models
                     orderBy = generateOrderByClause(defaultSortingField);
                 parameters.Add("pageSkip", (Math.Max(currentPage, 1) - 1) * maxResultCount);
                 parameters.Add("pageTake", maxResultCount);
-                using (var con = new SqlConnection(conuser.userConnectionString))
-                {
-                    int totalCount = await con.ExecuteScalarAsync<int>("SELECT COUNT(*)" + from, parameters);
-                    var items = await con.QueryAsync("SELECT *" + from + orderBy + (maxResultCount > 0 ? " OFFSET @pageSkip ROWS FETCH NEXT @pageTake ROWS ONLY" : ""), parameters);
-                    return new FunctionResponse { status = "ok", result = new { totalCount, items } };
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                int totalCount = await con.ExecuteScalarAsync<int>("SELECT COUNT(*)" + from, parameters);
+                var items = await con.QueryAsync("SELECT *" + from + orderBy + (maxResultCount > 0 ? " OFFSET @pageSkip ROWS FETCH NEXT @pageTake ROWS ONLY" : ""), parameters);
+                return new FunctionResponse { status = "ok", result = new { totalCount, items } };
+            });
         }
 
         private static bool IsPlainName(string name)
