@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using ERPServer.DataAccess;
 using ERPServer.Options;
 using ERPServer.Models.Dto;
-using MelbeRoLibraryCore.Models;
+using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;

@@ -1,9 +1,6 @@
 using ERPServer.DataAccess;
-using ERPServer.Framework;
 using ERPServer.Models.Dto;
 using ERPServer.Options;
-using ERPServer.Templates;
-using ERPServer.Utilities;
 using ImsPosLibraryCore.Core;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
@@ -19,8 +16,6 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Web;
-using static ERPServer.Models.ClaimTypes;
-using TokenOptions = ERPServer.Options.TokenOptions;
 
 namespace ERPServer.Controllers
 {

@@ -43,6 +43,14 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<ProductHierarchyDAL>();
+builder.Services.AddTransient<CategoryDAL>();
+builder.Services.AddTransient<BrandDAL>();
+builder.Services.AddTransient<BrandTypeDAL>();
+builder.Services.AddTransient<ProductColorDAL>();
+builder.Services.AddTransient<ProductSizeDAL>();
+builder.Services.AddTransient<ProductVolumeDal>();
+builder.Services.AddTransient<PTypeDal>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

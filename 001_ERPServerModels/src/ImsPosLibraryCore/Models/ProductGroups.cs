@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace ImsPosLibraryCore.Models
 {
     // The records that the product DTOs carry. Their fields come with the controllers that read
@@ -6,16 +8,55 @@ namespace ImsPosLibraryCore.Models
     {
     }
 
+    /// <summary>
+    /// A colour group and its colours (tables COLORGROUP, PRODUCTCOLOR).
+    /// </summary>
     public class ProductColorGroup
     {
+        public string GroupId { get; set; }
+        public string GroupName { get; set; }
+        public List<Color> Colors { get; set; }
     }
 
+    public class Color
+    {
+        public string GroupId { get; set; }
+        public string ColorCode { get; set; }
+        public string ColorName { get; set; }
+    }
+
+    /// <summary>
+    /// A size group and its sizes (tables SIZEGROUP, PRODUCTSIZE).
+    /// </summary>
     public class ProductSizeGroup
     {
+        public string GroupId { get; set; }
+        public string GroupName { get; set; }
+        public List<ProductSize> Sizes { get; set; }
     }
 
+    public class ProductSize
+    {
+        public string GroupId { get; set; }
+        public string SizeCode { get; set; }
+        public string SizeName { get; set; }
+    }
+
+    /// <summary>
+    /// A volume group and its volumes (tables VOLUMEGROUP, PRODUCTVOLUME).
+    /// </summary>
     public class ProductVolumeGroup
     {
+        public string GroupId { get; set; }
+        public string GroupName { get; set; }
+        public List<ProductVolume> Volumes { get; set; }
+    }
+
+    public class ProductVolume
+    {
+        public string GroupId { get; set; }
+        public string VolumeCode { get; set; }
+        public string VolumeName { get; set; }
     }
 
     /// <summary>
