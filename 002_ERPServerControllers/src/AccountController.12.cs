@@ -26,9 +26,11 @@ namespace ERPServer.Controllers
     /// </summary>
     public partial class AccountController : Controller
     {
+        #if false // declared in AccountController.cs
         private AppState _appState { get; }
         private AccountDal _divCon;
         private JsonSerializerSettings _serializerSettings;
+        #endif
 
         #region GetRCode
         [HttpGet]
