@@ -51,6 +51,7 @@ builder.Services.AddTransient<ProductColorDAL>();
 builder.Services.AddTransient<ProductSizeDAL>();
 builder.Services.AddTransient<ProductVolumeDal>();
 builder.Services.AddTransient<PTypeDal>();
+builder.Services.AddTransient<AccountDal>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
