@@ -106,7 +106,7 @@ namespace ERPServer.Controllers
         [HttpPost]
         [Authorize]
         [Route("api/saveBranch")]
-        public async Task<IActionResult> saveBranch([FromBody] RequestDto<BranchDto> param)
+        public async Task<IActionResult> saveBranch([FromBody] RequestDto<Branch> param)
         {
             ConnectingUser _dbContext = _appState.GetConnectingUser(this.Request);
 

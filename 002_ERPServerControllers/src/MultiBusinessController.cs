@@ -4,18 +4,15 @@ using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
-using ImsPosLibraryCore.Models.SalesManagement;
 using ERPServer.Models;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
-using PDFCreator;
 using ERPServer.Options;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Caching.Memory;
 using ERPServer.Models.DataTables;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
-using ImsPosLibraryCore.Models.DataTables;
 
 namespace ERPServer.Controllers
 {

@@ -43,6 +43,16 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<DivisionDal>();
+builder.Services.AddTransient<BranchDAL>();
+builder.Services.AddTransient<MultiBusinessDAL>();
+builder.Services.AddTransient<SalesTerminalDal>();
+builder.Services.AddTransient<TerminalCategoryDal>();
+builder.Services.AddTransient<UtilityDAL>();
+builder.Services.AddTransient<DefaultValueDAL>();
+builder.Services.AddTransient<CurrentDateDal>();
+builder.Services.AddTransient<DateMitiDAL>();
+builder.Services.AddTransient<CalrilinDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
