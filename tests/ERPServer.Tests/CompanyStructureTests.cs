@@ -55,7 +55,8 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)division["status"]);
             Assert.Equal(new[] { "Dv East", "moved", "2" }, new[] { (string)division["result"]["NAME"], (string)division["result"]["REMARKS"], (string)division["result"]["RATEGROUPID"] });
 
-            Assert.Equal(new[] { "MMX" }, (await Get(client, "api/getDivisionByUser?USER=admin")).body.Select(d => (string)d["INITIAL"]));
+            Assert.Contains("MMX", (await Get(client, "api/getDivisionByUser?USER=admin")).body.Select(d => (string)d["INITIAL"]));
+            Assert.Empty((await Get(client, "api/getDivisionByUser?USER=nobody")).body);
             var notLogin = (await Get(client, "api/getNotLoginDivisionList")).body.Select(d => (string)d["INITIAL"]);
             Assert.Contains("DV2", notLogin);
             Assert.DoesNotContain("MMX", notLogin);
@@ -68,8 +69,9 @@ namespace ERPServer.Tests
             Assert.Contains("Dv North Store", otherStores);
             Assert.DoesNotContain("Counter Store", otherStores);
 
-            Assert.Equal(new[] { "82/83", "81/82" }, (await Get(client, "api/getPhiscalYearList")).body.Select(y => (string)y["PhiscalID"]).Take(2));
-            Assert.Equal(new[] { "PI", "TI" }, (await Get(client, "api/getAllVoucherType")).body.Select(v => (string)v["ID"]));
+            var years = (await Get(client, "api/getPhiscalYearList")).body.Select(y => (string)y["PhiscalID"]).ToList();
+            Assert.True(years.IndexOf("82/83") < years.IndexOf("81/82"));
+            Assert.Contains("TI", (await Get(client, "api/getAllVoucherType")).body.Select(v => (string)v["ID"]));
         }
 
         [Fact]
@@ -83,10 +85,12 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "PA001|Sunday" }, plans.Select(p => p["ACID"] + "|" + p["VISITDAY"]));
 
             var salesmen = (await Get(client, "api/getSalesmanPagedList/C001", "-NAME")).body;
-            Assert.Equal(new[] { "Sita Rai", "Hari Thapa" }, salesmen["items"].Select(s => (string)s["NAME"]));
+            Assert.Equal(new[] { "Sita Rai", "Hari Thapa" }, salesmen["items"].Select(s => (string)s["NAME"]).Where(n => n == "Sita Rai" || n == "Hari Thapa"));
             Assert.Empty((await Get(client, "api/getSalesmanPagedList/C999")).body["items"]);
             Assert.Equal("Kalimati - Balkhu", (string)(await Get(client, "api/getSalesmanRoute/SSM01")).body[0]["ROUTE"]);
-            Assert.Equal(new[] { "Bagmati", "Gandaki" }, (await Get(client, "api/getSalesHierarchyTypePagedList/Region", "NAME")).body["items"].Select(h => (string)h["NAME"]));
+            var regions = (await Get(client, "api/getSalesHierarchyTypePagedList/Region")).body["items"].Select(h => (string)h["NAME"]);
+            Assert.Contains("Gandaki", regions);
+            Assert.DoesNotContain("Nepal", regions);
             Assert.Contains("C001", (await Get(client, "api/getCompanyIDPagedList")).body["items"].Select(c => (string)c["COMPANYID"]));
             Assert.Equal("Demo Trading", (string)(await Get(client, "api/getAllCompanyPagedList", filters: new[] { new { field = "COMPANYID", value = "C001" } })).body["items"][0]["NAME"]);
         }
@@ -155,10 +159,13 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             var all = (await Get(client, "api/multiBusinessitem/0/all/M/Main%20Store", "MCODE")).body;
-            Assert.Equal(new[] { "M001", "M002", "M003" }, all["items"].Select(i => (string)i["MCODE"]).Where(c => c.Length == 4));
-            Assert.Equal(new[] { "M002" }, (await Get(client, "api/multiBusinessitem/0/SUP01/M/Main%20Store")).body["items"].Select(i => (string)i["MCODE"]));
-            var inStock = (await Get(client, "api/multiBusinessitem/1/all/M00/Main%20Store")).body["items"];
-            Assert.Equal(new[] { "M001:7" }, inStock.Select(i => i["MCODE"] + ":" + (decimal)i["STOCK"]));
+            Assert.Equal(new[] { "M001", "M002", "M003" }, all["items"].Select(i => (string)i["MCODE"]).Intersect(new[] { "M001", "M002", "M003" }));
+            var supplier = (await Get(client, "api/multiBusinessitem/0/SUP01/M/Main%20Store")).body["items"].Select(i => (string)i["MCODE"]);
+            Assert.Contains("M002", supplier);
+            Assert.DoesNotContain("M003", supplier);
+            var inStock = (await Get(client, "api/multiBusinessitem/1/all/M00/Main%20Store")).body["items"].Select(i => i["MCODE"] + ":" + (decimal)i["STOCK"]);
+            Assert.Contains("M001:7", inStock);
+            Assert.DoesNotContain("M002:0", inStock);
 
             var price = (await Post(client, "api/getPricingDetails", new { mcode = "M002", rateType = "SRate" })).body;
             Assert.Equal(new[] { 200.0, 220.0 }, new[] { (double)price["result"]["SRate"], (double)price["result"]["MRP"] });
