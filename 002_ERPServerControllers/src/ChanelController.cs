@@ -12,7 +12,6 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using ERPServer.Models.Dto;
 using Newtonsoft.Json;
-using ERPServer.Models.Base;
 using ImsPosLibraryCore.Models;
 
 namespace ERPServer.Controllers

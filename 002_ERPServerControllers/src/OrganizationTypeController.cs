@@ -6,8 +6,6 @@ using Newtonsoft.Json.Converters;
 using Microsoft.AspNetCore.Authorization;
 using ERPServer.Options;
 using Microsoft.Extensions.Configuration;
-using PDFCreator;
-using ERPServer.Hubs;
 using Microsoft.AspNetCore.SignalR;
 using Hangfire;
 using ERPServer.Models;
@@ -17,8 +15,6 @@ using System;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using static ERPServer.DataAccess.AdminApiDAL;
-using ImsPosLibraryCore.FunctionAccessLayer;
 
 
 namespace ERPServer.Controllers

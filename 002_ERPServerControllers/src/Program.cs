@@ -43,6 +43,17 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<SalesmanDAL>();
+builder.Services.AddTransient<SalesmanTypeDAL>();
+builder.Services.AddTransient<SalesHierarchyDAL>();
+builder.Services.AddTransient<SalesOrganizationDAL>();
+builder.Services.AddTransient<SalesAreaDAL>();
+builder.Services.AddTransient<SalesAreaTypeDAL>();
+builder.Services.AddTransient<AreaMasterDal>();
+builder.Services.AddTransient<OrganizationHierarchyDAL>();
+builder.Services.AddTransient<OrganizationTypeDAL>();
+builder.Services.AddTransient<GeographicalHierarchyDAL>();
+builder.Services.AddTransient<ChanelDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
