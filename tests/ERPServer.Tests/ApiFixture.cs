@@ -21,6 +21,9 @@ namespace ERPServer.Tests
         private readonly StandInServer _database;
         private readonly WebApplicationFactory<Program> _factory;
 
+        /// <summary>The company database, for a test that changes what no route changes.</summary>
+        public string CompanyConnectionString { get; }
+
         public ApiFixture()
         {
             string root = AppContext.BaseDirectory;
@@ -44,6 +47,7 @@ namespace ERPServer.Tests
             File.WriteAllText(Path.Combine(contentRoot, "DbConnection.txt"), dbConnection.ToString());
             using (var master = new SqlConnection($"Data Source={server};Initial Catalog=ERPMaster;User ID=sa;Password=;Encrypt=False"))
                 master.Execute("UPDATE COMPANY_DATABASE_INFO SET SERVERNAME = @server", new { server });
+            CompanyConnectionString = $"Data Source={server};Initial Catalog=ERPCompany;User ID=sa;Password=;Encrypt=False";
             _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(contentRoot));
         }
 
