@@ -38,6 +38,22 @@ namespace ERPServer.Tests
 
         private static IEnumerable<string> Values(JToken list, string field) => list.Select(r => (string)r[field]);
 
+        /// <summary>
+        /// A session whose signed-in user (as the session row keeps it) is changed as no route changes it.
+        /// </summary>
+        private async Task<HttpClient> SignInAs(Action<JObject> change)
+        {
+            var client = await _api.SignIn();
+            string token = client.DefaultRequestHeaders.GetValues("Authorization").Single();
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+            {
+                var user = JObject.Parse(con.ExecuteScalar<string>("SELECT [user] FROM tokenvalidation WHERE token = @token", new { token }));
+                change(user);
+                con.Execute("UPDATE tokenvalidation SET [user] = @user WHERE token = @token", new { user = user.ToString(), token });
+            }
+            return client;
+        }
+
         [Fact]
         public async Task Salesmen()
         {
@@ -155,6 +171,8 @@ namespace ERPServer.Tests
             var tree = (await Get(client, "api/getChannelTree")).Single(c => (string)c["ChannelCode"] == "CHT");
             Assert.Equal("CHS", (string)tree["children"].Single()["ChannelCode"]);
             Assert.Equal("CHT", (string)tree["children"][0]["PARENT"]["ChannelCode"]);
+            var segments = await SignInAs(user => user["settings"]["IsWelleroBreweryDMS"] = 1);
+            Assert.Equal(new[] { "CHG" }, Values(await Get(segments, "api/getChannelTree"), "ChannelCode").Where(c => c.StartsWith("CH")));
             Assert.Contains("Tree Shops", Values(await Get(client, "api/getAllChanelList"), "ChannelName"));
             Assert.Contains("CHT", Values(await Get(client, "api/getAllChanelParentList"), "ChannelCode"));
             Assert.Equal(new[] { "CHG" }, Values(await Get(client, "api/getAllSegmentParentList"), "ChannelCode").Where(c => c.StartsWith("CH")));
@@ -183,14 +201,7 @@ namespace ERPServer.Tests
             Assert.Contains("UNIQUE", await again.Content.ReadAsStringAsync());
 
             // A profile without a company: the raw message, not JSON.
-            var other = await _api.SignIn();
-            string token = other.DefaultRequestHeaders.GetValues("Authorization").Single();
-            using (var con = new SqlConnection(_api.CompanyConnectionString))
-            {
-                var user = JObject.Parse(con.ExecuteScalar<string>("SELECT [user] FROM tokenvalidation WHERE token = @token", new { token }));
-                user["userProfile"]["CompanyInfo"] = null;
-                con.Execute("UPDATE tokenvalidation SET [user] = @user WHERE token = @token", new { user = user.ToString(), token });
-            }
+            var other = await SignInAs(user => user["userProfile"]["CompanyInfo"] = null);
             var noCompany = await other.GetAsync("api/getSalesmanByCompanyId");
             Assert.Equal(HttpStatusCode.BadRequest, noCompany.StatusCode);
             Assert.Equal("Object reference not set to an instance of an object.", await noCompany.Content.ReadAsStringAsync());
