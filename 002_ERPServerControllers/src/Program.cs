@@ -62,6 +62,17 @@ builder.Services.AddTransient<DefaultValueDAL>();
 builder.Services.AddTransient<CurrentDateDal>();
 builder.Services.AddTransient<DateMitiDAL>();
 builder.Services.AddTransient<CalrilinDAL>();
+builder.Services.AddTransient<SalesmanDAL>();
+builder.Services.AddTransient<SalesmanTypeDAL>();
+builder.Services.AddTransient<SalesHierarchyDAL>();
+builder.Services.AddTransient<SalesOrganizationDAL>();
+builder.Services.AddTransient<SalesAreaDAL>();
+builder.Services.AddTransient<SalesAreaTypeDAL>();
+builder.Services.AddTransient<AreaMasterDal>();
+builder.Services.AddTransient<OrganizationHierarchyDAL>();
+builder.Services.AddTransient<OrganizationTypeDAL>();
+builder.Services.AddTransient<GeographicalHierarchyDAL>();
+builder.Services.AddTransient<ChanelDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
