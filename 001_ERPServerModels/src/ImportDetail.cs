@@ -9,3 +9,13 @@ namespace ERPServer.Models
     {
     }
 }
+
+namespace ERPServer.Models
+{
+    /// <summary>
+    /// The import details body of api/SaveImportDetails: ImportDetail under the name its route uses.
+    /// </summary>
+    public class ImportDetailsDto : ImportDetail
+    {
+    }
+}

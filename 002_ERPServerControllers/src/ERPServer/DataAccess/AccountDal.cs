@@ -19,10 +19,12 @@ namespace ERPServer.DataAccess
         private const string AccountQuery = "SELECT * FROM [dbo].[RMD_ACLIST]";
         private const string TreeQuery = "SELECT ISNULL([SERIAL], 0) AS [SERIAL], [ACID], [ACNAME], [PARENT] AS [PARENT_CODE], [TYPE], [MAPID], [PTYPE] AS [PType], ISNULL([LEVELS], 0) AS [LEVELS], [HSN_SACCODE] FROM [dbo].[RMD_ACLIST]";
         private readonly DbConnectionInfo _dbConnectionInfo;
+        private readonly IInitialDal _initialDal;
 
-        public AccountDal(DbConnectionInfo dbConnectionInfo)
+        public AccountDal(DbConnectionInfo dbConnectionInfo, IInitialDal initialDal)
         {
             _dbConnectionInfo = dbConnectionInfo;
+            _initialDal = initialDal;
         }
 
         private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
