@@ -1,5 +1,4 @@
 using ERPServer.DataAccess;
-using ERPServer.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -8,15 +7,12 @@ using System;
 
 
 using System.Web;
-using ImsPosLibraryCore.Utility;
 using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
-using ERPServer.Models.Serialization;
 using System.Threading.Tasks;
 using System.Net.Mail;
 using Newtonsoft.Json;
-using ERPServer.Utility;
 using ImsPosLibraryCore.BusinessModels;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;

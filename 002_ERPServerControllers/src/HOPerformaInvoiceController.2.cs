@@ -1,11 +1,8 @@
-using EmailService;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using ERPServer.Options;
-using ImsPosLibraryCore.Common;
 using ImsPosLibraryCore.DataAccessLayer;
 using ImsPosLibraryCore.Models;
-using ImsPosLibraryCoreAdmin.DataAccessLayer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http;
@@ -15,7 +12,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
-using VendorPortal.Models;
 
 namespace ERPServer.Controllers
 {

@@ -43,6 +43,12 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<HOPerformaInvoiceDAL>();
+builder.Services.AddTransient<IndentDAL>();
+builder.Services.AddTransient<DispatchListDal>();
+builder.Services.AddTransient<ConsumptionDAL>();
+builder.Services.AddTransient<StockSettlementDal>();
+builder.Services.AddTransient<FreeStockDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

@@ -1,6 +1,5 @@
 using ERPServer.DataAccess;
 using ERPServer.Options;
-using ERPServer.Util;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
