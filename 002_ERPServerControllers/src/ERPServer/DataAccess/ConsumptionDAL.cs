@@ -28,7 +28,7 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.Run(conUser, async con =>
             {
                 DateTime date = (DateTime)VoucherStore.Data(param)["TRNDATE"];
-                int years = await con.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [dbo].[PhiscalYear] P JOIN [dbo].[COMPANY] C ON C.[PhiscalID] = P.[PhiscalID] WHERE P.[BeginDate] <= @date AND P.[EndDate] >= @date", new { date = date.Date });
+                int years = await con.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [dbo].[PhiscalYear] P JOIN [dbo].[COMPANY] C ON C.[PhiscalID] = P.[PhiscalID] WHERE CAST(P.[BeginDate] AS DATE) <= @date AND CAST(P.[EndDate] AS DATE) >= @date", new { date = date.Date });
                 if (years == 0)
                     return new FunctionResponse { status = "error", result = "The date is outside the fiscal year" };
                 return new FunctionResponse { status = "ok", result = "Date is valid", result2 = true };
@@ -43,8 +43,8 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.Run(conUser, async con =>
             {
                 var data = VoucherStore.Data(param);
-                var range = new { from = ((DateTime)data["FROMDATE"]).Date, to = ((DateTime)data["TODATE"]).Date.AddDays(1) };
-                var entries = await con.QueryAsync(ConsumptionQuery + " WHERE [TRNDATE] >= @from AND [TRNDATE] < @to ORDER BY [TRNDATE], [VCHRNO]", range);
+                var range = new { from = ((DateTime)data["FROMDATE"]).Date, to = ((DateTime)data["TODATE"]).Date };
+                var entries = await con.QueryAsync(ConsumptionQuery + " WHERE CAST([TRNDATE] AS DATE) >= @from AND CAST([TRNDATE] AS DATE) <= @to ORDER BY [TRNDATE], [VCHRNO]", range);
                 return new FunctionResponse { status = "ok", result = "ok", result2 = entries };
             });
         }

@@ -29,8 +29,8 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.Run(conUser, async con =>
             {
                 var data = VoucherStore.Data(queryObj);
-                var range = new { from = ((DateTime)data["FROMDATE"]).Date, to = ((DateTime)data["TODATE"]).Date.AddDays(1) };
-                var invoices = await con.QueryAsync(TrnMainQuery + " WHERE [VCHRNO] LIKE 'TI%' AND [TRNDATE] >= @from AND [TRNDATE] < @to ORDER BY [TRNDATE], [VCHRNO]", range);
+                var range = new { from = ((DateTime)data["FROMDATE"]).Date, to = ((DateTime)data["TODATE"]).Date };
+                var invoices = await con.QueryAsync(TrnMainQuery + " WHERE [VCHRNO] LIKE 'TI%' AND CAST([TRNDATE] AS DATE) >= @from AND CAST([TRNDATE] AS DATE) <= @to ORDER BY [TRNDATE], [VCHRNO]", range);
                 return new FunctionResponse { status = "ok", result = invoices };
             });
         }

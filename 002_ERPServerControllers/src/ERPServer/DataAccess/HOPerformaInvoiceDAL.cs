@@ -142,8 +142,8 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var param = new { from = DateTime.Parse(from, CultureInfo.InvariantCulture).Date, to = DateTime.Parse(to, CultureInfo.InvariantCulture).Date.AddDays(1) };
-                var orders = await con.QueryAsync(OrderQuery + " WHERE [ORDERFROM] = 'MOBILE' AND [TRNDATE] >= @from AND [TRNDATE] < @to ORDER BY [TRNDATE], [VCHRNO]", param);
+                var param = new { from = DateTime.Parse(from, CultureInfo.InvariantCulture).Date, to = DateTime.Parse(to, CultureInfo.InvariantCulture).Date };
+                var orders = await con.QueryAsync(OrderQuery + " WHERE [ORDERFROM] = 'MOBILE' AND CAST([TRNDATE] AS DATE) >= @from AND CAST([TRNDATE] AS DATE) <= @to ORDER BY [TRNDATE], [VCHRNO]", param);
                 return new FunctionResponse { status = "ok", result = orders };
             });
         }
