@@ -73,6 +73,12 @@ builder.Services.AddTransient<OrganizationHierarchyDAL>();
 builder.Services.AddTransient<OrganizationTypeDAL>();
 builder.Services.AddTransient<GeographicalHierarchyDAL>();
 builder.Services.AddTransient<ChanelDAL>();
+builder.Services.AddTransient<HOPerformaInvoiceDAL>();
+builder.Services.AddTransient<IndentDAL>();
+builder.Services.AddTransient<DispatchListDal>();
+builder.Services.AddTransient<ConsumptionDAL>();
+builder.Services.AddTransient<StockSettlementDal>();
+builder.Services.AddTransient<FreeStockDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
