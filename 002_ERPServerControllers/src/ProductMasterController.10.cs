@@ -4,7 +4,6 @@ using ERPServer.Options;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using ERPServer.Helpers;
-using ERPServer.Logics;
 using Microsoft.AspNetCore;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -15,14 +14,11 @@ using ImsPosLibraryCore.BusinessModels;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
-using static ERPServer.Logics.SettingLogic;
 using System.Net.Mail;
 using System.Web;
 using ClosedXML.Excel;
-using ERPServer.Reports;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.FileProviders;
-using ERPServer.DataAccess.CommonSales;
 
 
 namespace ERPServer.Controllers

@@ -43,6 +43,14 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<ProductDal>();
+builder.Services.AddTransient<ProductWiseDAL>();
+builder.Services.AddTransient<BatchPriceDAL>();
+builder.Services.AddTransient<BatchidDal>();
+builder.Services.AddTransient<BarcodePrintingDAL>();
+builder.Services.AddTransient<ItemLocationDAL>();
+builder.Services.AddTransient<CounterProductDal>();
+builder.Services.AddTransient<MenuItemAttributesDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

@@ -4,6 +4,10 @@ namespace ImsPosLibraryCore.Models
     // them.
     public class MenuItemAttributes
     {
+        public string MCODE { get; set; }
+        public string COLOR { get; set; }
+        public string SIZE { get; set; }
+        public string VOLUME { get; set; }
     }
 
     public class ProductColorGroup
@@ -27,6 +31,13 @@ namespace ImsPosLibraryCore.Models
 
     public class AlternateUnit
     {
+        public string MCODE { get; set; }
+        public string ALTUNIT { get; set; }
+        public decimal? CONFACTOR { get; set; }
+        public decimal? RATE { get; set; }
+        public int? ISDEFAULT { get; set; }
+        public string BRCODE { get; set; }
+        public string BASEUOM { get; set; }
     }
 
     public class Rates
