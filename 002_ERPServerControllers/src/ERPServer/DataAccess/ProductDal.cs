@@ -235,7 +235,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(user, async con =>
             {
-                string type = await con.ExecuteScalarAsync<string>("SELECT [TYPE] FROM [dbo].[MENUITEM] WHERE [MCODE] = @MCODE", new { MCODE });
+                string type = await con.ExecuteScalarAsync<string>("SELECT ISNULL([TYPE], '') FROM [dbo].[MENUITEM] WHERE [MCODE] = @MCODE", new { MCODE });
                 if (type == null || (type == "G") != isGroup)
                     return new FunctionResponse { status = "error", result = (isGroup ? "Group " : "Product ") + MCODE + " not found" };
                 if (isGroup && await con.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [dbo].[MENUITEM] WHERE [PARENT] = @MCODE", new { MCODE }) > 0)
