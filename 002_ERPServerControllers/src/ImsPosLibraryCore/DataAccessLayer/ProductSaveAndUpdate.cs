@@ -25,7 +25,6 @@ namespace ImsPosLibraryCore.DataAccessLayer
         private readonly IList<ItemRate> _rates;
         private readonly IList<AlternateUnit> _alternateUnits;
         private readonly IList<BrandModel> _brandModels;
-        private readonly string _mode;
 
         public ProductSaveAndUpdate()
         {
@@ -44,7 +43,6 @@ namespace ImsPosLibraryCore.DataAccessLayer
             _rates = rateList ?? (itemRate == null ? null : new List<ItemRate> { itemRate });
             _alternateUnits = alternateUnitList ?? (alternateUnit == null ? null : new List<AlternateUnit> { alternateUnit });
             _brandModels = brandModelList;
-            _mode = mode;
         }
 
         /// <summary>
