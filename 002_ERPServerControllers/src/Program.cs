@@ -79,6 +79,14 @@ builder.Services.AddTransient<DispatchListDal>();
 builder.Services.AddTransient<ConsumptionDAL>();
 builder.Services.AddTransient<StockSettlementDal>();
 builder.Services.AddTransient<FreeStockDAL>();
+builder.Services.AddTransient<ProductDal>();
+builder.Services.AddTransient<ProductWiseDAL>();
+builder.Services.AddTransient<BatchPriceDAL>();
+builder.Services.AddTransient<BatchidDal>();
+builder.Services.AddTransient<BarcodePrintingDAL>();
+builder.Services.AddTransient<ItemLocationDAL>();
+builder.Services.AddTransient<CounterProductDal>();
+builder.Services.AddTransient<MenuItemAttributesDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
