@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ERPServer.Attributes;
 using ERPServer.DataAccess;
 using ERPServer.Options;
 using Microsoft.AspNetCore.Authorization;

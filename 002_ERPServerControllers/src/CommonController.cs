@@ -1,4 +1,3 @@
-using ERPServer.Attributes;
 using ERPServer.DataAccess;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;
