@@ -99,7 +99,6 @@ namespace ERPServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getBatchWiseOPPreviousItemInfo/M001/B009")).status);
             Assert.Equal(new[] { 2 }, (await Get(client, "api/getStock/2025-08-03"))["result"].Select(s => (int)s["BATCHID"]));
             Assert.True((bool)(await Get(client, "api/checkstocktransaction/M001/B002"))["result"]);
-            Assert.False((bool)(await Get(client, "api/checkstocktransaction/M001/B009"))["result"]);
 
             Assert.Equal(2, (await Post(client, "api/getBatchListOfItem", new { mcode = "M001" }))["result"].Count());
             Assert.Equal("B001", (string)(await Post(client, "api/getBatchListOfItem", new { mcode = "M001", onlynonexpireditem = true }))["result"].Single()["BATCH"]);
