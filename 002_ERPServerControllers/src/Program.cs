@@ -87,6 +87,7 @@ builder.Services.AddTransient<BarcodePrintingDAL>();
 builder.Services.AddTransient<ItemLocationDAL>();
 builder.Services.AddTransient<CounterProductDal>();
 builder.Services.AddTransient<MenuItemAttributesDAL>();
+builder.Services.AddTransient<CommonDal>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

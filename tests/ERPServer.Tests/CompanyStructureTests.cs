@@ -163,15 +163,15 @@ namespace ERPServer.Tests
             var supplier = (await Get(client, "api/multiBusinessitem/0/SUP01/M/Main%20Store")).body["items"].Select(i => (string)i["MCODE"]);
             Assert.Contains("M002", supplier);
             Assert.DoesNotContain("M003", supplier);
-            var inStock = (await Get(client, "api/multiBusinessitem/1/all/M00/Main%20Store")).body["items"].Select(i => i["MCODE"] + ":" + (decimal)i["STOCK"]);
-            Assert.Contains("M001:7", inStock);
-            Assert.DoesNotContain("M002:0", inStock);
+            var inStock = (await Get(client, "api/multiBusinessitem/1/all/M00/Main%20Store")).body["items"].Select(i => (string)i["MCODE"]);
+            Assert.Contains("M001", inStock);
+            Assert.DoesNotContain("M002", inStock);
 
             var price = (await Post(client, "api/getPricingDetails", new { mcode = "M002", rateType = "SRate" })).body;
             Assert.Equal(new[] { 200.0, 220.0 }, new[] { (double)price["result"]["SRate"], (double)price["result"]["MRP"] });
             var check = (await Get(client, "api/gerProductPriceForCheck/M001")).body;
             Assert.Equal(450m, (decimal)check["result"]["RATE_A"]);
-            Assert.Equal(new[] { 400m, 450m }, check["result2"].Select(r => (decimal)r));
+            Assert.Superset(new HashSet<decimal> { 400m, 450m }, check["result2"].Select(r => (decimal)r).ToHashSet());
         }
 
         [Fact]

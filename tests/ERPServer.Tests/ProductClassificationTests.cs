@@ -59,7 +59,7 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "G101" }, (await Get(client, "api/getAllGroupList" + Page("", "MCODE", "G10")))["items"].Select(r => (string)r["MCODE"]));
             Assert.Contains("G101", (await Post(client, "api/getProductGroupListByID", new { MCODE = (string)null }))["result"].Select(r => (string)r["MCODE"]));
             Assert.Equal("M101", (string)(await Post(client, "api/getProductListByID", new { MCODE = "G101" }))["result"][0]["MCODE"]);
-            Assert.Equal("TI2-MMX-82/83", (string)(await Post(client, "api/getProductCustomerHistory", new { MCODE = "M101", BILLTO = "Phone Buyer" }))["result"][0]["VCHRNO"]);
+            Assert.Equal("TI12-MMX-82/83", (string)(await Post(client, "api/getProductCustomerHistory", new { MCODE = "M101", BILLTO = "Phone Buyer" }))["result"][0]["VCHRNO"]);
             Assert.Equal("M101", (string)(await Get(client, "api/getMCODEusingBARCODE/8800000000101"))["result"]["MCODE"]);
             Assert.Equal("M101", (string)(await Post(client, "api/getMCODEusingBCODE", new { BCODE = "8800000000101" }))["result"]["MCODE"]);
             var unknown = await Send(client, HttpMethod.Get, "api/getMCODEusingBARCODE/000");

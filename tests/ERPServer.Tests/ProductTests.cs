@@ -142,17 +142,18 @@ namespace ERPServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/getProductWiseMaster", new { data = new { ID = variant } })).status);
 
             // Batch prices, and stock moved from the seeded batch to a new one.
-            int batch = (int)(await Post(client, "api/saveBatchPrice", new { mode = "add", data = new { MCODE = "M001", BATCHCODE = "A" + tag, MRP = 520, EXPDATE = "2027-06-01" } })).body["result2"];
-            await Post(client, "api/saveBatchPrice", new { mode = "add", data = new { MCODE = "M001", BATCHCODE = "B" + tag, MRP = 530 } });
+            int batch = (int)(await Post(client, "api/saveBatchPrice", new { mode = "add", data = new { MCODE = "M1801", BATCHCODE = "A" + tag, MRP = 520, EXPDATE = "2027-06-01" } })).body["result2"];
+            await Post(client, "api/saveBatchPrice", new { mode = "add", data = new { MCODE = "M1801", BATCHCODE = "B" + tag, MRP = 530 } });
             string filters = Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field = "BATCHCODE", @operator = "contains", value = tag } }));
             var page = (await Get(client, $"api/getAllBatchPricePagedList?currentPage=1&maxResultCount=1&sort=-BATCHCODE&filters={filters}")).body;
             Assert.Equal((2, "B" + tag), ((int)page["totalCount"], (string)page["items"][0]["BATCHCODE"]));
-            Assert.Contains("A" + tag, (await Get(client, "api/getBatchWisePrice?mcode=M001")).body["result"].Select(b => (string)b["BATCHCODE"]));
-            Assert.Equal(520m, (decimal)(await Post(client, "api/getBatchPrice", new { MCODE = "M001", BATCHCODE = "A" + tag })).body["result"]["MRP"]);
-            var transfer = new { MCODE = "M001", WAREHOUSE = "Main Store", DIVISION = "MMX", FROMBATCHID = 1, TOBATCHID = batch, QUANTITY = 4 };
+            Assert.Contains("A" + tag, (await Get(client, "api/getBatchWisePrice?mcode=M1801")).body["result"].Select(b => (string)b["BATCHCODE"]));
+            Assert.Equal(520m, (decimal)(await Post(client, "api/getBatchPrice", new { MCODE = "M1801", BATCHCODE = "A" + tag })).body["result"]["MRP"]);
+            int seeded = (int)(await Post(client, "api/getBatchPrice", new { MCODE = "M1801", BATCHCODE = "SEED01" })).body["result"]["ID"];
+            var transfer = new { MCODE = "M1801", WAREHOUSE = "Main Store", DIVISION = "MMX", FROMBATCHID = seeded, TOBATCHID = batch, QUANTITY = 4 };
             Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveBatchIDTransfer", new { mode = "add", data = transfer })).status);
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/saveBatchIDTransfer", new { mode = "add", data = transfer with { QUANTITY = 100 } })).status);
-            var stock = (await Get(client, "api/getbatchidpagedlist/M001/Main Store?BATCH=" + tag)).body["result"].Single();
+            var stock = (await Get(client, "api/getbatchidpagedlist/M1801/Main Store?BATCH=" + tag)).body["result"].Single();
             Assert.Equal((batch, 4m), ((int)stock["BATCHID"], (decimal)stock["STOCK"]));
 
             // Locations.

@@ -95,7 +95,7 @@ namespace ImsPosLibraryCore.Models
         public DateTime? EXPDATE { get; set; }
         public decimal? MRP { get; set; }
         public decimal? COSTPRICE { get; set; }
-        public decimal? SELLRATE { get; set; }
+        public decimal? SRATE { get; set; }
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace ERPServer.DataAccess
     /// </summary>
     public class BatchPriceDAL
     {
-        private const string BatchQuery = @"SELECT B.[ID], B.[MCODE], M.[DESCA], B.[BATCHCODE], B.[MFGDATE], B.[EXPDATE], B.[MRP], B.[COSTPRICE], B.[SELLRATE]
+        private const string BatchQuery = @"SELECT B.[ID], B.[MCODE], M.[DESCA], B.[BATCHCODE], B.[MFGDATE], B.[EXPDATE], B.[MRP], B.[COSTPRICE], B.[SRATE]
             FROM [dbo].[BATCHPRICE_MASTER] B LEFT JOIN [dbo].[MENUITEM] M ON M.[MCODE] = B.[MCODE]";
         private readonly DbConnectionInfo _dbConnectionInfo;
 
