@@ -226,7 +226,8 @@ namespace ERPServer.Controllers
 
             try
             {
-                var client = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587)
+                var smtp = HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetSection("Smtp");
+                var client = new System.Net.Mail.SmtpClient(smtp["Host"], smtp.GetValue<int>("Port"))
                 {
                     Credentials = new System.Net.NetworkCredential(_senderEmailAddress, _senderPassword),
                     EnableSsl = true

@@ -1,9 +1,11 @@
 using System.Data.SqlClient;
 using System.Net.Http.Json;
+using System.Runtime.InteropServices;
 using Dapper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json.Linq;
+using SmtpStandIn;
 using SqlServerStandIn;
 using Xunit;
 
@@ -19,7 +21,14 @@ namespace ERPServer.Tests
         public const string Password = "admin";
 
         private readonly StandInServer _database;
+        private readonly MailStandIn _mail;
         private readonly WebApplicationFactory<Program> _factory;
+
+        /// <summary>The folder where the mail server stand-in writes each message it receives.</summary>
+        public string MailFolder { get; }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         public ApiFixture()
         {
@@ -44,7 +53,15 @@ namespace ERPServer.Tests
             File.WriteAllText(Path.Combine(contentRoot, "DbConnection.txt"), dbConnection.ToString());
             using (var master = new SqlConnection($"Data Source={server};Initial Catalog=ERPMaster;User ID=sa;Password=;Encrypt=False"))
                 master.Execute("UPDATE COMPANY_DATABASE_INFO SET SERVERNAME = @server", new { server });
-            _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(contentRoot));
+
+            // The mail server stand-in; the program trusts its certificate through SSL_CERT_FILE, as
+            // start.sh does (set natively, where the certificate store reads it).
+            MailFolder = Path.Combine(work, "mail");
+            string certificate = Path.Combine(work, "smtp.pem");
+            _mail = MailStandIn.Start(0, MailFolder, certificate);
+            setenv("SSL_CERT_FILE", certificate, 1);
+            _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(contentRoot)
+                .UseSetting("Smtp:Host", "127.0.0.1").UseSetting("Smtp:Port", _mail.Port.ToString()));
         }
 
         public HttpClient Anonymous() => _factory.CreateClient();
@@ -77,6 +94,7 @@ namespace ERPServer.Tests
         {
             _factory.Dispose();
             _database.Dispose();
+            _mail.Dispose();
         }
     }
 
