@@ -1,6 +1,4 @@
 using ERPServer.DataAccess;
-using ERPServer.Models.DashBoard;
-using ERPServer.Models.DateMiti;
 using ERPServer.Options;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

@@ -1,14 +1,11 @@
 using ERPServer.Models;
 using ERPServer.Options;
 using ERPServer.DataAccess;
-using ERPServer.Extensions;
-using ERPServer.Attributes;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using ImsPosLibraryCore.Models;
 using ImsPosLibraryCore.BusinessModels;
 using Microsoft.AspNetCore.Authorization;
-using PDFCreator;
 using ClosedXML;
 using System.Net.Mail;
 using WButility = ClosedXML.Excel.XLWorkbook;

@@ -43,6 +43,7 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<DashBoardDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

@@ -24,6 +24,9 @@ namespace ERPServer.Tests
         private readonly MailStandIn _mail;
         private readonly WebApplicationFactory<Program> _factory;
 
+        /// <summary>The company database's connection string, to read what a route saved.</summary>
+        public string CompanyDatabase { get; }
+
         /// <summary>The folder where the mail server stand-in writes each message it receives.</summary>
         public string MailFolder { get; }
 
@@ -51,6 +54,7 @@ namespace ERPServer.Tests
             var dbConnection = JObject.Parse(File.ReadAllText(Path.Combine(program, "DbConnection.txt")));
             dbConnection["SERVER"] = server;
             File.WriteAllText(Path.Combine(contentRoot, "DbConnection.txt"), dbConnection.ToString());
+            CompanyDatabase = $"Data Source={server};Initial Catalog=ERPCompany;User ID=sa;Password=;Encrypt=False";
             using (var master = new SqlConnection($"Data Source={server};Initial Catalog=ERPMaster;User ID=sa;Password=;Encrypt=False"))
                 master.Execute("UPDATE COMPANY_DATABASE_INFO SET SERVERNAME = @server", new { server });
 
