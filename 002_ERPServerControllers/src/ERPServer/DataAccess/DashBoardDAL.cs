@@ -17,10 +17,12 @@ namespace ERPServer.DataAccess
     /// (REPORT_DASHBOARD) and the saved top-five rows (DASHBOARD_OPTIMIZATION).
     /// Dates arrive as text and go to the database as DateTime parameters; reportmode picks the
     /// period up to the end of the date: 1 its month, 2 the day itself, else the whole year.
+    /// A day runs from after the last tick (3 ms) of the one before to its own last tick, so a
+    /// date stored without its time falls in its own day.
     /// </summary>
     public class DashBoardDAL
     {
-        private const string Period = " m.DIVISION = @div AND m.PhiscalID = @fyid AND m.TRNDATE >= @from AND m.TRNDATE < @next";
+        private const string Period = " m.DIVISION = @div AND m.PhiscalID = @fyid AND m.TRNDATE > @after AND m.TRNDATE <= @until";
         private const string Lines = " FROM TRNPROD p JOIN TRNMAIN m ON m.VCHRNO = p.VCHRNO LEFT JOIN MENUITEM i ON i.MCODE = p.MCODE";
         private const string Saved = " WHERE EndPoint = @EndPoint AND Date1 = @Date1 AND Date2 = @Date2 AND Type = @Type AND ReportMode = @ReportMode AND Category = @Category";
         private readonly DbConnectionInfo _dbConnectionInfo;
@@ -32,11 +34,15 @@ namespace ERPServer.DataAccess
 
         private static DateTime Day(string date) => DateTime.Parse(date, CultureInfo.InvariantCulture).Date;
 
+        private static DateTime Before(DateTime day) => day.AddMilliseconds(-3);
+
+        private static DateTime End(DateTime day) => day.AddDays(1).AddMilliseconds(-3);
+
         private static object Filter(string date, string div, string fyid, int reportmode = 0)
         {
             var day = Day(date);
             var from = reportmode == 1 ? new DateTime(day.Year, day.Month, 1) : reportmode == 2 ? day : new DateTime(1900, 1, 1);
-            return new { div, fyid, from, next = day.AddDays(1) };
+            return new { div, fyid, after = Before(from), until = End(day) };
         }
 
         private Task<FunctionResponse> Query(ConnectingUser user, string sql, Func<object> param, bool single = false)
@@ -120,9 +126,9 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getDashboardSalesByValueTarget(ConnectingUser user, string date, string salesmanId, string reporttype)
         {
             return Query(user, "SELECT a.SSMCODE, a.FromDate, a.ToDate, a.SalesValueTarget AS TARGET, ISNULL((SELECT SUM(m.NETAMNT) FROM TRNMAIN m" +
-                " WHERE m.VCHRNO LIKE 'TI%' AND m.SALESMANID = a.SSMCODE AND m.TRNDATE >= a.FromDate AND m.TRNDATE < @next), 0) AS SALES" +
-                " FROM AchievementMaster a WHERE a.SSMCODE = @salesmanId AND a.FromDate <= @day AND a.ToDate >= @day",
-                () => new { salesmanId, day = Day(date), next = Day(date).AddDays(1) });
+                " WHERE m.VCHRNO LIKE 'TI%' AND m.SALESMANID = a.SSMCODE AND m.TRNDATE >= a.FromDate AND m.TRNDATE <= @until), 0) AS SALES" +
+                " FROM AchievementMaster a WHERE a.SSMCODE = @salesmanId AND a.FromDate <= @until AND a.ToDate > @after",
+                () => new { salesmanId, after = Before(Day(date)), until = End(Day(date)) });
         }
 
         public Task<FunctionResponse> getDashboardTopThreeSales(ConnectingUser user, string date)
@@ -138,8 +144,8 @@ namespace ERPServer.DataAccess
         private Task<FunctionResponse> TopThreeOfTheDay(ConnectingUser user, string date, string kind)
         {
             return Query(user, "SELECT TOP 3 m.VCHRNO, m.TRNDATE, m.BILLTO, m.NETAMNT FROM TRNMAIN m" +
-                " WHERE m.VCHRNO LIKE @kind AND m.TRNDATE >= @day AND m.TRNDATE < @next ORDER BY m.NETAMNT DESC",
-                () => new { kind, day = Day(date), next = Day(date).AddDays(1) });
+                " WHERE m.VCHRNO LIKE @kind AND m.TRNDATE > @after AND m.TRNDATE <= @until ORDER BY m.NETAMNT DESC",
+                () => new { kind, after = Before(Day(date)), until = End(Day(date)) });
         }
 
         /// <summary>The items with the most stock at the end of the date (all the year without one), of one item if mcode is given.</summary>
@@ -148,9 +154,9 @@ namespace ERPServer.DataAccess
             return Query(user, "SELECT TOP 3 s.MCODE, i.DESCA, SUM(s.QUANTITY) AS STOCK FROM (" +
                 "SELECT o.MCODE, o.QUANTITY FROM OPENINGSTOCK o WHERE o.PhiscalID = @phiscalid UNION ALL" +
                 " SELECT p.MCODE, ISNULL(p.REALQTY_IN, 0) - ISNULL(p.RealQty, 0) FROM TRNPROD p JOIN TRNMAIN m ON m.VCHRNO = p.VCHRNO" +
-                " WHERE m.PhiscalID = @phiscalid AND m.TRNDATE < @next) s LEFT JOIN MENUITEM i ON i.MCODE = s.MCODE" +
+                " WHERE m.PhiscalID = @phiscalid AND m.TRNDATE <= @until) s LEFT JOIN MENUITEM i ON i.MCODE = s.MCODE" +
                 " WHERE (@mcode IS NULL OR s.MCODE = @mcode) GROUP BY s.MCODE, i.DESCA ORDER BY SUM(s.QUANTITY) DESC",
-                () => new { phiscalid, mcode = string.IsNullOrEmpty(mcode) ? null : mcode, next = string.IsNullOrEmpty(date) ? DateTime.MaxValue.Date : Day(date).AddDays(1) });
+                () => new { phiscalid, mcode = string.IsNullOrEmpty(mcode) ? null : mcode, until = End(string.IsNullOrEmpty(date) ? new DateTime(9999, 12, 30) : Day(date)) });
         }
 
         public Task<FunctionResponse> getDashboardHighSales(ConnectingUser user, string phiscalid)
@@ -186,21 +192,21 @@ namespace ERPServer.DataAccess
         {
             return TopFive(user, "getDAB_TOP5STOCKIESTSALES", () => (Day(date1), Day(date2)), Type.ToString(), Category, cache,
                 "SELECT a.ACNAME AS Name, a.ACID AS ITEMDESC, SUM(m.NETAMNT) AS Value FROM TRNMAIN m JOIN RMD_ACLIST a ON a.ACID = m.PARAC" +
-                " WHERE m.VCHRNO LIKE 'TI%' AND m.TRNDATE >= @from AND m.TRNDATE < @next GROUP BY a.ACID, a.ACNAME");
+                " WHERE m.VCHRNO LIKE 'TI%' AND m.TRNDATE > @after AND m.TRNDATE <= @until GROUP BY a.ACID, a.ACNAME");
         }
 
         public Task<FunctionResponse> getTopFiveProductSalesDashBoard(ConnectingUser user, string date1, string date2, int Type, int Category, int cache)
         {
             return TopFive(user, "getDAB_TOP5PRODUCTSALES", () => (Day(date1), Day(date2)), Type.ToString(), Category, cache,
                 "SELECT p.MCODE AS Name, i.DESCA AS ITEMDESC, SUM(p.AMOUNT) AS Value" + Lines +
-                " WHERE m.VCHRNO LIKE 'TI%' AND m.TRNDATE >= @from AND m.TRNDATE < @next GROUP BY p.MCODE, i.DESCA");
+                " WHERE m.VCHRNO LIKE 'TI%' AND m.TRNDATE > @after AND m.TRNDATE <= @until GROUP BY p.MCODE, i.DESCA");
         }
 
         public Task<FunctionResponse> getTopFiveScemeutilizationDashBoard(ConnectingUser user, DateTime date1, DateTime date2, string Type, int category, int cache)
         {
             return TopFive(user, "getDAB_TOP5SCHEMEUTILIZATION", () => (date1.Date, date2.Date), Type ?? "", category, cache,
                 "SELECT p.MCODE AS Name, i.DESCA AS ITEMDESC, SUM(p.PrimaryDiscount) AS Value" + Lines +
-                " WHERE m.VCHRNO LIKE 'TI%' AND p.PrimaryDiscount > 0 AND m.TRNDATE >= @from AND m.TRNDATE < @next GROUP BY p.MCODE, i.DESCA");
+                " WHERE m.VCHRNO LIKE 'TI%' AND p.PrimaryDiscount > 0 AND m.TRNDATE > @after AND m.TRNDATE <= @until GROUP BY p.MCODE, i.DESCA");
         }
 
         /// <summary>Five parties or items, biggest first, with their share of the total, saved for the endpoint and range.</summary>
@@ -208,7 +214,7 @@ namespace ERPServer.DataAccess
         {
             return Cached(user, () => new Dashboard_Optimization { EndPoint = endPoint, Date1 = dates().Item1, Date2 = dates().Item2, Type = type, Category = category }, cache, async (con, key) =>
             {
-                var rows = (await con.QueryAsync<Figure>(sql, new { from = key.Date1, next = key.Date2.AddDays(1) })).ToList();
+                var rows = (await con.QueryAsync<Figure>(sql, new { after = Before(key.Date1), until = End(key.Date2) })).ToList();
                 decimal total = rows.Sum(r => r.Value);
                 return rows.OrderByDescending(r => r.Value).Take(5).Select(r => new Dashboard_Optimization
                 {
