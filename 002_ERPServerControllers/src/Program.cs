@@ -43,6 +43,7 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<DashBoardDAL>();
 builder.Services.AddTransient<ProductHierarchyDAL>();
 builder.Services.AddTransient<CategoryDAL>();
 builder.Services.AddTransient<BrandDAL>();

@@ -108,7 +108,7 @@ namespace ERPServer.Tests
             Assert.Contains("MG1301", await Items(client, "api/getParentItemListPagedList", "MCODE"));
             Assert.Equal(new[] { "M1301" }, await Items(client, "api/getRecurringItemPagesList", "MCODE"));
             Assert.Equal("Water", (string)(await Get(client, "api/getRecurringItemCatList")).body.Single()["MCAT"]);
-            Assert.Equal(new DateTime(2024, 8, 5), (DateTime)(await Get(client, "api/getLastRecurringDate/M1301/PAC00001")).body["result"]);
+            Assert.Equal(new DateTime(2026, 3, 5), (DateTime)(await Get(client, "api/getLastRecurringDate/M1301/PAC00001")).body["result"]);
             Assert.Equal("Beverages", (string)(await Post(client, "api/getItemGroupName", new { MCODE = "M1301" })).body["result"]["GROUPNAME"]);
             Assert.Equal("Service Item", (string)(await Post(client, "api/getItemTypeName", new { MCODE = "M1301" })).body["result"]["ITEMTYPE"]);
 

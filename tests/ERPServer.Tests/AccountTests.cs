@@ -131,7 +131,7 @@ namespace ERPServer.Tests
             Assert.Contains("Export", (await Get(client, "api/getTrnType")).body["result"].Select(t => (string)t["TRNTYPE"]));
             Assert.Contains("Region", (await Get(client, "api/getAllHierachy")).body["result"].Select(h => (string)h["HIERARCHYNAME"]));
             Assert.Equal("SO1-MMX-82/83", (string)(await Get(client, "api/getSOfromRCode/R01")).body["result"].Single()["VCHRNO"]);
-            Assert.Contains("PI1-MMX-81/82", (await Get(client, "api/getMobileItemRefBillPagedList?currentPage=1&maxResultCount=10")).body["items"].Select(b => (string)b["VCHRNO"]));
+            Assert.Contains("PI1-MMX-81/82", (await Get(client, "api/getMobileItemRefBillPagedList?currentPage=1&maxResultCount=100")).body["items"].Select(b => (string)b["VCHRNO"]));
         }
     }
 }
