@@ -1,6 +1,5 @@
 using ERPServer.DataAccess;
 using ERPServer.Options;
-using ERPServer.Util;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
