@@ -1,26 +1,7 @@
 -- Distribution and routes: routes and their schedules, the route look-ups, load charts, delivery
 -- chalans, load-sheet vehicles, the vehicle register, discount schedules, outlet mapping and
--- visits, merchandisers, locations; the parties (RMD_ACLIST) and transporters that they read.
--- Seed: a distributor, a retailer on its route, one visit of it.
-CREATE TABLE [dbo].[ROUTEMASTER] (
-    [RouteCode] VARCHAR(25) NOT NULL PRIMARY KEY,
-    [RouteName] NVARCHAR(100) NULL,
-    [status] INT NULL,
-    [STAMP] DATETIME NULL,
-    [CreateBy] VARCHAR(50) NULL,
-    [UpdatedBy] VARCHAR(50) NULL,
-    [Sunday] BIT NULL,
-    [Monday] BIT NULL,
-    [Tuesday] BIT NULL,
-    [Wednesday] BIT NULL,
-    [Thursday] BIT NULL,
-    [Friday] BIT NULL,
-    [Saturday] BIT NULL,
-    [COMPANYID] VARCHAR(50) NULL,
-    [SelectedDistributor] VARCHAR(25) NULL,
-    [Importer] VARCHAR(25) NULL
-)
-GO
+-- visits, merchandisers, locations. Seed: a transporter, a distributor (RMD_ACLIST), its route
+-- (RouteMaster), a retailer on the route, one visit of it, and the party and salesman of a sale.
 CREATE TABLE [dbo].[ROUTESCHEDULE] (
     [RouteCode] VARCHAR(25) NOT NULL,
     [SalesmanID] INT NOT NULL,
@@ -122,29 +103,15 @@ CREATE TABLE [dbo].[LOCATION] (
     [ADDRESS] NVARCHAR(200) NULL
 )
 GO
-CREATE TABLE [dbo].[RMD_ACLIST] (
-    [ACID] VARCHAR(25) NOT NULL PRIMARY KEY,
-    [ACNAME] NVARCHAR(200) NULL,
-    [PTYPE] VARCHAR(10) NULL,
-    [ADDRESS] NVARCHAR(200) NULL,
-    [MOBILE] VARCHAR(50) NULL,
-    [VATNO] VARCHAR(50) NULL,
-    [ROUTECODE] VARCHAR(25) NULL,
-    [LATITUDE] DECIMAL(18,6) NULL,
-    [LONGITUDE] DECIMAL(18,6) NULL
-)
-GO
-CREATE TABLE [dbo].[Transporter_Master] ([Name] NVARCHAR(100) NOT NULL PRIMARY KEY)
-GO
 INSERT INTO [dbo].[HQMASTER] ([CODE], [NAME]) VALUES ('HQ1', N'Central Office')
 INSERT INTO [dbo].[BUSINESSTYPE] ([CODE], [NAME]) VALUES ('BT1', N'Wholesale')
 INSERT INTO [dbo].[TRADETYPE] ([CODE], [NAME]) VALUES ('TT1', N'General Trade')
 INSERT INTO [dbo].[OUTLETTYPE] ([CODE], [NAME]) VALUES ('OT1', N'Grocery')
 INSERT INTO [dbo].[TRADECHANNEL] ([CODE], [NAME]) VALUES ('TC1', N'Retail Channel')
-INSERT INTO [dbo].[Transporter_Master] ([Name]) VALUES (N'Valley Transport')
+INSERT INTO [dbo].[Transporter_Master] ([TRANSPORTERID], [NAME]) VALUES ('TRV01', N'Valley Transport')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PTYPE], [ADDRESS], [MOBILE], [VATNO], [LATITUDE], [LONGITUDE]) VALUES ('DST01', N'Valley Distributor', 'D', N'Ring Road', '9800000101', '300000101', 27.700000, 85.300000)
-INSERT INTO [dbo].[ROUTEMASTER] ([RouteCode], [RouteName], [status], [Monday], [Thursday], [COMPANYID], [SelectedDistributor]) VALUES ('VR01', N'Valley Route', 1, 1, 1, 'C001', 'DST01')
+INSERT INTO [dbo].[RouteMaster] ([RouteCode], [RouteName], [status], [Monday], [Thursday], [COMPANYID], [SelectedDistributor]) VALUES ('VR01', N'Valley Route', 1, 1, 1, 'C001', 'DST01')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PTYPE], [ADDRESS], [MOBILE], [VATNO], [ROUTECODE], [LATITUDE], [LONGITUDE]) VALUES ('RTL01', N'Corner Retailer', 'R', N'Market Street', '9800000102', '300000102', 'VR01', 27.710000, 85.310000)
-INSERT INTO [dbo].[OUTLETVISIT] ([SSMCODE], [ACID], [VISITDATE], [LATITUDE], [LONGITUDE]) VALUES ('SSM01', 'RTL01', '2025-08-04 10:30:00', 27.710000, 85.310000)
-UPDATE TRNMAIN SET PARAC = 'RTL01', SALESMANID = 'SSM01' WHERE VCHRNO = 'TI1-MMX-019/20'
+INSERT INTO [dbo].[OUTLETVISIT] ([SSMCODE], [ACID], [VISITDATE], [LATITUDE], [LONGITUDE]) VALUES ('SSM1', 'RTL01', '2025-08-04 10:30:00', 27.710000, 85.310000)
+UPDATE TRNMAIN SET PARAC = 'RTL01', SALESMANID = (SELECT SALESMANID FROM SALESMAN WHERE SSMCODE = 'SSM1') WHERE VCHRNO = 'TI1-MMX-019/20'
 GO

@@ -60,6 +60,28 @@ builder.Services.AddTransient<ProductColorDAL>();
 builder.Services.AddTransient<ProductSizeDAL>();
 builder.Services.AddTransient<ProductVolumeDal>();
 builder.Services.AddTransient<PTypeDal>();
+builder.Services.AddTransient<AccountDal>();
+builder.Services.AddTransient<DivisionDal>();
+builder.Services.AddTransient<BranchDAL>();
+builder.Services.AddTransient<MultiBusinessDAL>();
+builder.Services.AddTransient<SalesTerminalDal>();
+builder.Services.AddTransient<TerminalCategoryDal>();
+builder.Services.AddTransient<UtilityDAL>();
+builder.Services.AddTransient<DefaultValueDAL>();
+builder.Services.AddTransient<CurrentDateDal>();
+builder.Services.AddTransient<DateMitiDAL>();
+builder.Services.AddTransient<CalrilinDAL>();
+builder.Services.AddTransient<SalesmanDAL>();
+builder.Services.AddTransient<SalesmanTypeDAL>();
+builder.Services.AddTransient<SalesHierarchyDAL>();
+builder.Services.AddTransient<SalesOrganizationDAL>();
+builder.Services.AddTransient<SalesAreaDAL>();
+builder.Services.AddTransient<SalesAreaTypeDAL>();
+builder.Services.AddTransient<AreaMasterDal>();
+builder.Services.AddTransient<OrganizationHierarchyDAL>();
+builder.Services.AddTransient<OrganizationTypeDAL>();
+builder.Services.AddTransient<GeographicalHierarchyDAL>();
+builder.Services.AddTransient<ChanelDAL>();
 // Answers keep the property names as the models spell them, as the routes that send JSON text do.
 builder.Services.AddControllers().AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 

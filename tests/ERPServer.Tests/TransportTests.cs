@@ -129,7 +129,7 @@ namespace ERPServer.Tests
             Assert.Equal((HttpStatusCode.BadRequest, "Vehicle not found"), (unknown.status, (string)unknown.body["result"]));
             Assert.Contains("LS-T23-2", (await Get(client, "api/getVehicleNoDetail"))["result"].Select(v => (string)v["VehicleNumber"]));
             Assert.Contains("Shyam", (await Get(client, "api/getDriverNameDetail"))["result"].Select(v => (string)v["DriverName"]));
-            Assert.Contains("Valley Transport", (await Get(client, "api/getTransportDetail"))["result"].Select(v => (string)v["Name"]));
+            Assert.Contains("Valley Transport", (await Get(client, "api/getTransportDetail"))["result"].Select(v => (string)v["NAME"]));
         }
 
         [Fact]
@@ -167,12 +167,12 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "RTL-T23", "RTL01" }, mapped.Select(r => (string)r["ACID"]));
             Assert.Equal(("Corner Retailer", "300000102"), ((string)mapped[1]["ACNAME"], (string)mapped[1]["PANNO"]));
 
-            Assert.Equal("RTL01", (string)(await Get(client, "api/GetVisitedOutletbySalesman?date=2025-08-04&ssmCode=SSM01"))["result"].Single()["ACID"]);
-            Assert.Empty((await Get(client, "api/GetVisitedOutletbySalesman?date=2025-08-05&ssmCode=SSM01"))["result"]);
+            Assert.Equal("RTL01", (string)(await Get(client, "api/GetVisitedOutletbySalesman?date=2025-08-04&ssmCode=SSM1"))["result"].Single()["ACID"]);
+            Assert.Empty((await Get(client, "api/GetVisitedOutletbySalesman?date=2025-08-05&ssmCode=SSM1"))["result"]);
             Assert.Equal("RTL01", (string)(await Get(client, "api/getAllRetailerListForMap?distributorId=DST01&routeCode=VR01"))["result"].Single()["ACID"]);
             Assert.Contains("DST01", (await Get(client, "api/getAllDistributorListForMap"))["result"].Select(d => (string)d["ACID"]));
             Assert.Contains("VR01", (await Get(client, "api/getRouteByDistributorForMap?distributorId=DST01"))["result"].Select(r => (string)r["RouteCode"]));
-            var badDate = await client.GetAsync("api/GetVisitedOutletbySalesman?date=someday&ssmCode=SSM01");
+            var badDate = await client.GetAsync("api/GetVisitedOutletbySalesman?date=someday&ssmCode=SSM1");
             Assert.Equal(HttpStatusCode.BadRequest, badDate.StatusCode);
             Assert.Contains("someday", await badDate.Content.ReadAsStringAsync());
         }

@@ -8,7 +8,7 @@ namespace ERPServer.DataAccess
     /// <summary>
     /// The map: salesmen's outlet visits (OUTLETVISIT), and the distributors (PTYPE 'D') and
     /// retailers (PTYPE 'R') of RMD_ACLIST with their coordinates; a retailer is on a route
-    /// (ROUTECODE), a route belongs to a distributor (ROUTEMASTER.SelectedDistributor).
+    /// (ROUTECODE), a route belongs to a distributor (RouteMaster.SelectedDistributor).
     /// </summary>
     public class GeoLocationTrackingDAL
     {
@@ -43,7 +43,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> GetOutletListForMap(ConnectingUser conUser, string distributorId, string routeCode)
         {
-            return List(conUser, "SELECT A.[ACID], A.[ACNAME], A.[ADDRESS], A.[ROUTECODE], R.[RouteName], R.[SelectedDistributor] AS DistributorId, A.[LATITUDE], A.[LONGITUDE] FROM [dbo].[RMD_ACLIST] A LEFT JOIN [dbo].[ROUTEMASTER] R ON R.[RouteCode] = A.[ROUTECODE]"
+            return List(conUser, "SELECT A.[ACID], A.[ACNAME], A.[ADDRESS], A.[ROUTECODE], R.[RouteName], R.[SelectedDistributor] AS DistributorId, A.[LATITUDE], A.[LONGITUDE] FROM [dbo].[RMD_ACLIST] A LEFT JOIN [dbo].[RouteMaster] R ON R.[RouteCode] = A.[ROUTECODE]"
                 + " WHERE A.[PTYPE] = 'R' AND (@distributorId IS NULL OR R.[SelectedDistributor] = @distributorId) AND (@routeCode IS NULL OR A.[ROUTECODE] = @routeCode) ORDER BY A.[ACNAME]",
                 new { distributorId = string.IsNullOrEmpty(distributorId) ? null : distributorId, routeCode = string.IsNullOrEmpty(routeCode) ? null : routeCode });
         }
@@ -55,7 +55,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRouteByDistributor(ConnectingUser conUser, string distributorId)
         {
-            return List(conUser, "SELECT [RouteCode], [RouteName] FROM [dbo].[ROUTEMASTER] WHERE [SelectedDistributor] = @distributorId ORDER BY [RouteName]", new { distributorId });
+            return List(conUser, "SELECT [RouteCode], [RouteName] FROM [dbo].[RouteMaster] WHERE [SelectedDistributor] = @distributorId ORDER BY [RouteName]", new { distributorId });
         }
     }
 }

@@ -224,7 +224,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getTransportDetail(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [Name] FROM [dbo].[Transporter_Master] ORDER BY [Name]");
+            return List(conUser, "SELECT [TRANSPORTERID], [NAME] FROM [dbo].[Transporter_Master] ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getVehicleNoDetail(ConnectingUser conUser)

@@ -9,12 +9,12 @@ using System.Threading.Tasks;
 namespace ERPServer.DataAccess
 {
     /// <summary>
-    /// Routes (table ROUTEMASTER, key RouteCode), the salesmen's weekdays on them (ROUTESCHEDULE)
+    /// Routes (table RouteMaster, key RouteCode), the salesmen's weekdays on them (ROUTESCHEDULE)
     /// and the route look-ups (HQMASTER, BUSINESSTYPE, TRADETYPE, OUTLETTYPE, TRADECHANNEL).
     /// </summary>
     public class RouteMasterDAL
     {
-        private const string RouteQuery = "SELECT [RouteCode], [RouteName], [status], [STAMP], [CreateBy], [UpdatedBy], [Sunday], [Monday], [Tuesday], [Wednesday], [Thursday], [Friday], [Saturday], [COMPANYID], [SelectedDistributor], [Importer] FROM [dbo].[ROUTEMASTER]";
+        private const string RouteQuery = "SELECT [RouteCode], [RouteName], [status], [STAMP], [CreateBy], [UpdatedBy], [Sunday], [Monday], [Tuesday], [Wednesday], [Thursday], [Friday], [Saturday], [COMPANYID], [SelectedDistributor], [Importer] FROM [dbo].[RouteMaster]";
         private const string ScheduleQuery = "SELECT [RouteCode], [SalesmanID], [Sunday], [Monday], [Tuesday], [Wednesday], [Thursday], [Friday], [Saturday] FROM [dbo].[ROUTESCHEDULE]";
         private readonly DbConnectionInfo _dbConnectionInfo;
 
@@ -87,7 +87,7 @@ namespace ERPServer.DataAccess
                 param.data.UpdatedBy = conUser.user;
                 param.data.CreateBy ??= conUser.user;
             }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[ROUTEMASTER]", "RouteCode", "Route");
+            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[RouteMaster]", "RouteCode", "Route");
         }
 
         /// <summary>
