@@ -158,11 +158,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> saveDeliveryChalan(ConnectingUser conUser, object saveData)
         {
-            var vouchers = Vouchers(saveData);
-            if (vouchers.Count == 0)
-                return Task.FromResult(new FunctionResponse { status = "error", result = "No vouchers to put on the delivery chalan" });
             return _dbConnectionInfo.Run(conUser, async con =>
             {
+                var vouchers = Vouchers(saveData);
+                if (vouchers.Count == 0)
+                    return new FunctionResponse { status = "error", result = "No vouchers to put on the delivery chalan" };
+                string REFBILL = saveData is JArray ? null : ProductHierarchyDAL.Value(saveData, "REFBILL");
                 con.Open();
                 string chalanNo;
                 using (var tran = con.BeginTransaction())
@@ -170,7 +171,7 @@ namespace ERPServer.DataAccess
                     chalanNo = "DC" + (await con.ExecuteScalarAsync<int>("SELECT COUNT(DISTINCT [CHALANNO]) FROM [dbo].[DELIVERYCHALAN]", null, tran) + 1);
                     foreach (var VCHRNO in vouchers)
                         await con.ExecuteAsync("INSERT INTO [dbo].[DELIVERYCHALAN] ([CHALANNO], [REFBILL], [VCHRNO], [TRNDATE], [CANCELLED]) VALUES (@chalanNo, @REFBILL, @VCHRNO, GETDATE(), 0)",
-                            new { chalanNo, REFBILL = ProductHierarchyDAL.Value(saveData is JArray ? null : saveData, "REFBILL"), VCHRNO }, tran);
+                            new { chalanNo, REFBILL, VCHRNO }, tran);
                     tran.Commit();
                 }
                 return new FunctionResponse { status = "ok", result = "Delivery chalan saved", result2 = chalanNo };
@@ -212,11 +213,11 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getCollectionSheet(ConnectingUser conUser, object listofvoucher)
         {
-            var vouchers = Vouchers(listofvoucher);
-            if (vouchers.Count == 0)
-                return Task.FromResult(new FunctionResponse { status = "error", result = "No vouchers for the collection sheet" });
             return _dbConnectionInfo.Run(conUser, async con =>
             {
+                var vouchers = Vouchers(listofvoucher);
+                if (vouchers.Count == 0)
+                    return new FunctionResponse { status = "error", result = "No vouchers for the collection sheet" };
                 var rows = (await con.QueryAsync("SELECT M.[VCHRNO], M.[TRNDATE], M.[BILLTO], M.[PARAC], A.[ACNAME], M.[NETAMNT] FROM [dbo].[TRNMAIN] M LEFT JOIN [dbo].[RMD_ACLIST] A ON A.[ACID] = M.[PARAC] WHERE M.[VCHRNO] IN @vouchers ORDER BY M.[VCHRNO]", new { vouchers })).ToList();
                 return new FunctionResponse { status = "ok", result = rows, result2 = rows.Sum(r => (decimal?)r.NETAMNT ?? 0) };
             });

@@ -84,8 +84,10 @@ namespace ERPServer.DataAccess
             if (param?.data != null)
             {
                 param.data.STAMP = DateTime.Now;
-                param.data.UpdatedBy = conUser.user;
-                param.data.CreateBy ??= conUser.user;
+                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
+                    param.data.CreateBy = conUser.user;
+                else
+                    param.data.UpdatedBy = conUser.user;
             }
             return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[RouteMaster]", "RouteCode", "Route");
         }
