@@ -79,7 +79,19 @@ CREATE TABLE [dbo].[RouteMaster] (
     [RouteCode] VARCHAR(25) NOT NULL PRIMARY KEY,
     [RouteName] NVARCHAR(100) NULL,
     [status] INT NULL,
-    [COMPANYID] VARCHAR(50) NULL
+    [COMPANYID] VARCHAR(50) NULL,
+    [STAMP] DATETIME NULL,
+    [CreateBy] VARCHAR(50) NULL,
+    [UpdatedBy] VARCHAR(50) NULL,
+    [Sunday] BIT NULL,
+    [Monday] BIT NULL,
+    [Tuesday] BIT NULL,
+    [Wednesday] BIT NULL,
+    [Thursday] BIT NULL,
+    [Friday] BIT NULL,
+    [Saturday] BIT NULL,
+    [SelectedDistributor] VARCHAR(25) NULL,
+    [Importer] VARCHAR(25) NULL
 )
 GO
 CREATE TABLE [dbo].[SalesmanRoute] (
