@@ -1,4 +1,3 @@
-using ERPServer.AppCode;
 using ERPServer.DataAccess;
 using System;
 using Microsoft.AspNetCore.Mvc;

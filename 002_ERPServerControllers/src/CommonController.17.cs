@@ -2,7 +2,6 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using ERPServer.Models.DataTables;
-using ERPServer.Services;
 using ImsPosLibraryCore.Core;
 using ImsPosLibraryCore.DataAccessLayer;
 using ImsPosLibraryCore.Models;
@@ -15,7 +14,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static ERPServer.Models.CommonModels;
 using ImsPosLibraryCore.BusinessModels;
 
 

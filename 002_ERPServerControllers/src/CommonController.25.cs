@@ -14,7 +14,6 @@ using ImsPosLibraryCore.Core;
 using ImsPosLibraryCore.DataAccessLayer;
 using ImsPosLibraryCore.Models;
 using Newtonsoft.Json.Serialization;
-using sp = ERPServer.Models.SP_Dataset;
 
 namespace ERPServer.Controllers
 {

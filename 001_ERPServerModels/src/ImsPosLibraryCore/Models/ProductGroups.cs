@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ImsPosLibraryCore.Models
@@ -68,6 +69,14 @@ namespace ImsPosLibraryCore.Models
     /// </summary>
     public class PriceRate
     {
+        public string MCODE { get; set; }
+        public string BATCHCODE { get; set; }
+        public decimal MRP { get; set; }
+        public decimal SRATE { get; set; }
+        public decimal PRATE { get; set; }
+        public decimal GST { get; set; }
+        public DateTime? MFGDATE { get; set; }
+        public DateTime? EXPDATE { get; set; }
     }
 
     public class AlternateUnit
