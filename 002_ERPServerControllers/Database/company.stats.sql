@@ -1,7 +1,7 @@
 -- Dashboard figures: the ledger rows that balances, receipts and payments read (parties are in
 -- RMD_ACLIST, made by company.accounts.sql), salesmen's targets, the report tiles and the saved
 -- top-five rows; seed parties and vouchers of year 82/83.
-CREATE TABLE TRNTRAN (VCHRNO VARCHAR(25) NULL, A_ACID VARCHAR(25) NULL, DRAMNT DECIMAL(18,2) NULL, CRAMNT DECIMAL(18,2) NULL)
+CREATE TABLE TRNTRAN (VCHRNO VARCHAR(25) NULL, A_ACID VARCHAR(25) NULL, DRAMNT DECIMAL(18,2) NULL, CRAMNT DECIMAL(18,2) NULL, DIVISION VARCHAR(10) NULL, PhiscalID VARCHAR(10) NULL, B_ACID VARCHAR(25) NULL, NARATION NVARCHAR(500) NULL, ChequeNo VARCHAR(50) NULL, ChequeDate DATETIME NULL, BANKDATE DATETIME NULL)
 GO
 CREATE TABLE AchievementMaster (SSMCODE VARCHAR(25) NULL, FromDate DATETIME NULL, ToDate DATETIME NULL, SalesValueTarget DECIMAL(18,2) NULL)
 GO

@@ -1,6 +1,5 @@
 using ERPServer.DataAccess;
 using ERPServer.Models.Dto;
-using ERPServer.Models.Entity;
 using ERPServer.Options;
 using ImsPosLibraryCore.DataAccessLayer;
 using ImsPosLibraryCore.Models;

@@ -1,4 +1,3 @@
-using ERPServer.CustomModelBinder;
 using ERPServer.DataAccess;
 using ERPServer.Options;
 using ImsPosLibraryCore;

@@ -1,4 +1,3 @@
-using ERPServer.CustomModelBinder;
 using ERPServer.Options;
 using ImsPosLibraryCore;
 using ImsPosLibraryCore.BusinessModels;

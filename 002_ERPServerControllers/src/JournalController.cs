@@ -1,15 +1,10 @@
 using ERPServer.DataAccess;
 using ERPServer.Helpers;
 using ERPServer.Options;
-using ERPServer.Options.Configurations;
-using ERPServer.Options.ConstantValues;
-using ERPServer.Options.Utilities;
-using ImsPosLibraryCore.Common.Helpers;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.SpaServices.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using System;

@@ -4,7 +4,6 @@ using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
-using static ERPServer.Models.Entities;
 
 namespace ERPServer.Controllers
 {

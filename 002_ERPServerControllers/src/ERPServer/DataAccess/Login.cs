@@ -189,33 +189,14 @@ namespace ERPServer.DataAccess
         }
 
         /// <summary>
-        /// The closing stock of each item and warehouse at the end of the fiscal year before the
-        /// user's; with isCarriedOn = 1 it becomes the opening stock of the user's year.
+        /// The year-end stock of FiscalYearEndDAL as an answer: "ok" with the rows, or "error"
+        /// with the message.
         /// </summary>
         public FunctionResponse CalculateFromLastYear(ConnectingUser conUser, int isCarriedOn, string division)
         {
             try
             {
-                var company = conUser.userProfile.CompanyInfo;
-                division = string.IsNullOrEmpty(division) ? company.INITIAL : division;
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                {
-                    con.Open();
-                    using (var tran = con.BeginTransaction())
-                    {
-                        var stock = con.Query("SELECT P.MCODE, P.WAREHOUSE, SUM(ISNULL(P.REALQTY_IN,0) - ISNULL(P.RealQty,0)) QUANTITY FROM TRNPROD P INNER JOIN TRNMAIN M ON P.VCHRNO = M.VCHRNO WHERE M.DIVISION = @division AND M.TRNDATE < @FBDATE GROUP BY P.MCODE, P.WAREHOUSE",
-                            new { division, company.FBDATE }, tran).ToList();
-                        if (isCarriedOn == 1)
-                        {
-                            con.Execute("DELETE FROM OPENINGSTOCK WHERE PhiscalID = @PhiscalID AND DIVISION = @division", new { company.PhiscalID, division }, tran);
-                            foreach (var row in stock)
-                                con.Execute("INSERT INTO OPENINGSTOCK (PhiscalID, DIVISION, MCODE, WAREHOUSE, QUANTITY) VALUES (@PhiscalID, @division, @MCODE, @WAREHOUSE, @QUANTITY)",
-                                    new { company.PhiscalID, division, MCODE = (string)row.MCODE, WAREHOUSE = (string)row.WAREHOUSE, QUANTITY = Convert.ToDecimal(row.QUANTITY) }, tran);
-                        }
-                        tran.Commit();
-                        return new FunctionResponse { status = "ok", result = stock };
-                    }
-                }
+                return new FunctionResponse { status = "ok", result = new FiscalYearEndDAL().CalculateFromLastYear(conUser, isCarriedOn, division) };
             }
             catch (Exception ex)
             {
