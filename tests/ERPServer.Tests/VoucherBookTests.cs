@@ -11,8 +11,8 @@ namespace ERPServer.Tests
     /// <summary>
     /// Vouchers and books over the seed of company.vouchers.sql (issue 14): party PA1401 under the
     /// groups PAG1402 and PAG1401 (under MI), bank AT1401, opening lines OB1401 of both years, the
-    /// journal JV1401, the expenses voucher EV1401, the bill TI1401 (800), the bank line PV1401 and
-    /// PV1402 waiting to be posted.
+    /// journal JV1401, the expenses voucher EV1401, the bill TI1401 (800), the bank line BV1401 and
+    /// BV1402 waiting to be posted.
     /// </summary>
     [Collection("api")]
     public class VoucherBookTests
@@ -111,7 +111,7 @@ namespace ERPServer.Tests
             Assert.Equal("Bank 1401", (string)banks["items"].Single()["ACNAME"]);
 
             var lines = (await Ok(client, HttpMethod.Post, "api/getBankReconciliation", new { ACID = "AT1401", DATE1 = "2025-08-01" }))["result"];
-            var cheque = lines.Single(l => (string)l["VNO"] == "PV1401-MMX-82/83");
+            var cheque = lines.Single(l => (string)l["VNO"] == "BV1401-MMX-82/83");
             Assert.Equal(("CH1401", false, 200.0), ((string)cheque["CHEQUENO"], (bool)cheque["isChecked"], (double)cheque["CRAMNT"]));
 
             cheque["isChecked"] = true;
@@ -119,7 +119,7 @@ namespace ERPServer.Tests
             var saved = await Ok(client, HttpMethod.Post, "api/saveBankReconciliation", new { data = new[] { cheque } });
             Assert.Equal("ok", (string)saved["status"]);
             Assert.Null(saved["result"]?.Value<string>());
-            cheque = (await Ok(client, HttpMethod.Post, "api/getBankReconciliation", new { ACID = "AT1401" }))["result"].Single(l => (string)l["VNO"] == "PV1401-MMX-82/83");
+            cheque = (await Ok(client, HttpMethod.Post, "api/getBankReconciliation", new { ACID = "AT1401" }))["result"].Single(l => (string)l["VNO"] == "BV1401-MMX-82/83");
             Assert.Equal(("2025-08-25", true), ((string)cheque["BANKDATE"], (bool)cheque["isChecked"]));
         }
 
@@ -140,10 +140,10 @@ namespace ERPServer.Tests
             var page = await Ok(client, HttpMethod.Get, "api/VoucherListTranWise/TI?" + Page(new[] { new { field = "TRNAC", value = "PA1401" } }));
             Assert.Equal("TI1401-MMX-82/83", (string)page["items"].Single()["VCHRNO"]);
 
-            var waiting = await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "PV" });
-            Assert.Contains("PV1402-MMX-82/83", waiting["result"].Select(v => (string)v["VCHRNO"]));
-            Assert.Equal("1 vouchers posted", (string)(await Ok(client, HttpMethod.Post, "api/saveVocuherPost", new { data = new[] { new { VCHRNO = "PV1402-MMX-82/83" } } }))["result"]);
-            Assert.DoesNotContain("PV1402-MMX-82/83", (await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "PV" }))["result"].Select(v => (string)v["VCHRNO"]));
+            var waiting = await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "BV" });
+            Assert.Contains("BV1402-MMX-82/83", waiting["result"].Select(v => (string)v["VCHRNO"]));
+            Assert.Equal("1 vouchers posted", (string)(await Ok(client, HttpMethod.Post, "api/saveVocuherPost", new { data = new[] { new { VCHRNO = "BV1402-MMX-82/83" } } }))["result"]);
+            Assert.DoesNotContain("BV1402-MMX-82/83", (await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "BV" }))["result"].Select(v => (string)v["VCHRNO"]));
         }
 
         [Fact]
