@@ -3,14 +3,12 @@ using Newtonsoft.Json;
 using ERPServer.DataAccess;
 using ImsPosLibraryCore.Models;
 using ERPServer.Options;
-using ERPServer.Handlers;
 using ERPServer.Models;
 using System;
 using System.Threading.Tasks;
 
 using ImsPosLibraryCore.DataAccessLayer;
 using Microsoft.AspNetCore.Authorization;
-using ERPServer.DataAccess.Sale;
 
 namespace ERPServer.Controllers
 {

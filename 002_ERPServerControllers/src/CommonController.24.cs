@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using ImsPosLibraryCore.Models;
 using PDFCreator;
 using ImsPosLibraryCore.BusinessModels;
-using ReportLibrary;
 using ERPServer.Models;
 
 
