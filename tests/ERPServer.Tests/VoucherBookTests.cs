@@ -170,6 +170,9 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             string today = DateTime.Today.ToString("yyyy-MM-dd");
+            // api/dayClose (CommonController) closes today too: start from an open day.
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                con.Execute("DELETE FROM DAYCLOSE WHERE CLOSEDATE = @day", new { day = DateTime.Today });
             Assert.Equal("ok", (string)(await Ok(client, HttpMethod.Get, "api/checkDayClose?date=" + today))["status"]);
             Assert.Equal($"Day {today} closed", (string)(await Ok(client, HttpMethod.Post, "api/saveDayCloseInfo"))["result"]["result"]);
             var closed = await Send(client, HttpMethod.Get, "api/checkDayClose?date=" + today);
