@@ -16,8 +16,6 @@ using System.Threading.Tasks;
 using ERPServer.Options;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.StaticFiles;
-using SchemeEngine;
-using ReportLibrary;
 using System.Net.Http.Json;
 using System.Data.SqlClient;
 using Microsoft.CSharp;

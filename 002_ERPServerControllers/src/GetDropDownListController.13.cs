@@ -18,10 +18,8 @@ using System.Net.NetworkInformation;
 using System.ComponentModel.Design;
 using System.Diagnostics.Metrics;
 using System.Data.SqlTypes;
-using ImsPosLibraryCore.DataAccessLayer.Models.ViewModels;
 using Microsoft.AspNetCore.Routing;
 using ImsPosLibraryCore.BusinessModels;
-using ImsPosLibraryCore.DataAccessLayer.Models.Entities.GoodsIssueNote;
 using System.Net.Http;
 
 namespace ERPServer.Controllers

@@ -43,6 +43,7 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<GetDropDownListDal>();
 builder.Services.AddTransient<DashBoardDAL>();
 builder.Services.AddTransient<RouteMasterDAL>();
 builder.Services.AddTransient<LoadChartDAL>();
