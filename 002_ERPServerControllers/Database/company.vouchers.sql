@@ -40,3 +40,18 @@ INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE],
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [BILLTOADD], [APPROVED], [REFBILL]) VALUES ('TO1-MMX-82/83', 'MMX', '82/83', '2026-03-06', N'Branch Two', 1000, 'PAC00001', 'TO', 'BR02', 0, 'PI12-MMX-82/83')
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [BILLTOADD], [APPROVED]) VALUES ('TO2-MMX-82/83', 'MMX', '82/83', '2026-03-07', N'Branch Two', 800, 'PAC00001', 'TO', 'BR02', 1)
 GO
+-- The drop-down lists' rows (company.lists.sql runs before the scripts that make these tables):
+-- an item group under MI with two items (attributes, change date, one the other's mother pack),
+-- a barcode, product types, merchandisers (one DM), a member of the customer PA2502, settlement modes.
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [LEVELS]) VALUES ('G2501', N'Lists25 Group', 'MI', 'G', 'G2501', '2501', 1)
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [BASEUNIT], [BARCODE], [RATE_A], [MRP], [MCAT], [MCAT1], [KOTCATEGORY], [MOTHERPACK], [EDATE]) VALUES ('M2501', N'Lists25 Juice 1L', 'G2501', 'A', 'G2501', 'L2501', 'PCS', '8925010000001', 120, 130, N'Lists25 Drinks', N'Lists25 Juice', N'Lists25 Bar', 'M2502', '2025-09-01 10:00:00.000')
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [BASEUNIT], [BARCODE], [RATE_A], [MRP], [MCAT], [MCAT1], [KOTCATEGORY], [EDATE]) VALUES ('M2502', N'Lists25 Juice 6-pack', 'G2501', 'A', 'G2501', 'L2502', 'BOX', '8925010000002', 700, 780, N'Lists25 Drinks', N'Lists25 Pack', N'Lists25 Kitchen', '2025-09-02 10:00:00.000')
+INSERT INTO [dbo].[BARCODE] ([MCODE], [BCODE], [UNIT]) VALUES ('M2501', '8925010000001', 'PCS')
+INSERT INTO [dbo].[PTYPE] ([PTYPENAME], [NATURETYPE], [STATUS]) VALUES (N'Lists25 Finished Goods', 1, 1)
+INSERT INTO [dbo].[PTYPE] ([PTYPENAME], [NATURETYPE], [STATUS]) VALUES (N'Lists25 Service', 2, 1)
+INSERT INTO [dbo].[MERCHANDISER] ([MERCHANDISERID], [DMCODE], [NAME], [MOBILE], [ISDM]) VALUES ('MD2501', 'DST01', N'Lists25 DM Merchandiser', '9800002511', 1)
+INSERT INTO [dbo].[MERCHANDISER] ([MERCHANDISERID], [NAME], [MOBILE], [ISDM]) VALUES ('MD2502', N'Lists25 Merchandiser', '9800002512', 0)
+INSERT INTO [dbo].[MEMBERS] ([MEMID], [FNAME], [LNAME], [MOBILE], [ACCOUNT]) VALUES ('MEM2501', N'Lists25', N'Member', '9800002502', 'PA2502')
+INSERT INTO [dbo].[SETTLEMENTMODE] ([MODEID], [MODENAME]) VALUES (2501, N'Lists25 Expiry')
+INSERT INTO [dbo].[SETTLEMENTMODE] ([MODEID], [MODENAME]) VALUES (2502, N'Lists25 Sample')
+GO
