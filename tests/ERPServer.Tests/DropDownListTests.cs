@@ -121,7 +121,7 @@ namespace ERPServer.Tests
             Assert.DoesNotContain("PA2502", suppliers);
             Assert.Contains("PA2502", await Column(client, "api/getCustomers", "ACID"));
             Assert.Equal("Lists25 Customer", (string)(await Get(client, "api/getCustomerbyCustomerID/PA2502")).body["ACNAME"]);
-            var unknown = await Get(client, "api/getCustomerbyCustomerID/PA2501");
+            var unknown = await Get(client, "api/getCustomerbyCustomerID/PA2599");
             Assert.Equal(HttpStatusCode.BadRequest, unknown.status);
             Assert.Equal("Customer not found", (string)unknown.body);
 
