@@ -54,6 +54,7 @@ builder.Services.AddTransient<PartyDal>();
 builder.Services.AddTransient<TenderDAL>();
 builder.Services.AddTransient<TenderTypeDAL>();
 builder.Services.AddTransient<DayCloseDAL>();
+builder.Services.AddTransient<GetDropDownListDal>();
 builder.Services.AddTransient<DashBoardDAL>();
 builder.Services.AddTransient<RouteMasterDAL>();
 builder.Services.AddTransient<LoadChartDAL>();
