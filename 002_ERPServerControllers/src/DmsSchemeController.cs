@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ILogger = SchemeEngine.ILogger;
 
 namespace ERPServer.Controllers
 {

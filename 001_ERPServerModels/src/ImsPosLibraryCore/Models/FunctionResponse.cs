@@ -1,3 +1,5 @@
+using System;
+
 namespace ImsPosLibraryCore.Models
 {
     /// <summary>
@@ -14,6 +16,17 @@ namespace ImsPosLibraryCore.Models
         public bool success { get; set; }
         public string RefNo { get; set; }
         public string savedvchrno { get; set; }
+        public Exception Ex { get; set; }
+    }
+
+    /// <summary>
+    /// A typed answer: status is "ok" or "error", result and result2 hold the data.
+    /// </summary>
+    public class FunctionResponse<T>
+    {
+        public string status { get; set; }
+        public T result { get; set; }
+        public T result2 { get; set; }
     }
 
     /// <summary>
