@@ -32,7 +32,7 @@ namespace ERPServer.Controllers
         [Authorize]
         [HttpGet]
         [Route("api/TestScheme")]
-        public string testScehme([FromBody] FunctionRequest<List<SchemeRequest>> req)
+        public string testScehme([FromBody(EmptyBodyBehavior = Microsoft.AspNetCore.Mvc.ModelBinding.EmptyBodyBehavior.Allow)] FunctionRequest<List<SchemeRequest>> req)
         {
             var conUser = _appState.GetConnectingUser(Request);
             _schemeService.GetSchemeDetails(conUser, req);
