@@ -1,14 +1,6 @@
 -- Common look-ups and actions, part 3: schemes, MSS lists, the customers of the sales officers,
 -- stock held by sales orders, day closes, SAP transactions and the price master; the seed of
 -- issue 10 (keys with 1001 .. 1003 in them), in the tables that the scripts before this one make.
-CREATE TABLE [dbo].[SCHEME_MASTER] (
-    [SCHEMENO] VARCHAR(25) NOT NULL PRIMARY KEY,
-    [SCHEMEDESCRIPTION] NVARCHAR(200) NULL,
-    [FROMDATE] DATETIME NULL,
-    [TODATE] DATETIME NULL,
-    [STATUS] BIT NULL
-)
-GO
 CREATE TABLE [dbo].[SALESHIERARCHY_ACLIST] ([ACID] VARCHAR(25) NOT NULL, [SOCODE] INT NULL, [COMPANYID] VARCHAR(50) NULL)
 GO
 CREATE TABLE [dbo].[MSS_MASTER] ([MSS_ID] VARCHAR(25) NOT NULL PRIMARY KEY, [NAME] NVARCHAR(100) NULL, [STATUS] INT NULL)

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ILogger = SchemeEngine.ILogger;
 
 namespace ERPServer.Controllers
 {
@@ -33,7 +32,7 @@ namespace ERPServer.Controllers
         [Authorize]
         [HttpGet]
         [Route("api/TestScheme")]
-        public string testScehme([FromBody] FunctionRequest<List<SchemeRequest>> req)
+        public string testScehme([FromBody(EmptyBodyBehavior = Microsoft.AspNetCore.Mvc.ModelBinding.EmptyBodyBehavior.Allow)] FunctionRequest<List<SchemeRequest>> req)
         {
             var conUser = _appState.GetConnectingUser(Request);
             _schemeService.GetSchemeDetails(conUser, req);
