@@ -87,7 +87,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)ptype["status"]);
             Assert.Equal(2, (int)ptype["result"].Single(p => (string)p["PTYPENAME"] == "Lists25 Service")["NATURETYPE"]);
             Assert.Contains("TX2501", await Column(client, "api/getTaxCatList", "TAXCATID"));
-            Assert.Contains("RG2502", await Column(client, "api/getRGroupList", "RATEGROUPID"));
+            Assert.Contains("Lists25 Retail", await Column(client, "api/getRGroupList", "RateGroupName"));
         }
 
         [Fact]

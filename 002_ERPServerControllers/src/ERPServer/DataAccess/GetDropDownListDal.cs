@@ -155,7 +155,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRGroupList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [RATEGROUPID], [GROUPNAME] FROM [dbo].[RATEGROUP] ORDER BY [GROUPNAME]");
+            return List(conUser, "SELECT [RateGroupID], [RateGroupName] FROM [dbo].[RATEGROUP] ORDER BY [RateGroupName]");
         }
         #endregion
 
