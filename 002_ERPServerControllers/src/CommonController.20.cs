@@ -46,8 +46,8 @@ namespace ERPServer.Controllers
                 return BadRequest(JsonConvert.SerializeObject(response.result));
             }
         }
-        #endif
 
+        // the fuller, routed copy stands in CommonController.22.cs (GetItemPagedList)
         public async Task<IActionResult> getItemPagedList(string prefix, int currentPage, int maxResultCount, string sort, string filters, dynamic OrderBy, string? billTo, bool isForCancelOrder)
         {
             var connectingUser = _appState.GetConnectingUser(Request);
@@ -77,5 +77,6 @@ namespace ERPServer.Controllers
             // Reached both for an unknown prefix and for a lookup whose status is not "ok".
             return BadRequest(JsonConvert.SerializeObject(response.result));
         }
+        #endif
     }
 }

@@ -9,9 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Extensions.FileProviders;
 using ImsPosLibraryCore.BusinessModels;
-#if false
 using PDFCreator.Models.PrintingModel;
-#endif
 using Newtonsoft.Json.Linq;
 using System.Reflection.Metadata.Ecma335;
 using Microsoft.IdentityModel.Tokens;
@@ -20,7 +18,6 @@ namespace ERPServer.Controllers
 {
 	public partial class CommonController : Controller
 	{
-#if false // CommonController part 2: only downloadFile, which .5 calls, builds yet
 		[HttpPost]
 		[Authorize]
 		[Route("api/getbatchWithAlternateUnitList")]
@@ -274,7 +271,6 @@ namespace ERPServer.Controllers
 			return downloadFile(filePath, fileName);
 		}
 
-#endif
 		public FileResult downloadFile(string filePath, string fileName)
 		{
 			try
@@ -291,7 +287,6 @@ namespace ERPServer.Controllers
 			}
 
 		}
-#if false
 		public FileResult downloadXLSXFile(string filePath, string fileName)
 		{
 			try
@@ -565,6 +560,5 @@ namespace ERPServer.Controllers
 				return new OkObjectResult(new FunctionResponse { status = "error", result = "Error on getting product detail:" + ex.Message });
 			}
 		}
-#endif
 	}
 }

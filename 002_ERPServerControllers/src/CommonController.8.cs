@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using ERPServer.Models;
-using SchemeEngine;
 using ERPServer.Options;
 using System.Net;
 using ERPServer.Models.Dto;
