@@ -49,7 +49,10 @@ namespace ERPServer.DataAccess
 
         private const string BillLines = @"SELECT T.VCHRNO, T.TRNDATE, T.BILLTO, P.MCODE, M.DESCA, P.QUANTITY, P.AMOUNT, P.GSTTYPE, P.GSTSUBTYPE, P.GSTAMNT
             FROM TRNPROD P INNER JOIN TRNMAIN T ON T.VCHRNO = P.VCHRNO LEFT JOIN MENUITEM M ON M.MCODE = P.MCODE
-            WHERE T.TRNDATE >= @startDate AND T.TRNDATE < @endDate AND ISNULL(P.GSTTYPE, '') <> ''";
+            WHERE CAST(T.TRNDATE AS DATE) >= @startDate AND CAST(T.TRNDATE AS DATE) < @endDate AND ISNULL(P.GSTTYPE, '') <> ''";
+
+        /// <summary>The first day that SQL Server's DATETIME holds: "from the start".</summary>
+        private static readonly DateTime FirstSqlDate = new DateTime(1753, 1, 1);
 
         private static string NullIfEmpty(string value) => string.IsNullOrEmpty(value) ? null : value;
 
@@ -126,11 +129,11 @@ namespace ERPServer.DataAccess
         /// <summary>The vouchers dated between fromDate and toDate (of one VoucherType where given).</summary>
         public Task<FunctionResponse> invoiceListByDate(ConnectingUser user, object filter)
         {
-            var fromDate = DateField(filter, "fromDate") ?? DateTime.MinValue;
+            var fromDate = DateField(filter, "fromDate") ?? FirstSqlDate;
             var toDate = (DateField(filter, "toDate") ?? DateTime.MaxValue.Date.AddDays(-1)).Date.AddDays(1);
             string voucherType = NullIfEmpty(Field(filter, "VoucherType"));
             return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT * FROM TRNMAIN WHERE TRNDATE >= @fromDate AND TRNDATE < @toDate AND (@voucherType IS NULL OR VoucherType = @voucherType) ORDER BY TRNDATE, VCHRNO",
+                "SELECT * FROM TRNMAIN WHERE CAST(TRNDATE AS DATE) >= @fromDate AND CAST(TRNDATE AS DATE) < @toDate AND (@voucherType IS NULL OR VoucherType = @voucherType) ORDER BY TRNDATE, VCHRNO",
                 new { fromDate, toDate, voucherType })));
         }
 
@@ -378,11 +381,11 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getAccountWiseTrnAmount(ConnectingUser user, int requestType, string trnDate, string companyId, string acid, string division)
         {
             var day = string.IsNullOrEmpty(trnDate) ? DateTime.Today : DateTime.Parse(trnDate).Date;
-            var fromDate = requestType == 1 ? day : DateTime.MinValue;
+            var fromDate = requestType == 1 ? day : FirstSqlDate;
             return _dbConnectionInfo.Run(user, async con =>
             {
                 var sums = await con.QueryFirstAsync(@"SELECT ISNULL(SUM(R.DRAMNT), 0) DRAMNT, ISNULL(SUM(R.CRAMNT), 0) CRAMNT FROM TRNTRAN R INNER JOIN TRNMAIN T ON T.VCHRNO = R.VCHRNO
-                    WHERE T.TRNDATE >= @fromDate AND T.TRNDATE < @toDate AND (@division IS NULL OR T.DIVISION = @division)
+                    WHERE CAST(T.TRNDATE AS DATE) >= @fromDate AND CAST(T.TRNDATE AS DATE) < @toDate AND (@division IS NULL OR T.DIVISION = @division)
                     AND (R.A_ACID = @acid OR (@acid IS NULL AND R.A_ACID IN (SELECT ACID FROM RMD_ACLIST WHERE COMPANYID = @companyId)))",
                     new { fromDate, toDate = day.AddDays(1), division = NullIfEmpty(division), acid = NullIfEmpty(acid), companyId });
                 return Ok(new { sums.DRAMNT, sums.CRAMNT, BALANCE = sums.DRAMNT - sums.CRAMNT });
@@ -438,7 +441,7 @@ namespace ERPServer.DataAccess
             {
                 var table = new DataTable("GST");
                 table.Load(await con.ExecuteReaderAsync(BillLines + " ORDER BY T.TRNDATE, T.VCHRNO",
-                    new { startDate = (DateField(gst, "startDate") ?? DateTime.MinValue).Date, endDate = (DateField(gst, "endDate") ?? DateTime.Today).Date.AddDays(1) }));
+                    new { startDate = (DateField(gst, "startDate") ?? FirstSqlDate).Date, endDate = (DateField(gst, "endDate") ?? DateTime.Today).Date.AddDays(1) }));
                 var workbook = new XLWorkbook();
                 workbook.Worksheets.Add(table, "GST");
                 return workbook;
@@ -460,7 +463,7 @@ namespace ERPServer.DataAccess
         private Task<FunctionResponse> ProformasExpiring(ConnectingUser user, DateTime day)
         {
             return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT * FROM INVMAIN WHERE EXPDATE >= @day AND EXPDATE < @next AND ISNULL(STATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) })));
+                "SELECT * FROM INVMAIN WHERE CAST(EXPDATE AS DATE) >= @day AND CAST(EXPDATE AS DATE) < @next AND ISNULL(STATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) })));
         }
 
         public Task<FunctionResponse> getTodayExpirePerforma(ConnectingUser user)
