@@ -124,15 +124,15 @@ namespace ERPServer.Tests
         public async Task Proformas()
         {
             var client = await _api.SignIn();
-            Assert.Contains("PP0901-B001-82/83", Field((await Get(client, "api/getTodayExpirePerforma"))["result"], "VCHRNO"));
+            Assert.Contains("PP0901-B0901-82/83", Field((await Get(client, "api/getTodayExpirePerforma"))["result"], "VCHRNO"));
             using (var con = new SqlConnection(_api.CompanyConnectionString))
-                con.Execute("UPDATE INVMAIN SET EXPDATE = @tomorrow WHERE VCHRNO = 'PP0902-B001-82/83'", new { tomorrow = DateTime.Today.AddDays(1) });
+                con.Execute("UPDATE INVMAIN SET EXPDATE = @tomorrow WHERE VCHRNO = 'PP0902-B0901-82/83'", new { tomorrow = DateTime.Today.AddDays(1) });
             var tomorrow = Field((await Get(client, "api/getTommorowExpirePerforma"))["result"], "VCHRNO");
-            Assert.Contains("PP0902-B001-82/83", tomorrow);
-            Assert.DoesNotContain("PP0901-B001-82/83", tomorrow);
+            Assert.Contains("PP0902-B0901-82/83", tomorrow);
+            Assert.DoesNotContain("PP0901-B0901-82/83", tomorrow);
 
-            Assert.Equal("ok", (string)(await Post(client, "api/ReverseProformaInvoice", new { barcode = "PP0903-B001-82/83" }))["status"]);
-            foreach (var body in new object[] { new { barcode = "PP0903-B001-82/83" }, "null" })
+            Assert.Equal("ok", (string)(await Post(client, "api/ReverseProformaInvoice", new { barcode = "PP0903-B0901-82/83" }))["status"]);
+            foreach (var body in new object[] { new { barcode = "PP0903-B0901-82/83" }, "null" })
             {
                 var refused = await Send(client, HttpMethod.Post, "api/ReverseProformaInvoice", body);
                 Assert.Equal((HttpStatusCode.BadRequest, "Invalid voucher"), (refused.status, (string)refused.body));

@@ -276,19 +276,19 @@ namespace ERPServer.DataAccess
         /// <summary>The barcoded lines of the purchase invoice.</summary>
         public Task<DataTable> loadVoucherData_BCode_PINo(ConnectingUser user, object voucher)
         {
-            return LinesTable(user, "T.VCHRNO = @vchrno AND T.VOUCHERPREFIX = 'PI' AND ISNULL(P.BC, '') <> ''", voucher);
+            return LinesTable(user, "T.VCHRNO = @vchrno AND T.VoucherType = 'PURCHASEINVOICE' AND ISNULL(P.BC, '') <> ''", voucher);
         }
 
         /// <summary>The barcoded lines of the branch transfer-in voucher.</summary>
         public Task<DataTable> loadVoucherData_BCode_TransferInWise(ConnectingUser user, object voucher)
         {
-            return LinesTable(user, "T.VCHRNO = @vchrno AND T.VOUCHERPREFIX = 'TR' AND ISNULL(P.BC, '') <> ''", voucher);
+            return LinesTable(user, "T.VCHRNO = @vchrno AND T.VCHRNO LIKE 'TR%' AND ISNULL(P.BC, '') <> ''", voucher);
         }
 
         /// <summary>The lines of the branch transfer-outs made against the purchase invoice.</summary>
         public Task<DataTable> loadPIWiseBranchTransferOutVoucherData(ConnectingUser user, object voucher)
         {
-            return LinesTable(user, "T.REFBILL = @vchrno AND T.VOUCHERPREFIX = 'TO'", voucher);
+            return LinesTable(user, "T.REFBILL = @vchrno AND T.VCHRNO LIKE 'TO%'", voucher);
         }
 
         public Task<FunctionResponse> getAllBarcodePagedList(ConnectingUser user, PagedQueryRequestDto query)
