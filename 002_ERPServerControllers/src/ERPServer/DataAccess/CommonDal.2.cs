@@ -205,9 +205,10 @@ namespace ERPServer.DataAccess
                     DataSource = row.SERVERNAME,
                     InitialCatalog = row.DATABASENAME,
                     UserID = row.DBUSER,
-                    Password = _initialDal.Encrypt(((string)row.DBPASSWORD).FromHexString(), "ENCRYPTION_KEY_PLACEHOLDER")
+                    Password = _initialDal.Encrypt(((string)row.DBPASSWORD).FromHexString(), "ENCRYPTION_KEY_PLACEHOLDER"),
+                    Encrypt = false
                 };
-                return new ConnectingUser { userConnectionString = sb.ConnectionString + ";TrustServerCertificate=true;Encrypt=false", MasterDBConnectionString = master };
+                return new ConnectingUser { userConnectionString = sb.ConnectionString, MasterDBConnectionString = master };
             }
         }
 
