@@ -32,7 +32,6 @@ using ClosedXML.Excel;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
-using PDFCreator;
 
 namespace ERPServer.Controllers
 {

@@ -54,7 +54,7 @@ namespace ERPServer.Controllers
         }
         [HttpPost("api/updateReportMaster")]
         [Authorize]
-        public async Task<IActionResult> updateReportMaster([FromBody] ReportMasters reportParam)
+        public async Task<IActionResult> updateReportMaster([FromBody] ERPServer.Models.ReportMaster_J reportParam)
         {
             // Any exception from the data layer is turned into an error response with a 200 status
             // carrying the exception message.
@@ -71,6 +71,7 @@ namespace ERPServer.Controllers
             }
 
         }
+        #if false // the fuller copy stands in ReportsController.11.cs
         [HttpPost("api/updateReportColumnFormat")]
         [Authorize]
         public async Task<IActionResult> updateReportColumnFormat([FromBody] List<ReportColumnFormat> param)
@@ -86,6 +87,7 @@ namespace ERPServer.Controllers
                 return new OkObjectResult(JsonConvert.SerializeObject(result, _serializerSettings));
 
         }
+        #endif
         [HttpPost("api/refreshReportColumnFormate")]
         [Authorize]
         public async Task<IActionResult> refreshReportColumnFormate([FromBody] reportCheck param)

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.Data;
-using static ERPServer.Controllers.SettingsController;
 
 namespace ERPServer.Controllers
 {
