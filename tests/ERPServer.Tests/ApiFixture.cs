@@ -51,6 +51,12 @@ namespace ERPServer.Tests
             string contentRoot = Path.Combine(work, "content");
             Directory.CreateDirectory(contentRoot);
             File.Copy(Path.Combine(program, "appsettings.json"), Path.Combine(contentRoot, "appsettings.json"));
+            foreach (string file in Directory.GetFiles(Path.Combine(program, "wwwroot"), "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(contentRoot, Path.GetRelativePath(program, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
             var dbConnection = JObject.Parse(File.ReadAllText(Path.Combine(program, "DbConnection.txt")));
             dbConnection["SERVER"] = server;
             File.WriteAllText(Path.Combine(contentRoot, "DbConnection.txt"), dbConnection.ToString());
