@@ -1,5 +1,5 @@
--- The voucher of the report jobs (issue 26): in a script of its own, named to run after the scripts
--- that make TRNMAIN, TRNPROD, TRNTRAN and MENUITEM (company.reports.sql runs before them).
+-- The vouchers and sales hierarchy of the report jobs (issue 26): in a script of its own, named to run after the scripts
+-- that make TRNMAIN, TRNPROD, TRNTRAN, MENUITEM and SALESHIERARCHY_MASTER (company.reports.sql runs before them).
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [LEVELS]) VALUES ('AT2601', N'Report Party 26', 'AT', 'A', 2)
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [LEVELS]) VALUES ('DI2601', N'Report Sales 26', 'DI', 'A', 2)
 INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [RATE_A], [MRP], [TYPE]) VALUES ('M2601', N'Report Tea 26', 250, 275, 'A')
@@ -7,4 +7,11 @@ INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILL
 INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE], [AMOUNT], [REALQTY_IN], [RealQty]) VALUES ('TI2601-MMX-82/83', 'M2601', 'Main Store', 2, 250, 500, 0, 2)
 INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [A_ACID], [DRAMNT], [CRAMNT]) VALUES ('TI2601-MMX-82/83', 'AT2601', 500, 0)
 INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [A_ACID], [DRAMNT], [CRAMNT]) VALUES ('TI2601-MMX-82/83', 'DI2601', 0, 500)
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [PRINTCOUNT]) VALUES ('TO2601-MMX-82/83', 'MMX', '82/83', '2025-08-22 00:00:00.000', N'Branch Store', 1250, 0)
+INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE], [AMOUNT], [REALQTY_IN], [RealQty]) VALUES ('TO2601-MMX-82/83', 'M2601', 'Main Store', 5, 250, 1250, 0, 5)
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [PRINTCOUNT], [REFBILL]) VALUES ('TR2601-MMX-82/83', 'MMX', '82/83', '2025-08-23 00:00:00.000', N'Main Store', 1000, 0, 'TO2601-MMX-82/83')
+INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE], [AMOUNT], [REALQTY_IN], [RealQty]) VALUES ('TR2601-MMX-82/83', 'M2601', 'Branch Store', 4, 250, 1000, 4, 0)
+INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [STATUS]) VALUES (N'Regional Manager 26', 'RSM2601', 'RSM', 1)
+INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [STATUS]) SELECT N'Territory Manager 26', 'TM2601', 'TM', CAST([ID] AS VARCHAR(25)), 1 FROM [dbo].[SALESHIERARCHY_MASTER] WHERE [CODE] = 'RSM2601'
+INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [STATUS]) SELECT N'Sales Officer 26', 'SO2601', 'SO', CAST([ID] AS VARCHAR(25)), 1 FROM [dbo].[SALESHIERARCHY_MASTER] WHERE [CODE] = 'TM2601'
 GO

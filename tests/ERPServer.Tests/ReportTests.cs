@@ -146,8 +146,9 @@ namespace ERPServer.Tests
             Assert.Contains("DI2601", profitLoss);
             Assert.DoesNotContain("AT2601", profitLoss);
             Assert.Contains("AT2601", balanceSheet);
-            Assert.Equal(-2m, (decimal)(await Post(client, "api/stockCalculation", new { MCODE = "M2601", DATE = "2025-08-31" })).body["result"].Single()["STOCK"]);
-            Assert.Equal("ok", (string)(await Post(client, "api/getStockVarianceReportForTransferout", new { data = new { DATE1 = "2025-08-01", DATE2 = "2025-08-31" } })).body["status"]);
+            Assert.Equal(-3m, (decimal)(await Post(client, "api/stockCalculation", new { MCODE = "M2601", DATE = "2025-08-31" })).body["result"].Single()["STOCK"]);
+            var variance = (await Post(client, "api/getStockVarianceReportForTransferout", new { data = new { VCHRNO = "TO2601-MMX-82/83" } })).body["result"].Single();
+            Assert.Equal((5m, 4m), ((decimal)variance["SENTQTY"], (decimal)variance["RECEIVEDQTY"]));
 
             Assert.Contains("82/83", (await Get(client, "api/GetReportFiscal")).body["result"].Select(y => (string)y["PhiscalID"]));
             Assert.Equal("82/83", (string)(await Get(client, "api/selectPhiscalYearDate/82-83")).body["result"]["PhiscalID"]);
@@ -165,8 +166,11 @@ namespace ERPServer.Tests
             foreach (var route in new[] { "api/getSchemeForExport", "api/getFixedDiscountForExport" })
                 await AssertWorkbook(await client.PostAsync(route, new StringContent("{\"data\":{\"fileName\":\"x2601\"}}", Encoding.UTF8, "application/json")));
 
-            foreach (var route in new[] { "api/getRSM", "api/getTM/R2601", "api/getSO/T2601" })
-                Assert.NotNull((await Get(client, route + "?currentPage=1&maxResultCount=10")).body["totalCount"]);
+            string paged = "?currentPage=1&maxResultCount=10";
+            var rsm = (await Get(client, "api/getRSM" + paged)).body["items"].Single(r => (string)r["CODE"] == "RSM2601");
+            var tm = (await Get(client, "api/getTM/" + rsm["ID"] + paged)).body["items"].Single();
+            Assert.Equal("TM2601", (string)tm["CODE"]);
+            Assert.Equal("SO2601", (string)(await Get(client, "api/getSO/" + tm["ID"] + paged)).body["items"].Single()["CODE"]);
             Assert.Equal("Image not found: M2601", (string)(await Get(client, "api/getItemImage/M2601")).body);
         }
 

@@ -31,10 +31,7 @@ namespace ERPServer.DataAccess
         public async Task SavePrintLog(string VCHRNO, string DIVISION, string TRNUSER, string PhiscalID, ConnectingUser user)
         {
             using (var con = new SqlConnection(user.userConnectionString))
-            {
                 await con.ExecuteAsync("INSERT INTO [dbo].[PRINTLOG] ([VCHRNO], [DIVISION], [PhiscalID], [TRNUSER], [PRINTDATE]) VALUES (@VCHRNO, @DIVISION, @PhiscalID, @TRNUSER, GETDATE())", new { VCHRNO, DIVISION, PhiscalID, TRNUSER });
-                await con.ExecuteAsync("UPDATE [dbo].[TRNMAIN] SET [PRINTCOUNT] = ISNULL([PRINTCOUNT], 0) + 1 WHERE [VCHRNO] = @VCHRNO AND [PhiscalID] = @PhiscalID AND [DIVISION] = @DIVISION", new { VCHRNO, DIVISION, PhiscalID });
-            }
         }
 
         /// <summary>The bill as printable text: company, voucher type, title, caption, party, item lines, total.</summary>
