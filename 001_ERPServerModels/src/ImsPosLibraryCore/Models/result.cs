@@ -11,16 +11,4 @@ namespace ImsPosLibraryCore.Models
         public DateTime from { get; set; }
         public DateTime to { get; set; }
     }
-
-    /// <summary>
-    /// Filter of the stock variance of transfer-outs: what each voucher sent against what the
-    /// vouchers referring to it received.
-    /// </summary>
-    public class StockVariance
-    {
-        public string DATE1 { get; set; }
-        public string DATE2 { get; set; }
-        public string DIVISION { get; set; }
-        public string VCHRNO { get; set; }
-    }
 }

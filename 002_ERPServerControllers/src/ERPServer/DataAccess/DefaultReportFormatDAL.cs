@@ -66,7 +66,7 @@ namespace ERPServer.DataAccess
             });
         }
 
-        /// <summary>Writes the format as JSON to a file of its own and gives the file's path.</summary>
+        /// <summary>Writes the format as JSON to a file (which the caller deletes) and gives the file's path.</summary>
         public Task<FunctionResponse> downloadReportFormat(ConnectingUser user, string reportName)
         {
             return _db.Run(user, async con =>
@@ -74,7 +74,7 @@ namespace ERPServer.DataAccess
                 var format = await con.QueryFirstOrDefaultAsync<DefaultReportFormat>(FormatQuery + " WHERE [ReportName] = @reportName", new { reportName });
                 if (format == null)
                     return new FunctionResponse { status = "error", result = "Default report format not found" };
-                string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                string folder = Path.Combine(Path.GetTempPath(), "erpserver-report-formats");
                 Directory.CreateDirectory(folder);
                 string path = Path.Combine(folder, Path.GetFileName(format.ReportName) + ".txt");
                 await File.WriteAllTextAsync(path, JsonConvert.SerializeObject(format, Formatting.Indented));

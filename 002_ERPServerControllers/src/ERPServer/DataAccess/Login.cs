@@ -280,22 +280,9 @@ namespace ERPServer.DataAccess
         /// The bill as printable text: heading, caption, the voucher's party, its item lines and
         /// total.
         /// </summary>
-        public async Task<string> getDynamicBillStringTest(string conn, VoucherTypeEnum voucherType, string VCHRNO, string DIVISION, string PhiscalID, bool isReprint, string caption)
+        public Task<string> getDynamicBillStringTest(string conn, VoucherTypeEnum voucherType, string VCHRNO, string DIVISION, string PhiscalID, bool isReprint, string caption)
         {
-            using (var con = new SqlConnection(conn))
-            {
-                var main = await con.QueryFirstAsync("SELECT VCHRNO, TRNDATE, BILLTO, NETAMNT FROM TRNMAIN WHERE VCHRNO = @VCHRNO AND PhiscalID = @PhiscalID AND DIVISION = @DIVISION", new { VCHRNO, PhiscalID, DIVISION });
-                var items = await con.QueryAsync("SELECT P.MCODE, M.DESCA, P.QUANTITY, P.RATE, P.AMOUNT FROM TRNPROD P LEFT JOIN MENUITEM M ON P.MCODE = M.MCODE WHERE P.VCHRNO = @VCHRNO", new { VCHRNO });
-                string companyName = await con.ExecuteScalarAsync<string>("SELECT TOP 1 NAME FROM COMPANY");
-                var bill = new StringBuilder();
-                bill.AppendLine(companyName).AppendLine(voucherType.ToString()).AppendLine(caption);
-                bill.AppendLine($"Bill No: {main.VCHRNO}  Date: {Convert.ToDateTime(main.TRNDATE):yyyy-MM-dd}");
-                bill.AppendLine($"Bill To: {main.BILLTO}");
-                foreach (var item in items)
-                    bill.AppendLine($"{item.MCODE} {item.DESCA} {Convert.ToDecimal(item.QUANTITY):0.##} x {Convert.ToDecimal(item.RATE):0.00} = {Convert.ToDecimal(item.AMOUNT):0.00}");
-                bill.AppendLine($"Net Amount: {Convert.ToDecimal(main.NETAMNT):0.00}");
-                return bill.ToString();
-            }
+            return PrintDataAccess.BillText(conn, voucherType, VCHRNO, DIVISION, PhiscalID, caption);
         }
 
         public Task<FunctionResponse> updateDatabaseNewQuery(string conString)

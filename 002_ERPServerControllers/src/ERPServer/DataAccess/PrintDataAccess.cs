@@ -35,9 +35,18 @@ namespace ERPServer.DataAccess
         }
 
         /// <summary>The bill as printable text: company, voucher type, title, caption, party, item lines, total.</summary>
-        public async Task<string> getDynamicBillString(ConnectingUser user, VoucherTypeEnum voucherType, string VCHRNO, string DIVISION, string PhiscalID, bool isReprint, string title, string caption)
+        public Task<string> getDynamicBillString(ConnectingUser user, VoucherTypeEnum voucherType, string VCHRNO, string DIVISION, string PhiscalID, bool isReprint, string title, string caption)
         {
-            using (var con = new SqlConnection(user.userConnectionString))
+            return BillText(user.userConnectionString, voucherType, VCHRNO, DIVISION, PhiscalID, title, caption);
+        }
+
+        /// <summary>
+        /// The bill as printable text: company, voucher type, the headings that are not empty,
+        /// party, item lines and total (Login.getDynamicBillStringTest prints through it too).
+        /// </summary>
+        public static async Task<string> BillText(string connectionString, VoucherTypeEnum voucherType, string VCHRNO, string DIVISION, string PhiscalID, params string[] headings)
+        {
+            using (var con = new SqlConnection(connectionString))
             {
                 var main = await con.QueryFirstOrDefaultAsync("SELECT [VCHRNO], [TRNDATE], [BILLTO], [NETAMNT] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] = @VCHRNO AND [PhiscalID] = @PhiscalID AND [DIVISION] = @DIVISION", new { VCHRNO, PhiscalID, DIVISION });
                 if (main == null)
@@ -45,9 +54,9 @@ namespace ERPServer.DataAccess
                 var items = await con.QueryAsync("SELECT P.[MCODE], M.[DESCA], P.[QUANTITY], P.[RATE], P.[AMOUNT] FROM [dbo].[TRNPROD] P LEFT JOIN [dbo].[MENUITEM] M ON P.[MCODE] = M.[MCODE] WHERE P.[VCHRNO] = @VCHRNO", new { VCHRNO });
                 string companyName = await con.ExecuteScalarAsync<string>("SELECT TOP 1 [NAME] FROM [dbo].[COMPANY]");
                 var bill = new StringBuilder();
-                bill.AppendLine(companyName).AppendLine(voucherType.ToString()).AppendLine(title);
-                if (!string.IsNullOrEmpty(caption))
-                    bill.AppendLine(caption);
+                bill.AppendLine(companyName).AppendLine(voucherType.ToString());
+                foreach (string heading in headings.Where(h => !string.IsNullOrEmpty(h)))
+                    bill.AppendLine(heading);
                 bill.AppendLine($"Bill No: {main.VCHRNO}  Date: {Convert.ToDateTime(main.TRNDATE):yyyy-MM-dd}");
                 bill.AppendLine($"Bill To: {main.BILLTO}");
                 foreach (var item in items)
