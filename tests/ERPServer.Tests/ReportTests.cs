@@ -60,8 +60,7 @@ namespace ERPServer.Tests
             Assert.Contains("acledger", (await Get(client, "api/GetRouteReportFields/acl")).body["result"].Select(r => (string)r["name"]));
             var page = (await Get(client, "api/getAllReportPagedList/acl?currentPage=1&maxResultCount=10")).body;
             Assert.Equal("acledger", (string)page["items"][0]["name"]);
-            var master = (await Get(client, "api/getReportForAnalysis?reportname=acledger")).body["result"][0];
-            Assert.Equal("Report updated", (string)(await Post(client, "api/updateReportMaster", master)).body["result"]);
+            Assert.Equal("Account Ledger", (string)(await Get(client, "api/getReportForAnalysis?reportname=acledger")).body["result"][0]["title"]);
         }
 
         [Fact]
@@ -125,6 +124,17 @@ namespace ERPServer.Tests
             Assert.Equal("fmt2601a.txt", download.Content.Headers.ContentDisposition.FileName);
             Assert.Equal("Format A2", (string)JObject.Parse(await download.Content.ReadAsStringAsync())["DisplayName"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await Get(client, "api/resetReportFormatToDefault?reportName=fmt2601a")).status);
+
+            // acledger's query changed through updateReportMaster, then reset to its default format.
+            var master = (await Get(client, "api/getReportMaster/acledger")).body["result"];
+            string query = (string)master["reportQuery"];
+            await Post(client, "api/saveDefaultReportFormat", new { mode = "add", data = new { ReportName = "acledger", DisplayName = "Account Ledger", REPORTQUERY = query } });
+            master["reportQuery"] = "[]";
+            Assert.Equal("Report updated", (string)(await Post(client, "api/updateReportMaster", master)).body["result"]);
+            Assert.Equal("[]", (string)(await Get(client, "api/getReportMaster/acledger")).body["result"]["reportQuery"]);
+            Assert.Equal("ok", (string)(await Get(client, "api/resetReportFormatToDefault?reportName=acledger")).body["status"]);
+            Assert.Equal(query, (string)(await Get(client, "api/getReportMaster/acledger")).body["result"]["reportQuery"]);
+            await Get(client, "api/deleteDefaultReportFormat?ReportName=acledger");
 
             Assert.Equal("ok", (string)(await Get(client, "api/deleteDefaultReportFormat?ReportName=fmt2601a")).body["status"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await Get(client, "api/getDefaultReportFormatDetails?ReportName=fmt2601a")).status);
