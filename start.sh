@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 DB=002_ERPServerControllers/Database
+export LC_COLLATE=C # scripts run in ordinal name order, as in the tests
 scripts=()
 for f in "$DB"/master*.sql; do scripts+=(--script "ERPMaster=$f"); done
 for f in "$DB"/company*.sql; do scripts+=(--script "ERPCompany=$f"); done

@@ -40,8 +40,8 @@ namespace ERPServer.Tests
                 root = Path.GetDirectoryName(root);
             string program = Path.Combine(root, "002_ERPServerControllers");
             string scripts = Path.Combine(program, "Database");
-            var files = Directory.GetFiles(scripts, "master*.sql").OrderBy(f => f).Select(f => ("ERPMaster", f))
-                .Concat(Directory.GetFiles(scripts, "company*.sql").OrderBy(f => f).Select(f => ("ERPCompany", f)));
+            var files = Directory.GetFiles(scripts, "master*.sql").OrderBy(f => f, StringComparer.Ordinal).Select(f => ("ERPMaster", f))
+                .Concat(Directory.GetFiles(scripts, "company*.sql").OrderBy(f => f, StringComparer.Ordinal).Select(f => ("ERPCompany", f)));
             string work = Path.Combine(Path.GetTempPath(), "erpserver-tests-" + Guid.NewGuid().ToString("N"));
             _database = StandInServer.Start(0, Path.Combine(work, "data"), files);
 
@@ -51,6 +51,12 @@ namespace ERPServer.Tests
             string contentRoot = Path.Combine(work, "content");
             Directory.CreateDirectory(contentRoot);
             File.Copy(Path.Combine(program, "appsettings.json"), Path.Combine(contentRoot, "appsettings.json"));
+            foreach (string file in Directory.GetFiles(Path.Combine(program, "wwwroot"), "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(contentRoot, Path.GetRelativePath(program, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
             var dbConnection = JObject.Parse(File.ReadAllText(Path.Combine(program, "DbConnection.txt")));
             dbConnection["SERVER"] = server;
             File.WriteAllText(Path.Combine(contentRoot, "DbConnection.txt"), dbConnection.ToString());
