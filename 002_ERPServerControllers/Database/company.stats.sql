@@ -1,7 +1,7 @@
 -- Dashboard figures: the ledger rows that balances, receipts and payments read (parties are in
 -- RMD_ACLIST, made by company.accounts.sql), salesmen's targets, the report tiles and the saved
 -- top-five rows; seed parties and vouchers of year 82/83.
-CREATE TABLE TRNTRAN (VCHRNO VARCHAR(25) NULL, A_ACID VARCHAR(25) NULL, DRAMNT DECIMAL(18,2) NULL, CRAMNT DECIMAL(18,2) NULL)
+CREATE TABLE TRNTRAN (VCHRNO VARCHAR(25) NULL, A_ACID VARCHAR(25) NULL, DRAMNT DECIMAL(18,2) NULL, CRAMNT DECIMAL(18,2) NULL, CHALANNO VARCHAR(50), DIVISION VARCHAR(50), B_ACID VARCHAR(50), NARATION NVARCHAR(500), TOACID VARCHAR(50), NARATION1 NVARCHAR(500), ChequeNo VARCHAR(50), ChequeDate DATETIME, FCurrency VARCHAR(50), FCurAmount DECIMAL(18,2), CostCenter VARCHAR(50), MultiJournalSno INT, PhiscalID VARCHAR(50), BANKDATE DATETIME, SNO INT, stamp DATETIME)
 GO
 CREATE TABLE AchievementMaster (SSMCODE VARCHAR(25) NULL, FromDate DATETIME NULL, ToDate DATETIME NULL, SalesValueTarget DECIMAL(18,2) NULL)
 GO

@@ -43,6 +43,10 @@ builder.Services.AddTransient<StateDAL>();
 builder.Services.AddTransient<CostCenterDal>();
 builder.Services.AddTransient<OccupationDal>();
 builder.Services.AddTransient<DesignationDal>();
+builder.Services.AddTransient<SalesCalculation>();
+builder.Services.AddTransient<SAPFTPHelperDal>();
+builder.Services.AddTransient<ERPServer.DataAccess.Notification.NotificationHub>();
+builder.Services.AddSignalR();
 builder.Services.AddTransient<DashBoardDAL>();
 builder.Services.AddTransient<RouteMasterDAL>();
 builder.Services.AddTransient<LoadChartDAL>();
@@ -105,6 +109,7 @@ var app = builder.Build();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapControllers();
+app.MapHub<ERPServer.DataAccess.Notification.NotificationHub>("/notificationHub");
 app.Run();
 
 public partial class Program

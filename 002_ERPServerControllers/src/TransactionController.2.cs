@@ -1412,7 +1412,7 @@ namespace ERPServer.Controllers
                             {
                                 string query = "UPDATE POS_NOTIFICATION SET ISDOWNLOADED=1,ISSEEN=1,ISAPPROVED=1 WHERE REFNO=@REFBILL AND FROMCOMPANY=@BATCHNO AND TOCOMPANY=@COMPANYID AND TYPE='PURCHASEORDER_MOBILE'";
                                 conn.Execute(query, new { REFBILL = TrnMain.REFBILL, BATCHNO = TrnMain.BATCHNO, COMPANYID = connectingUser.userProfile.CompanyInfo.COMPANYID });
-                                await sendOrderTag(TrnMain.REFBILL, connectingUser);
+                                await SendOrderTag(connectingUser, TrnMain.REFBILL);
                             }
                         }
 

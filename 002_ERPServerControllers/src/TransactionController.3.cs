@@ -1,22 +1,17 @@
 using Dapper;
 using ERPServer.DataAccess.DBContext;
 using ERPServer.DataAccess.QueryHelper;
-using ERPServer.HangFireJobScheduler;
 using ERPServer.Models;
 using ERPServer.Models.DataTables;
 using ERPServer.Options;
-using ERPServer.ViewModel;
 using ImsPosLibraryCore.BusinessModels;
 using ImsPosLibraryCore.DataAccessLayer;
-using ImsPosLibraryCore.LiveCounterHelper;
 using ImsPosLibraryCore.Models;
-using ImsPosLibraryCore.Utility;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SchemeEngine;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -26,9 +21,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
-using static ERPServer.Controllers.WeighingMachineController;
-using OperationStatus = ERPServer.Utility.OperationStatus;
-using Response = ERPServer.Models.DataTables.Response;
 
 namespace ERPServer.Controllers
 {

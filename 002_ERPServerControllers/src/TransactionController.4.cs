@@ -1,4 +1,3 @@
-using ERPServer.Core;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using Microsoft.AspNetCore.Authorization;
@@ -358,7 +357,8 @@ namespace ERPServer.Controllers
                     mm.Attachments.Add(attachment);
                     // Port 587 with EnableSsl upgrades the connection through STARTTLS before the
                     // credentials are sent.
-                    using (var smtpClient = new SmtpClient("smtp.gmail.com", 587))
+                    var smtp = HttpContext.RequestServices.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>().GetSection("Smtp");
+                    using (var smtpClient = new SmtpClient(smtp["Host"], smtp.GetValue<int>("Port")))
                     {
                         smtpClient.UseDefaultCredentials = false;
                         smtpClient.EnableSsl = true;

@@ -9,12 +9,9 @@ using System.Data;
 using System.Data.SqlClient;
 using ImsPosLibraryCore.BusinessModels;
 using Microsoft.AspNetCore.Authorization;
-using includes = ImsPosLibraryCore.DataAccessLayer.DL_Includes;
 using ERPServer.DataAccess;
 using ClosedXML.Excel;
-using IMSPOSV3.Managers;
 using System.IO;
-using IMSPOSV3;
 
 namespace ERPServer.Controllers
 {

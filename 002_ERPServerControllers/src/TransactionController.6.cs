@@ -6,11 +6,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using PDFCreator.Document_Model.Directors;
-using PDFCreator.Document_Model.BusinessDocuments;
 using ImsPosLibraryCore.BusinessModels;
-using PDFCreator.CustomElement.Entities;
-using PDFCreator.Document_Model.Models;
 using System.Web;
 using Hangfire;
 using ClosedXML.Excel;
@@ -18,14 +14,11 @@ using System.Linq;
 using System.Data;
 using System.Runtime.Intrinsics.Arm;
 using ImsPosLibraryCore.Models;
-using PDFCreator.PageElement.Entities;
 using System.Net.Mail;
 using ERPServer.DataAccess;
-using BaseWebApi.Controllers;
 using ImsPosLibraryCore;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using ERPServer.Models.POS;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.IdentityModel.Tokens;
@@ -33,7 +26,6 @@ using ERPServer.Models.DataTables;
 using static System.Net.Mime.MediaTypeNames;
 using ERPServer.Models;
 using Newtonsoft.Json;
-using ImsPosLibraryCore.BusinessModels.Account.Receivables;
 
 namespace ERPServer.Controllers
 {

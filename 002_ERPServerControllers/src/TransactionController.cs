@@ -17,7 +17,6 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PDFCreator;
-using ReportLibrary;
 using System;
 using System.Collections.ObjectModel;
 using System.Dynamic;

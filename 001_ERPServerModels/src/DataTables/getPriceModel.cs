@@ -64,6 +64,52 @@ namespace ERPServer.Models.DataTables
         /// </summary>
         public object customer { get; set; }
         public List<HOLDBILL_PROD> holdBillProdList { get; set; }
+        public DateTime? ENTRY_DATE { get; set; }
+        public decimal BILL_AMOUNT { get; set; }
+        public decimal DISCAMT { get; set; }
+        public string MANUAL_NO { get; set; }
+        public decimal DISCPER { get; set; }
+        public string TERMS { get; set; }
+        public string DELIVERY_AT { get; set; }
+        public string BROKER { get; set; }
+        public decimal SUBTOTAL { get; set; }
+        public string MEMONO { get; set; }
+        public string SALESMAN { get; set; }
+        public string VOUT { get; set; }
+        public string ACNAME { get; set; }
+        public IEnumerable<HOLDBILL_SUB> HOLDBILL_SUB { get; set; }
+    }
+    /// <summary>
+    /// One line of a held bill (HOLDBILL_SUB).
+    /// </summary>
+    public class HOLDBILL_SUB
+    {
+        public int ID { get; set; }
+        public int SNO { get; set; }
+        public string PRODUCT { get; set; }
+        public int ENTRY_ID { get; set; }
+        public string SUPP_REF_NAME { get; set; }
+        public string SUPP_REF_CODE { get; set; }
+        public decimal MRP { get; set; }
+        public decimal OTHER_COST { get; set; }
+        public string BARCODE { get; set; }
+        public decimal TOTALQTY { get; set; }
+        public decimal RATE { get; set; }
+        public decimal DISC_PER { get; set; }
+        public decimal DISC_AMT { get; set; }
+        public decimal ADJ_AMT { get; set; }
+        public decimal TAX_PER { get; set; }
+        public decimal TAX_AMT { get; set; }
+        public decimal CESS_PER { get; set; }
+        public decimal CESS_AMT { get; set; }
+        public decimal COST_RATE { get; set; }
+        public decimal AMOUNT { get; set; }
+        public decimal NET_RATE { get; set; }
+        public decimal FREE { get; set; }
+        public string UNIT { get; set; }
+        public decimal EXTRA_TAX_PER { get; set; }
+        public decimal EXTRA_TAX_AMT { get; set; }
+        public string DISCMODE { get; set; }
     }
     /// <summary>
     /// One line of a held bill, together with the selected item, batch, price list and alternate
@@ -85,7 +131,7 @@ namespace ERPServer.Models.DataTables
         public string REMARKS { get; set; }
         public decimal INVDISRATE { get; set; }
         public decimal INVDISAMOUNT { get; set; }
-        public object SELECTEDITEM { get; set; }
+        public dynamic SELECTEDITEM { get; set; }
         public ImsPosLibraryCore.Models.Models.BatchStock SELECTEDBATCH { get; set; }
         public List<PriceRate> PClist { get; set; }
         public List<AlternateUnit> ALTUNITLIST { get; set; }

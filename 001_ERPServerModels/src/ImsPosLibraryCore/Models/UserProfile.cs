@@ -25,15 +25,24 @@ namespace ImsPosLibraryCore.Models
     /// The company row, with the fiscal year (PhiscalID, FBDATE to FEDATE) and the division
     /// (INITIAL) the user works in.
     /// </summary>
-    public class CompanyInfo
+    public class CompanyInfo : Company
     {
-        public string COMPANYID { get; set; }
-        public string NAME { get; set; }
         public string ORG_TYPE { get; set; }
         public string INITIAL { get; set; }
         public string PhiscalID { get; set; }
         public DateTime FBDATE { get; set; }
         public DateTime FEDATE { get; set; }
+    }
+
+    /// <summary>
+    /// The company's name, id, address and phone, as a voucher mail names the sender.
+    /// </summary>
+    public class Company
+    {
+        public string COMPANYID { get; set; }
+        public string NAME { get; set; }
+        public string ADDRESS { get; set; }
+        public string TELA { get; set; }
     }
 
     /// <summary>

@@ -89,7 +89,7 @@ namespace ERPServer.DataAccess
 
         private static async Task<UserProfile> BuildProfile(SqlConnection con, Userprofile user, int isOffline)
         {
-            var company = await con.QueryFirstAsync<CompanyInfo>("SELECT TOP 1 COMPANYID, NAME, ORG_TYPE, INITIAL, PhiscalID FROM COMPANY");
+            var company = await con.QueryFirstAsync<CompanyInfo>("SELECT TOP 1 COMPANYID, NAME, ORG_TYPE, INITIAL, PhiscalID, ADDRESS, TELA FROM COMPANY");
             company.INITIAL = user.division ?? company.INITIAL;
             var year = await con.QueryFirstOrDefaultAsync<phiscalYearInfo>("SELECT PhiscalID, BeginDate, EndDate FROM PhiscalYear WHERE PhiscalID = @PhiscalID", new { company.PhiscalID });
             company.FBDATE = year?.BeginDate ?? default;

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Dapper;
+using ImsPosLibraryCore.Models;
 
 namespace ImsPosLibraryCore.BusinessModels
 {
@@ -18,6 +20,14 @@ namespace ImsPosLibraryCore.BusinessModels
             {
                 return con.Query("SELECT MCODE, BATCHCODE, COSTPRICE PRATE, MRP, EXPDATE, MFGDATE FROM BATCHPRICE_MASTER WHERE MCODE = @mcode ORDER BY ID", new { mcode });
             }
+        }
+    
+        /// <summary>
+        /// The selling rates of an item's batch for a party; Rates holds no members yet.
+        /// </summary>
+        public Rates GetSalesRate_static(string mcode, string batch, double mrp, double gst, double discount, double scheme, string parac, string mcat, ConnectingUser user, DateTime? mfgDate, DateTime? expDate)
+        {
+            return new Rates();
         }
     }
 }

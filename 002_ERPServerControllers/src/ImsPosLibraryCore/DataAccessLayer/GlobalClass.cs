@@ -1,3 +1,4 @@
+using System;
 using ImsPosLibraryCore.Models;
 
 namespace ImsPosLibraryCore.DataAccessLayer
@@ -17,6 +18,19 @@ namespace ImsPosLibraryCore.DataAccessLayer
                 case "DN": return VoucherTypeEnum.DEBITNOTE;
                 default: return VoucherTypeEnum.NONE;
             }
+        }
+
+        /// <summary>
+        /// Today on this server, without the time.
+        /// </summary>
+        public static DateTime GetServerDate()
+        {
+            return DateTime.Today;
+        }
+
+        public static DateTime GetServerDateTime()
+        {
+            return DateTime.Now;
         }
     }
 
