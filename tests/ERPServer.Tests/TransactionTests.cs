@@ -47,8 +47,8 @@ namespace ERPServer.Tests
                 TRNAC = "AT01002",
                 BILLTO = billTo,
                 MWAREHOUSE = "Main Store",
-                NETAMNT = quantity * 450,
-                ProdList = new[] { new { MCODE = "M001", Quantity = quantity, RATE = 450m, AMOUNT = quantity * 450 } }
+                NETAMNT = quantity * 100,
+                ProdList = new[] { new { MCODE = "M1601", Quantity = quantity, RATE = 100m, AMOUNT = quantity * 100 } }
             });
             if (extra != null)
                 bill.Merge(JObject.FromObject(extra));
@@ -75,12 +75,13 @@ namespace ERPServer.Tests
             Assert.True(int.Parse(vchrno2.Substring(2, vchrno2.IndexOf('-') - 2)) > int.Parse(vchrno.Substring(2, vchrno.IndexOf('-') - 2)));
 
             var print = await Post(client, "api/getDataForPrint", new { VCHRNO = vchrno, DIVISION = "MMX", PHISCALID = "83/84" });
-            Assert.Equal(900m, (decimal)print.body["result"]["TrnMain"]["NETAMNT"]);
+            Assert.Equal(200m, (decimal)print.body["result"]["TrnMain"]["NETAMNT"]);
             Assert.Equal(2m, (decimal)print.body["result"]["ProdList"][0]["RealQty"]);
             Assert.Equal("Original", (string)(await Post(client, "api/GetReprintCaption", new { VCHRNO = vchrno, DIVISION = "MMX", PHISCALID = "83/84", REMARKS = "lost" })).body["result"]);
             Assert.Equal("Copy of Original (1)", (string)(await Post(client, "api/GetReprintCaption", new { VCHRNO = vchrno, DIVISION = "MMX", PHISCALID = "83/84", REMARKS = "again" })).body["result"]);
 
-            var edited = await Post(client, "api/saveTransaction", new { data = Invoice("Walk-in 1601 edited", 4, new { Mode = "EDIT", VCHRNO = vchrno }) });
+            var edited = await Post(client, "api/saveTransaction", new { data = Invoice("Walk-in 1601 edited", 4, new { Mode = "EDIT", VCHRNO = vchrno, TRNDATE = DateTime.Today }) });
+            Assert.True(edited.status == HttpStatusCode.OK, edited.body.ToString());
             Assert.Equal(vchrno, (string)edited.body["savedvchrno"]);
             using (var con = new SqlConnection(_api.CompanyConnectionString))
             {
@@ -88,11 +89,13 @@ namespace ERPServer.Tests
                 Assert.Equal(1, con.ExecuteScalar<int>("SELECT COUNT(*) FROM TRNPROD WHERE VCHRNO = @vchrno", new { vchrno }));
             }
 
-            var recalculated = await Post(client, "api/recalculate", new { data = new { ProdList = new object[] { new { MCODE = "M001", Quantity = 2m, INDDISCOUNTRATE = 10m }, new { MCODE = "" } } } });
+            var recalculated = await Post(client, "api/recalculate", new { data = new { ProdList = new object[] { new { MCODE = "M1601", Quantity = 2m, INDDISCOUNTRATE = 10m }, new { MCODE = "" } } } });
+            Assert.True(recalculated.status == HttpStatusCode.OK, recalculated.body.ToString());
             var bill = JObject.Parse((string)recalculated.body["result"]);
             Assert.Single(bill["ProdList"]);
-            Assert.Equal(900m, (decimal)bill["TOTAMNT"]);
-            Assert.Equal(810m, (decimal)bill["NETAMNT"]);
+            Assert.Equal(200m, (decimal)bill["TOTAMNT"]);
+            Assert.Equal(23.4m, (decimal)bill["VATAMNT"]);
+            Assert.Equal(203.4m, (decimal)bill["NETAMNT"]);
         }
     }
 }
