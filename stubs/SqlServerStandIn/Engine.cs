@@ -312,6 +312,19 @@ class Session : IDisposable
                 }
                 return;
             case "PRINT": case "USE": case "SAVE": return;
+            case "BACKUP": case "RESTORE":
+                // BACKUP DATABASE name TO DISK = file / RESTORE DATABASE name FROM DISK = file [WITH ...]:
+                // this session's database is copied whole to or from the file (SQLite's backup).
+                {
+                    int eq = s.FindIndex(x => x.P("=")), with = s.FindIndex(x => x.Is("WITH"));
+                    if (s.Count < 6 || !s[1].Is("DATABASE") || eq < 0) throw new SqlError("Incorrect syntax near '" + k + "'.", 102);
+                    string file = Str(Eval(s.GetRange(eq + 1, (with < 0 ? s.Count : with) - eq - 1), ctx));
+                    if (k == "RESTORE" && !File.Exists(file)) throw new SqlError("Cannot open backup device '" + file + "'.", 3201);
+                    using var other = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString());
+                    other.Open();
+                    if (k == "BACKUP") Db.BackupDatabase(other); else other.BackupDatabase(Db);
+                }
+                return;
             case "BEGIN": Begin(); return;
             case "COMMIT": Commit(); return;
             case "ROLLBACK": Rollback(); return;

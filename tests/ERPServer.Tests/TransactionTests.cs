@@ -28,7 +28,8 @@ namespace ERPServer.Tests
             if (body != null)
                 request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
             var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
+            string text = await response.Content.ReadAsStringAsync();
+            return (response.StatusCode, text.StartsWith("{") || text.StartsWith("[") || text.StartsWith("\"") ? await ApiFixture.Read(response) : new JValue(text));
         }
 
         private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => Send(client, HttpMethod.Post, route, body);
@@ -97,5 +98,100 @@ namespace ERPServer.Tests
             Assert.Equal(23.4m, (decimal)bill["VATAMNT"]);
             Assert.Equal(203.4m, (decimal)bill["NETAMNT"]);
         }
-    }
+    
+        [Fact]
+        public async Task SavesAreRefusedWhereTheRulesSay()
+        {
+            var client = await _api.SignIn();
+            var credit = await Post(client, "api/saveTransaction", new { data = Invoice("Credit Customer 1601", 15, new { TRNMODE = "Credit", TRNAC = "PA1601", PARAC = "PA1601" }) });
+            Assert.Equal(HttpStatusCode.BadRequest, credit.status);
+            Assert.StartsWith("Credit Limit is Exceeded", (string)credit.body);
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveTransaction", new { data = Invoice("Credit Customer 1601", 5, new { TRNMODE = "Credit", TRNAC = "PA1601", PARAC = "PA1601" }) })).status);
+
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveTransaction", new { data = Invoice("Order 1601", 1, new { REFBILL = "PI1601-MMX-83/84" }) })).status);
+            var again = await Post(client, "api/saveTransaction", new { data = Invoice("Order 1601", 1, new { REFBILL = "PI1601-MMX-83/84" }) });
+            Assert.Equal("Sales Invoice has been created For PI1601-MMX-83/84", (string)again.body);
+
+            var noCase = await Post(client, "api/saveTransaction", new { data = Invoice("Damage 1601", 1, new { VoucherType = "DAMAGE", VoucherPrefix = "DM" }) });
+            Assert.Equal(HttpStatusCode.BadRequest, noCase.status);
+            Assert.Contains("VoucherType is not yet defined for save", noCase.body.ToString());
+            Assert.Equal("invalid parameter", (string)(await Post(client, "api/getDataForPrint", "null")).body);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/getDataForPrint", new { DIVISION = "MMX" })).status);
+
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                con.Execute("UPDATE SETTING SET RefNoReqInvEntry = 1, EnableRefno = 1");
+            try
+            {
+                var strict = await _api.SignIn();
+                Assert.Equal("Reference no. cannot be empty!", (string)(await Post(strict, "api/saveTransaction", new { data = Invoice("Ref 1601", 1) })).body);
+                Assert.Equal(HttpStatusCode.OK, (await Post(strict, "api/saveTransaction", new { data = Invoice("Ref 1601", 1, new { CHALANNO = "CH1601" }) })).status);
+                Assert.Equal("Reference no. is already existed!", (string)(await Post(strict, "api/saveTransaction", new { data = Invoice("Ref 1601", 1, new { CHALANNO = "CH1601" }) })).body);
+            }
+            finally
+            {
+                using var con = new SqlConnection(_api.CompanyConnectionString);
+                con.Execute("UPDATE SETTING SET RefNoReqInvEntry = 0, EnableRefno = 0");
+            }
+        }
+
+        [Fact]
+        public async Task BillsAreHeldRecalledAndListed()
+        {
+            var client = await _api.SignIn();
+            object Bill(int sno, decimal qty) => new
+            {
+                SNO = sno, PARAC = "PA1601", USER = ApiFixture.UserName, BILL_AMOUNT = qty * 100, ENTRY_DATE = DateTime.Today,
+                HOLDBILL_SUB = new[] { new { ID = 1, SNO = sno, PRODUCT = "M1601", TOTALQTY = qty, RATE = 100m, AMOUNT = qty * 100 } }
+            };
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveholdbill", Bill(16011, 1))).status);
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveholdbill", Bill(16012, 2))).status);
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveholdbill", Bill(16011, 3))).status);
+
+            var recalled = (await Post(client, "api/recallholdbill", new { SNO = 16011, PARAC = "PA1601" })).body;
+            Assert.Equal("Credit Customer 1601", (string)recalled["ACNAME"]);
+            Assert.Equal(3m, (decimal)recalled["HOLDBILL_SUB"].Single()["TOTALQTY"]);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/recallholdbill", new { SNO = 16019 })).status);
+
+            var filters = Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field = "PARAC", @operator = "eq", value = "PA1601" } }));
+            var list = (await Send(client, HttpMethod.Get, "api/recallallholdbill?currentPage=1&maxResultCount=10&sort=-SNO&filters=" + filters)).body;
+            Assert.True((int)list["resultCount"] >= 2);
+            Assert.Equal(new[] { 16012, 16011 }, list["result"].Select(b => (int)b["SNO"]).Where(n => n / 10 == 1601).ToArray());
+        }
+
+        [Fact]
+        public async Task SettlementsApprovalsAndBackupsAreSaved()
+        {
+            var client = await _api.SignIn();
+            object Settlement(string mode, string vchrno, decimal qty) => new
+            {
+                mode,
+                data = new { VoucherType = "StockSettlement", VoucherPrefix = "SS", DIVISION = "MMX", PhiscalID = "83/84", VCHRNO = vchrno, TRNDATE = DateTime.Today, MWAREHOUSE = "Main Store", ProdList = new[] { new { MCODE = "M1601", Quantity = qty } } }
+            };
+            var saved = await Post(client, "api/saveStockSettlement", Settlement("NEW", null, 2));
+            string vchrno = (string)saved.body["savedvchrno"];
+            Assert.StartsWith("SS", vchrno);
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveStockSettlement", Settlement("EDIT", vchrno, 3))).status);
+            Assert.Equal(3m, (decimal)(await Post(client, "api/getStockSettlement", new { VCHRNO = vchrno })).body["result"].Single()["QUANTITY"]);
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/saveApprovalStockSettlement", Settlement("NEW", vchrno, 3))).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/saveApprovalStockSettlement", Settlement("DELETE", vchrno, 3))).status);
+            Assert.Equal("", (string)(await Post(client, "api/calculateStockAdjustment", new { })).body["result"]);
+
+            var approval = await Post(client, "api/saveApprovalTransaction", new { mode = "NEW", data = Invoice("Transfer 1601", 1, new { VoucherType = "TANSFERVOUCHER", VoucherPrefix = "TO", TRNDATE = DateTime.Today }) });
+            string transfer = (string)approval.body["result"]["VCHRNO"];
+            Assert.Equal("ok", (string)(await Post(client, "api/saveApprovedStockTransfer", new { mode = "NEW", data = new { VCHRNO = transfer } })).body["status"]);
+            Assert.Equal("error", (string)(await Post(client, "api/saveApprovedStockTransfer", new { mode = "NEW", data = new { VCHRNO = "TO0-X" } })).body["status"]);
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                Assert.Equal(1, con.ExecuteScalar<int>("SELECT APPROVED FROM TRNMAIN WHERE VCHRNO = @transfer", new { transfer }));
+
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/Backup", new { })).status);
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                con.Execute("INSERT INTO HOLDBILL_MAIN (SNO, PARAC) VALUES (16015, 'PA1601')");
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/Restore", new { })).status);
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+            {
+                Assert.Equal(0, con.ExecuteScalar<int>("SELECT COUNT(*) FROM HOLDBILL_MAIN WHERE SNO = 16015"));
+                Assert.Equal(1, con.ExecuteScalar<int>("SELECT COUNT(*) FROM TRNMAIN WHERE VCHRNO = @transfer", new { transfer }));
+            }
+        }
+}
 }
