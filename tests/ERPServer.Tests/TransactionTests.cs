@@ -193,5 +193,44 @@ namespace ERPServer.Tests
                 Assert.Equal(1, con.ExecuteScalar<int>("SELECT COUNT(*) FROM TRNMAIN WHERE VCHRNO = @transfer", new { transfer }));
             }
         }
+
+        [Fact]
+        public async Task OrdersAreMailedAndVouchersAdjustedCancelledAndSavedInBatches()
+        {
+            var client = await _api.SignIn();
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                con.Execute("UPDATE SETTING SET SENDEREMAIL = 'sender1601@example.com', SENDERPASSWORD = 'secret'");
+            string order;
+            try
+            {
+                var saved = await Post(client, "api/saveTransaction", new { data = Invoice("Soap Supplier 1602", 4, new { VoucherType = "PURCHASEORDER", VoucherPrefix = "PO", PARAC = "PA1602", TRNDATE = DateTime.Today }) });
+                Assert.Equal(HttpStatusCode.OK, saved.status);
+                order = (string)saved.body["savedvchrno"];
+            }
+            finally
+            {
+                using var con = new SqlConnection(_api.CompanyConnectionString);
+                con.Execute("UPDATE SETTING SET SENDEREMAIL = NULL, SENDERPASSWORD = NULL");
+            }
+            var mail = Directory.GetFiles(_api.MailFolder, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Purchase order of voucher no: " + order));
+            Assert.Contains("supplier1602@example.com", mail);
+            Assert.Contains("You have received Purchase Order from Demo Trading", mail);
+            Assert.Contains(".csv", mail);
+
+            var rates = await Post(client, "api/getLoadNewRateAdjustment", new { VCHRNO = order });
+            Assert.Equal(100m, (decimal)rates.body["result"].Single()["NEWRATE"]);
+            var note = await Post(client, "api/saveDebitNoteRateAdjustment", new { data = new { VoucherType = "DEBITNOTE", VoucherPrefix = "DR", PhiscalID = "83/84", TRNDATE = DateTime.Today, TRNAC = "PA1602", NETAMNT = 40m, REFBILL = order } });
+            string debitNote = (string)note.body["result"]["VCHRNO"];
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                Assert.Equal(40m, con.ExecuteScalar<decimal>("SELECT DRAMNT FROM TRNTRAN WHERE VCHRNO = @debitNote", new { debitNote }));
+            Assert.Equal(HttpStatusCode.OK, (await Post(client, "api/cancelAcVouchers", new { VCHRNO = debitNote })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/cancelAcVouchers", new { VCHRNO = "DR0-X" })).status);
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                Assert.Equal("CANCEL", con.ExecuteScalar<string>("SELECT STATUS FROM TRNMAIN WHERE VCHRNO = @debitNote", new { debitNote }));
+
+            var batch = await Post(client, "api/saveMultipleTransaction?tag=import1601", new[] { new { data = Invoice("Batch 1601", 1, new { TRNDATE = DateTime.Today }) }, new { data = Invoice("Batch 1601", 2, new { TRNDATE = DateTime.Today }) } });
+            Assert.Equal(2, batch.body["result"].Count());
+            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/downloadCustomerCsv")).status);
+        }
 }
 }

@@ -313,9 +313,25 @@ namespace ImsPosLibraryCore.Models
             }
         }
 
+        /// <summary>
+        /// The points the bill earns by the active point setting (POINTSETTING): Points for each
+        /// whole Amount of NETAMNT; none without a setting.
+        /// </summary>
         public FunctionResponse calculateMemberPointForView(ConnectingUser user)
         {
-            return new FunctionResponse { status = "error", result = "No member points setting" };
+            try
+            {
+                using (var con = new SqlConnection(user.userConnectionString))
+                {
+                    var setting = con.QueryFirstOrDefault("SELECT TOP 1 [Amount], [Points] FROM [dbo].[POINTSETTING] WHERE ISNULL([STATUS],1) = 1 AND [Amount] > 0 ORDER BY [PointSettingID]");
+                    decimal points = setting == null ? 0 : Math.Floor(_model.NETAMNT / (decimal)setting.Amount) * (decimal)(setting.Points ?? 0m);
+                    return new FunctionResponse { status = "ok", result = new { _model.NETAMNT, POINTS = points } };
+                }
+            }
+            catch (Exception ex)
+            {
+                return new FunctionResponse { status = "error", result = ex.Message };
+            }
         }
 
         /// <summary>
