@@ -176,10 +176,10 @@ namespace ERPServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/saveApprovalStockSettlement", Settlement("DELETE", vchrno, 3))).status);
             Assert.Equal("", (string)(await Post(client, "api/calculateStockAdjustment", new { })).body["result"]);
 
-            var approval = await Post(client, "api/saveApprovalTransaction", new { mode = "NEW", data = Invoice("Transfer 1601", 1, new { VoucherType = "TANSFERVOUCHER", VoucherPrefix = "TO", TRNDATE = DateTime.Today }) });
+            var approval = await Post(client, "api/saveApprovalTransaction", new { mode = "NEW", data = Invoice("Transfer 1601", 1, new { VoucherType = "TANSFERVOUCHER", VoucherPrefix = "ST", TRNDATE = DateTime.Today }) });
             string transfer = (string)approval.body["result"]["VCHRNO"];
             Assert.Equal("ok", (string)(await Post(client, "api/saveApprovedStockTransfer", new { mode = "NEW", data = new { VCHRNO = transfer } })).body["status"]);
-            Assert.Equal("error", (string)(await Post(client, "api/saveApprovedStockTransfer", new { mode = "NEW", data = new { VCHRNO = "TO0-X" } })).body["status"]);
+            Assert.Equal("error", (string)(await Post(client, "api/saveApprovedStockTransfer", new { mode = "NEW", data = new { VCHRNO = "ST0-X" } })).body["status"]);
             using (var con = new SqlConnection(_api.CompanyConnectionString))
                 Assert.Equal(1, con.ExecuteScalar<int>("SELECT APPROVED FROM TRNMAIN WHERE VCHRNO = @transfer", new { transfer }));
 

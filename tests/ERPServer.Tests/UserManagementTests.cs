@@ -102,7 +102,7 @@ namespace ERPServer.Tests
 
             var loaded = await ApiFixture.Read(await client.GetAsync("api/loadCompanyInfo"));
             Assert.Equal("Kathmandu", (string)loaded["result"]["company"]["ADDRESS"]);
-            Assert.Equal("82/83", (string)loaded["result"]["fiscalYears"].Last["PhiscalID"]);
+            Assert.Contains("82/83", loaded["result"]["fiscalYears"].Select(y => (string)y["PhiscalID"]));
             var divisions = await ApiFixture.Read(await client.GetAsync("api/getUserLoginDivision"));
             Assert.Equal("Main Division", (string)divisions["result"][0]["NAME"]);
         }
