@@ -1,7 +1,8 @@
 -- Sales and purchase transactions (TransactionController): the ledger lines of the HO's documents
 -- (INVTRAN), purchase and debit-note headers (PURMAIN), notifications between companies
 -- (POS_NOTIFICATION), held bills (HOLDBILL_MAIN/_SUB); the fiscal
--- year a bill of today is dated in, an item to bill, a credit customer and a supplier with mail.
+-- year a bill of today is dated in, an item to bill, a credit customer, a partner branch's
+-- account and a supplier with mail.
 CREATE TABLE [dbo].[INVTRAN] (
     [VCHRNO] VARCHAR(50) NULL,
     [CHALANNO] VARCHAR(50) NULL,
@@ -102,5 +103,6 @@ GO
 INSERT INTO [dbo].[PhiscalYear] ([PhiscalID], [BeginDate], [EndDate]) VALUES ('83/84', '2026-07-17', '2027-07-16')
 INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [RATE_A], [MRP], [TYPE], [GST], [BASEUNIT], [MENUCODE]) VALUES ('M1601', N'Herbal Soap 1601', 100, 120, 'A', 13, 'PCS', 'SOAP1601')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [TYPE], [PTYPE], [ADDRESS], [PMODE], [CRLIMIT], [CRPERIOD]) VALUES ('PA1601', N'Credit Customer 1601', 'A', 'C', N'Birgunj', 'CREDIT', 1000, 30)
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [TYPE], [PTYPE], [INITIAL], [CUSTOMERID]) VALUES ('PA1603', N'Branch 1603', 'A', 'C', 'BR1603', 'BR1603')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [TYPE], [PTYPE], [EMAIL]) VALUES ('PA1602', N'Soap Supplier 1602', 'A', 'V', 'supplier1602@example.com')
 GO

@@ -70,8 +70,15 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)first.body["status"]);
             string vchrno = (string)first.body["savedvchrno"];
             Assert.Equal("Walk-in 1601", (string)first.body["result"]["TrnMain"]["BILLTO"]);
-            var second = await Post(client, "api/saveTransaction", new { data = Invoice("Walk-in 1601", 3) });
+            var second = await Post(client, "api/saveTransaction", new { data = Invoice("Branch 1603", 3, new { PARAC = "PA1603", tag = "mobile", AdditionalObj = new { CREATION_TYPE = "MOBILE_APP" } }) });
             string vchrno2 = (string)second.body["savedvchrno"];
+            using (var master = new SqlConnection(_api.CompanyConnectionString.Replace("ERPCompany", "ERPMaster")))
+            {
+                Assert.Equal("BR1603", master.ExecuteScalar<string>("SELECT TOCOMPANY FROM POS_NOTIFICATION WHERE REFNO = @vchrno2", new { vchrno2 }));
+                Assert.Equal("MOBILE_APP", master.ExecuteScalar<string>("SELECT CREATION_TYPE FROM RMD_TAXINVOICE_MOBILE WHERE VCHRNO = @vchrno2", new { vchrno2 }));
+            }
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+                Assert.Equal("BR1603", con.ExecuteScalar<string>("SELECT TOCOMPANY FROM POS_NOTIFICATION WHERE REFNO = @vchrno2", new { vchrno2 }));
             Assert.NotEqual(vchrno, vchrno2);
             Assert.True(int.Parse(vchrno2.Substring(2, vchrno2.IndexOf('-') - 2)) > int.Parse(vchrno.Substring(2, vchrno.IndexOf('-') - 2)));
 
