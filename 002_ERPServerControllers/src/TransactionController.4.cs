@@ -357,8 +357,7 @@ namespace ERPServer.Controllers
                     mm.Attachments.Add(attachment);
                     // Port 587 with EnableSsl upgrades the connection through STARTTLS before the
                     // credentials are sent.
-                    var smtp = HttpContext.RequestServices.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>().GetSection("Smtp");
-                    using (var smtpClient = new SmtpClient(smtp["Host"], smtp.GetValue<int>("Port")))
+                    using (var smtpClient = new SmtpClient(HttpContext.RequestServices.GetRequiredService<IConfiguration>()["Smtp:Host"], HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetValue<int>("Smtp:Port")))
                     {
                         smtpClient.UseDefaultCredentials = false;
                         smtpClient.EnableSsl = true;
