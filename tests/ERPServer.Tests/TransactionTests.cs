@@ -79,6 +79,7 @@ namespace ERPServer.Tests
             }
             using (var con = new SqlConnection(_api.CompanyConnectionString))
                 Assert.Equal("BR1603", con.ExecuteScalar<string>("SELECT TOCOMPANY FROM POS_NOTIFICATION WHERE REFNO = @vchrno2", new { vchrno2 }));
+            Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("notificationHub/negotiate?negotiateVersion=1", null)).StatusCode);
             Assert.NotEqual(vchrno, vchrno2);
             Assert.True(int.Parse(vchrno2.Substring(2, vchrno2.IndexOf('-') - 2)) > int.Parse(vchrno.Substring(2, vchrno.IndexOf('-') - 2)));
 
