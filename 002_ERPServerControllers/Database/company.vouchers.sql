@@ -40,3 +40,42 @@ INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE],
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [BILLTOADD], [APPROVED], [REFBILL]) VALUES ('TO1-MMX-82/83', 'MMX', '82/83', '2026-03-06', N'Branch Two', 1000, 'PAC00001', 'TO', 'BR02', 0, 'PI12-MMX-82/83')
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [BILLTOADD], [APPROVED]) VALUES ('TO2-MMX-82/83', 'MMX', '82/83', '2026-03-07', N'Branch Two', 800, 'PAC00001', 'TO', 'BR02', 1)
 GO
+-- Vouchers and books: which bills a voucher settles (BILLTRACK), chalan series, closed days; seed
+-- a party group under MI with a party, a bank (ACTYPE 'BK'), both years' opening lines (OB...),
+-- a journal and an expenses voucher (RMD_TRNMAIN), a party bill, a bank line and a voucher
+-- waiting to be posted (TRNMAIN POSTED 0), a wallet payment mode.
+CREATE TABLE [dbo].[BILLTRACK] ([VCHRNO] VARCHAR(25) NULL, [REFBILL] VARCHAR(25) NULL, [ACID] VARCHAR(25) NULL, [AMOUNT] DECIMAL(18,2) NULL, [DIVISION] VARCHAR(10) NULL, [PhiscalID] VARCHAR(10) NULL)
+GO
+CREATE TABLE [dbo].[CHALANSERIES] ([VName] VARCHAR(50) NOT NULL PRIMARY KEY, [Series] VARCHAR(50) NULL, [VType] VARCHAR(25) NULL, [Mode] VARCHAR(25) NULL)
+GO
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACCODE], [ACNAME], [PARENT], [TYPE], [PTYPE]) VALUES ('PAG1401', 'PG1401', N'Retail Parties 1401', 'MI', 'G', 'C')
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACCODE], [ACNAME], [PARENT], [TYPE], [PTYPE]) VALUES ('PAG1402', 'PG1402', N'Town Retailers 1402', 'PAG1401', 'G', 'C')
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACCODE], [ACNAME], [PARENT], [TYPE], [PTYPE]) VALUES ('PA1401', 'P1401', N'Party 1401', 'PAG1402', 'A', 'C')
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACCODE], [ACNAME], [PARENT], [TYPE], [ACTYPE]) VALUES ('AT1401', 'B1401', N'Bank 1401', 'AT', 'A', 'BK')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [NARATION]) VALUES ('OB1401-MMX-81/82', 'MMX', '81/82', 'AT1401', 1000, 0, N'Opening balance')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [NARATION]) VALUES ('OB1401-MMX-82/83', 'MMX', '82/83', 'AT1401', 1500, 0, N'Opening balance')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [NARATION]) VALUES ('OB1401-MMX-82/83', 'MMX', '82/83', 'PA1401', 300, 0, N'Opening balance')
+INSERT INTO [dbo].[RMD_TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [VoucherType]) VALUES ('JV1401-MMX-82/83', 'MMX', '82/83', '2025-08-20', N'Party 1401', 500, 'JV')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [B_ACID], [NARATION]) VALUES ('JV1401-MMX-82/83', 'MMX', '82/83', 'PA1401', 500, 0, 'AT1401', N'Journal 1401')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [B_ACID], [NARATION]) VALUES ('JV1401-MMX-82/83', 'MMX', '82/83', 'AT1401', 0, 500, 'PA1401', N'Journal 1401')
+INSERT INTO [dbo].[RMD_TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [VoucherType]) VALUES ('EV1401-MMX-82/83', 'MMX', '82/83', '2025-08-21', N'Office tea', 120, 'EV')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [B_ACID], [NARATION]) VALUES ('EV1401-MMX-82/83', 'MMX', '82/83', 'AT1401', 0, 120, NULL, N'Office tea')
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX]) VALUES ('TI1401-MMX-82/83', 'MMX', '82/83', '2025-08-20', N'Party 1401', 800, 'PA1401', 'TI')
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX]) VALUES ('BV1401-MMX-82/83', 'MMX', '82/83', '2025-08-22', N'Party 1401', 200, 'AT1401', 'BV')
+INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [B_ACID], [NARATION], [ChequeNo], [ChequeDate]) VALUES ('BV1401-MMX-82/83', 'MMX', '82/83', 'AT1401', 0, 200, 'PA1401', N'Cheque to party', 'CH1401', '2025-08-22')
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [POSTED]) VALUES ('BV1402-MMX-82/83', 'MMX', '82/83', '2025-08-23', N'Party 1401', 90, 'AT1401', 'BV', 0)
+INSERT INTO [dbo].[PAYMENTMODE] ([PAYMENTMODEID], [PAYMENTMODENAME], [TYPE], [MODE], [STATUS]) VALUES ('PM1401', 'Wallet 1401', 'Wallet', 'Online', 1)
+-- The drop-down lists' rows (company.lists.sql runs before the scripts that make these tables):
+-- an item group under MI with two items (attributes, change date, one the other's mother pack),
+-- a barcode, product types, merchandisers (one DM), a member of the customer PA2502, settlement modes.
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [LEVELS]) VALUES ('G2501', N'Lists25 Group', 'MI', 'G', 'G2501', '2501', 1)
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [BASEUNIT], [BARCODE], [RATE_A], [MRP], [MCAT], [MCAT1], [KOTCATEGORY], [MOTHERPACK], [EDATE]) VALUES ('M2501', N'Lists25 Juice 1L', 'G2501', 'A', 'G2501', 'L2501', 'PCS', '8925010000001', 120, 130, N'Lists25 Drinks', N'Lists25 Juice', N'Lists25 Bar', 'M2502', '2025-09-01 10:00:00.000')
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [PARENT], [TYPE], [MGROUP], [MENUCODE], [BASEUNIT], [BARCODE], [RATE_A], [MRP], [MCAT], [MCAT1], [KOTCATEGORY], [EDATE]) VALUES ('M2502', N'Lists25 Juice 6-pack', 'G2501', 'A', 'G2501', 'L2502', 'BOX', '8925010000002', 700, 780, N'Lists25 Drinks', N'Lists25 Pack', N'Lists25 Kitchen', '2025-09-02 10:00:00.000')
+INSERT INTO [dbo].[BARCODE] ([MCODE], [BCODE], [UNIT]) VALUES ('M2501', '8925010000001', 'PCS')
+INSERT INTO [dbo].[PTYPE] ([PTYPENAME], [NATURETYPE], [STATUS]) VALUES (N'Lists25 Finished Goods', 1, 1)
+INSERT INTO [dbo].[PTYPE] ([PTYPENAME], [NATURETYPE], [STATUS]) VALUES (N'Lists25 Service', 2, 1)
+INSERT INTO [dbo].[MERCHANDISER] ([MERCHANDISERID], [DMCODE], [NAME], [MOBILE], [ISDM]) VALUES ('MD2501', 'DST01', N'Lists25 DM Merchandiser', '9800002511', 1)
+INSERT INTO [dbo].[MERCHANDISER] ([MERCHANDISERID], [NAME], [MOBILE], [ISDM]) VALUES ('MD2502', N'Lists25 Merchandiser', '9800002512', 0)
+INSERT INTO [dbo].[MEMBERS] ([MEMID], [FNAME], [LNAME], [MOBILE], [ACCOUNT]) VALUES ('MEM2501', N'Lists25', N'Member', '9800002502', 'PA2502')
+INSERT INTO [dbo].[SETTLEMENTMODE] ([MODEID], [MODENAME]) VALUES (2501, N'Lists25 Expiry')
+INSERT INTO [dbo].[SETTLEMENTMODE] ([MODEID], [MODENAME]) VALUES (2502, N'Lists25 Sample')
