@@ -239,6 +239,7 @@ namespace ERPServer.Tests
             var batch = await Post(client, "api/saveMultipleTransaction?tag=import1601", new[] { new { data = Invoice("Batch 1601", 1, new { TRNDATE = DateTime.Today }) }, new { data = Invoice("Batch 1601", 2, new { TRNDATE = DateTime.Today }) } });
             Assert.Equal(2, batch.body["result"].Count());
             Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/downloadCustomerCsv")).status);
+            Assert.Equal("ok", (string)(await Post(client, "api/calculateMembersPoint", new { data = new { NETAMNT = 500m } })).body["status"]);
         }
 }
 }
