@@ -1,4 +1,3 @@
-using ERPServer.Core;
 using ERPServer.DataAccess;
 using ERPServer.Models;
 using Microsoft.AspNetCore.Authorization;
@@ -358,7 +357,7 @@ namespace ERPServer.Controllers
                     mm.Attachments.Add(attachment);
                     // Port 587 with EnableSsl upgrades the connection through STARTTLS before the
                     // credentials are sent.
-                    using (var smtpClient = new SmtpClient("smtp.gmail.com", 587))
+                    using (var smtpClient = new SmtpClient(HttpContext.RequestServices.GetRequiredService<IConfiguration>()["Smtp:Host"], HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetValue<int>("Smtp:Port")))
                     {
                         smtpClient.UseDefaultCredentials = false;
                         smtpClient.EnableSsl = true;
