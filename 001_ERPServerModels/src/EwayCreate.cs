@@ -307,5 +307,20 @@ namespace ERPServer.Models
             }
         }
 
+        // The controller hands the EwayCreate itself first; these run the methods above on it.
+        public Task<FunctionResponse> EwayFromDateRange(EwayCreate u, dynamic dateObj, ConnectingUser conUser)
+        {
+            return u.EwayFromDateRange((object)dateObj, conUser);
+        }
+
+        public Task<FunctionResponse> updateEway(EwayCreate u, ConnectingUser conUser, dynamic saveObject)
+        {
+            return u.updateEway(conUser, (object)saveObject);
+        }
+
+        public Task<FunctionResponse> updateTableRow(EwayCreate u, ConnectingUser conUser, dynamic saveObject)
+        {
+            return u.updateTableRow(conUser, (object)saveObject);
+        }
     }
 }
