@@ -105,11 +105,13 @@ CREATE TABLE [dbo].[LOCATION] (
 )
 GO
 INSERT INTO [dbo].[HQMASTER] ([CODE], [NAME]) VALUES ('HQ1', N'Central Office')
+INSERT INTO [dbo].[HQMASTER] ([CODE], [NAME]) VALUES ('HQ2901', N'Staff29 HQ')
 INSERT INTO [dbo].[BUSINESSTYPE] ([CODE], [NAME]) VALUES ('BT1', N'Wholesale')
 INSERT INTO [dbo].[TRADETYPE] ([CODE], [NAME]) VALUES ('TT1', N'General Trade')
 INSERT INTO [dbo].[OUTLETTYPE] ([CODE], [NAME]) VALUES ('OT1', N'Grocery')
 INSERT INTO [dbo].[TRADECHANNEL] ([CODE], [NAME]) VALUES ('TC1', N'Retail Channel')
 INSERT INTO [dbo].[Transporter_Master] ([TRANSPORTERID], [NAME]) VALUES ('TRV01', N'Valley Transport')
+INSERT INTO [dbo].[Transporter_Master] ([TRANSPORTERID], [NAME], [PHONE], [STATUS], [COMPANYID]) VALUES ('TR2901', N'Staff29 Movers', '9800002901', 1, 'C001')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PTYPE], [ADDRESS], [MOBILE], [VATNO], [LATITUDE], [LONGITUDE]) VALUES ('DST01', N'Valley Distributor', 'D', N'Ring Road', '9800000101', '300000101', 27.700000, 85.300000)
 INSERT INTO [dbo].[RouteMaster] ([RouteCode], [RouteName], [status], [Monday], [Thursday], [COMPANYID], [SelectedDistributor]) VALUES ('VR01', N'Valley Route', 1, 1, 1, 'C001', 'DST01')
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PTYPE], [ADDRESS], [MOBILE], [VATNO], [ROUTECODE], [LATITUDE], [LONGITUDE]) VALUES ('RTL01', N'Corner Retailer', 'R', N'Market Street', '9800000102', '300000102', 'VR01', 27.710000, 85.310000)

@@ -54,6 +54,7 @@ class Session : IDisposable
         Db.CreateFunction<object, object, object, object>("charindex", (a, b, s) => CharIndex(a, b, IsNull(s) ? 1 : Convert.ToInt32(s)), true);
         Db.CreateFunction<object, object>("todate", v => TryDate(v, out var d) ? FormatDate(d.Date) : null, true);
         Db.CreateFunction<object, object>("todatetime", v => TryDate(v, out var d) ? FormatDate(d) : null, true);
+        Db.CreateFunction<object, object>("asdate", v => v is string s && MonthFirst.IsMatch(s) && TryDate(s, out var d) ? FormatDate(d) : v, true);
         Db.CreateFunction<object, object, object>("fmtdate", (v, style) => FormatStyle(v, IsNull(style) ? 121 : Convert.ToInt32(style)), true);
     }
 
@@ -71,6 +72,8 @@ class Session : IDisposable
         IFormattable f => f.ToString(null, Inv),
         _ => v.ToString()
     };
+
+    static readonly System.Text.RegularExpressions.Regex MonthFirst = new(@"^\s*\d{1,2}/\d{1,2}/\d{4}(\s+\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?\s*$");
 
     public static string FormatDate(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
 

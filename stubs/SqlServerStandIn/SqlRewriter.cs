@@ -325,10 +325,24 @@ static class SqlRewriter
     {
         var o = new List<Tok>();
         List<Tok> limit = null, offset = null;
+        bool betweenAnd = false;
         for (int i = a; i < b; i++)
         {
             var x = t[i];
             Tok next = i + 1 < b ? t[i + 1] : null;
+            // A text or parameter bound of BETWEEN or of <, >, <=, >= goes through asdate(): a 'MM/dd/yyyy'
+            // text becomes the stored date form, so it compares with a date column as SQL Server converts it.
+            if ((x.K == TK.Str || (x.K == TK.Param && !x.T.StartsWith("@@"))) && o.Count > 0
+                && (o[^1].Is("BETWEEN") || (betweenAnd && o[^1].Is("AND")) || (o[^1].K == TK.Punct && o[^1].T is "<" or ">" or "<=" or ">=")))
+            {
+                if (o[^1].Is("AND")) betweenAnd = false;
+                o.Add(new Tok(TK.Word, "asdate"));
+                o.Add(new Tok(TK.Punct, "("));
+                o.AddRange(Rw(t, i, i + 1, tranCount));
+                o.Add(new Tok(TK.Punct, ")"));
+                continue;
+            }
+            if (x.Is("BETWEEN")) betweenAnd = true;
             bool call = next != null && next.P("(");
             if ((x.Is("dbo") || x.T.Equals("[dbo]", StringComparison.OrdinalIgnoreCase)) && next != null && next.P(".") && (o.Count == 0 || !o[^1].P("."))) { i++; continue; }
             if (x.K == TK.Str && (x.T[0] == 'N' || x.T[0] == 'n')) { o.Add(new Tok(TK.Str, x.T.Substring(1))); continue; }
