@@ -137,7 +137,8 @@ namespace ERPServer.Tests
             Assert.Equal(("M2901", "M2902", 2.5m), ((string)read["result"]["MCODE"], (string)read["result2"][0]["MCODE"], (decimal)read["result2"][0]["QUANTITY"]));
             Assert.Contains("M2902", (await Post(client, "api/getReceipeProdList", new { data = new { MCODE = "M2901" } })).body["result"].Select(p => (string)p["MCODE"]));
             Assert.Contains(enoid, (await Get(client, "api/getReceipeListByEdit?currentPage=1&maxResultCount=0"))["items"].Select(r => (int)r["ENOID"]));
-            Assert.Contains("M2901", (await Get(client, "api/checkReceipe")).Select(m => (string)m));
+            var check = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "api/checkReceipe") { Content = new StringContent("{}", Encoding.UTF8, "application/json") });
+            Assert.Contains("M2901", (await ApiFixture.Read(check)).Select(m => (string)m));
             Assert.True((bool)(await Get(client, "api/checkNormsItemTransaction?MCODE=M001"))["result"]);
             Assert.False((bool)(await Get(client, "api/checkNormsItemTransaction?MCODE=M2901"))["result"]);
             Assert.Contains("M001", (await Get(client, "api/getItemListExceptService?currentPage=1&maxResultCount=0"))["items"].Select(i => (string)i["MCODE"]));
