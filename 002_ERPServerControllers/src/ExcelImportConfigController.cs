@@ -3,13 +3,11 @@ using ERPServer.DataAccess.Helper.Extensions;
 
 using ERPServer.Models;
 using ERPServer.Options;
-using ImsPosLibraryCore.Helper;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
-using PDF_Creator.LastingModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -409,7 +409,7 @@ namespace ERPServer.Controllers
                             RATE_A = menuitem.Selling,
                             BASEUNIT = menuitem.BaseUOM,
                             ALTUNIT = menuitem.SubUOM,
-                            NWEIGHT = menuitem.Weight,
+                            NWEIGHT = string.IsNullOrEmpty(menuitem.Weight) ? null : Convert.ToDecimal(menuitem.Weight),
                             VAT = 1,
                             PRATE_A = menuitem.PurNet
                         };

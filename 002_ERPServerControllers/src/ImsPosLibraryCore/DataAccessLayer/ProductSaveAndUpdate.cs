@@ -52,6 +52,7 @@ namespace ImsPosLibraryCore.DataAccessLayer
         public FunctionResponse SaveAll(ConnectingUser user)
         {
             product.TYPE ??= "A";
+            ConnString ??= user?.userConnectionString;
             return Save(product.PARENT ?? product.PARENT_MCODE);
         }
 
@@ -290,6 +291,20 @@ namespace ImsPosLibraryCore.DataAccessLayer
         private static FunctionResponse Error(string message)
         {
             return new FunctionResponse { status = "error", result = message };
+        }
+
+        /// <summary>
+        /// Adds the category { name } (CATEGORY) where no category has that name.
+        /// </summary>
+        public FunctionResponse SaveMCat(dynamic category)
+        {
+            string name = category.name;
+            return Run(con =>
+            {
+                if (!string.IsNullOrEmpty(name))
+                    con.Execute("IF NOT EXISTS (SELECT 1 FROM [dbo].[CATEGORY] WHERE [NAME] = @name) INSERT INTO [dbo].[CATEGORY] ([NAME], [STATUS]) VALUES (@name, 1)", new { name });
+                return new FunctionResponse { status = "ok", result = name };
+            });
         }
 
         private FunctionResponse Run(Func<SqlConnection, FunctionResponse> work)

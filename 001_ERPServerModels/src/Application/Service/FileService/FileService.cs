@@ -57,7 +57,7 @@ namespace Application.Service.FileService
             // "a.png". A later upload with the same name replaces the earlier file.
             var fileName = Path.GetFileName(fileToUpload.FileName);
             //APP-Directory: app-directory/uploads/fileName.FileExtesnion
-            var ApppPath = filepath + "\\" + fileName;
+            var ApppPath = Path.Combine(filepath, fileName);
 
 
             //DB- StoredPath= /uploads/fileName.FileExtesnion
@@ -130,7 +130,7 @@ namespace Application.Service.FileService
             }
             var fileName = Path.GetFileName(fileToUpload.FileName);
             //Directory to Save : app-directory/uploads/fileName.FileExtesnion
-            var AppPath = filepath + "\\" + fileName;
+            var AppPath = Path.Combine(filepath, fileName);
 
             //StoredPath= uploads/fileName.FileExtesnion
             var dbPath = Path.Combine(dirPath, fileName); //you can add this path to a list and then return all dbPaths to the client if require
@@ -184,9 +184,9 @@ namespace Application.Service.FileService
 
             var directory_ = CheckOrCreateDirectory(directory_path);
 
-            // Plain concatenation with no separator added, so filePath is expected to start with a
-            // slash, as the paths from Save do.
-            var destination = directory_ + filePath.Replace('/', '\\');
+            // filePath is taken under the folder, with or without its leading slash, as the paths
+            // from Save have it.
+            var destination = Path.Combine(directory_, filePath.TrimStart('/', '\\'));
 
             // The file is deleted only if the resolved path stays under the base folder, so ".."
             // segments cannot reach outside it.
@@ -222,7 +222,7 @@ namespace Application.Service.FileService
 
             var directory_ = CheckOrCreateDirectory(directory_path);
 
-            var destination = directory_ + filePath.Replace('/', '\\');
+            var destination = Path.Combine(directory_, filePath.TrimStart('/', '\\'));
 
             if (IsWithin(directory_, destination) && System.IO.File.Exists(destination))
             {
