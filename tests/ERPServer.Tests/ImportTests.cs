@@ -1,0 +1,130 @@
+using System.Data.SqlClient;
+using System.Net;
+using System.Text;
+using ClosedXML.Excel;
+using Dapper;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ERPServer.Tests
+{
+    /// <summary>
+    /// Imports from Excel: masters and customers from a workbook or .csv with their refused rows
+    /// and corrections, import settings and samples, the catalogue from a .csv, margins, schemes,
+    /// files and voucher lines.
+    /// </summary>
+    [Collection("api")]
+    public class ImportTests
+    {
+        private readonly ApiFixture _api;
+
+        public ImportTests(ApiFixture api)
+        {
+            _api = api;
+        }
+
+        private static MultipartFormDataContent Upload(string fileName, byte[] content, string data = null)
+        {
+            var form = new MultipartFormDataContent { { new ByteArrayContent(content), "file", fileName } };
+            if (data != null)
+                form.Add(new StringContent(data), "data");
+            return form;
+        }
+
+        private static byte[] Workbook(params string[][] rows)
+        {
+            using var workbook = new XLWorkbook();
+            var sheet = workbook.Worksheets.Add("Sheet1");
+            for (int r = 0; r < rows.Length; r++)
+                for (int c = 0; c < rows[r].Length; c++)
+                    sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+            using var stream = new MemoryStream();
+            workbook.SaveAs(stream);
+            return stream.ToArray();
+        }
+
+        private static Task<string> Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync();
+
+        private static StringContent Json(object body) => new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+
+        [Fact]
+        public async Task CustomersFromWorkbookAndCsv()
+        {
+            var client = await _api.SignIn();
+            var file = Workbook(new[] { "ACID", "ACNAME", "MOBILE" }, new[] { "PA2801", "Import28 Customer", "9800000028" }, new[] { "PA2802", "", "9800000029" });
+            var saved = await ApiFixture.Read(await client.PostAsync("api/masterImport2/Customer Master", Upload("customers.xlsx", file)));
+            Assert.Equal("ok", (string)saved["status"]);
+
+            var errors = await ApiFixture.Read(await client.GetAsync("api/masterImportErrorList2/Customer Master"));
+            var refused = Assert.Single(errors["result"]);
+            Assert.Equal("PA2802", (string)refused["ACID"]);
+            Assert.Equal("ACNAME is required", (string)refused["ERROR"]);
+
+            var corrected = await ApiFixture.Read(await client.PostAsync("api/masterImportCorrection/Customer Master", Json(new[] { new { ACID = "PA2802", ACNAME = "Import28 Corrected", MOBILE = "9800000029", ERROR = "ACNAME is required" } })));
+            Assert.Equal("ok", (string)corrected["status"]);
+
+            // A supplier from a .csv through its own route gets the next supplier code.
+            var csv = Encoding.UTF8.GetBytes("ACNAME,ADDRESS\n\"Import28 Supplier, Ltd\",Kathmandu\n");
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/Supplierimport", Upload("suppliers.csv", csv))))["status"]);
+            Assert.Empty(await ApiFixture.Read(await client.GetAsync("api/supplierimporterrorlist")));
+
+            using var con = new SqlConnection(_api.CompanyConnectionString);
+            var names = con.Query<(string ACID, string ACNAME, string PTYPE)>("SELECT ACID, ACNAME, PTYPE FROM RMD_ACLIST WHERE ACNAME LIKE 'Import28%'").ToList();
+            Assert.Contains(("PA2801", "Import28 Customer", "C"), names);
+            Assert.Contains(("PA2802", "Import28 Corrected", "C"), names);
+            Assert.Contains(names, n => n.ACNAME == "Import28 Supplier, Ltd" && n.PTYPE == "V" && n.ACID.StartsWith("PAV"));
+        }
+
+        [Fact]
+        public async Task MasterImportErrors()
+        {
+            var client = await _api.SignIn();
+            Assert.Equal("Invalid File. File should be in csv format", await Text(await client.PostAsync("api/masterImport2/Customer Master", Upload("customers.pdf", new byte[] { 1 }))));
+            Assert.Equal("Please select file", await Text(await client.PostAsync("api/masterImport2/Customer Master", new MultipartFormDataContent { { new StringContent("x"), "note" } })));
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("api/masterImport2/Nothing Master", Upload("a.csv", Encoding.UTF8.GetBytes("A\n1\n")))).StatusCode);
+            Assert.Equal("file not selected", await Text(await client.PostAsync("api/insertMargins", new MultipartFormDataContent { { new StringContent("x"), "note" } })));
+            var noVoucher = await client.PostAsync("api/getRequisitionVoucher", new StringContent("null", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, noVoucher.StatusCode);
+            Assert.Equal("Invalid voucher", (string)await ApiFixture.Read(noVoucher));
+            var sample = await client.GetAsync("api/downloadSampleExcelforMasterMigration?importName=Incentive Metrics Master");
+            Assert.Equal(HttpStatusCode.NotFound, sample.StatusCode);
+            Assert.Equal("Sample file not found.", await Text(sample));
+        }
+
+        [Fact]
+        public async Task ImportSettingsAndSamples()
+        {
+            var client = await _api.SignIn();
+            var rows = new[] { new { IMPORTNAME = "Outlet Master", COLUMNNAME = "MCODE", ISMANDATORY = 1 }, new { IMPORTNAME = "Outlet Master", COLUMNNAME = "QUANTITY", ISMANDATORY = 0 } };
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/saveConfig", Json(new { mode = "add", data = rows }))))["status"]);
+
+            var config = await ApiFixture.Read(await client.GetAsync("api/getConfig/Outlet Master"));
+            Assert.Equal(new[] { "MCODE", "QUANTITY" }, config.Select(c => (string)c["COLUMNNAME"]));
+            Assert.Contains("Outlet Master", (await ApiFixture.Read(await client.GetAsync("api/getExcelConfigMasterList"))).Select(n => (string)n));
+            Assert.Equal("MCODE,QUANTITY", (await Text(await client.GetAsync("api/downloadCSV/Outlet Master"))).Trim());
+
+            var sample = await client.GetAsync("api/downloadSampleExcelforMasterMigration?importName=Outlet Master");
+            using (var workbook = new XLWorkbook(await sample.Content.ReadAsStreamAsync()))
+                Assert.Equal("QUANTITY", workbook.Worksheet("Outlet").Cell(1, 2).GetString());
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/downloadCSV/Import28 None")).StatusCode);
+        }
+
+        [Fact]
+        public async Task CatalogueFromCsv()
+        {
+            var client = await _api.SignIn();
+            const string header = "PRODUCTS BRANDS,VERTICAL,DIVISIONS,Item name,Unicode Item Name,Manufacturer,Item alias,Product type,Phone,Weighable,Discount,Status,Item Short Name,Landing cost,MRP,Pur net,Packed price,Selling,ISBN,Yop,Author,Total pages,Expiry Date Format,Show online store,BEM %,GST Rate,HSN Code,Purchase Abatement,Sales Abatement,Purchase GST On,Sales GST On,Is Exempted,Tax Type,Image Upload,Item Open Type,Weight,Supplier,Store Pickup,Inclusive of tax,Batch/Expiry,Mfg Date,Digits after decimal,Item Preparation Status,Repack Conversion(in Grams),Description,Base UOM Volume,Base UOM,Sub UOM Volume,Sub UOM";
+            string Line(string brand, string name, string alias) => string.Join(",", new[] { brand, "Vert28", "Div28", name, "", "", alias }.Concat(Enumerable.Repeat("", 8)).Append("80").Append("").Append("100").Concat(Enumerable.Repeat("", 31)));
+            var csv = Encoding.UTF8.GetBytes(header + "\n" + Line("Brand28", "Import28 Tea", "I2801") + "\n" + Line("Brand28", "Import28 Coffee", "I2802") + "\n");
+            var response = await client.PostAsync("api/SaveImportMenuitemFile", Upload("catalogue28.csv", csv));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            using var con = new SqlConnection(_api.CompanyConnectionString);
+            Assert.Equal(2, con.ExecuteScalar<int>("SELECT COUNT(*) FROM MENUITEM_EXCEL_DUMP WHERE ItemAlias IN ('I2801', 'I2802')"));
+            var groups = con.Query<(string DESCA, int LEVELS)>("SELECT DESCA, LEVELS FROM MENUITEM WHERE TYPE = 'G' AND DESCA IN ('Div28', 'Vert28', 'Brand28')").ToList();
+            Assert.Equal(new[] { ("Brand28", 3), ("Div28", 1), ("Vert28", 2) }, groups.OrderBy(g => g.DESCA));
+            Assert.Equal(new[] { "Import28 Coffee", "Import28 Tea" }, con.Query<string>("SELECT DESCA FROM MENUITEM WHERE TYPE = 'A' AND MENUCODE IN ('I2801', 'I2802') ORDER BY DESCA"));
+        }
+    }
+}
