@@ -69,7 +69,23 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/Supplierimport", Upload("suppliers.csv", csv))))["status"]);
             Assert.Empty(await ApiFixture.Read(await client.GetAsync("api/supplierimporterrorlist")));
 
+            // A vertical mapping changes existing accounts and refuses unknown ones.
+            var mapping = Encoding.UTF8.GetBytes("ACID,CLASSIFICATION\nPA2801,Gold28\nPA2899,Silver28\n");
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/VerticalMappingimport", Upload("mapping.csv", mapping))))["status"]);
+            Assert.Equal("ACID PA2899 not found", (string)Assert.Single(await ApiFixture.Read(await client.GetAsync("api/VerticalMappingerrorlist")))["ERROR"]);
+
+            // Masters by name from JSON rows; brands from a workbook, the refused ones downloadable.
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/masterImportJson/State Master", Json(new[] { new { StateCode = "S28", StateName = "Import28 State" } }))))["status"]);
+            var brands = Workbook(new[] { "BRANDCODE", "BrandName" }, new[] { "B2801", "Import28 Brand" }, new[] { "B2802", "" });
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/masterImport2/Brand Master", Upload("brands.xlsx", brands))))["status"]);
+            var status = await client.GetAsync("api/downloadExcelErrorStatus/Brand Master");
+            using (var workbook = new XLWorkbook(await status.Content.ReadAsStreamAsync()))
+                Assert.Equal("B2802", workbook.Worksheets.First().Cell(2, 1).GetString());
+
             using var con = new SqlConnection(_api.CompanyConnectionString);
+            Assert.Equal("Gold28", con.ExecuteScalar<string>("SELECT CLASSIFICATION FROM RMD_ACLIST WHERE ACID = 'PA2801'"));
+            Assert.Equal("Import28 State", con.ExecuteScalar<string>("SELECT StateName FROM STATE WHERE StateCode = 'S28'"));
+            Assert.Equal("Brand", con.ExecuteScalar<string>("SELECT TYPE FROM BRAND WHERE BrandId = 'B2801'"));
             var names = con.Query<(string ACID, string ACNAME, string PTYPE)>("SELECT ACID, ACNAME, PTYPE FROM RMD_ACLIST WHERE ACNAME LIKE 'Import28%'").ToList();
             Assert.Contains(("PA2801", "Import28 Customer", "C"), names);
             Assert.Contains(("PA2802", "Import28 Corrected", "C"), names);
@@ -125,6 +141,52 @@ namespace ERPServer.Tests
             var groups = con.Query<(string DESCA, int LEVELS)>("SELECT DESCA, LEVELS FROM MENUITEM WHERE TYPE = 'G' AND DESCA IN ('Div28', 'Vert28', 'Brand28')").ToList();
             Assert.Equal(new[] { ("Brand28", 3), ("Div28", 1), ("Vert28", 2) }, groups.OrderBy(g => g.DESCA));
             Assert.Equal(new[] { "Import28 Coffee", "Import28 Tea" }, con.Query<string>("SELECT DESCA FROM MENUITEM WHERE TYPE = 'A' AND MENUCODE IN ('I2801', 'I2802') ORDER BY DESCA"));
+        }
+    
+        [Fact]
+        public async Task MarginsSchemesFilesAndVoucherLines()
+        {
+            var client = await _api.SignIn();
+            var margins = Encoding.UTF8.GetBytes("Mcode,BatchCode,PartyType,MarginPercent,MarginType,ProductMarginType\nM2801,,Retailer28,12.5,Percent,Flat\n");
+            var inserted = await ApiFixture.Read(await client.PostAsync("api/insertMargins", Upload("margins28.csv", margins)));
+            Assert.Equal("ok", (string)inserted["response"]["status"]);
+            var updated = await ApiFixture.Read(await client.PostAsync("api/UpdateMargins", Upload("margins28.csv", Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(margins).Replace("12.5", "15")))));
+            Assert.Equal("ok", (string)updated["response"]["status"]);
+
+            var schemes = Encoding.UTF8.GetBytes("MCODE,PRIMARYDISCOUNT,SECONDARYDISCOUNT,LIQUIDATIONDISCOUNT,FROMDATE,TODATE\nM2801,5,2,1,2025-08-20,2025-12-31\n");
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/InsertPrimarySecondarySchemes", Upload("schemes28.csv", schemes))))["status"]);
+            var data = JsonConvert.SerializeObject(new { selectedsapList = new[] { new { COMPANYID = "C001", SAPID = "SAP28" } }, selectedStateList = new[] { "State28" } });
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/saveSchemeFromExcelNew", Upload("schemes28.csv", schemes, data))))["status"]);
+            var manual = new { schemeList = new[] { new { MCODE = "M2802", PRIMARYDISCOUNT = 10, SECONDARYDISCOUNT = 4, LIQUIDATIONDISCOUNT = 2 } }, partySchemeList = new object[0], areaSchemeList = new[] { "State28" } };
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/saveSchemeManualNew", Json(manual))))["status"]);
+            var changed = Encoding.UTF8.GetBytes("MCODE,PRIMARYDISCOUNT,SECONDARYDISCOUNT,LIQUIDATIONDISCOUNT\nM2802,20,4,2\n");
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/UpdatePrimarySecondarySchemes", Upload("schemes28b.csv", changed))))["response"]["status"]);
+
+            var image = await ApiFixture.Read(await client.PostAsync("api/uploadFileMasterAnonymous", Upload("card28.png", new byte[] { 137, 80, 78, 71 })));
+            Assert.Equal("ProductImage/card28.png", (string)image["result"]);
+            Assert.Equal("errorValidation", (string)(await ApiFixture.Read(await client.PostAsync("api/uploadFileMasterAnonymous", Upload("card28.exe", new byte[] { 1 }))))["status"]);
+            var warranty = new { data = new { VCHRNO = "TI2801-MMX-82/83", MCODE = "M2801", SERIALNO = "SN28", IMAGEPATH = (string)image["result"] } };
+            Assert.Equal("ok", (string)(await ApiFixture.Read(await client.PostAsync("api/uploadWarrantyImg", Json(warranty))))["status"]);
+
+            // Item lines of a file matched to the catalogue (read only), and a voucher with its lines.
+            var lines = await ApiFixture.Read(await client.PostAsync("api/importFileForTransaction2/TO", Upload("lines28.csv", Encoding.UTF8.GetBytes("MCODE,QUANTITY\nM001,2\n"))));
+            Assert.Equal(900m, (decimal)Assert.Single(lines["result"]["prodList"])["AMOUNT"]);
+            var unknown = await client.PostAsync("api/importFileForTransaction2/TO", Upload("lines28.csv", Encoding.UTF8.GetBytes("MCODE,QUANTITY\nX2899,2\n")));
+            Assert.Equal("Items not found: X2899", (string)await ApiFixture.Read(unknown));
+            var voucher = await ApiFixture.Read(await client.PostAsync("api/getRequisitionVoucher", Json(new { VCHRNO = "PI1-MMX-81/82" })));
+            Assert.Equal("M001", (string)voucher["result"]["prodList"][0]["MCODE"]);
+            var check = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "api/getTransferOutPIWiseStockValidationExcelStatus") { Content = Json(new { VCHRNO = "PI1-MMX-81/82" }) });
+            using (var workbook = new XLWorkbook(await check.Content.ReadAsStreamAsync()))
+                Assert.Equal("M001", workbook.Worksheet("Error_Status").Cell(2, 1).GetString());
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("api/WarehouseList")).StatusCode);
+
+            using var con = new SqlConnection(_api.CompanyConnectionString);
+            Assert.Equal(15.0, con.ExecuteScalar<double>("SELECT MARGINPERCENT FROM PRODUCT_MARGIN WHERE MCODE = 'M2801' AND PARTYTYPE = 'Retailer28'"));
+            Assert.Equal("SN28", con.ExecuteScalar<string>("SELECT SERIALNO FROM WARRANTY_INFO WHERE VCHRNO = 'TI2801-MMX-82/83'"));
+            using var master = new SqlConnection(_api.CompanyConnectionString.Replace("ERPCompany", "ERPMaster"));
+            Assert.Equal(0.2m, master.ExecuteScalar<decimal>("SELECT PRIMARYDISCOUNT FROM PRODUCT_SCHEME WHERE MCODE = 'M2802'"));
+            Assert.Equal(2, master.ExecuteScalar<int>("SELECT COUNT(*) FROM PRODUCT_SCHEME S JOIN PRODUCT_SCHEME_AREA A ON A.SCHEMEID = S.SCHEMEID WHERE A.STATE = 'State28' AND S.MCODE IN ('M2801', 'M2802')"));
+            Assert.Equal("SAP28", master.ExecuteScalar<string>("SELECT SAPID FROM PRODUCT_SCHEME_PARTY P JOIN PRODUCT_SCHEME S ON S.SCHEMEID = P.SCHEMEID WHERE S.MCODE = 'M2801'"));
         }
     }
 }
