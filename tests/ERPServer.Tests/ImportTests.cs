@@ -141,6 +141,20 @@ namespace ERPServer.Tests
             var groups = con.Query<(string DESCA, int LEVELS)>("SELECT DESCA, LEVELS FROM MENUITEM WHERE TYPE = 'G' AND DESCA IN ('Div28', 'Vert28', 'Brand28')").ToList();
             Assert.Equal(new[] { ("Brand28", 3), ("Div28", 1), ("Vert28", 2) }, groups.OrderBy(g => g.DESCA));
             Assert.Equal(new[] { "Import28 Coffee", "Import28 Tea" }, con.Query<string>("SELECT DESCA FROM MENUITEM WHERE TYPE = 'A' AND MENUCODE IN ('I2801', 'I2802') ORDER BY DESCA"));
+
+            // Items under a group, then their opening stock, status and expired stock, by masters' names.
+            string brand = con.ExecuteScalar<string>("SELECT MCODE FROM MENUITEM WHERE TYPE = 'G' AND DESCA = 'Brand28'");
+            var items = Workbook(new[] { "DESCA", "PARENT", "MENUCODE" }, new[] { "Import28 Juice", brand, "I2803" }, new[] { "Import28 Orphan", "G2899", "I2804" });
+            Assert.Equal(1, (int)(await ApiFixture.Read(await client.PostAsync("api/masterImport2/Product Master Hierarchy", Upload("items28.xlsx", items))))["result"]["refused"]);
+            string juice = con.ExecuteScalar<string>("SELECT MCODE FROM MENUITEM WHERE MENUCODE = 'I2803' AND PARENT = @brand", new { brand });
+            var stock = Encoding.UTF8.GetBytes($"MCODE,QUANTITY\n{juice},12\nX2899,3\n");
+            Assert.Equal(1, (int)(await ApiFixture.Read(await client.PostAsync("api/masterImport2/Opening Stocks", Upload("stock28.csv", stock))))["result"]["saved"]);
+            Assert.Equal("Item X2899 not found", (string)Assert.Single(await ApiFixture.Read(await client.GetAsync("api/masterImportErrorList2/Opening Stocks")))["ERROR"]);
+            await client.PostAsync("api/masterImport2/Product Status", Upload("status28.csv", Encoding.UTF8.GetBytes($"MCODE,DISCONTINUE\n{juice},1\n")));
+            await client.PostAsync("api/masterImport2/ExpiredDamaged", Upload("expired28.csv", Encoding.UTF8.GetBytes($"MCODE,QUANTITY,TYPE\n{juice},2,Expired\n")));
+            Assert.Equal(12m, con.ExecuteScalar<decimal>("SELECT QUANTITY FROM OPENINGSTOCK WHERE MCODE = @juice", new { juice }));
+            Assert.Equal(1, con.ExecuteScalar<int>("SELECT DISCONTINUE FROM MENUITEM WHERE MCODE = @juice", new { juice }));
+            Assert.Equal(2m, con.ExecuteScalar<decimal>("SELECT QUANTITY FROM EXPIREDDAMAGED WHERE MCODE = @juice", new { juice }));
         }
     
         [Fact]
