@@ -40,7 +40,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getBrandParentList(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, " WHERE [TYPE] = @TYPE", new { TYPE = ProductHierarchyDAL.Value(queryObj, "TYPE") });
+            return List(conUser, " WHERE [TYPE] = @TYPE", new { TYPE = RequestBody.Value(queryObj, "TYPE") });
         }
 
         /// <summary>
@@ -48,14 +48,14 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getBrandLevelList(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, " WHERE [PARENTBRANDCODE] = @PARENTBRANDCODE", new { PARENTBRANDCODE = ProductHierarchyDAL.Value(queryObj, "PARENTBRANDCODE") });
+            return List(conUser, " WHERE [PARENTBRANDCODE] = @PARENTBRANDCODE", new { PARENTBRANDCODE = RequestBody.Value(queryObj, "PARENTBRANDCODE") });
         }
 
         public Task<FunctionResponse> getBrand(ConnectingUser conUser, object queryObj)
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var brand = await con.QueryFirstOrDefaultAsync<BrandDto>(BrandQuery + " WHERE [BrandId] = @BrandId", new { BrandId = ProductHierarchyDAL.Value(queryObj, "BrandId") });
+                var brand = await con.QueryFirstOrDefaultAsync<BrandDto>(BrandQuery + " WHERE [BrandId] = @BrandId", new { BrandId = RequestBody.Value(queryObj, "BrandId") });
                 if (brand == null)
                     return new FunctionResponse { status = "error", result = "Brand not found" };
                 return new FunctionResponse { status = "ok", result = brand };

@@ -37,7 +37,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var brandType = await con.QueryFirstOrDefaultAsync<BrandTypeDto>(BrandTypeQuery + " WHERE [BrandTypeCode] = @BrandTypeCode", new { BrandTypeCode = ProductHierarchyDAL.Value(queryObj, "BrandTypeCode") });
+                var brandType = await con.QueryFirstOrDefaultAsync<BrandTypeDto>(BrandTypeQuery + " WHERE [BrandTypeCode] = @BrandTypeCode", new { BrandTypeCode = RequestBody.Value(queryObj, "BrandTypeCode") });
                 if (brandType == null)
                     return new FunctionResponse { status = "error", result = "Brand type not found" };
                 return new FunctionResponse { status = "ok", result = brandType };

@@ -42,7 +42,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getCategory(ConnectingUser conUser, object queryObj)
         {
-            return Find(conUser, " WHERE [NAME] = @NAME", new { NAME = ProductHierarchyDAL.Value(queryObj, "NAME") });
+            return Find(conUser, " WHERE [NAME] = @NAME", new { NAME = RequestBody.Value(queryObj, "NAME") });
         }
 
         public Task<FunctionResponse> getCategoryMaster(ConnectingUser conUser, FunctionRequest<CATEGORY> param)
@@ -86,7 +86,7 @@ namespace ERPServer.DataAccess
             {
                 using (var con = new SqlConnection(conUser.userConnectionString))
                 {
-                    var items = con.Query("SELECT [MCODE], [DESCA], [MCAT], [RATE_A], [MRP] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'A' AND [MCAT] = @MCAT ORDER BY [DESCA]", new { MCAT = ProductHierarchyDAL.Value(queryObj, "MCAT") });
+                    var items = con.Query("SELECT [MCODE], [DESCA], [MCAT], [RATE_A], [MRP] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'A' AND [MCAT] = @MCAT ORDER BY [DESCA]", new { MCAT = RequestBody.Value(queryObj, "MCAT") });
                     return new FunctionResponse { status = "ok", result = items };
                 }
             }

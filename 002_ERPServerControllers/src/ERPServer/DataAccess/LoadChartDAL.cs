@@ -79,7 +79,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var chart = await con.QueryFirstOrDefaultAsync<LoadChartDto>(LoadChartQuery + " WHERE [VoucherNumber] = @VoucherNumber", new { VoucherNumber = ProductHierarchyDAL.Value(queryObj, "VoucherNumber") });
+                var chart = await con.QueryFirstOrDefaultAsync<LoadChartDto>(LoadChartQuery + " WHERE [VoucherNumber] = @VoucherNumber", new { VoucherNumber = RequestBody.Value(queryObj, "VoucherNumber") });
                 if (chart == null)
                     return new FunctionResponse { status = "error", result = "Load chart not found" };
                 chart.SalesVoucher = (await con.QueryAsync<SalesVouchers>("SELECT [SalesVoucherNumber], [ClientName], [Address], [Phone] FROM [dbo].[LOADCHARTVOUCHER] WHERE [VoucherNumber] = @VoucherNumber ORDER BY [SalesVoucherNumber]", new { chart.VoucherNumber })).ToList();
@@ -142,7 +142,7 @@ namespace ERPServer.DataAccess
             return List(conUser, "SELECT [VCHRNO], [TRNDATE], [BILLTO], [PARAC], [SALESMANID], [NETAMNT] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE @SalesPrefix"
                 + " AND [VCHRNO] NOT IN (SELECT [VCHRNO] FROM [dbo].[DELIVERYCHALAN] WHERE [CANCELLED] = 0)"
                 + " AND (@PARAC IS NULL OR [PARAC] = @PARAC) AND (@SALESMANID IS NULL OR [SALESMANID] = @SALESMANID) ORDER BY [VCHRNO]",
-                new { SalesPrefix, PARAC = ProductHierarchyDAL.Value(filterObject, "PARAC"), SALESMANID = ProductHierarchyDAL.Value(filterObject, "SALESMANID") });
+                new { SalesPrefix, PARAC = RequestBody.Value(filterObject, "PARAC"), SALESMANID = RequestBody.Value(filterObject, "SALESMANID") });
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace ERPServer.DataAccess
                 var vouchers = Vouchers(saveData);
                 if (vouchers.Count == 0)
                     return new FunctionResponse { status = "error", result = "No vouchers to put on the delivery chalan" };
-                string REFBILL = saveData is JArray ? null : ProductHierarchyDAL.Value(saveData, "REFBILL");
+                string REFBILL = saveData is JArray ? null : RequestBody.Value(saveData, "REFBILL");
                 con.Open();
                 string chalanNo;
                 using (var tran = con.BeginTransaction())
@@ -185,7 +185,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var CHALANNO = ProductHierarchyDAL.Value(vchrno, "CHALANNO");
+                var CHALANNO = RequestBody.Value(vchrno, "CHALANNO");
                 var vouchers = (await con.QueryAsync(ChalanVoucherQuery + " WHERE D.[CHALANNO] = @CHALANNO ORDER BY D.[VCHRNO]", new { CHALANNO })).ToList();
                 if (vouchers.Count == 0)
                     return new FunctionResponse { status = "error", result = "Delivery chalan not found" };
@@ -201,7 +201,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                int rows = await con.ExecuteAsync("UPDATE [dbo].[DELIVERYCHALAN] SET [CANCELLED] = 1 WHERE [CHALANNO] = @CHALANNO AND [CANCELLED] = 0", new { CHALANNO = ProductHierarchyDAL.Value(cancelObj, "CHALANNO") });
+                int rows = await con.ExecuteAsync("UPDATE [dbo].[DELIVERYCHALAN] SET [CANCELLED] = 1 WHERE [CHALANNO] = @CHALANNO AND [CANCELLED] = 0", new { CHALANNO = RequestBody.Value(cancelObj, "CHALANNO") });
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = "Delivery chalan not found" };
                 return new FunctionResponse { status = "ok", result = "Delivery chalan cancelled" };

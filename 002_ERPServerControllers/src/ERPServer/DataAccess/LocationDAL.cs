@@ -29,7 +29,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                int rows = await con.ExecuteAsync("DELETE FROM [dbo].[LOCATION] WHERE [NAME] = @NAME", new { NAME = ProductHierarchyDAL.Value(deleteObj, "NAME") });
+                int rows = await con.ExecuteAsync("DELETE FROM [dbo].[LOCATION] WHERE [NAME] = @NAME", new { NAME = RequestBody.Value(deleteObj, "NAME") });
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = "Location not found" };
                 return new FunctionResponse { status = "ok", result = "Location deleted" };

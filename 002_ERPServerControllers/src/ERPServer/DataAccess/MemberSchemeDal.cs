@@ -34,7 +34,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var scheme = await con.QueryFirstOrDefaultAsync(MemberSchemeQuery + " WHERE [SCHEMEID] = @id", new { id = ProductHierarchyDAL.Value(queryObj, "SCHEMEID") });
+                var scheme = await con.QueryFirstOrDefaultAsync(MemberSchemeQuery + " WHERE [SCHEMEID] = @id", new { id = RequestBody.Value(queryObj, "SCHEMEID") });
                 if (scheme == null)
                     return new FunctionResponse { status = "error", result = "Member scheme not found" };
                 return new FunctionResponse { status = "ok", result = scheme };

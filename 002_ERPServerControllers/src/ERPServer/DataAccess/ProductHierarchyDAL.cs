@@ -2,7 +2,6 @@ using Dapper;
 using ERPServer.Models;
 using ERPServer.Models.Dto;
 using ImsPosLibraryCore.Models;
-using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 
 namespace ERPServer.DataAccess
@@ -20,16 +19,6 @@ namespace ERPServer.DataAccess
         public ProductHierarchyDAL(DbConnectionInfo dbConnectionInfo)
         {
             _dbConnectionInfo = dbConnectionInfo;
-        }
-
-        /// <summary>
-        /// A value of a read's body: { data: { name } } or the bare { name }.
-        /// </summary>
-        internal static string Value(object queryObj, string name)
-        {
-            JObject body = queryObj == null ? new JObject() : JObject.FromObject(queryObj);
-            var data = body["data"] as JObject ?? body;
-            return (string)data.GetValue(name, System.StringComparison.OrdinalIgnoreCase);
         }
 
         private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
@@ -59,7 +48,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var row = await con.QueryFirstOrDefaultAsync<ProductHierarchyDto>(HierarchyQuery + " WHERE [Id] = @Id", new { Id = int.Parse(Value(queryObj, "Id") ?? "0") });
+                var row = await con.QueryFirstOrDefaultAsync<ProductHierarchyDto>(HierarchyQuery + " WHERE [Id] = @Id", new { Id = int.Parse(RequestBody.Value(queryObj, "Id") ?? "0") });
                 if (row == null)
                     return new FunctionResponse { status = "error", result = "Product hierarchy not found" };
                 return new FunctionResponse { status = "ok", result = row };
@@ -97,7 +86,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductGroupListByID(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, ItemQuery + " WHERE [TYPE] = 'G' AND ISNULL([PARENT], '') = ISNULL(@MCODE, '') ORDER BY [DESCA]", new { MCODE = Value(queryObj, "MCODE") });
+            return List(conUser, ItemQuery + " WHERE [TYPE] = 'G' AND ISNULL([PARENT], '') = ISNULL(@MCODE, '') ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
         }
 
         /// <summary>
@@ -105,7 +94,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductListByID(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, ItemQuery + " WHERE [TYPE] = 'A' AND [PARENT] = @MCODE ORDER BY [DESCA]", new { MCODE = Value(queryObj, "MCODE") });
+            return List(conUser, ItemQuery + " WHERE [TYPE] = 'A' AND [PARENT] = @MCODE ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
         }
 
         /// <summary>
@@ -114,12 +103,12 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getProductCustomerHistory(ConnectingUser conUser, object queryObj)
         {
             return List(conUser, "SELECT m.[VCHRNO], m.[TRNDATE], m.[BILLTO], p.[MCODE], p.[QUANTITY], p.[RATE], p.[AMOUNT] FROM [dbo].[TRNMAIN] m JOIN [dbo].[TRNPROD] p ON p.[VCHRNO] = m.[VCHRNO] WHERE p.[MCODE] = @MCODE AND m.[BILLTO] = @BILLTO ORDER BY m.[TRNDATE] DESC",
-                new { MCODE = Value(queryObj, "MCODE"), BILLTO = Value(queryObj, "BILLTO") });
+                new { MCODE = RequestBody.Value(queryObj, "MCODE"), BILLTO = RequestBody.Value(queryObj, "BILLTO") });
         }
 
         public Task<FunctionResponse> getMCODEusingBCODE(ConnectingUser conUser, object queryObj)
         {
-            return getMCODEusingBARCODE(conUser, Value(queryObj, "BCODE"));
+            return getMCODEusingBARCODE(conUser, RequestBody.Value(queryObj, "BCODE"));
         }
 
         public Task<FunctionResponse> getMCODEusingBARCODE(ConnectingUser conUser, string BCODE)

@@ -12,9 +12,19 @@ namespace ERPServer.DataAccess
     {
         public static object Field(object body, string name)
         {
+            return (Data(body).GetValue(name, StringComparison.OrdinalIgnoreCase) as JValue)?.Value;
+        }
+
+        /// <summary>The field as text.</summary>
+        public static string Value(object body, string name)
+        {
+            return (string)Data(body).GetValue(name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static JObject Data(object body)
+        {
             JObject json = body == null ? new JObject() : JObject.FromObject(body);
-            var data = json["data"] as JObject ?? json;
-            return (data.GetValue(name, StringComparison.OrdinalIgnoreCase) as JValue)?.Value;
+            return json["data"] as JObject ?? json;
         }
 
         public static FunctionResponse Found(object record, string name)

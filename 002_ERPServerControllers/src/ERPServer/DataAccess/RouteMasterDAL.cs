@@ -72,7 +72,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var route = await con.QueryFirstOrDefaultAsync<RouteMasterDto>(RouteQuery + " WHERE [RouteCode] = @RouteCode", new { RouteCode = ProductHierarchyDAL.Value(queryObj, "RouteCode") });
+                var route = await con.QueryFirstOrDefaultAsync<RouteMasterDto>(RouteQuery + " WHERE [RouteCode] = @RouteCode", new { RouteCode = RequestBody.Value(queryObj, "RouteCode") });
                 if (route == null)
                     return new FunctionResponse { status = "error", result = "Route not found" };
                 return new FunctionResponse { status = "ok", result = route };

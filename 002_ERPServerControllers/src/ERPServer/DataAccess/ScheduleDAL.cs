@@ -51,7 +51,7 @@ namespace ERPServer.DataAccess
         {
             return Run(conUser, con =>
             {
-                var schedule = con.QueryFirstOrDefault<DiscountScheme>(ScheduleQuery + " WHERE [ScheduleID] = @ScheduleID", new { ScheduleID = ProductHierarchyDAL.Value(queryObj, "ScheduleID") });
+                var schedule = con.QueryFirstOrDefault<DiscountScheme>(ScheduleQuery + " WHERE [ScheduleID] = @ScheduleID", new { ScheduleID = RequestBody.Value(queryObj, "ScheduleID") });
                 if (schedule == null)
                     return new FunctionResponse { status = "error", result = "Schedule not found" };
                 return new FunctionResponse { status = "ok", result = schedule };

@@ -88,7 +88,7 @@ namespace ERPServer.DataAccess
         {
             var conditions = new List<string>();
             var param = new DynamicParameters();
-            string name = ProductHierarchyDAL.Value(queryObj, "SchemeName");
+            string name = RequestBody.Value(queryObj, "SchemeName");
             if (!string.IsNullOrEmpty(name))
             {
                 conditions.Add("[SchemeName] LIKE @SchemeName");
@@ -96,7 +96,7 @@ namespace ERPServer.DataAccess
             }
             foreach (var field in new[] { "SchemeType", "MCODE", "STATUS" })
             {
-                string value = ProductHierarchyDAL.Value(queryObj, field);
+                string value = RequestBody.Value(queryObj, field);
                 if (!string.IsNullOrEmpty(value))
                 {
                     conditions.Add("[" + field + "] = @" + field);
@@ -155,7 +155,7 @@ namespace ERPServer.DataAccess
             return Run(conUser, con => new FunctionResponse
             {
                 status = "ok",
-                result = con.Query("SELECT [ComboId], [ComboName], [MCODE], [Quantity], [Rate], [Discount] FROM [dbo].[SCHEMECOMBO] WHERE [ComboId] = @ComboId", new { ComboId = ProductHierarchyDAL.Value(queryObj, "ComboId") })
+                result = con.Query("SELECT [ComboId], [ComboName], [MCODE], [Quantity], [Rate], [Discount] FROM [dbo].[SCHEMECOMBO] WHERE [ComboId] = @ComboId", new { ComboId = RequestBody.Value(queryObj, "ComboId") })
             });
         }
 
@@ -179,7 +179,7 @@ namespace ERPServer.DataAccess
             return Run(conUser, con => new FunctionResponse
             {
                 status = "ok",
-                result = con.Query("SELECT c.[MCODE], m.[DESCA], m.[MENUCODE], c.[Quantity], c.[Rate], c.[Discount] FROM [dbo].[SCHEMECOMBO] c LEFT JOIN [dbo].[MENUITEM] m ON m.[MCODE] = c.[MCODE] WHERE c.[ComboId] = @ComboId", new { ComboId = ProductHierarchyDAL.Value(queryObj, "ComboId") })
+                result = con.Query("SELECT c.[MCODE], m.[DESCA], m.[MENUCODE], c.[Quantity], c.[Rate], c.[Discount] FROM [dbo].[SCHEMECOMBO] c LEFT JOIN [dbo].[MENUITEM] m ON m.[MCODE] = c.[MCODE] WHERE c.[ComboId] = @ComboId", new { ComboId = RequestBody.Value(queryObj, "ComboId") })
             });
         }
     }

@@ -85,7 +85,7 @@ namespace ERPServer.DataAccess
         {
             return Run(conUser, con =>
             {
-                var setting = con.QueryFirstOrDefault(SettingQuery + " WHERE [SchemeSettingID] = @id", new { id = ProductHierarchyDAL.Value(queryObj, "SchemeSettingID") });
+                var setting = con.QueryFirstOrDefault(SettingQuery + " WHERE [SchemeSettingID] = @id", new { id = RequestBody.Value(queryObj, "SchemeSettingID") });
                 if (setting == null)
                     return new FunctionResponse { status = "error", result = "Scheme setting not found" };
                 return new FunctionResponse { status = "ok", result = setting };

@@ -29,7 +29,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                var vehicle = await con.QueryFirstOrDefaultAsync(VehicleQuery + " WHERE [VEHICLEID] = @VEHICLEID", new { VEHICLEID = ProductHierarchyDAL.Value(queryObj, "VEHICLEID") });
+                var vehicle = await con.QueryFirstOrDefaultAsync(VehicleQuery + " WHERE [VEHICLEID] = @VEHICLEID", new { VEHICLEID = RequestBody.Value(queryObj, "VEHICLEID") });
                 if (vehicle == null)
                     return new FunctionResponse { status = "error", result = "Vehicle not found" };
                 return new FunctionResponse { status = "ok", result = vehicle };
