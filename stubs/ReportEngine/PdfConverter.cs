@@ -1,4 +1,4 @@
-// Stands in for the ImsPos report engine (PdfConverter), which turns .ims report files into a
+// Stands in for the report engine (PdfConverter), which turns .ims report files into a
 // dialog and a PDF and can't be had: the dialog is the file's text, and the PDF, made by
 // iTextSharp.LGPLv2.Core, lists the report file's name and the parameters it is given. No report
 // layout is read or rendered.
