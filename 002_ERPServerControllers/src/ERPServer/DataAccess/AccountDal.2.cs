@@ -59,7 +59,7 @@ namespace ERPServer.DataAccess
         #region Ledgers and parties
         public Task<FunctionResponse> getAccountItems(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'A' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'A' ORDER BY [ACNAME]");
         }
 
         /// <summary>
@@ -67,17 +67,17 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getALLPrimaryGrp(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [PARENT] IN ('BS', 'PL', 'TD', 'PA') ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [PARENT] IN ('BS', 'PL', 'TD', 'PA') ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> AllAcGroup(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'G' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'G' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getPartyGroupForQuickPartyMaster(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [ACID] LIKE 'PA%' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [ACID] LIKE 'PA%' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getAccountLedgerForReport(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -120,7 +120,7 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> CheckVAT(string vatno)
         {
             var company = new ConnectingUser { userConnectionString = _initialDal.getDomainConnectionString() };
-            return List(company, "SELECT [ACID], [ACNAME], [VATNO] FROM [dbo].[RMD_ACLIST] WHERE [VATNO] = @vatno", new { vatno });
+            return _dbConnectionInfo.getList(company, "SELECT [ACID], [ACNAME], [VATNO] FROM [dbo].[RMD_ACLIST] WHERE [VATNO] = @vatno", new { vatno });
         }
 
         public Task<FunctionResponse> makeCustomerInactive(ConnectingUser conUser, object param)
@@ -150,7 +150,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getImporterListOnly(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'A' AND [ISIMPORTER] = 1 ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'A' AND [ISIMPORTER] = 1 ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getDistributorPagedListPopup(ConnectingUser conUser, PagedQueryRequestDto dto, string companyId)
@@ -160,12 +160,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getStockistOrgList(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [ISSTOCKIST] = 1 ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [ISSTOCKIST] = 1 ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getSuperDistributorTag(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ACID], [ACNAME] FROM [dbo].[RMD_ACLIST] WHERE [ORG_TYPE] = 'superdistributor' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ACID], [ACNAME] FROM [dbo].[RMD_ACLIST] WHERE [ORG_TYPE] = 'superdistributor' ORDER BY [ACNAME]");
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRecurringItemCatList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [MCAT] FROM [dbo].[MENUITEM] WHERE [ISRECURRING] = 1 AND [MCAT] IS NOT NULL ORDER BY [MCAT]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [MCAT] FROM [dbo].[MENUITEM] WHERE [ISRECURRING] = 1 AND [MCAT] IS NOT NULL ORDER BY [MCAT]");
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getBillFormat(ConnectingUser conUser, dynamic param)
         {
             string voucherType = Field((object)param, "VOUCHERTYPE");
-            return List(conUser, "SELECT * FROM [dbo].[BILLFORMAT] WHERE [COMPANYID] = @company AND (@voucherType IS NULL OR [VOUCHERTYPE] = @voucherType) ORDER BY [VOUCHERTYPE]",
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[BILLFORMAT] WHERE [COMPANYID] = @company AND (@voucherType IS NULL OR [VOUCHERTYPE] = @voucherType) ORDER BY [VOUCHERTYPE]",
                 new { company = conUser.userProfile?.CompanyInfo?.COMPANYID, voucherType });
         }
 
@@ -422,17 +422,17 @@ namespace ERPServer.DataAccess
         #region Other look-ups and logs
         public Task<FunctionResponse> getGeoList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT * FROM [dbo].[GEO] ORDER BY [GEONAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[GEO] ORDER BY [GEONAME]");
         }
 
         public Task<FunctionResponse> getAreaDetail(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT A.*, G.[GEONAME] FROM [dbo].[AREA] A LEFT JOIN [dbo].[GEO] G ON G.[GEOCODE] = A.[GEOCODE] ORDER BY A.[AREANAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT A.*, G.[GEONAME] FROM [dbo].[AREA] A LEFT JOIN [dbo].[GEO] G ON G.[GEOCODE] = A.[GEOCODE] ORDER BY A.[AREANAME]");
         }
 
         public Task<FunctionResponse> getPaymentTermList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT * FROM [dbo].[PAYMENTTERM] ORDER BY [DAYS]");
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[PAYMENTTERM] ORDER BY [DAYS]");
         }
 
         public Task<FunctionResponse> getSalesUserList(ConnectingUser conUser, PagedQueryRequestDto options)
@@ -447,7 +447,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSAPIDbyCategory(ConnectingUser conUser, object param)
         {
-            return List(conUser, "SELECT * FROM [dbo].[SAPID] WHERE [CATEGORY] = @category ORDER BY [SAPID]", new { category = Field(param, "CATEGORY") });
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[SAPID] WHERE [CATEGORY] = @category ORDER BY [SAPID]", new { category = Field(param, "CATEGORY") });
         }
 
         /// <summary>

@@ -27,12 +27,6 @@ namespace ERPServer.DataAccess
             _initialDal = initialDal;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = (await con.QueryAsync(sql, param)).ToList() });
-        }
-
         private Task<FunctionResponse> Page(ConnectingUser conUser, string sql, PagedQueryRequestDto options, string defaultSort, object param = null)
         {
             options = options ?? new PagedQueryRequestDto();
@@ -100,44 +94,44 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getChildren(ConnectingUser conUser, string acid)
         {
-            return List(conUser, AccountQuery + " WHERE [PARENT] = @acid ORDER BY [ACNAME]", new { acid });
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [PARENT] = @acid ORDER BY [ACNAME]", new { acid });
         }
 
         public Task<FunctionResponse> getTopGroups(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [PARENT] IN ('BS', 'PL', 'TD') ORDER BY [PARENT], [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [PARENT] IN ('BS', 'PL', 'TD') ORDER BY [PARENT], [ACNAME]");
         }
 
         public Task<FunctionResponse> getTopPartyGroups(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [PARENT] = 'PA' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [PARENT] = 'PA' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getPartyLedgerGroup(ConnectingUser conUser, string ptype)
         {
-            return List(conUser, AccountQuery + " WHERE [ACID] LIKE 'PA%' AND [TYPE] = 'G' AND [PTYPE] = @ptype ORDER BY [ACNAME]", new { ptype });
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [ACID] LIKE 'PA%' AND [TYPE] = 'G' AND [PTYPE] = @ptype ORDER BY [ACNAME]", new { ptype });
         }
 
         public Task<FunctionResponse> getPartyLedgerItem(ConnectingUser conUser, string ptype)
         {
-            return List(conUser, AccountQuery + " WHERE [ACID] LIKE 'PA%' AND [TYPE] = 'A' AND [PTYPE] = @ptype ORDER BY [ACNAME]", new { ptype });
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [ACID] LIKE 'PA%' AND [TYPE] = 'A' AND [PTYPE] = @ptype ORDER BY [ACNAME]", new { ptype });
         }
 
         public Task<FunctionResponse> getAccountLedgerItem(ConnectingUser conUser, string Prefix)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'A' AND [ACID] LIKE @prefix ORDER BY [ACNAME]", new { prefix = Prefix + "%" });
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'A' AND [ACID] LIKE @prefix ORDER BY [ACNAME]", new { prefix = Prefix + "%" });
         }
 
         public Task<FunctionResponse> getAccountLedgerGroup(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [ACID] NOT LIKE 'PA%' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [TYPE] = 'G' AND [ACID] NOT LIKE 'PA%' ORDER BY [ACNAME]");
         }
         #endregion
 
         #region Lists
         public Task<FunctionResponse> getAccountList(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getAccountPagedList(ConnectingUser conUser, PagedQueryRequestDto options)
@@ -263,7 +257,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCustomerProfileList(ConnectingUser conUser)
         {
-            return List(conUser, CustomerProfileQuery + " ORDER BY [CUSTNAME]");
+            return _dbConnectionInfo.getList(conUser, CustomerProfileQuery + " ORDER BY [CUSTNAME]");
         }
 
         public Task<FunctionResponse> getCustomerProfileListById(ConnectingUser conUser, string CUSTID)
@@ -305,22 +299,22 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getBankMaster(ConnectingUser conUser, object queryObj)
         {
             var body = queryObj == null ? null : JToken.FromObject(queryObj) as JObject;
-            return List(conUser, "SELECT * FROM [dbo].[BANKMASTER] WHERE @BANKCODE IS NULL OR [BANKCODE] = @BANKCODE ORDER BY [BANKNAME]", new { BANKCODE = (string)body?["BANKCODE"] });
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[BANKMASTER] WHERE @BANKCODE IS NULL OR [BANKCODE] = @BANKCODE ORDER BY [BANKNAME]", new { BANKCODE = (string)body?["BANKCODE"] });
         }
 
         public Task<FunctionResponse> getSOFromRoute(ConnectingUser conUser, string rcode)
         {
-            return List(conUser, "SELECT * FROM [dbo].[RMD_ORDERMAIN] WHERE [RCODE] = @rcode ORDER BY [TRNDATE], [VCHRNO]", new { rcode });
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[RMD_ORDERMAIN] WHERE [RCODE] = @rcode ORDER BY [TRNDATE], [VCHRNO]", new { rcode });
         }
 
         public Task<FunctionResponse> getTransactionType(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT * FROM [dbo].[TRANSACTIONTYPE] ORDER BY [TRNTYPE]");
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[TRANSACTIONTYPE] ORDER BY [TRNTYPE]");
         }
 
         public Task<FunctionResponse> getHierachy(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT * FROM [dbo].[HIERARCHY] ORDER BY [LEVELS], [HIERARCHYNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[HIERARCHY] ORDER BY [LEVELS], [HIERARCHYNAME]");
         }
 
         public Task<FunctionResponse> saveEnableLatePost(ConnectingUser conUser, object param)
@@ -330,7 +324,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getEnableLatePost(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT * FROM [dbo].[LATEPOSTSETTING] ORDER BY [VOUCHERTYPE]");
+            return _dbConnectionInfo.getList(conUser, "SELECT * FROM [dbo].[LATEPOSTSETTING] ORDER BY [VOUCHERTYPE]");
         }
 
         /// <summary>

@@ -78,15 +78,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> saveBrand(ConnectingUser conUser, FunctionRequest<BrandDto> param)
         {
-            if (param?.data != null)
-            {
-                param.data.STAMP = DateTime.Now;
-                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
-                    param.data.CreateBy = conUser.user;
-                else
-                    param.data.UpdatedBy = conUser.user;
-            }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[BRAND]", "BrandId", "Brand");
+            return _dbConnectionInfo.SaveStamped(conUser, param, "[dbo].[BRAND]", "BrandId", "Brand");
         }
 
         /// <summary>

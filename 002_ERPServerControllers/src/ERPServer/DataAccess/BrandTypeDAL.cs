@@ -46,15 +46,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> saveBrandType(ConnectingUser conUser, RequestDto<BrandTypeDto> param)
         {
-            if (param?.data != null)
-            {
-                param.data.STAMP = DateTime.Now;
-                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
-                    param.data.CreateBy = conUser.user;
-                else
-                    param.data.UpdatedBy = conUser.user;
-            }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[BRANDTYPE]", "BrandTypeCode", "Brand type");
+            return _dbConnectionInfo.SaveStamped(conUser, param, "[dbo].[BRANDTYPE]", "BrandTypeCode", "Brand type");
         }
 
         private static ConnectingUser Master(ConnectingUser conUser)

@@ -21,24 +21,19 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         public Task<FunctionResponse> getChanelList(ConnectingUser conUser)
         {
-            return List(conUser, ChannelQuery + " ORDER BY [ChannelName]");
+            return _dbConnectionInfo.getList(conUser, ChannelQuery + " ORDER BY [ChannelName]");
         }
 
         public Task<FunctionResponse> getChanelParentList(ConnectingUser conUser)
         {
-            return List(conUser, ChannelQuery + " WHERE [ChannelType] = @ChannelType ORDER BY [ChannelName]", new { ChannelType = "Channel" });
+            return _dbConnectionInfo.getList(conUser, ChannelQuery + " WHERE [ChannelType] = @ChannelType ORDER BY [ChannelName]", new { ChannelType = "Channel" });
         }
 
         public Task<FunctionResponse> getSegmentParentList(ConnectingUser conUser)
         {
-            return List(conUser, ChannelQuery + " WHERE [ChannelType] = @ChannelType ORDER BY [ChannelName]", new { ChannelType = "Segment" });
+            return _dbConnectionInfo.getList(conUser, ChannelQuery + " WHERE [ChannelType] = @ChannelType ORDER BY [ChannelName]", new { ChannelType = "Segment" });
         }
 
         public Task<FunctionResponse> getChanelPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

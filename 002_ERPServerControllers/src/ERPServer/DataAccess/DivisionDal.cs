@@ -22,25 +22,19 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List<T>(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<T>(sql, param) });
-        }
-
         public Task<FunctionResponse> getDivisionList(ConnectingUser conUser)
         {
-            return List<TDivision>(conUser, DivisionQuery + " ORDER BY [NAME]");
+            return _dbConnectionInfo.getList<TDivision>(conUser, DivisionQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getAllVoucherType(ConnectingUser conUser)
         {
-            return List<dynamic>(conUser, "SELECT [ID], [NAME] FROM [dbo].[VOUCHERTYPE] ORDER BY [ID]");
+            return _dbConnectionInfo.getList<dynamic>(conUser, "SELECT [ID], [NAME] FROM [dbo].[VOUCHERTYPE] ORDER BY [ID]");
         }
 
         public Task<FunctionResponse> getDIV(ConnectingUser conUser)
         {
-            return List<dynamic>(conUser, "SELECT [INITIAL], [NAME] FROM [dbo].[DIVISION] ORDER BY [NAME]");
+            return _dbConnectionInfo.getList<dynamic>(conUser, "SELECT [INITIAL], [NAME] FROM [dbo].[DIVISION] ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getDivisionPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -78,7 +72,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getNotLoginDivisionList(ConnectingUser conUser)
         {
-            return List<TDivision>(conUser, DivisionQuery + " WHERE [INITIAL] <> @division ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision ?? "" });
+            return _dbConnectionInfo.getList<TDivision>(conUser, DivisionQuery + " WHERE [INITIAL] <> @division ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision ?? "" });
         }
 
         /// <summary>
@@ -94,12 +88,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getNotLoginWarehouseList(ConnectingUser conUser)
         {
-            return List<Warehouse>(conUser, WarehouseQuery + " WHERE ISNULL([DIVISION], '') <> @division ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision ?? "" });
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " WHERE ISNULL([DIVISION], '') <> @division ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision ?? "" });
         }
 
         public Task<FunctionResponse> getWarehouseByDivision(ConnectingUser conUser, string DIVISION)
         {
-            return List<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] = @DIVISION ORDER BY [NAME]", new { DIVISION });
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] = @DIVISION ORDER BY [NAME]", new { DIVISION });
         }
 
         /// <summary>
@@ -107,12 +101,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getDivisionByUser(ConnectingUser conUser, string USER)
         {
-            return List<TDivision>(conUser, "SELECT D.* FROM [dbo].[DIVISION] D INNER JOIN [dbo].[USERDIVISION] U ON U.[DIVISION] = D.[INITIAL] WHERE U.[USERNAME] = @USER ORDER BY D.[NAME]", new { USER });
+            return _dbConnectionInfo.getList<TDivision>(conUser, "SELECT D.* FROM [dbo].[DIVISION] D INNER JOIN [dbo].[USERDIVISION] U ON U.[DIVISION] = D.[INITIAL] WHERE U.[USERNAME] = @USER ORDER BY D.[NAME]", new { USER });
         }
 
         public Task<FunctionResponse> getPhiscalYearList(ConnectingUser conUser)
         {
-            return List<dynamic>(conUser, "SELECT [PhiscalID], [BeginDate], [EndDate] FROM [dbo].[PhiscalYear] ORDER BY [BeginDate] DESC");
+            return _dbConnectionInfo.getList<dynamic>(conUser, "SELECT [PhiscalID], [BeginDate], [EndDate] FROM [dbo].[PhiscalYear] ORDER BY [BeginDate] DESC");
         }
 
         public Task<FunctionResponse> SaveBeatPlan(ConnectingUser conUser, OutletwiseBeat plan)
@@ -124,7 +118,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getBeatPlans(ConnectingUser conUser, string companyID)
         {
-            return List<OutletwiseBeat>(conUser, "SELECT [COMPANYID], [SSMCODE], [BEAT], [ACID], [VISITDAY] FROM [dbo].[BEATPLAN] WHERE [COMPANYID] = @companyID ORDER BY [SSMCODE], [BEAT]", new { companyID });
+            return _dbConnectionInfo.getList<OutletwiseBeat>(conUser, "SELECT [COMPANYID], [SSMCODE], [BEAT], [ACID], [VISITDAY] FROM [dbo].[BEATPLAN] WHERE [COMPANYID] = @companyID ORDER BY [SSMCODE], [BEAT]", new { companyID });
         }
 
         public Task<FunctionResponse> getCompanyIDPagedList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -139,7 +133,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesmanRoute(ConnectingUser conUser, string ssmcode)
         {
-            return List<dynamic>(conUser, "SELECT [SSMCODE], [ROUTE] FROM [dbo].[SALESMAN] WHERE [SSMCODE] = @ssmcode", new { ssmcode });
+            return _dbConnectionInfo.getList<dynamic>(conUser, "SELECT [SSMCODE], [ROUTE] FROM [dbo].[SALESMAN] WHERE [SSMCODE] = @ssmcode", new { ssmcode });
         }
 
         public Task<FunctionResponse> getSalesHierarchyByTypePagedList(ConnectingUser conUser, string type, PagedQueryRequestDto dto)

@@ -19,11 +19,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         /// <summary>
         /// The outlets that the salesman visited on the day of date.
         /// </summary>
@@ -43,19 +38,19 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> GetOutletListForMap(ConnectingUser conUser, string distributorId, string routeCode)
         {
-            return List(conUser, "SELECT A.[ACID], A.[ACNAME], A.[ADDRESS], A.[ROUTECODE], R.[RouteName], R.[SelectedDistributor] AS DistributorId, A.[LATITUDE], A.[LONGITUDE] FROM [dbo].[RMD_ACLIST] A LEFT JOIN [dbo].[RouteMaster] R ON R.[RouteCode] = A.[ROUTECODE]"
+            return _dbConnectionInfo.getList(conUser, "SELECT A.[ACID], A.[ACNAME], A.[ADDRESS], A.[ROUTECODE], R.[RouteName], R.[SelectedDistributor] AS DistributorId, A.[LATITUDE], A.[LONGITUDE] FROM [dbo].[RMD_ACLIST] A LEFT JOIN [dbo].[RouteMaster] R ON R.[RouteCode] = A.[ROUTECODE]"
                 + " WHERE A.[PTYPE] = 'R' AND (@distributorId IS NULL OR R.[SelectedDistributor] = @distributorId) AND (@routeCode IS NULL OR A.[ROUTECODE] = @routeCode) ORDER BY A.[ACNAME]",
                 new { distributorId = string.IsNullOrEmpty(distributorId) ? null : distributorId, routeCode = string.IsNullOrEmpty(routeCode) ? null : routeCode });
         }
 
         public Task<FunctionResponse> getDistributorList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ACID], [ACNAME], [ADDRESS], [LATITUDE], [LONGITUDE] FROM [dbo].[RMD_ACLIST] WHERE [PTYPE] = 'D' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ACID], [ACNAME], [ADDRESS], [LATITUDE], [LONGITUDE] FROM [dbo].[RMD_ACLIST] WHERE [PTYPE] = 'D' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getRouteByDistributor(ConnectingUser conUser, string distributorId)
         {
-            return List(conUser, "SELECT [RouteCode], [RouteName] FROM [dbo].[RouteMaster] WHERE [SelectedDistributor] = @distributorId ORDER BY [RouteName]", new { distributorId });
+            return _dbConnectionInfo.getList(conUser, "SELECT [RouteCode], [RouteName] FROM [dbo].[RouteMaster] WHERE [SelectedDistributor] = @distributorId ORDER BY [RouteName]", new { distributorId });
         }
     }
 }

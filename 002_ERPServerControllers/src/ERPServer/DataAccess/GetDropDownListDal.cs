@@ -30,18 +30,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = (await con.QueryAsync(sql, param)).ToList() });
-        }
-
-        private Task<FunctionResponse> List<T>(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = (await con.QueryAsync<T>(sql, param)).ToList() });
-        }
-
         private Task<FunctionResponse> One<T>(ConnectingUser conUser, string sql, object param, string notFound)
         {
             return _dbConnectionInfo.Run(conUser, async con =>
@@ -62,7 +50,7 @@ namespace ERPServer.DataAccess
         #region Units and warehouses
         public Task<FunctionResponse> getUnits(ConnectingUser conUser)
         {
-            return List<Unit>(conUser, "SELECT [UnitID], [UnitName] FROM [dbo].[UNIT] ORDER BY [UnitName]");
+            return _dbConnectionInfo.getList<Unit>(conUser, "SELECT [UnitID], [UnitName] FROM [dbo].[UNIT] ORDER BY [UnitName]");
         }
 
         /// <summary>
@@ -70,17 +58,17 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getWarehouseList(ConnectingUser conUser)
         {
-            return List<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] = @division OR [DIVISION] IS NULL ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision });
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] = @division OR [DIVISION] IS NULL ORDER BY [NAME]", new { division = conUser.userProfile?.userDivision });
         }
 
         public Task<FunctionResponse> getAllDivWarehouseList(ConnectingUser conUser)
         {
-            return List<Warehouse>(conUser, WarehouseQuery + " ORDER BY [NAME]");
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getUnsaleableWarehouseList(ConnectingUser conUser)
         {
-            return List<Warehouse>(conUser, WarehouseQuery + " WHERE [WarehouseType] <> 'sellable' ORDER BY [NAME]");
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " WHERE [WarehouseType] <> 'sellable' ORDER BY [NAME]");
         }
 
         /// <summary>
@@ -89,24 +77,24 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getWarehouseListByDivisionMapped(ConnectingUser conUser, object SELECTEDDIV)
         {
             var divisions = (SELECTEDDIV == null ? new JArray() : JToken.FromObject(SELECTEDDIV)).Select(d => d is JObject o ? (string)(o["INITIAL"] ?? o["DIVISION"]) : (string)d).ToList();
-            return List<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] IN @divisions ORDER BY [NAME]", new { divisions });
+            return _dbConnectionInfo.getList<Warehouse>(conUser, WarehouseQuery + " WHERE [DIVISION] IN @divisions ORDER BY [NAME]", new { divisions });
         }
         #endregion
 
         #region Item groups and attributes
         public Task<FunctionResponse> getMCatList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [MCAT] FROM [dbo].[MENUITEM] WHERE [MCAT] IS NOT NULL ORDER BY [MCAT]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [MCAT] FROM [dbo].[MENUITEM] WHERE [MCAT] IS NOT NULL ORDER BY [MCAT]");
         }
 
         public Task<FunctionResponse> getMCat1List(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [MCAT1] FROM [dbo].[MENUITEM] WHERE [MCAT1] IS NOT NULL ORDER BY [MCAT1]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [MCAT1] FROM [dbo].[MENUITEM] WHERE [MCAT1] IS NOT NULL ORDER BY [MCAT1]");
         }
 
         public Task<FunctionResponse> getKotCategoryList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [KOTCATEGORY] FROM [dbo].[MENUITEM] WHERE [KOTCATEGORY] IS NOT NULL ORDER BY [KOTCATEGORY]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [KOTCATEGORY] FROM [dbo].[MENUITEM] WHERE [KOTCATEGORY] IS NOT NULL ORDER BY [KOTCATEGORY]");
         }
 
         /// <summary>
@@ -114,7 +102,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getItemGroupList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [MCODE], [DESCA], [PARENT], [MGROUP], [MENUCODE], [LEVELS] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'G' ORDER BY [DESCA]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [MCODE], [DESCA], [PARENT], [MGROUP], [MENUCODE], [LEVELS] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'G' ORDER BY [DESCA]");
         }
 
         /// <summary>
@@ -122,12 +110,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getItemGroup(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [MCODE], [DESCA], [MGROUP], [MENUCODE] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'G' AND [PARENT] = 'MI' ORDER BY [DESCA]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [MCODE], [DESCA], [MGROUP], [MENUCODE] FROM [dbo].[MENUITEM] WHERE [TYPE] = 'G' AND [PARENT] = 'MI' ORDER BY [DESCA]");
         }
 
         public Task<FunctionResponse> getModelList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ModelId], [ModelName], [BrandId] FROM [dbo].[MODEL] ORDER BY [ModelName]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ModelId], [ModelName], [BrandId] FROM [dbo].[MODEL] ORDER BY [ModelName]");
         }
 
         /// <summary>
@@ -135,34 +123,34 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getMotherPack(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [MCODE], [MENUCODE], [DESCA] FROM [dbo].[MENUITEM] WHERE [MCODE] IN (SELECT [MOTHERPACK] FROM [dbo].[MENUITEM]) ORDER BY [DESCA]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [MCODE], [MENUCODE], [DESCA] FROM [dbo].[MENUITEM] WHERE [MCODE] IN (SELECT [MOTHERPACK] FROM [dbo].[MENUITEM]) ORDER BY [DESCA]");
         }
 
         public Task<FunctionResponse> getBCodeDetails(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT B.[BCODE], B.[MCODE], B.[UNIT], M.[MENUCODE], M.[DESCA] FROM [dbo].[BARCODE] B INNER JOIN [dbo].[MENUITEM] M ON M.[MCODE] = B.[MCODE] ORDER BY B.[BCODE]");
+            return _dbConnectionInfo.getList(conUser, "SELECT B.[BCODE], B.[MCODE], B.[UNIT], M.[MENUCODE], M.[DESCA] FROM [dbo].[BARCODE] B INNER JOIN [dbo].[MENUITEM] M ON M.[MCODE] = B.[MCODE] ORDER BY B.[BCODE]");
         }
 
         public Task<FunctionResponse> getPTypeList(ConnectingUser conUser)
         {
-            return List<ProductType>(conUser, "SELECT [PTYPEID], [NATURETYPE], [PTYPENAME] FROM [dbo].[PTYPE] ORDER BY [PTYPENAME]");
+            return _dbConnectionInfo.getList<ProductType>(conUser, "SELECT [PTYPEID], [NATURETYPE], [PTYPENAME] FROM [dbo].[PTYPE] ORDER BY [PTYPENAME]");
         }
 
         public Task<FunctionResponse> getTaxCatList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [TAXCATID], [TAXCATNAME] FROM [dbo].[TAXCATEGORY] ORDER BY [TAXCATNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [TAXCATID], [TAXCATNAME] FROM [dbo].[TAXCATEGORY] ORDER BY [TAXCATNAME]");
         }
 
         public Task<FunctionResponse> getRGroupList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [RateGroupID], [RateGroupName] FROM [dbo].[RATEGROUP] ORDER BY [RateGroupName]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [RateGroupID], [RateGroupName] FROM [dbo].[RATEGROUP] ORDER BY [RateGroupName]");
         }
         #endregion
 
         #region Brands and products
         public Task<FunctionResponse> getBrandList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [BrandId], [BrandName], [BRANDCODE] FROM [dbo].[BRAND] ORDER BY [BrandName]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [BrandId], [BrandName], [BRANDCODE] FROM [dbo].[BRAND] ORDER BY [BrandName]");
         }
 
         public Task<FunctionResponse> getBrandCodePagedList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -180,7 +168,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductList(ConnectingUser conUser, DateTime EDATE)
         {
-            return List(conUser, ItemQuery + " ORDER BY [MCODE]", new { EDATE });
+            return _dbConnectionInfo.getList(conUser, ItemQuery + " ORDER BY [MCODE]", new { EDATE });
         }
 
         /// <summary>
@@ -189,7 +177,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductPagedList(ConnectingUser conUser, DateTime EDATE, int maxPageSize, int skip, string searchText)
         {
-            return List(conUser, ItemQuery + " AND ([DESCA] LIKE @search OR [MENUCODE] LIKE @search OR [BARCODE] LIKE @search) ORDER BY [MCODE] OFFSET @skip ROWS FETCH NEXT @maxPageSize ROWS ONLY",
+            return _dbConnectionInfo.getList(conUser, ItemQuery + " AND ([DESCA] LIKE @search OR [MENUCODE] LIKE @search OR [BARCODE] LIKE @search) ORDER BY [MCODE] OFFSET @skip ROWS FETCH NEXT @maxPageSize ROWS ONLY",
                 new { EDATE, search = "%" + searchText + "%", skip, maxPageSize });
         }
         #endregion
@@ -197,17 +185,17 @@ namespace ERPServer.DataAccess
         #region Accounts
         public Task<FunctionResponse> getAcList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ACID], [ACNAME], [PARENT], [PTYPE], [ACTYPE] FROM [dbo].[RMD_ACLIST] WHERE [TYPE] = 'A' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ACID], [ACNAME], [PARENT], [PTYPE], [ACTYPE] FROM [dbo].[RMD_ACLIST] WHERE [TYPE] = 'A' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getSupplierList(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [PTYPE] = 'V' AND ISNULL([TYPE], 'A') = 'A' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [PTYPE] = 'V' AND ISNULL([TYPE], 'A') = 'A' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getCustomers(ConnectingUser conUser)
         {
-            return List(conUser, AccountQuery + " WHERE [PTYPE] = 'C' AND [ACID] LIKE 'PA%' AND ISNULL([TYPE], 'A') = 'A' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, AccountQuery + " WHERE [PTYPE] = 'C' AND [ACID] LIKE 'PA%' AND ISNULL([TYPE], 'A') = 'A' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getCustomerbyCustomerID(ConnectingUser conUser, string acid)
@@ -217,37 +205,37 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCashList(ConnectingUser conUser)
         {
-            return List(conUser, LedgerQuery, new { types = new[] { "CA" } });
+            return _dbConnectionInfo.getList(conUser, LedgerQuery, new { types = new[] { "CA" } });
         }
 
         public Task<FunctionResponse> getBankList(ConnectingUser conUser)
         {
-            return List(conUser, LedgerQuery, new { types = new[] { "BK" } });
+            return _dbConnectionInfo.getList(conUser, LedgerQuery, new { types = new[] { "BK" } });
         }
 
         public Task<FunctionResponse> getCashAndBankList(ConnectingUser conUser)
         {
-            return List(conUser, LedgerQuery, new { types = new[] { "CA", "BK" } });
+            return _dbConnectionInfo.getList(conUser, LedgerQuery, new { types = new[] { "CA", "BK" } });
         }
 
         public Task<FunctionResponse> getPurchaseAcList(ConnectingUser conUser)
         {
-            return List(conUser, LedgerQuery, new { types = new[] { "PU" } });
+            return _dbConnectionInfo.getList(conUser, LedgerQuery, new { types = new[] { "PU" } });
         }
 
         public Task<FunctionResponse> getSalesAcList(ConnectingUser conUser)
         {
-            return List(conUser, LedgerQuery, new { types = new[] { "SA" } });
+            return _dbConnectionInfo.getList(conUser, LedgerQuery, new { types = new[] { "SA" } });
         }
 
         public Task<FunctionResponse> getSubLedgerList(ConnectingUser conUser)
         {
-            return List<SubLedgers>(conUser, "SELECT [SL_ACID], [SL_ACNAME] FROM [dbo].[SUBLEDGER] ORDER BY [SL_ACNAME]");
+            return _dbConnectionInfo.getList<SubLedgers>(conUser, "SELECT [SL_ACID], [SL_ACNAME] FROM [dbo].[SUBLEDGER] ORDER BY [SL_ACNAME]");
         }
 
         public Task<FunctionResponse> getCurrencyList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [CURRENCYCODE], [CURRENCYNAME] FROM [dbo].[CURRENCY] ORDER BY [CURRENCYCODE]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [CURRENCYCODE], [CURRENCYNAME] FROM [dbo].[CURRENCY] ORDER BY [CURRENCYCODE]");
         }
 
         public Task<FunctionResponse> getSettlementModeList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -276,7 +264,7 @@ namespace ERPServer.DataAccess
         #region Users, merchandisers and reports
         public Task<FunctionResponse> getUsernameList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [USERNAME] FROM [dbo].[USERPROFILES] ORDER BY [USERNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [USERNAME] FROM [dbo].[USERPROFILES] ORDER BY [USERNAME]");
         }
 
         public Task<FunctionResponse> getMerchandiserPagedList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -291,7 +279,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRawDataReportList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [REPORTID], [REPORTNAME] FROM [dbo].[RAWDATAREPORT] ORDER BY [REPORTNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [REPORTID], [REPORTNAME] FROM [dbo].[RAWDATAREPORT] ORDER BY [REPORTNAME]");
         }
         #endregion
     }

@@ -21,29 +21,24 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         public Task<FunctionResponse> getTableList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [TABLENO], [NAME] FROM [dbo].[JOB_TABLE] ORDER BY [TABLENO]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [TABLENO], [NAME] FROM [dbo].[JOB_TABLE] ORDER BY [TABLENO]");
         }
 
         public Task<FunctionResponse> getJobCardList(ConnectingUser conUser)
         {
-            return List(conUser, MainQuery + " ORDER BY [JOBCARDID] DESC");
+            return _dbConnectionInfo.getList(conUser, MainQuery + " ORDER BY [JOBCARDID] DESC");
         }
 
         public Task<FunctionResponse> getAllSuperVisorName(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [NAME] FROM [dbo].[STAFF] WHERE [ROLE] = @role ORDER BY [NAME]", new { role = "Supervisor" });
+            return _dbConnectionInfo.getList(conUser, "SELECT [NAME] FROM [dbo].[STAFF] WHERE [ROLE] = @role ORDER BY [NAME]", new { role = "Supervisor" });
         }
 
         public Task<FunctionResponse> getAllMACHANIC(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [NAME] FROM [dbo].[STAFF] WHERE [ROLE] = @role ORDER BY [NAME]", new { role = "Mechanic" });
+            return _dbConnectionInfo.getList(conUser, "SELECT [NAME] FROM [dbo].[STAFF] WHERE [ROLE] = @role ORDER BY [NAME]", new { role = "Mechanic" });
         }
 
         /// <summary>
@@ -51,7 +46,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getJobCardMain(ConnectingUser conUser)
         {
-            return List(conUser, MainQuery + " WHERE ISNULL([STATUS], '') <> 'Closed' ORDER BY [JOBCARDID] DESC");
+            return _dbConnectionInfo.getList(conUser, MainQuery + " WHERE ISNULL([STATUS], '') <> 'Closed' ORDER BY [JOBCARDID] DESC");
         }
 
         /// <summary>
@@ -105,12 +100,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCustomerList(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ACID], [ACNAME], [ADDRESS], [MOBILE] FROM [dbo].[RMD_ACLIST] WHERE [PTYPE] = 'C' ORDER BY [ACNAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ACID], [ACNAME], [ADDRESS], [MOBILE] FROM [dbo].[RMD_ACLIST] WHERE [PTYPE] = 'C' ORDER BY [ACNAME]");
         }
 
         public Task<FunctionResponse> getJobDesciption(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [ID], [DESCRIPTION], [RATE] FROM [dbo].[JOB_DESCRIPTION] ORDER BY [DESCRIPTION]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [ID], [DESCRIPTION], [RATE] FROM [dbo].[JOB_DESCRIPTION] ORDER BY [DESCRIPTION]");
         }
 
         /// <summary>

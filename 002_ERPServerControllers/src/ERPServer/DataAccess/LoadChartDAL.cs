@@ -31,14 +31,9 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         public Task<FunctionResponse> getLoadChartList(ConnectingUser conUser)
         {
-            return List(conUser, LoadChartQuery + " ORDER BY [VoucherNumber]");
+            return _dbConnectionInfo.getList(conUser, LoadChartQuery + " ORDER BY [VoucherNumber]");
         }
 
         /// <summary>
@@ -46,7 +41,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getVoucherInfoForLoadChart(ConnectingUser conUser)
         {
-            return List(conUser, VouchersToLoadQuery + " ORDER BY M.[VCHRNO]", new { SalesPrefix });
+            return _dbConnectionInfo.getList(conUser, VouchersToLoadQuery + " ORDER BY M.[VCHRNO]", new { SalesPrefix });
         }
 
         public Task<FunctionResponse> getVoucherItemsForLoadChart(ConnectingUser conUser, string voucherNo)
@@ -139,7 +134,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> loadDeliveryChalan(ConnectingUser conUser, object filterObject)
         {
-            return List(conUser, "SELECT [VCHRNO], [TRNDATE], [BILLTO], [PARAC], [SALESMANID], [NETAMNT] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE @SalesPrefix"
+            return _dbConnectionInfo.getList(conUser, "SELECT [VCHRNO], [TRNDATE], [BILLTO], [PARAC], [SALESMANID], [NETAMNT] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE @SalesPrefix"
                 + " AND [VCHRNO] NOT IN (SELECT [VCHRNO] FROM [dbo].[DELIVERYCHALAN] WHERE [CANCELLED] = 0)"
                 + " AND (@PARAC IS NULL OR [PARAC] = @PARAC) AND (@SALESMANID IS NULL OR [SALESMANID] = @SALESMANID) ORDER BY [VCHRNO]",
                 new { SalesPrefix, PARAC = RequestBody.Value(filterObject, "PARAC"), SALESMANID = RequestBody.Value(filterObject, "SALESMANID") });
@@ -150,7 +145,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> deliveryChalanItemSummary(ConnectingUser conUser, object invoiceList)
         {
-            return List(conUser, "SELECT [MCODE] AS ItemCode, SUM([QUANTITY]) AS Quantity, SUM([AMOUNT]) AS Amount FROM [dbo].[TRNPROD] WHERE [VCHRNO] IN @vouchers GROUP BY [MCODE] ORDER BY [MCODE]", new { vouchers = Vouchers(invoiceList) });
+            return _dbConnectionInfo.getList(conUser, "SELECT [MCODE] AS ItemCode, SUM([QUANTITY]) AS Quantity, SUM([AMOUNT]) AS Amount FROM [dbo].[TRNPROD] WHERE [VCHRNO] IN @vouchers GROUP BY [MCODE] ORDER BY [MCODE]", new { vouchers = Vouchers(invoiceList) });
         }
 
         /// <summary>
@@ -225,17 +220,17 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getTransportDetail(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT [TRANSPORTERID], [NAME] FROM [dbo].[Transporter_Master] ORDER BY [NAME]");
+            return _dbConnectionInfo.getList(conUser, "SELECT [TRANSPORTERID], [NAME] FROM [dbo].[Transporter_Master] ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getVehicleNoDetail(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [VehicleNumber] FROM [dbo].[VEHICLEINFO] ORDER BY [VehicleNumber]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [VehicleNumber] FROM [dbo].[VEHICLEINFO] ORDER BY [VehicleNumber]");
         }
 
         public Task<FunctionResponse> getDriverNameDetail(ConnectingUser conUser)
         {
-            return List(conUser, "SELECT DISTINCT [DriverName], [DriverLicenseNumber] FROM [dbo].[VEHICLEINFO] ORDER BY [DriverName]");
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [DriverName], [DriverLicenseNumber] FROM [dbo].[VEHICLEINFO] ORDER BY [DriverName]");
         }
 
         /// <summary>

@@ -21,14 +21,9 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         public Task<FunctionResponse> getProductHierarchylList(ConnectingUser conUser)
         {
-            return List(conUser, HierarchyQuery + " ORDER BY [Name]");
+            return _dbConnectionInfo.getList(conUser, HierarchyQuery + " ORDER BY [Name]");
         }
 
         /// <summary>
@@ -36,7 +31,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductHierarchyParentList(ConnectingUser conUser)
         {
-            return List(conUser, HierarchyQuery + " WHERE ISNULL([Parent], '') = '' ORDER BY [Name]");
+            return _dbConnectionInfo.getList(conUser, HierarchyQuery + " WHERE ISNULL([Parent], '') = '' ORDER BY [Name]");
         }
 
         public Task<FunctionResponse> getProductHierarchyPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -86,7 +81,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductGroupListByID(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, ItemQuery + " WHERE [TYPE] = 'G' AND ISNULL([PARENT], '') = ISNULL(@MCODE, '') ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
+            return _dbConnectionInfo.getList(conUser, ItemQuery + " WHERE [TYPE] = 'G' AND ISNULL([PARENT], '') = ISNULL(@MCODE, '') ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
         }
 
         /// <summary>
@@ -94,7 +89,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductListByID(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, ItemQuery + " WHERE [TYPE] = 'A' AND [PARENT] = @MCODE ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
+            return _dbConnectionInfo.getList(conUser, ItemQuery + " WHERE [TYPE] = 'A' AND [PARENT] = @MCODE ORDER BY [DESCA]", new { MCODE = RequestBody.Value(queryObj, "MCODE") });
         }
 
         /// <summary>
@@ -102,7 +97,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getProductCustomerHistory(ConnectingUser conUser, object queryObj)
         {
-            return List(conUser, "SELECT m.[VCHRNO], m.[TRNDATE], m.[BILLTO], p.[MCODE], p.[QUANTITY], p.[RATE], p.[AMOUNT] FROM [dbo].[TRNMAIN] m JOIN [dbo].[TRNPROD] p ON p.[VCHRNO] = m.[VCHRNO] WHERE p.[MCODE] = @MCODE AND m.[BILLTO] = @BILLTO ORDER BY m.[TRNDATE] DESC",
+            return _dbConnectionInfo.getList(conUser, "SELECT m.[VCHRNO], m.[TRNDATE], m.[BILLTO], p.[MCODE], p.[QUANTITY], p.[RATE], p.[AMOUNT] FROM [dbo].[TRNMAIN] m JOIN [dbo].[TRNPROD] p ON p.[VCHRNO] = m.[VCHRNO] WHERE p.[MCODE] = @MCODE AND m.[BILLTO] = @BILLTO ORDER BY m.[TRNDATE] DESC",
                 new { MCODE = RequestBody.Value(queryObj, "MCODE"), BILLTO = RequestBody.Value(queryObj, "BILLTO") });
         }
 

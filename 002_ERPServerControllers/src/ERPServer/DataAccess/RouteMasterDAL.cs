@@ -81,15 +81,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> saveRouteMaster(ConnectingUser conUser, FunctionRequest<RouteMasterDto> param)
         {
-            if (param?.data != null)
-            {
-                param.data.STAMP = DateTime.Now;
-                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
-                    param.data.CreateBy = conUser.user;
-                else
-                    param.data.UpdatedBy = conUser.user;
-            }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[RouteMaster]", "RouteCode", "Route");
+            return _dbConnectionInfo.SaveStamped(conUser, param, "[dbo].[RouteMaster]", "RouteCode", "Route");
         }
 
         /// <summary>

@@ -23,11 +23,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         private Task<FunctionResponse> Page(ConnectingUser conUser, PagedQueryRequestDto query, string sql, string defaultSort, object param = null)
         {
             query = query ?? new PagedQueryRequestDto();
@@ -36,12 +31,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesmanList(ConnectingUser conUser)
         {
-            return List(conUser, SalesmanQuery + " ORDER BY [NAME]");
+            return _dbConnectionInfo.getList(conUser, SalesmanQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getSalesmanByCompanyId(ConnectingUser conUser, string CompanyId)
         {
-            return List(conUser, SalesmanQuery + " WHERE [COMPANYID] = @CompanyId ORDER BY [NAME]", new { CompanyId });
+            return _dbConnectionInfo.getList(conUser, SalesmanQuery + " WHERE [COMPANYID] = @CompanyId ORDER BY [NAME]", new { CompanyId });
         }
 
         public Task<FunctionResponse> getSalesmanPagedList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -117,12 +112,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRouteBySalesMan(ConnectingUser conUser, string SSMCODE)
         {
-            return List(conUser, RouteQuery + " WHERE S.[SSMCODE] = @SSMCODE ORDER BY R.[RouteName]", new { SSMCODE });
+            return _dbConnectionInfo.getList(conUser, RouteQuery + " WHERE S.[SSMCODE] = @SSMCODE ORDER BY R.[RouteName]", new { SSMCODE });
         }
 
         public Task<FunctionResponse> GetSalesmanFromRouteCode(ConnectingUser conUser, string routeCode)
         {
-            return List(conUser, RouteQuery + " WHERE R.[RouteCode] = @routeCode ORDER BY S.[SSMCODE]", new { routeCode });
+            return _dbConnectionInfo.getList(conUser, RouteQuery + " WHERE R.[RouteCode] = @routeCode ORDER BY S.[SSMCODE]", new { routeCode });
         }
 
         public Task<FunctionResponse> GetRouteNameBySalesmanandRouteCode(ConnectingUser conUser, string SSMCODE, string ROUTECODE)

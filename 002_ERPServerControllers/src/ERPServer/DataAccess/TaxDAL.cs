@@ -21,11 +21,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> List(ConnectingUser user, string sql, object param = null)
-        {
-            return _dbConnectionInfo.Run(user, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
-        }
-
         public Task<FunctionResponse> saveTax(ConnectingUser user, GenericBody<Tax> param)
         {
             return _dbConnectionInfo.SaveInDatabase(user, param, "TAX", "ID", "Tax");
@@ -34,7 +29,7 @@ namespace ERPServer.DataAccess
         /// <summary>The item's taxes, of one state where STATE is given.</summary>
         public Task<FunctionResponse> getTaxFromMCODE(ConnectingUser user, GenericBody<Tax> param)
         {
-            return List(user, TaxQuery + " WHERE MCODE = @MCODE AND (@STATE IS NULL OR STATE = @STATE) ORDER BY STATE", new { param?.data?.MCODE, param?.data?.STATE });
+            return _dbConnectionInfo.getList(user, TaxQuery + " WHERE MCODE = @MCODE AND (@STATE IS NULL OR STATE = @STATE) ORDER BY STATE", new { param?.data?.MCODE, param?.data?.STATE });
         }
 
         public Task<FunctionResponse> getTaxPagedList(ConnectingUser user, int currentPage, int maxResultCount, string sort, string filters)
@@ -44,7 +39,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getStates(ConnectingUser user)
         {
-            return List(user, "SELECT StateCode, StateName, InputStateCode, STATUS FROM STATE ORDER BY StateName");
+            return _dbConnectionInfo.getList(user, "SELECT StateCode, StateName, InputStateCode, STATUS FROM STATE ORDER BY StateName");
         }
 
         public Task<FunctionResponse> getStatesPagedList(ConnectingUser user, int currentPage, int maxResultCount, string sort, string filters)
@@ -59,18 +54,18 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getPCL(ConnectingUser user)
         {
-            return List(user, "SELECT PCL, PCLNAME, STATUS FROM PCL ORDER BY PCLNAME");
+            return _dbConnectionInfo.getList(user, "SELECT PCL, PCLNAME, STATUS FROM PCL ORDER BY PCLNAME");
         }
 
         /// <summary>The districts, of one state where statecode is given.</summary>
         public Task<FunctionResponse> getDistrict(ConnectingUser user, string statecode)
         {
-            return List(user, "SELECT DistrictId, DistrictName, StateCode FROM DISTRICT WHERE (@statecode IS NULL OR StateCode = @statecode) ORDER BY DistrictName", new { statecode });
+            return _dbConnectionInfo.getList(user, "SELECT DistrictId, DistrictName, StateCode FROM DISTRICT WHERE (@statecode IS NULL OR StateCode = @statecode) ORDER BY DistrictName", new { statecode });
         }
 
         public Task<FunctionResponse> getMunicipality(ConnectingUser user, int DistrictId)
         {
-            return List(user, "SELECT MunicipalityId, MunicipalityName, DistrictId FROM MUNICIPALITY WHERE DistrictId = @DistrictId ORDER BY MunicipalityName", new { DistrictId });
+            return _dbConnectionInfo.getList(user, "SELECT MunicipalityId, MunicipalityName, DistrictId FROM MUNICIPALITY WHERE DistrictId = @DistrictId ORDER BY MunicipalityName", new { DistrictId });
         }
 
         public Task<FunctionResponse> getMunicipality(ConnectingUser user, string district_id)
@@ -82,23 +77,23 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getUsersFromLog(ConnectingUser user)
         {
-            return List(user, "SELECT DISTINCT USERNAME FROM USERACTIVITYLOG ORDER BY USERNAME");
+            return _dbConnectionInfo.getList(user, "SELECT DISTINCT USERNAME FROM USERACTIVITYLOG ORDER BY USERNAME");
         }
 
         /// <summary>The forms in the log, of one user where userID is given (as are the hosts and actions below).</summary>
         public Task<FunctionResponse> getFormNameFromLog(ConnectingUser user, string userID)
         {
-            return List(user, "SELECT DISTINCT FORMNAME FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY FORMNAME", new { userID });
+            return _dbConnectionInfo.getList(user, "SELECT DISTINCT FORMNAME FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY FORMNAME", new { userID });
         }
 
         public Task<FunctionResponse> getHostNameFromLog(ConnectingUser user, string userID)
         {
-            return List(user, "SELECT DISTINCT HOSTNAME FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY HOSTNAME", new { userID });
+            return _dbConnectionInfo.getList(user, "SELECT DISTINCT HOSTNAME FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY HOSTNAME", new { userID });
         }
 
         public Task<FunctionResponse> getActionFromLog(ConnectingUser user, string userID)
         {
-            return List(user, "SELECT DISTINCT ACTIVITY FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY ACTIVITY", new { userID });
+            return _dbConnectionInfo.getList(user, "SELECT DISTINCT ACTIVITY FROM USERACTIVITYLOG WHERE (@userID IS NULL OR USERNAME = @userID) ORDER BY ACTIVITY", new { userID });
         }
     }
 }

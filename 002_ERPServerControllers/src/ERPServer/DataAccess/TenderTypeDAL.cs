@@ -22,15 +22,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> saveFirstTenderType(ConnectingUser conUser, RequestDto<TenderTypeDto> param)
         {
-            if (param?.data != null)
-            {
-                param.data.STAMP = DateTime.Now;
-                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
-                    param.data.CreateBy = conUser.user;
-                else
-                    param.data.UpdatedBy = conUser.user;
-            }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[PAYMENTMODE]", "PAYMENTMODEID", "Tender type");
+            return _dbConnectionInfo.SaveStamped(conUser, param, "[dbo].[PAYMENTMODE]", "PAYMENTMODEID", "Tender type");
         }
 
         public Task<FunctionResponse> getAllTenderTypeList(ConnectingUser conUser)

@@ -49,15 +49,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> saveTransporter(ConnectingUser conUser, FunctionRequest<UtilityDto> param)
         {
-            if (param?.data != null)
-            {
-                param.data.STAMP = DateTime.Now;
-                if (string.Equals(param.mode, "add", StringComparison.OrdinalIgnoreCase))
-                    param.data.CreateBy = conUser.user;
-                else
-                    param.data.UpdatedBy = conUser.user;
-            }
-            return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[Transporter_Master]", "TRANSPORTERID", "Transporter");
+            return _dbConnectionInfo.SaveStamped(conUser, param, "[dbo].[Transporter_Master]", "TRANSPORTERID", "Transporter");
         }
 
         public Task<FunctionResponse> getDistributorPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

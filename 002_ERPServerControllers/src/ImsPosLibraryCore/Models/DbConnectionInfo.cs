@@ -78,6 +78,34 @@ namespace ImsPosLibraryCore.Models
         }
 
         /// <summary>
+        /// The rows of sql as an "ok" answer; an exception is an "error" answer, as Run gives it.
+        /// </summary>
+        public Task<FunctionResponse> getList(ConnectingUser conuser, string sql, object param = null)
+        {
+            return getList<dynamic>(conuser, sql, param);
+        }
+
+        public Task<FunctionResponse> getList<T>(ConnectingUser conuser, string sql, object param = null)
+        {
+            return Run(conuser, async con => new FunctionResponse { status = "ok", result = (await con.QueryAsync<T>(sql, param)).ToList() });
+        }
+
+        /// <summary>
+        /// SaveInDatabase for a record that keeps who saved it and when: STAMP is now, and the user
+        /// is CreateBy on "add", else UpdatedBy.
+        /// </summary>
+        public Task<FunctionResponse> SaveStamped<T>(ConnectingUser conuser, FunctionRequest<T> bodyObj, string tableName, string PkField, string FormName)
+        {
+            if (bodyObj != null && bodyObj.data != null)
+            {
+                typeof(T).GetProperty("STAMP").SetValue(bodyObj.data, DateTime.Now);
+                bool add = string.Equals(bodyObj.mode, "add", StringComparison.OrdinalIgnoreCase);
+                typeof(T).GetProperty(add ? "CreateBy" : "UpdatedBy").SetValue(bodyObj.data, conuser.user);
+            }
+            return SaveInDatabase(conuser, bodyObj, tableName, PkField, FormName);
+        }
+
+        /// <summary>
         /// Runs work on a connection to the user's company database; an exception becomes an
         /// error answer with its message, as the data-access classes answer.
         /// </summary>
