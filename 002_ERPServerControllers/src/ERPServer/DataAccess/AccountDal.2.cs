@@ -39,15 +39,6 @@ namespace ERPServer.DataAccess
                 ?? (token?["data"] as JObject)?.GetValue(name, StringComparison.OrdinalIgnoreCase));
         }
 
-        private Task<FunctionResponse> One(ConnectingUser conUser, string sql, object param, string notFound)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var row = await con.QueryFirstOrDefaultAsync(sql, param);
-                return row == null ? new FunctionResponse { status = "error", result = notFound } : new FunctionResponse { status = "ok", result = row };
-            });
-        }
-
         private Task<FunctionResponse> Execute(ConnectingUser conUser, string sql, object param, string done, string notFound)
         {
             return _dbConnectionInfo.Run(conUser, async con =>
@@ -106,12 +97,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getDetailsOfAccount(ConnectingUser conUser, object param)
         {
-            return One(conUser, AccountQuery + " WHERE [ACID] = @acid", new { acid = Field(param, "ACID") }, "Account not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, AccountQuery + " WHERE [ACID] = @acid", new { acid = Field(param, "ACID") }, "Account not found");
         }
 
         public Task<FunctionResponse> GetAccountDetailsForTran(ConnectingUser conUser, string acid, string division)
         {
-            return One(conUser, AccountQuery + " WHERE [ACID] = @acid", new { acid }, "Account not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, AccountQuery + " WHERE [ACID] = @acid", new { acid }, "Account not found");
         }
 
         /// <summary>
@@ -138,7 +129,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getDetailsByUserDivision(ConnectingUser conUser, string userdivision)
         {
-            return One(conUser, "SELECT * FROM [dbo].[DIVISION] WHERE [INITIAL] = @userdivision", new { userdivision }, "Division not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT * FROM [dbo].[DIVISION] WHERE [INITIAL] = @userdivision", new { userdivision }, "Division not found");
         }
         #endregion
 
@@ -240,12 +231,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getItemGroupName(ConnectingUser conUser, object param)
         {
-            return One(conUser, "SELECT I.[MCODE], I.[PARENT], G.[DESCA] AS [GROUPNAME] FROM [dbo].[MENUITEM] I LEFT JOIN [dbo].[MENUITEM] G ON G.[MCODE] = I.[PARENT] WHERE I.[MCODE] = @mcode", new { mcode = Field(param, "MCODE") }, "Item not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT I.[MCODE], I.[PARENT], G.[DESCA] AS [GROUPNAME] FROM [dbo].[MENUITEM] I LEFT JOIN [dbo].[MENUITEM] G ON G.[MCODE] = I.[PARENT] WHERE I.[MCODE] = @mcode", new { mcode = Field(param, "MCODE") }, "Item not found");
         }
 
         public Task<FunctionResponse> getItemTypeName(ConnectingUser conUser, object param)
         {
-            return One(conUser, "SELECT [MCODE], [ITEMTYPE] FROM [dbo].[MENUITEM] WHERE [MCODE] = @mcode", new { mcode = Field(param, "MCODE") }, "Item not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT [MCODE], [ITEMTYPE] FROM [dbo].[MENUITEM] WHERE [MCODE] = @mcode", new { mcode = Field(param, "MCODE") }, "Item not found");
         }
         #endregion
 
@@ -442,7 +433,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCostCenterName(ConnectingUser conUser, dynamic param)
         {
-            return One(conUser, "SELECT [CostCenterID], [CostCenterName] FROM [dbo].[COSTCENTER] WHERE [CostCenterID] = @id", new { id = Field((object)param, "CostCenterID") }, "Cost center not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT [CostCenterID], [CostCenterName] FROM [dbo].[COSTCENTER] WHERE [CostCenterID] = @id", new { id = Field((object)param, "CostCenterID") }, "Cost center not found");
         }
 
         public Task<FunctionResponse> getSAPIDbyCategory(ConnectingUser conUser, object param)
@@ -455,7 +446,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getUniqueSAPIDbyCategory(ConnectingUser conUser, dynamic companyObj)
         {
-            return One(conUser, "SELECT TOP 1 S.* FROM [dbo].[SAPID] S WHERE (@category IS NULL OR S.[CATEGORY] = @category) AND S.[SAPID] NOT IN (SELECT [SAPID] FROM [dbo].[RMD_ACLIST] WHERE [SAPID] IS NOT NULL) ORDER BY S.[SAPID]",
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT TOP 1 S.* FROM [dbo].[SAPID] S WHERE (@category IS NULL OR S.[CATEGORY] = @category) AND S.[SAPID] NOT IN (SELECT [SAPID] FROM [dbo].[RMD_ACLIST] WHERE [SAPID] IS NOT NULL) ORDER BY S.[SAPID]",
                 new { category = Field((object)companyObj, "CATEGORY") }, "No free SAP ID");
         }
 

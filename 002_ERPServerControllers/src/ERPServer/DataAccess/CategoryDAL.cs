@@ -42,23 +42,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getCategory(ConnectingUser conUser, object queryObj)
         {
-            return Find(conUser, " WHERE [NAME] = @NAME", new { NAME = RequestBody.Value(queryObj, "NAME") });
+            return _dbConnectionInfo.getRecord<CATEGORY>(conUser, CategoryQuery + " WHERE [NAME] = @NAME", new { NAME = RequestBody.Value(queryObj, "NAME") }, "Category not found");
         }
 
         public Task<FunctionResponse> getCategoryMaster(ConnectingUser conUser, FunctionRequest<CATEGORY> param)
         {
-            return Find(conUser, " WHERE [CATEGORYID] = @CATEGORYID", new { param.data.CATEGORYID });
-        }
-
-        private Task<FunctionResponse> Find(ConnectingUser conUser, string where, object key)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var category = await con.QueryFirstOrDefaultAsync<CATEGORY>(CategoryQuery + where, key);
-                if (category == null)
-                    return new FunctionResponse { status = "error", result = "Category not found" };
-                return new FunctionResponse { status = "ok", result = category };
-            });
+            return _dbConnectionInfo.getRecord<CATEGORY>(conUser, CategoryQuery + " WHERE [CATEGORYID] = @CATEGORYID", new { param.data.CATEGORYID }, "Category not found");
         }
 
         public Task<FunctionResponse> saveCategory(ConnectingUser conUser, FunctionRequest<CATEGORY> param)

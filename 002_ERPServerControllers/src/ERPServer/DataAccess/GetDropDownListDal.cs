@@ -30,17 +30,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private Task<FunctionResponse> One<T>(ConnectingUser conUser, string sql, object param, string notFound)
-        {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var row = await con.QueryFirstOrDefaultAsync<T>(sql, param);
-                if (row == null)
-                    return new FunctionResponse { status = "error", result = notFound };
-                return new FunctionResponse { status = "ok", result = row };
-            });
-        }
-
         private Task<FunctionResponse> Page(ConnectingUser conUser, string sql, PagedQueryRequestDto query, string defaultSort)
         {
             query = query ?? new PagedQueryRequestDto();
@@ -200,7 +189,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getCustomerbyCustomerID(ConnectingUser conUser, string acid)
         {
-            return One<dynamic>(conUser, AccountQuery + " WHERE [ACID] = @acid AND [PTYPE] = 'C'", new { acid }, "Customer not found");
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, AccountQuery + " WHERE [ACID] = @acid AND [PTYPE] = 'C'", new { acid }, "Customer not found");
         }
 
         public Task<FunctionResponse> getCashList(ConnectingUser conUser)
@@ -247,17 +236,17 @@ namespace ERPServer.DataAccess
         #region Customers and members
         public Task<FunctionResponse> getCustomerIDFromCProfile(ConnectingUser conUser, string acid)
         {
-            return One<string>(conUser, "SELECT [CUSTID] FROM [dbo].[CUSTOMERPROFILE] WHERE [CUSTACCOUNT] = @acid", new { acid }, "Customer profile not found");
+            return _dbConnectionInfo.getRecord<string>(conUser, "SELECT [CUSTID] FROM [dbo].[CUSTOMERPROFILE] WHERE [CUSTACCOUNT] = @acid", new { acid }, "Customer profile not found");
         }
 
         public Task<FunctionResponse> getMemershipFromCustID(ConnectingUser conUser, string acid)
         {
-            return One<TMember>(conUser, MemberQuery + " WHERE [ACCOUNT] = @acid", new { acid }, "Member not found");
+            return _dbConnectionInfo.getRecord<TMember>(conUser, MemberQuery + " WHERE [ACCOUNT] = @acid", new { acid }, "Member not found");
         }
 
         public Task<FunctionResponse> getMemershipFromMemID(ConnectingUser conUser, string memberNo)
         {
-            return One<TMember>(conUser, MemberQuery + " WHERE [MEMID] = @memberNo", new { memberNo }, "Member not found");
+            return _dbConnectionInfo.getRecord<TMember>(conUser, MemberQuery + " WHERE [MEMID] = @memberNo", new { memberNo }, "Member not found");
         }
         #endregion
 

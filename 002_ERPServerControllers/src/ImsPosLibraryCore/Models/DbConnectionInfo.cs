@@ -91,6 +91,18 @@ namespace ImsPosLibraryCore.Models
         }
 
         /// <summary>
+        /// The first row of sql as an "ok" answer, else an "error" answer with notFound.
+        /// </summary>
+        public Task<FunctionResponse> getRecord<T>(ConnectingUser conuser, string sql, object param, string notFound)
+        {
+            return Run(conuser, async con =>
+            {
+                var row = await con.QueryFirstOrDefaultAsync<T>(sql, param);
+                return row == null ? new FunctionResponse { status = "error", result = notFound } : new FunctionResponse { status = "ok", result = row };
+            });
+        }
+
+        /// <summary>
         /// SaveInDatabase for a record that keeps who saved it and when: STAMP is now, and the user
         /// is CreateBy on "add", else UpdatedBy.
         /// </summary>
