@@ -23,8 +23,8 @@ namespace ERPServer.DataAccess
     /// Master imports from a file (.xlsx, .csv or .txt headed by the table's column names) or from
     /// JSON rows: each row whose columns pass is saved (added, or changed where its key exists);
     /// the refused rows, with an ERROR column, are kept per company in
-    /// wwwroot/&lt;folder&gt;/&lt;COMPANYID&gt;-&lt;file name&gt; (.xlsx or .csv as the name says), where the
-    /// error lists read them back.
+    /// wwwroot/&lt;folder&gt;/&lt;COMPANYID&gt;-&lt;file name&gt; (.xlsx or .csv as the name says; names
+    /// parted by '|' keep them in each), where the error lists read them back.
     /// </summary>
     public class ImportFileHelperDAL
     {
@@ -67,7 +67,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> OpeningStockLoadAndSaveCSV(IFormFile file, string fileName, string folderName, string companyId, ConnectingUser user)
         {
-            return FromFile(file, user, folderName, fileName, For("Opening Stocks", companyId, user));
+            return FromFile(file, user, folderName, fileName + "|Opening Stocks.xlsx", For("Opening Stocks", companyId, user));
         }
 
         public Task<FunctionResponse> OpeningStockLoadJSONAndSaveCSV(string json, string fileName, string folderName, string companyId, ConnectingUser user)
@@ -110,7 +110,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> MinMaxQtyLoadJSONAndSaveCSV(string json, string fileName, string folderName, string companyId, ConnectingUser user)
         {
-            return FromJson(json, user, folderName, fileName, (con, v) => Upsert(con, "MENUITEM", "MCODE", v, null));
+            return FromJson(json, user, folderName, fileName, For("MinQty & MaxQty Update", companyId, user));
         }
 
         public Task<FunctionResponse> StateMasterLoadJSONAndSaveCSV(string json, string fileName, string folderName, string companyId, ConnectingUser user)
@@ -119,8 +119,8 @@ namespace ERPServer.DataAccess
         }
 
         /// <summary>
-        /// JSON rows of the master that importName names; the refused ones kept as
-        /// &lt;COMPANYID&gt;-&lt;importName&gt;.xlsx.
+        /// JSON rows of the master that importName names; the refused ones kept where masterImport2
+        /// keeps them and the error lists read them (else as &lt;importName&gt;/&lt;COMPANYID&gt;-&lt;importName&gt;.xlsx).
         /// </summary>
         public Task<FunctionResponse> ProductMasterDataSapFromJsonDbInsert(ConnectingUser user, string importName, object param)
         {
@@ -128,7 +128,16 @@ namespace ERPServer.DataAccess
             var save = For(importName, companyId, user);
             if (save == null)
                 return Task.FromResult(new FunctionResponse { status = "error", result = "Unknown import " + importName });
-            return FromJson(param?.ToString(), user, importName, importName + ".xlsx", save);
+            var (folder, file) = importName switch
+            {
+                "Customer Master" => ("Customer", "Customer.xlsx"),
+                "Supplier Master" => ("Supplier", "Supplier.xlsx"),
+                "Opening Stocks" => ("OpeningStocks", "OpeningStocks.csv|Opening Stocks.xlsx"),
+                "Product Master" => ("ItemMaster", "ITEM_IMPORT_FORMAT_NONGARMENT.xlsx"),
+                "State Master" or "MinQty & MaxQty Update" => (importName, importName + ".csv"),
+                _ => (importName, importName + ".xlsx"),
+            };
+            return FromJson(param?.ToString(), user, folder, file, save);
         }
 
         /// <summary>
@@ -168,10 +177,12 @@ namespace ERPServer.DataAccess
                 case "Variant Master":
                     string type = importName.Substring(0, importName.Length - " Master".Length);
                     return (con, v) => Required(v, "BrandName") is string e ? Task.FromResult(e)
-                        : Upsert(con, "BRAND", "BrandId", v, new Dictionary<string, object> { ["BrandId"] = v.GetValueOrDefault("BRANDCODE") ?? v["BrandName"], ["TYPE"] = type, ["STATUS"] = 1, ["STAMP"] = DateTime.Now });
+                        : Upsert(con, "BRAND", "BRANDCODE", v, new Dictionary<string, object> { ["BrandId"] = v.GetValueOrDefault("BRANDCODE") ?? v["BrandName"], ["TYPE"] = type, ["STATUS"] = 1, ["STAMP"] = DateTime.Now });
                 case "State Master":
                     return (con, v) => Required(v, "StateCode", "StateName") is string e ? Task.FromResult(e)
                         : Upsert(con, "STATE", "StateCode", v, new Dictionary<string, object> { ["STATUS"] = 1, ["STAMP"] = DateTime.Now, ["CreateBy"] = user.userProfile.username });
+                case "MinQty & MaxQty Update":
+                    return (con, v) => Upsert(con, "MENUITEM", "MCODE", v, null);
                 case "Opening Stocks":
                     return async (con, v) => Required(v, "MCODE", "QUANTITY") ?? await ItemExists(con, v)
                         ?? await Upsert(con, "OPENINGSTOCK", null, v, new Dictionary<string, object>
@@ -341,7 +352,8 @@ namespace ERPServer.DataAccess
                     errors.Rows.Add(refused);
                 }
             }
-            WriteErrors(errors, folderName, user.userProfile.CompanyInfo.COMPANYID + "-" + fileName);
+            foreach (string name in fileName.Split('|'))
+                WriteErrors(errors, folderName, user.userProfile.CompanyInfo.COMPANYID + "-" + name);
             return new FunctionResponse
             {
                 status = "ok",

@@ -99,7 +99,7 @@ namespace ERPServer.API.Controllers
                         var response8 = await _importFileHelperDAL.BrandMasterLoadAndSaveCSV(directory, "Sub Category" + DateTime.Now.Ticks.ToString(), importName, COMPANYID, connectingUser);
                         return new OkObjectResult(response8);
                     case "Product Master Hierarchy":
-                        var response25 = await _importFileHelperDAL.ItemMasterHierarchyLoadAndSaveCSV(directory, "ITEM_IMPORT_FORMAT_NONGARMENT", "ItemMasterHierarchy", COMPANYID, connectingUser);
+                        var response25 = await _importFileHelperDAL.ItemMasterHierarchyLoadAndSaveCSV(directory, "ITEM_IMPORT_FORMAT_NONGARMENT", "ItemMaster", COMPANYID, connectingUser);
                         return new OkObjectResult(response25);
                     default:
                         return BadRequest();
