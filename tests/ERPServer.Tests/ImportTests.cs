@@ -48,6 +48,13 @@ namespace ERPServer.Tests
 
         private static StringContent Json(object body) => new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
+        /// <summary>Takes away the refused rows that an earlier run kept in these folders.</summary>
+        private static void NoErrorsKept(params string[] folders)
+        {
+            foreach (string folder in folders.Select(f => Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", f)).Where(Directory.Exists))
+                Directory.Delete(folder, true);
+        }
+
         [Fact]
         public async Task CustomersFromWorkbookAndCsv()
         {
@@ -201,6 +208,59 @@ namespace ERPServer.Tests
             Assert.Equal(0.2m, master.ExecuteScalar<decimal>("SELECT PRIMARYDISCOUNT FROM PRODUCT_SCHEME WHERE MCODE = 'M2802'"));
             Assert.Equal(2, master.ExecuteScalar<int>("SELECT COUNT(*) FROM PRODUCT_SCHEME S JOIN PRODUCT_SCHEME_AREA A ON A.SCHEMEID = S.SCHEMEID WHERE A.STATE = 'State28' AND S.MCODE IN ('M2801', 'M2802')"));
             Assert.Equal("SAP28", master.ExecuteScalar<string>("SELECT SAPID FROM PRODUCT_SCHEME_PARTY P JOIN PRODUCT_SCHEME S ON S.SCHEMEID = P.SCHEMEID WHERE S.MCODE = 'M2801'"));
+        }
+
+        [Fact]
+        public async Task RefusedRowsInErrorListsAndDownloads()
+        {
+            NoErrorsKept("ItemMaster", "OpeningStocks", "State Master");
+            var client = await _api.SignIn();
+            async Task<string> Downloaded(string importName)
+            {
+                var response = await client.GetAsync("api/downloadExcelErrorStatus/" + importName);
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                using var workbook = new XLWorkbook(await response.Content.ReadAsStreamAsync());
+                return workbook.Worksheets.First().Cell(2, 1).GetString();
+            }
+
+            var items = Workbook(new[] { "DESCA", "PARENT" }, new[] { "Import34 Orphan", "G3499" });
+            await client.PostAsync("api/masterImport2/Product Master Hierarchy", Upload("items34.xlsx", items));
+            var refused = Assert.Single((await ApiFixture.Read(await client.GetAsync("api/masterImportErrorList2/Product Master")))["result"]);
+            Assert.Equal("Parent group G3499 not found", (string)refused["ERROR"]);
+            Assert.Equal("Import34 Orphan", await Downloaded("Product Master"));
+
+            await client.PostAsync("api/masterImport2/Opening Stocks", Upload("stock34.csv", Encoding.UTF8.GetBytes("MCODE,QUANTITY\nX3499,3\n")));
+            Assert.Equal("X3499", await Downloaded("Opening Stocks"));
+
+            await client.PostAsync("api/masterImportJson/State Master", Json(new[] { new { StateCode = "S34" } }));
+            Assert.Equal("StateName is required", (string)Assert.Single(await ApiFixture.Read(await client.GetAsync("api/masterImportErrorList2/State Master")))["ERROR"]);
+        }
+
+        [Fact]
+        public async Task MinQtyAndMaxQty()
+        {
+            NoErrorsKept("MinQty & MaxQty Update");
+            var client = await _api.SignIn();
+            var corrected = await ApiFixture.Read(await client.PostAsync("api/masterImportCorrection/MinQty %26 MaxQty Update", Json(new[] { new { MCODE = "M001", MINQTY = "2", MAXQTY = "20" } })));
+            Assert.Equal(1, (int)corrected["result"]["saved"]);
+            await client.PostAsync("api/masterImportJson/MinQty %26 MaxQty Update", Json(new[] { new { MCODE = "X3498", MINQTY = "1" } }));
+            Assert.Equal("MCODE X3498 not found", (string)Assert.Single(await ApiFixture.Read(await client.GetAsync("api/masterImportErrorList2/MinQty %26 MaxQty Update")))["ERROR"]);
+
+            using var con = new SqlConnection(_api.CompanyConnectionString);
+            Assert.Equal((2m, 20m), con.QuerySingle<(decimal, decimal)>("SELECT MINQTY, MAXQTY FROM MENUITEM WHERE MCODE = 'M001'"));
+        }
+
+        [Fact]
+        public async Task BrandImportedTwice()
+        {
+            var client = await _api.SignIn();
+            foreach (var name in new[] { "Import34 Brand", "Import34 Brand Renamed" })
+            {
+                var saved = await ApiFixture.Read(await client.PostAsync("api/masterImport2/Brand Master", Upload("brands34.xlsx", Workbook(new[] { "BRANDCODE", "BrandName" }, new[] { "B3401", name }))));
+                Assert.Equal(1, (int)saved["result"]["saved"]);
+            }
+            using var con = new SqlConnection(_api.CompanyConnectionString);
+            Assert.Equal("Import34 Brand Renamed", con.ExecuteScalar<string>("SELECT BrandName FROM BRAND WHERE BRANDCODE = 'B3401'"));
         }
     }
 }
