@@ -454,7 +454,7 @@ class Session : IDisposable
             var q = p.Where(x => !x.IsAny("OUTPUT", "OUT", "READONLY")).ToList();
             if (q.Count == 0 || q[0].K != TK.Param) continue;
             int eq = q.FindIndex(x => x.P("="));
-            ps.Add(Norm(q[0].T) + "\t" + (eq < 0 ? "\u0001" : SqlRewriter.Join(q.Skip(eq + 1))));
+            ps.Add(Norm(q[0].T) + "\t" + (eq < 0 ? "\u0001" : SqlRewriter.Join(q.Skip(eq + 1))) + "\t" + (q.Count > 1 ? q[1].T.ToUpperInvariant() : ""));
         }
         EnsureProcTable();
         using var c = Db.CreateCommand();
@@ -489,13 +489,23 @@ class Session : IDisposable
         var lines = ps.Split('\n', StringSplitOptions.RemoveEmptyEntries);
         for (int k = 0; k < lines.Length; k++)
         {
-            var parts = lines[k].Split('\t');
-            if (givenNamed.TryGetValue(parts[0], out var v)) args[parts[0]] = v;
-            else if (positional != null && k < positional.Count) args[parts[0]] = positional[k];
+            var parts = (lines[k] + "\t").Split('\t');
+            if (givenNamed.TryGetValue(parts[0], out var v)) args[parts[0]] = Typed(v, parts[2]);
+            else if (positional != null && k < positional.Count) args[parts[0]] = Typed(positional[k], parts[2]);
             else if (parts[1] != "\u0001") args[parts[0]] = Eval(SqlRewriter.Tokenize(parts[1]), new Ctx());
             else throw new SqlError($"Procedure or function '{name}' expects parameter '{parts[0]}', which was not supplied.", 201);
         }
         return ExecuteBatch(body, args, output);
+    }
+
+    // A text argument as the parameter's declared number or date type takes it, as SQL Server converts it.
+    static object Typed(object v, string type)
+    {
+        if (v is not string s) return v;
+        if (type is "INT" or "BIGINT" or "SMALLINT" or "TINYINT" or "BIT") return long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out var l) ? l : v;
+        if (type is "DECIMAL" or "NUMERIC" or "MONEY" or "FLOAT" or "REAL") return double.TryParse(s.Trim(), NumberStyles.Float, Inv, out var d) ? d : v;
+        if (type is "DATE" or "DATETIME" or "DATETIME2" or "SMALLDATETIME") return TryDate(s, out var t) ? (type == "DATE" ? t.Date : t) : v;
+        return v;
     }
 
     // EXEC [@rc =] name [@p =] value, ...
