@@ -59,6 +59,7 @@ namespace ERPServer.DataAccess
         {
             return _db.Run(user, async con =>
             {
+                ReportDal.Catalogue(con);
                 int rows = await con.ExecuteAsync("UPDATE [dbo].[REPORTMASTER] SET [reportQuery] = (SELECT [REPORTQUERY] FROM [dbo].[DEFAULTREPORTFORMAT] WHERE [ReportName] = @reportName) WHERE [name] = @reportName AND EXISTS (SELECT 1 FROM [dbo].[DEFAULTREPORTFORMAT] WHERE [ReportName] = @reportName)", new { reportName });
                 return rows == 0
                     ? new FunctionResponse { status = "error", result = "Default report format not found" }

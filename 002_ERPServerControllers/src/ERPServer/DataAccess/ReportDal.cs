@@ -36,17 +36,49 @@ namespace ERPServer.DataAccess
             _env = env;
         }
 
+        private static readonly HashSet<string> Catalogued = new HashSet<string>();
+
+        /// <summary>
+        /// REPORTMASTER gets the definitions that InitializeReportMaster_JList builds, once per
+        /// database; a definition already there (as updateReportMaster left it) is kept.
+        /// </summary>
+        public static void Catalogue(SqlConnection con)
+        {
+            lock (Catalogued)
+            {
+                if (Catalogued.Contains(con.DataSource + "/" + con.Database))
+                    return;
+                var data = new ReportMenus_ReportMaster_J_Data();
+                data.InitializeReportMaster_JList();
+                con.Execute("IF NOT EXISTS (SELECT 1 FROM [dbo].[REPORTMASTER] WHERE [name] = @name) INSERT INTO [dbo].[REPORTMASTER] ([name], [title], [reportQuery], [reportGrid], [reportDrill], [procName], [ProcParamVsReportParam], [controls]) VALUES (@name, @title, @reportQuery, @reportGrid, @reportDrill, @procName, @ProcParamVsReportParam, @controls)", data.ReportMaster_J_DataList);
+                Catalogued.Add(con.DataSource + "/" + con.Database);
+            }
+        }
+
         private static FunctionResponse RunSync(ConnectingUser user, Func<SqlConnection, FunctionResponse> work)
         {
             try
             {
                 using (var con = new SqlConnection(user.userConnectionString))
+                {
+                    Catalogue(con);
                     return work(con);
+                }
             }
             catch (Exception ex)
             {
                 return new FunctionResponse { status = "error", result = ex.Message };
             }
+        }
+
+        /// <summary>Runs work on the user's database once REPORTMASTER holds the definitions.</summary>
+        private Task<FunctionResponse> Reports(ConnectingUser user, Func<SqlConnection, Task<FunctionResponse>> work)
+        {
+            return _db.Run(user, con =>
+            {
+                Catalogue(con);
+                return work(con);
+            });
         }
 
         private static FunctionResponse Ok(object result) => new FunctionResponse { status = "ok", result = result };
@@ -105,7 +137,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getReportTitle(ConnectingUser user, string reportName)
         {
-            return _db.Run(user, async con =>
+            return Reports(user, async con =>
             {
                 string title = await con.ExecuteScalarAsync<string>("SELECT [title] FROM [dbo].[REPORTMASTER] WHERE [name] = @reportName", new { reportName });
                 return title == null ? Error("Report not found: " + reportName) : Ok(title);
@@ -154,7 +186,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> updateReportMaster(ConnectingUser user, ReportMaster_J report)
         {
-            return _db.Run(user, async con =>
+            return Reports(user, async con =>
             {
                 int rows = await con.ExecuteAsync("UPDATE [dbo].[REPORTMASTER] SET [title] = @title, [reportQuery] = @reportQuery, [reportGrid] = @reportGrid, [reportDrill] = @reportDrill, [procName] = @procName, [ProcParamVsReportParam] = @ProcParamVsReportParam, [controls] = @controls WHERE [name] = @name", report);
                 return rows == 0 ? Error("Report not found: " + report?.name) : Ok("Report updated");
@@ -163,21 +195,23 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getReportPagedList(ConnectingUser user, int currentPage, int maxResultCount, string sort, string filters, string prefix)
         {
-            return _db.getPagedList(user, "SELECT [name], [title], [procName] FROM [dbo].[REPORTMASTER] WHERE [name] LIKE @prefix", currentPage, maxResultCount, sort, filters, "name", new { prefix = prefix + "%" });
+            return Reports(user, con => _db.getPagedList(user, "SELECT [name], [title], [procName] FROM [dbo].[REPORTMASTER] WHERE [name] LIKE @prefix", currentPage, maxResultCount, sort, filters, "name", new { prefix = prefix + "%" }));
         }
 
         // ---- running a report
 
         /// <summary>
-        /// Runs the report's procedure with the values of reportparam that its
-        /// ProcParamVsReportParam maps to procedure parameters.
+        /// Runs the report's procedure with the values (reportparam, else the values its reportQuery
+        /// fixes) that its ProcParamVsReportParam maps to procedure parameters.
         /// </summary>
-        private static async Task<List<dynamic>> RunReport(SqlConnection con, string reportname, string reportparam)
+        private static async Task<List<dynamic>> RunReport(SqlConnection con, string reportname, JObject values)
         {
             var report = await con.QueryFirstOrDefaultAsync<ReportMaster_J>(ReportMasterQuery + " WHERE [name] = @reportname", new { reportname });
             if (report == null || string.IsNullOrEmpty(report.procName))
                 throw new Exception("Report not found: " + reportname);
-            var values = string.IsNullOrEmpty(reportparam) ? new JObject() : JObject.Parse(reportparam);
+            foreach (var query in JsonConvert.DeserializeObject<List<reportQuery>>(report.reportQuery ?? "[]") ?? new List<reportQuery>())
+                if (query.value != null && Value(values, query.param) == null)
+                    values[query.param] = JToken.FromObject(query.value);
             var parameters = new DynamicParameters();
             foreach (var map in JsonConvert.DeserializeObject<List<ProcParamVsReportParam>>(report.ProcParamVsReportParam ?? "[]"))
             {
@@ -190,7 +224,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> GetReportsDynamically(ConnectingUser user, reportCheck param)
         {
-            return _db.Run(user, async con => Ok(await RunReport(con, param?.reportname, param?.reportparam)));
+            return Reports(user, async con => Ok(await RunReport(con, param?.reportname, Values(param?.reportparam))));
         }
 
         /// <summary>loadreportdata: a body { reportname, reportparam } as loadReports takes.</summary>
@@ -202,9 +236,9 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> downloadAllReportInExcelFormat(ConnectingUser user, reportCheck param)
         {
-            return _db.Run(user, async con =>
+            return Reports(user, async con =>
             {
-                var rows = await RunReport(con, param?.reportname, param?.reportparam);
+                var rows = await RunReport(con, param?.reportname, Values(param?.reportparam));
                 var table = new DataTable(param.reportname);
                 foreach (IDictionary<string, object> row in rows)
                 {
@@ -218,16 +252,19 @@ namespace ERPServer.DataAccess
             });
         }
 
-        /// <summary>The rows of the report's procedure between start and end.</summary>
+        private static JObject Values(string reportparam) => string.IsNullOrEmpty(reportparam) ? new JObject() : JObject.Parse(reportparam);
+
+        /// <summary>
+        /// The rows of the report's procedure between start and end (DATE1 and DATE2, passed to the
+        /// procedure parameters that its ProcParamVsReportParam maps them to).
+        /// </summary>
         public result getSPData(ConnectingUser user, DateTime start, DateTime end, string reportname)
         {
             using (var con = new SqlConnection(user.userConnectionString))
             {
-                string procName = con.ExecuteScalar<string>("SELECT [procName] FROM [dbo].[REPORTMASTER] WHERE [name] = @reportname", new { reportname });
-                if (procName == null)
-                    throw new Exception("Report not found: " + reportname);
-                var rows = con.Query(procName, new { DATE1 = start, DATE2 = end }, commandType: CommandType.StoredProcedure).ToList();
-                return new result { res = rows, from = start, to = end };
+                Catalogue(con);
+                var dates = new JObject { ["DATE1"] = start.ToString("s"), ["DATE2"] = end.ToString("s") };
+                return new result { res = RunReport(con, reportname, dates).GetAwaiter().GetResult(), from = start, to = end };
             }
         }
 
@@ -259,7 +296,7 @@ namespace ERPServer.DataAccess
         /// <summary>Makes the report's column formats anew from its grid's main header.</summary>
         public Task<FunctionResponse> refreshReportColumnFormate(ConnectingUser user, reportCheck param)
         {
-            return _db.Run(user, async con =>
+            return Reports(user, async con =>
             {
                 string grid = await con.ExecuteScalarAsync<string>("SELECT [reportGrid] FROM [dbo].[REPORTMASTER] WHERE [name] = @reportname", new { param.reportname });
                 if (grid == null)
