@@ -112,11 +112,13 @@ namespace ERPServer.Tests
             Assert.Equal("Beverages", (string)(await Post(client, "api/getItemGroupName", new { MCODE = "M1301" })).body["result"]["GROUPNAME"]);
             Assert.Equal("Service Item", (string)(await Post(client, "api/getItemTypeName", new { MCODE = "M1301" })).body["result"]["ITEMTYPE"]);
 
-            Assert.Equal(new[] { "PO1-MMX-82/83" }, await Items(client, "api/getPurchaseOrderPagedList/PAV00001/PO"));
-            Assert.Equal(new[] { "PO1-MMX-82/83" }, await Items(client, "api/getImportPurchaseOrderPagedList/PAV00001/PO"));
+            // Vouchers of the seeded year only: other tests save vouchers dated today (83/84).
+            async Task<IEnumerable<string>> Seeded(string route) => (await Items(client, route)).Where(v => v.EndsWith("-82/83"));
+            Assert.Equal(new[] { "PO1-MMX-82/83" }, await Seeded("api/getPurchaseOrderPagedList/PAV00001/PO"));
+            Assert.Equal(new[] { "PO1-MMX-82/83" }, await Seeded("api/getImportPurchaseOrderPagedList/PAV00001/PO"));
             Assert.Empty(await Items(client, "api/getImportPurchaseOrderPagedList/PAC00001/TO"));
-            Assert.Equal(new[] { "PI13-MMX-82/83", "PI12-MMX-82/83" }, await Items(client, "api/getGRNPagedList/PI"));
-            Assert.Equal(new[] { "PV1-MMX-82/83" }, await Items(client, "api/getImportAdvanceAcPagedList/PAV00001"));
+            Assert.Equal(new[] { "PI13-MMX-82/83", "PI12-MMX-82/83" }, await Seeded("api/getGRNPagedList/PI"));
+            Assert.Equal(new[] { "PV1-MMX-82/83" }, await Seeded("api/getImportAdvanceAcPagedList/PAV00001"));
             Assert.Contains("PI12-MMX-82/83", await Items(client, "api/getPruchaseListForPreDebitNote"));
             Assert.Empty(await Items(client, "api/getEditList"));
             Assert.Equal("M1301", (string)(await Post(client, "api/getPODetail", new { VCHRNO = "TI5-MMX-82/83" })).body["result"]["TRNPROD"].Single()["MCODE"]);
@@ -124,12 +126,12 @@ namespace ERPServer.Tests
             var noDetails = await Post(client, "api/SaveImportDetails", null);
             Assert.Equal((HttpStatusCode.OK, "error"), (noDetails.status, (string)noDetails.body["status"]));
 
-            Assert.Equal(new[] { "TO2-MMX-82/83", "TO1-MMX-82/83" }, await Items(client, "api/getTransferOutPagedList/BR02/TO"));
-            Assert.Equal(new[] { "TO1-MMX-82/83" }, await Items(client, "api/getTransferOutUnapprovedPagedList/TO"));
-            Assert.Equal(new[] { "TO2-MMX-82/83" }, await Items(client, "api/getApprovedPagedListForView/TO"));
-            Assert.Equal(new[] { "PI13-MMX-82/83" }, await Items(client, "api/getPIpagedListForTransferOut/PI"));
+            Assert.Equal(new[] { "TO2-MMX-82/83", "TO1-MMX-82/83" }, await Seeded("api/getTransferOutPagedList/BR02/TO"));
+            Assert.Equal(new[] { "TO1-MMX-82/83" }, await Seeded("api/getTransferOutUnapprovedPagedList/TO"));
+            Assert.Equal(new[] { "TO2-MMX-82/83" }, await Seeded("api/getApprovedPagedListForView/TO"));
+            Assert.Equal(new[] { "PI13-MMX-82/83" }, await Seeded("api/getPIpagedListForTransferOut/PI"));
             Assert.Contains("TI5-MMX-82/83", await Items(client, "api/getSalesListForSalesReturn"));
-            Assert.Equal(new[] { "PV1-MMX-82/83" }, await Items(client, "api/getProductionConsumptionPagedList/PV"));
+            Assert.Equal(new[] { "PV1-MMX-82/83" }, await Seeded("api/getProductionConsumptionPagedList/PV"));
             var pending = (await Get(client, "api/getRVPVPendingAmount/V/PAV00001")).body["result"];
             Assert.Equal((6200m, 2000m, 4200m), ((decimal)pending["BILLED"], (decimal)pending["PAID"], (decimal)pending["PENDING"]));
         }

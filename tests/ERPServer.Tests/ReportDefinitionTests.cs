@@ -1,7 +1,5 @@
-using System.Data.SqlClient;
 using System.Net;
 using System.Text;
-using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,7 +29,6 @@ namespace ERPServer.Tests
             return (response.StatusCode, await ApiFixture.Read(response));
         }
 
-        private readonly List<string> _saved = new List<string>();
 
         /// <summary>Saves a voucher of one line of item M1601 at 100, with VAT at vat percent, and gives its number.</summary>
         private async Task<string> Save(HttpClient client, string type, string prefix, string billTo, decimal quantity, decimal vat, object extra)
@@ -47,7 +44,6 @@ namespace ERPServer.Tests
             voucher.Merge(JObject.FromObject(extra));
             var saved = await Post(client, "api/saveTransaction", new { data = voucher });
             Assert.True(saved.status == HttpStatusCode.OK, saved.body.ToString());
-            _saved.Add((string)saved.body["savedvchrno"]);
             return (string)saved.body["savedvchrno"];
         }
 
@@ -64,19 +60,6 @@ namespace ERPServer.Tests
         [Fact]
         public async Task ReportsRunOnSavedVouchers()
         {
-            try
-            {
-                await RunReports();
-            }
-            finally
-            {
-                using var con = new SqlConnection(_api.CompanyConnectionString);
-                con.Execute("DELETE FROM TRNMAIN WHERE VCHRNO IN @_saved; DELETE FROM TRNPROD WHERE VCHRNO IN @_saved; DELETE FROM TRNTRAN WHERE VCHRNO IN @_saved", new { _saved });
-            }
-        }
-
-        private async Task RunReports()
-        {
             var client = await _api.SignIn();
             string sale = await Save(client, "SALESINVOICE", "TI", "Report Customer 33", 3, 13, new { TRNAC = "PA3301", PARAC = "PA3301" });
             string cashSale = await Save(client, "SALESINVOICE", "TI", "Walk-in 33", 1, 0, new { TRNMODE = "Cash", TRNAC = "AT3301" });
@@ -86,7 +69,6 @@ namespace ERPServer.Tests
             var journal = await Post(client, "api/saveTransaction", new { data = new { VoucherType = "JOURNALVOUCHER", Mode = "NEW", VoucherPrefix = "JV", DIVISION = "MMX", PhiscalID = "83/84", TRNDATE = DateTime.Today,
                 TrntranList = new[] { new { A_ACID = "PA3302", DRAMNT = 200m, CRAMNT = 0m }, new { A_ACID = "AT3301", DRAMNT = 0m, CRAMNT = 200m } } } });
             Assert.True(journal.status == HttpStatusCode.OK, journal.body.ToString());
-            _saved.Add((string)journal.body["savedvchrno"]);
             Assert.Equal("Original", (string)(await Post(client, "api/GetReprintCaption", new { VCHRNO = sale, DIVISION = "MMX", PHISCALID = "83/84", REMARKS = "report 33" })).body["result"]);
 
             var names = (await ApiFixture.Read(await client.GetAsync("api/getReportDetails")))["result"].Select(r => (string)r["name"]);
