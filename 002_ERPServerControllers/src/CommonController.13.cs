@@ -112,7 +112,7 @@ public partial class CommonController : Controller
 
             // Define a safe upload directory (ensure the directory exists before saving)
             string uploadPath = @"/home/ims/FTPSFILES/";
-            // The folder is not created here, so uploads fail with a 400 until it exists.
+            // start.sh makes the folder; without it uploads fail with a 400.
             if (!Directory.Exists(uploadPath))
             {
                 return BadRequest(new FunctionResponse

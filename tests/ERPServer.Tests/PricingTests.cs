@@ -203,7 +203,7 @@ namespace ERPServer.Tests
             Assert.Contains("admin", (await Get(client, "api/getUsersFromLog")).body["result"].Select(u => (string)u["USERNAME"]));
             Assert.Contains("LogOut Form", (await Get(client, "api/getFormNameFromLog?userID=admin")).body["result"].Select(u => (string)u["FORMNAME"]));
             Assert.Contains("Log Out", (await Get(client, "api/getActionFromLog?userID=admin")).body["result"].Select(u => (string)u["ACTIVITY"]));
-            Assert.Equal("ok", (string)(await Get(client, "api/getHostNameFromLog?userID=admin")).body["status"]);
+            Assert.Contains(Environment.MachineName, (await Get(client, "api/getHostNameFromLog?userID=admin")).body["result"].Select(h => (string)h["HOSTNAME"]));
         }
     }
 }

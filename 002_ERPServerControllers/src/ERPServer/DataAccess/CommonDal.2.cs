@@ -538,8 +538,8 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> discountAuthorization(ConnectingUser user, DiscountAuthorization data)
         {
             return CheckCredentials(user, data.username, data.password, "Discount", con => con.ExecuteAsync(
-                "INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, REMARKS, STAMP) VALUES (@username, 'Discount', 'discountAuthorization', @remarks, GETDATE())",
-                new { data.username, remarks = data.discount + " " + data.discountType + " " + data.remarks }));
+                "INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, REMARKS, STAMP, HOSTNAME) VALUES (@username, 'Discount', 'discountAuthorization', @remarks, GETDATE(), @host)",
+                new { data.username, remarks = data.discount + " " + data.discountType + " " + data.remarks, host = Environment.MachineName }));
         }
 
         public Task<FunctionResponse> authorizeSalesBelowCrate(ConnectingUser user, ChangePasswordDto data)

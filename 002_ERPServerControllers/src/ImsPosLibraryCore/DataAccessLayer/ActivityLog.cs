@@ -15,8 +15,8 @@ namespace ImsPosLibraryCore.DataAccessLayer
             {
                 using (var con = new SqlConnection(connectionString))
                 {
-                    con.Execute("INSERT INTO USERACTIVITYLOG (USERNAME, SESSIONID, FORMNAME, ACTIVITY, VCHRNO, COMPANY, REMARKS, STAMP) VALUES (@user, @sessionId, @formName, @activity, @voucherNo, @company, @remarks, GETDATE())",
-                        new { user, sessionId, formName, activity, voucherNo, company, remarks });
+                    con.Execute("INSERT INTO USERACTIVITYLOG (USERNAME, SESSIONID, FORMNAME, ACTIVITY, VCHRNO, COMPANY, REMARKS, STAMP, HOSTNAME) VALUES (@user, @sessionId, @formName, @activity, @voucherNo, @company, @remarks, GETDATE(), @host)",
+                        new { user, sessionId, formName, activity, voucherNo, company, remarks, host = Environment.MachineName });
                 }
                 return "ok";
             }

@@ -177,12 +177,12 @@ namespace ImsPosLibraryCore.Models
             {
                 using (var con = new SqlConnection(ConnString))
                 {
-                    var args = new { vchrno, div, phiscalId, userName, remarks };
+                    var args = new { vchrno, div, phiscalId, userName, remarks, host = Environment.MachineName };
                     int? printed = con.ExecuteScalar<int?>("SELECT ISNULL(PRINTCOUNT,0) FROM TRNMAIN WHERE VCHRNO = @vchrno AND DIVISION = @div AND PhiscalID = @phiscalId", args);
                     if (printed == null)
                         return new FunctionResponse { status = "error", result = "Voucher not found: " + vchrno };
                     con.Execute("UPDATE TRNMAIN SET PRINTCOUNT = ISNULL(PRINTCOUNT,0) + 1 WHERE VCHRNO = @vchrno AND DIVISION = @div AND PhiscalID = @phiscalId", args);
-                    con.Execute("INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, VCHRNO, REMARKS, STAMP) VALUES (@userName, 'Reprint', 'REPRINT', @vchrno, @remarks, GETDATE())", args);
+                    con.Execute("INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, VCHRNO, REMARKS, STAMP, HOSTNAME) VALUES (@userName, 'Reprint', 'REPRINT', @vchrno, @remarks, GETDATE(), @host)", args);
                     return new FunctionResponse { status = "ok", result = printed == 0 ? "Original" : $"Copy of Original ({printed})" };
                 }
             }
