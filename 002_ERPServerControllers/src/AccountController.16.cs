@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Threading.Tasks;
 using ERPServer.DataAccess;
+using ERPServer.DataAccess.Helper.Extensions;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;
 using Microsoft.AspNetCore.Authorization;
@@ -77,9 +78,11 @@ LEFT JOIN RMD_ACLIST G1 ON G1.ACID=A.PARENT WHERE A.TYPE='A' ";
 ) Z ORDER BY G1,G2,G3, ACCOUNTNAME
 
 ";
+          new SqlDataAdapter(Qry, scon).Fill(DsExcel);
         }
 
         DataTable dt = DsExcel.Tables[0];
+        dt.WriteToCsvFile(filePath);
 
         byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
         // The file is named after the caller's company, for example Accounts_C01.csv for company

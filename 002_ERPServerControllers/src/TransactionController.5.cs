@@ -66,8 +66,10 @@ namespace ERPServer.Controllers
                 using (SqlConnection datacon = new SqlConnection(cn))
                 {
                     sql2 = "SELECT * FROM RMD_ACLIST" + " WHERE PTYPE='C' AND acid LIKE 'PA%' ";
+                    new SqlDataAdapter(sql2, datacon).Fill(ds);
                 }
                 var  dt = ds.Tables[0];
+                dt.WriteToCsvFile(filePath);
                 byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
                 return await Task.FromResult(File(fileBytes, "application/csv", "Customers_" + Objuser.userProfile.CompanyInfo.COMPANYID + ".csv"));
             }

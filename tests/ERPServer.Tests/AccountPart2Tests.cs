@@ -161,8 +161,11 @@ namespace ERPServer.Tests
             Assert.Equal("SAP1002", (string)(await Get(client, "api/getUniqueSAPID/any")).body["SAPID"]);
             Assert.Equal("Backup history saved", (string)(await Post(client, "api/saveBackupHistory", new { BACKUPNAME = "erp-13.bak", USERNAME = "admin" })).body["result"]);
 
-            // As written, the sheet's query never runs: 400 with or without optype.
-            Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/downloadledgerAcForOpeningBalance?optype=ao")).StatusCode);
+            // The sheet lists the ledgers (party accounts for "ao") under their groups; no optype is a 400.
+            var sheet = (await (await client.GetAsync("api/downloadledgerAcForOpeningBalance?optype=ao")).Content.ReadAsStringAsync()).Split('\n');
+            Assert.Equal("G1,G2,G3,ACCOUNTID,ACCOUNTNAME,DEBIT,CREDIT,NARATION", sheet[0].TrimEnd());
+            Assert.Contains(sheet, l => l.Contains(",Sundry Debtors,PA1001,Issue Ten Mart,,,"));
+            Assert.DoesNotContain(sheet, l => l.Contains("AT2501"));
             Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/downloadledgerAcForOpeningBalance")).StatusCode);
         }
     }

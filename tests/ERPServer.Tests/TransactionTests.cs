@@ -238,7 +238,9 @@ namespace ERPServer.Tests
 
             var batch = await Post(client, "api/saveMultipleTransaction?tag=import1601", new[] { new { data = Invoice("Batch 1601", 1, new { TRNDATE = DateTime.Today }) }, new { data = Invoice("Batch 1601", 2, new { TRNDATE = DateTime.Today }) } });
             Assert.Equal(2, batch.body["result"].Count());
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/downloadCustomerCsv")).status);
+            var customers = await (await client.GetAsync("api/downloadCustomerCsv")).Content.ReadAsStringAsync();
+            Assert.Contains("Credit Customer 1601", customers);
+            Assert.DoesNotContain("Soap Supplier 1602", customers);
             Assert.Equal("ok", (string)(await Post(client, "api/calculateMembersPoint", new { data = new { NETAMNT = 500m } })).body["status"]);
         }
 }
