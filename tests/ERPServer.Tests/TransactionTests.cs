@@ -206,21 +206,12 @@ namespace ERPServer.Tests
         public async Task OrdersAreMailedAndVouchersAdjustedCancelledAndSavedInBatches()
         {
             var client = await _api.SignIn();
-            using (var con = new SqlConnection(_api.CompanyConnectionString))
-                con.Execute("UPDATE SETTING SET SENDEREMAIL = 'sender1601@example.com', SENDERPASSWORD = 'secret'");
-            string order;
-            try
-            {
-                var saved = await Post(client, "api/saveTransaction", new { data = Invoice("Soap Supplier 1602", 4, new { VoucherType = "PURCHASEORDER", VoucherPrefix = "PO", PARAC = "PA1602", TRNDATE = DateTime.Today }) });
-                Assert.Equal(HttpStatusCode.OK, saved.status);
-                order = (string)saved.body["savedvchrno"];
-            }
-            finally
-            {
-                using var con = new SqlConnection(_api.CompanyConnectionString);
-                con.Execute("UPDATE SETTING SET SENDEREMAIL = NULL, SENDERPASSWORD = NULL");
-            }
+            var saved = await Post(client, "api/saveTransaction", new { data = Invoice("Soap Supplier 1602", 4, new { VoucherType = "PURCHASEORDER", VoucherPrefix = "PO", PARAC = "PA1602", TRNDATE = DateTime.Today }) });
+            Assert.Equal(HttpStatusCode.OK, saved.status);
+            string order = (string)saved.body["savedvchrno"];
+            // Sent from the seeded SETTING.SENDEREMAIL.
             var mail = Directory.GetFiles(_api.MailFolder, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Purchase order of voucher no: " + order));
+            Assert.Contains("From: erp@example.com", mail);
             Assert.Contains("supplier1602@example.com", mail);
             Assert.Contains("You have received Purchase Order from Demo Trading", mail);
             Assert.Contains(".csv", mail);
