@@ -54,7 +54,7 @@ class Session : IDisposable
         Db.CreateFunction<object, object, object, object>("charindex", (a, b, s) => CharIndex(a, b, IsNull(s) ? 1 : Convert.ToInt32(s)), true);
         Db.CreateFunction<object, object>("todate", v => TryDate(v, out var d) ? FormatDate(d.Date) : null, true);
         Db.CreateFunction<object, object>("todatetime", v => TryDate(v, out var d) ? FormatDate(d) : null, true);
-        Db.CreateFunction<object, object>("asdate", v => v is string s && MonthFirst.IsMatch(s) && TryDate(s, out var d) ? FormatDate(d) : v, true);
+        Db.CreateFunction<object, object>("asdate", v => v is string s && DateText.IsMatch(s) && TryDate(s, out var d) ? FormatDate(d) : v, true);
         Db.CreateFunction<object, object, object>("fmtdate", (v, style) => FormatStyle(v, IsNull(style) ? 121 : Convert.ToInt32(style)), true);
     }
 
@@ -73,7 +73,8 @@ class Session : IDisposable
         _ => v.ToString()
     };
 
-    static readonly System.Text.RegularExpressions.Regex MonthFirst = new(@"^\s*\d{1,2}/\d{1,2}/\d{4}(\s+\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?\s*$");
+    // MM/dd/yyyy [time] or yyyy-MM-dd[ |T]time]: a text that SQL Server takes as a date.
+    static readonly System.Text.RegularExpressions.Regex DateText = new(@"^\s*(\d{1,2}/\d{1,2}/\d{4}|\d{4}-\d{1,2}-\d{1,2})((\s+|T)\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?)?\s*$");
 
     public static string FormatDate(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
 
@@ -339,6 +340,13 @@ class Session : IDisposable
             case "CREATE": case "ALTER":
                 if (s.Count > 1 && s[1].IsAny("PROC", "PROCEDURE", "OR"))
                     throw new SqlError("'CREATE/ALTER PROCEDURE' must be the first statement in a query batch.", 111);
+                if (s.Count > 2 && s[1].Is("TABLE"))
+                {
+                    Query(s, ctx);
+                    int j = s[2].Is("IF") ? 5 : 2;
+                    DateColumns(SqlRewriter.ObjectName(s, ref j));
+                    return;
+                }
                 break;
             case "DROP":
                 if (s.Count > 2 && s[1].IsAny("PROC", "PROCEDURE"))
@@ -390,6 +398,24 @@ class Session : IDisposable
         }
         if (NoCount) r.Count = -1;
         ctx.Out.Add(r);
+    }
+
+    // Text written into a table's DATE/DATETIME columns is kept in the stored form, as a date parameter is:
+    // triggers on each such column (after INSERT, after UPDATE of it) rewrite what asdate() takes as a date.
+    void DateColumns(string table)
+    {
+        var cols = new List<string>();
+        using (var c = Db.CreateCommand())
+        {
+            c.CommandText = "SELECT name FROM pragma_table_info($t) WHERE upper(type) LIKE 'DATE%' OR upper(type) LIKE 'SMALLDATETIME%'";
+            c.Parameters.AddWithValue("$t", table);
+            using var rd = c.ExecuteReader();
+            while (rd.Read()) cols.Add(rd.GetString(0));
+        }
+        foreach (var col in cols)
+            foreach (var (tag, when) in new[] { ("i", "INSERT"), ("u", $"UPDATE OF \"{col}\"") })
+                NonQuery($"CREATE TRIGGER IF NOT EXISTS \"__date_{table}_{col}_{tag}\" AFTER {when} ON \"{table}\" BEGIN " +
+                    $"UPDATE \"{table}\" SET \"{col}\" = asdate(NEW.\"{col}\") WHERE rowid = NEW.rowid AND NEW.\"{col}\" IS NOT asdate(NEW.\"{col}\"); END");
     }
 
     // Declared types of the result columns ("DECIMAL(18,2)", "DATETIME", ...; null for expressions).

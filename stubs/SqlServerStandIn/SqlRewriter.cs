@@ -330,8 +330,8 @@ static class SqlRewriter
         {
             var x = t[i];
             Tok next = i + 1 < b ? t[i + 1] : null;
-            // A text or parameter bound of BETWEEN or of <, >, <=, >= goes through asdate(): a 'MM/dd/yyyy'
-            // text becomes the stored date form, so it compares with a date column as SQL Server converts it.
+            // A text or parameter bound of BETWEEN or of <, >, <=, >= goes through asdate(): a 'MM/dd/yyyy' or
+            // 'yyyy-MM-dd' [time] text becomes the stored date form, so it compares with a date column as SQL Server converts it.
             if ((x.K == TK.Str || (x.K == TK.Param && !x.T.StartsWith("@@"))) && o.Count > 0
                 && (o[^1].Is("BETWEEN") || (betweenAnd && o[^1].Is("AND")) || (o[^1].K == TK.Punct && o[^1].T is "<" or ">" or "<=" or ">=")))
             {

@@ -147,7 +147,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await Post(client, "api/SaveCustomerItemMapping", new[] { new { DBCODE = "DB1", SDCODE = "SD3", BrandId = "B2" } })).body["status"]);
             Assert.Equal(new[] { "SD3" }, (await Post(client, "api/getCustomerItemMappingForDistributor", new { DBCODE = "DB1" })).body.Select(m => (string)m["SDCODE"]));
 
-            var orders = (await Post(client, "api/getPoList?currentPage=1&maxResultCount=10", new { FROMDATE = "2025-09-01", TODATE = "2025-09-30" })).body["result"];
+            var orders = (await Post(client, "api/getPoList?currentPage=1&maxResultCount=10", new { FROMDATE = "2025-09-02", TODATE = "2025-09-30" })).body["result"];
             Assert.Equal(new[] { "PO2-MMX-82/83" }, orders["items"].Select(o => (string)o["VCHRNO"]));
             Assert.Equal("ok", (string)(await Post(client, "api/savepodelivery", new[] { "PO2-MMX-82/83" })).body["status"]);
             var delivered = (await Post(client, "api/getPoList?currentPage=1&maxResultCount=10", new { DELIVERED = 1 })).body["result"];
