@@ -52,5 +52,28 @@ namespace ERPServer.Tests
                 Assert.Contains(voucher, range.body["result"].Select(r => (string)r["VCHRNO"]));
             }
         }
+
+        [Fact]
+        public async Task AMoveBetweenBatchesLeavesOneStockRowABatch()
+        {
+            var client = await _api.SignIn();
+            int[] ids;
+            using (var con = new SqlConnection(_api.CompanyConnectionString))
+            {
+                con.Execute(@"INSERT INTO MENUITEM (MCODE, DESCA) VALUES ('M3506', N'Mends35 Soap');
+                    INSERT INTO BATCHPRICE_MASTER (MCODE, BATCHCODE, MRP) VALUES ('M3506', 'B3501', 100);
+                    INSERT INTO BATCHPRICE_MASTER (MCODE, BATCHCODE, MRP) VALUES ('M3506', 'B3502', 100)");
+                ids = con.Query<int>("SELECT ID FROM BATCHPRICE_MASTER WHERE MCODE = 'M3506' ORDER BY BATCHCODE").ToArray();
+                con.Execute("INSERT INTO STOCKSUMMARY (MCODE, DIVISION, WAREHOUSE, BATCHID, BC, INQTY, OUTQTY, STAMP) VALUES ('M3506', 'MMX', 'Main Store', @id, @bc, @qty, 0, '2025-08-01')",
+                    new[] { new { id = ids[0], bc = "BC3501", qty = 8 }, new { id = ids[1], bc = "BC3502", qty = 5 } });
+            }
+            var move = await Send(client, HttpMethod.Post, "api/saveBatchIDTransfer", new { data = new { MCODE = "M3506", WAREHOUSE = "Main Store", FROMBATCHID = ids[0], TOBATCHID = ids[1], QUANTITY = 1 } });
+            Assert.Equal(HttpStatusCode.OK, move.status);
+
+            var batches = (await Send(client, HttpMethod.Get, "api/getProuductMultiplePriceBatchWise?mcode=M3506&warehouse=Main%20Store")).body["result"];
+            Assert.Equal(new[] { ("B3501", "BC3501", 7m), ("B3502", "BC3502", 6m) }, batches.Select(b => ((string)b["BATCH"], (string)b["BC"], (decimal)b["STOCK"])).OrderBy(b => b.Item1));
+            var moved = (await Send(client, HttpMethod.Get, "api/getStock/" + DateTime.Today.ToString("yyyy-MM-dd"))).body["result"].Where(s => (string)s["MCODE"] == "M3506");
+            Assert.Equal(new[] { (ids[0], 7m), (ids[1], 6m) }, moved.Select(s => ((int)s["BATCHID"], (decimal)s["STOCK"])).OrderBy(s => s.Item1));
+        }
     }
 }

@@ -48,10 +48,10 @@ namespace ERPServer.DataAccess
                     t.TRNDATE ??= DateTime.Now;
                     int id = await con.ExecuteScalarAsync<int>(@"INSERT INTO [dbo].[BATCHIDTRANSFER] ([MCODE], [WAREHOUSE], [DIVISION], [FROMBATCHID], [TOBATCHID], [QUANTITY], [TRNDATE])
                         VALUES (@MCODE, @WAREHOUSE, @DIVISION, @FROMBATCHID, @TOBATCHID, @QUANTITY, @TRNDATE); SELECT SCOPE_IDENTITY()", t, tran);
-                    await con.ExecuteAsync(@"INSERT INTO [dbo].[STOCKSUMMARY] ([MCODE], [DIVISION], [WAREHOUSE], [BATCHID], [INQTY], [OUTQTY], [COMPANYID])
-                        VALUES (@MCODE, @DIVISION, @WAREHOUSE, @FROMBATCHID, 0, @QUANTITY, @COMPANYID);
-                        INSERT INTO [dbo].[STOCKSUMMARY] ([MCODE], [DIVISION], [WAREHOUSE], [BATCHID], [INQTY], [OUTQTY], [COMPANYID])
-                        VALUES (@MCODE, @DIVISION, @WAREHOUSE, @TOBATCHID, @QUANTITY, 0, @COMPANYID)",
+                    await con.ExecuteAsync(@"INSERT INTO [dbo].[STOCKSUMMARY] ([MCODE], [DIVISION], [WAREHOUSE], [BATCHID], [BC], [INQTY], [OUTQTY], [COMPANYID], [STAMP])
+                        VALUES (@MCODE, @DIVISION, @WAREHOUSE, @FROMBATCHID, (SELECT MAX([BC]) FROM [dbo].[STOCKSUMMARY] WHERE [BATCHID] = @FROMBATCHID), 0, @QUANTITY, @COMPANYID, GETDATE());
+                        INSERT INTO [dbo].[STOCKSUMMARY] ([MCODE], [DIVISION], [WAREHOUSE], [BATCHID], [BC], [INQTY], [OUTQTY], [COMPANYID], [STAMP])
+                        VALUES (@MCODE, @DIVISION, @WAREHOUSE, @TOBATCHID, (SELECT MAX([BC]) FROM [dbo].[STOCKSUMMARY] WHERE [BATCHID] = @TOBATCHID), @QUANTITY, 0, @COMPANYID, GETDATE())",
                         new { t.MCODE, t.DIVISION, t.WAREHOUSE, t.FROMBATCHID, t.TOBATCHID, t.QUANTITY, conUser.userProfile?.CompanyInfo?.COMPANYID }, tran);
                     tran.Commit();
                     return new FunctionResponse { status = "ok", result = "Batch transfer saved", result2 = id };
