@@ -135,6 +135,7 @@ namespace ERPServer.Controllers
             ConnectingUser con = _appState.GetConnectingUser(this.Request); FunctionResponse res = await _commonDal.updateDivision(con, DIVISION,WAREHOUSE, USER);
             if (res.status == "ok")
             {
+                _appState.saveUserProfile(this.Request, con);
                 var responseAsJson = JsonConvert.SerializeObject(res, _serializerSettings);
                 return new OkObjectResult(responseAsJson);
             }
@@ -164,7 +165,10 @@ namespace ERPServer.Controllers
         public async Task<FunctionResponse> updatePhiscalYear(string NewPhiscalYear)
         {
             ConnectingUser con = _appState.GetConnectingUser(this.Request);
-            FunctionResponse res = await _commonDal.updatePhiscalYear(con, NewPhiscalYear);
+            // A route value keeps an escaped slash (83%2F84) as it came.
+            FunctionResponse res = await _commonDal.updatePhiscalYear(con, Uri.UnescapeDataString(NewPhiscalYear));
+            if (res.status == "ok")
+                _appState.saveUserProfile(this.Request, con);
             // The status is always "ok" here. Only the data layer's result is forwarded, and its
             // own status is dropped.
             return new FunctionResponse() { status = "ok", result = res.result };

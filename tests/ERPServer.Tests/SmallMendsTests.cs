@@ -75,5 +75,16 @@ namespace ERPServer.Tests
             var moved = (await Send(client, HttpMethod.Get, "api/getStock/" + DateTime.Today.ToString("yyyy-MM-dd"))).body["result"].Where(s => (string)s["MCODE"] == "M3506");
             Assert.Equal(new[] { (ids[0], 7m), (ids[1], 6m) }, moved.Select(s => ((int)s["BATCHID"], (decimal)s["STOCK"])).OrderBy(s => s.Item1));
         }
+
+        [Fact]
+        public async Task TheYearAndDivisionChosenHoldForTheNextRequests()
+        {
+            var client = await _api.SignIn("user0901", "pw0901");
+            var year = await Send(client, HttpMethod.Get, "api/updatePhiscalYear/83%2F84");
+            Assert.Equal("Fiscal year 83/84 selected", (string)year.body["result"]);
+            Assert.Equal(HttpStatusCode.OK, (await Send(client, HttpMethod.Get, "api/updateDivison/D0901/Main%20Store/user0901")).status);
+            var number = await Send(client, HttpMethod.Post, "api/getVoucherNo", new { VoucherType = "SALESINVOICE", VoucherPrefix = "TI" });
+            Assert.EndsWith("-D0901-83/84", (string)number.body["result"]);
+        }
     }
 }

@@ -170,6 +170,26 @@ namespace ERPServer.Options
             }
         }
 
+        /// <summary>
+        /// Keeps the request's user profile (the fiscal year or division chosen) in the session's
+        /// tokenvalidation row, from which checkUser builds the user of each request.
+        /// </summary>
+        public void saveUserProfile(Microsoft.AspNetCore.Http.HttpRequest Request, ConnectingUser cu)
+        {
+            string token = Request.Headers["Authorization"].ToString();
+            using (IDbConnection dbconnection = new SqlConnection(cu.userConnectionString))
+            {
+                string userdata = dbconnection.ExecuteScalar<string>("SELECT [user] FROM tokenvalidation WHERE token=@token", new { token });
+                if (userdata == null)
+                    return;
+                var _TI = JsonConvert.DeserializeObject<TokenInfo>(userdata);
+                _TI.userProfile = cu.userProfile;
+                _TI.FiscalYear = cu.userProfile.CompanyInfo?.PhiscalID;
+                _TI.Division = cu.userProfile.userDivision;
+                dbconnection.Execute("UPDATE tokenvalidation SET [user] = @user WHERE token=@token", new { token, user = JsonConvert.SerializeObject(_TI) });
+            }
+        }
+
         public ConnectingUser GetConnectingUser(Microsoft.AspNetCore.Http.HttpRequest Request)
         {
             try
