@@ -225,7 +225,9 @@ namespace ERPServer.Tests
 
             Assert.Equal("AT01002", (string)(await Get(client, "api/getSettings"))["CashAc"]);
             Assert.Contains("unit", Field((await Get(client, "api/getRoleUserRights"))["result"]["result"], "MENUCODE"));
-            Assert.Contains("SCH0901", Field((await Get(client, "api/getAllSchemeList"))["result"], "SCHEMEID"));
+            await Post(client, "api/schemeSave", new { mode = "add", data = new { SchemeName = "Festival scheme 3508" } });
+            Assert.Contains("Festival scheme 3508", Field((await Get(client, "api/getAllSchemeList"))["result"], "SchemeName"));
+            Assert.Single((await Get(client, "api/getMasterPagedListOfAny?tag=scheme&currentPage=1&maxResultCount=10&filters=" + Filter("SchemeName", "Festival scheme 3508")))["items"]);
             foreach (var route in new[] { "api/discountAuthorization", "api/authorizeSalesBelowCrate", "api/authorizeSODiscountLimit" })
             {
                 Assert.Equal("ok", (string)(await Post(client, route, new { username = "user0901", password = "pw0901", discount = 5 }))["status"]);

@@ -44,7 +44,7 @@ namespace ERPServer.DataAccess
             ["division"] = new MasterListQuery { sqlquery = "SELECT INITIAL, NAME, ACID FROM DIVISION", defaultSortingField = "NAME" },
             ["branch"] = new MasterListQuery { sqlquery = "SELECT BRANCHID, NAME, DIVISION FROM BRANCH", defaultSortingField = "NAME" },
             ["brand"] = new MasterListQuery { sqlquery = "SELECT BrandId, BrandName, BRANDCODE FROM BRAND", defaultSortingField = "BrandName" },
-            ["scheme"] = new MasterListQuery { sqlquery = "SELECT * FROM SCHEMEMASTER", defaultSortingField = "SCHEMENAME" },
+            ["scheme"] = new MasterListQuery { sqlquery = "SELECT * FROM SCHEME", defaultSortingField = "SchemeName" },
         };
 
         private const string BillLines = @"SELECT T.VCHRNO, T.TRNDATE, T.BILLTO, P.MCODE, M.DESCA, P.QUANTITY, P.AMOUNT, P.GSTTYPE, P.GSTSUBTYPE, P.GSTAMNT
@@ -491,7 +491,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSchemeListMaster(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM SCHEMEMASTER ORDER BY SCHEMENAME")));
+            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM SCHEME ORDER BY SchemeName")));
         }
 
         // ---- user choices, settings, approvals ----
