@@ -9,8 +9,8 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// Small mends: one-day date ranges, batch stock after a batch move, the fiscal year and
-    /// division chosen for a session, and the scheme list.
+    /// Small mends: one-day date ranges, batch stock after a batch move, and the fiscal year and
+    /// division chosen for a session.
     /// </summary>
     [Collection("api")]
     public class SmallMendsTests
