@@ -44,7 +44,7 @@ namespace ERPServer.DataAccess
             ["division"] = new MasterListQuery { sqlquery = "SELECT INITIAL, NAME, ACID FROM DIVISION", defaultSortingField = "NAME" },
             ["branch"] = new MasterListQuery { sqlquery = "SELECT BRANCHID, NAME, DIVISION FROM BRANCH", defaultSortingField = "NAME" },
             ["brand"] = new MasterListQuery { sqlquery = "SELECT BrandId, BrandName, BRANDCODE FROM BRAND", defaultSortingField = "BrandName" },
-            ["scheme"] = new MasterListQuery { sqlquery = "SELECT * FROM SCHEMEMASTER", defaultSortingField = "SCHEMENAME" },
+            ["scheme"] = new MasterListQuery { sqlquery = "SELECT * FROM SCHEME", defaultSortingField = "SchemeName" },
         };
 
         private const string BillLines = @"SELECT T.VCHRNO, T.TRNDATE, T.BILLTO, P.MCODE, M.DESCA, P.QUANTITY, P.AMOUNT, P.GSTTYPE, P.GSTSUBTYPE, P.GSTAMNT
@@ -491,7 +491,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSchemeListMaster(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM SCHEMEMASTER ORDER BY SCHEMENAME")));
+            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM SCHEME ORDER BY SchemeName")));
         }
 
         // ---- user choices, settings, approvals ----
@@ -538,8 +538,8 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> discountAuthorization(ConnectingUser user, DiscountAuthorization data)
         {
             return CheckCredentials(user, data.username, data.password, "Discount", con => con.ExecuteAsync(
-                "INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, REMARKS, STAMP) VALUES (@username, 'Discount', 'discountAuthorization', @remarks, GETDATE())",
-                new { data.username, remarks = data.discount + " " + data.discountType + " " + data.remarks }));
+                "INSERT INTO USERACTIVITYLOG (USERNAME, FORMNAME, ACTIVITY, REMARKS, STAMP, HOSTNAME) VALUES (@username, 'Discount', 'discountAuthorization', @remarks, GETDATE(), @host)",
+                new { data.username, remarks = data.discount + " " + data.discountType + " " + data.remarks, host = Environment.MachineName }));
         }
 
         public Task<FunctionResponse> authorizeSalesBelowCrate(ConnectingUser user, ChangePasswordDto data)
