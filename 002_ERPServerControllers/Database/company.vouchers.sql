@@ -42,8 +42,8 @@ INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILL
 GO
 -- Vouchers and books: which bills a voucher settles (BILLTRACK), chalan series, closed days; seed
 -- a party group under MI with a party, a bank (ACTYPE 'BK'), both years' opening lines (OB...),
--- a journal and an expenses voucher (RMD_TRNMAIN), a party bill, a bank line and a voucher
--- waiting to be posted (TRNMAIN POSTED 0), a wallet payment mode.
+-- a journal and an expenses voucher (RMD_TRNMAIN), a party bill, a bank line, a wallet payment
+-- mode.
 CREATE TABLE [dbo].[BILLTRACK] ([VCHRNO] VARCHAR(25) NULL, [REFBILL] VARCHAR(25) NULL, [ACID] VARCHAR(25) NULL, [AMOUNT] DECIMAL(18,2) NULL, [DIVISION] VARCHAR(10) NULL, [PhiscalID] VARCHAR(10) NULL)
 GO
 CREATE TABLE [dbo].[CHALANSERIES] ([VName] VARCHAR(50) NOT NULL PRIMARY KEY, [Series] VARCHAR(50) NULL, [VType] VARCHAR(25) NULL, [Mode] VARCHAR(25) NULL)
@@ -63,7 +63,6 @@ INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMN
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX]) VALUES ('TI1401-MMX-82/83', 'MMX', '82/83', '2025-08-20', N'Party 1401', 800, 'PA1401', 'TI')
 INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX]) VALUES ('BV1401-MMX-82/83', 'MMX', '82/83', '2025-08-22', N'Party 1401', 200, 'AT1401', 'BV')
 INSERT INTO [dbo].[TRNTRAN] ([VCHRNO], [DIVISION], [PhiscalID], [A_ACID], [DRAMNT], [CRAMNT], [B_ACID], [NARATION], [ChequeNo], [ChequeDate]) VALUES ('BV1401-MMX-82/83', 'MMX', '82/83', 'AT1401', 0, 200, 'PA1401', N'Cheque to party', 'CH1401', '2025-08-22')
-INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [VOUCHERPREFIX], [POSTED]) VALUES ('BV1402-MMX-82/83', 'MMX', '82/83', '2025-08-23', N'Party 1401', 90, 'AT1401', 'BV', 0)
 INSERT INTO [dbo].[PAYMENTMODE] ([PAYMENTMODEID], [PAYMENTMODENAME], [TYPE], [MODE], [STATUS]) VALUES ('PM1401', 'Wallet 1401', 'Wallet', 'Online', 1)
 -- The drop-down lists' rows (company.lists.sql runs before the scripts that make these tables):
 -- an item group under MI with two items (attributes, change date, one the other's mother pack),

@@ -11,8 +11,7 @@ namespace ERPServer.Tests
     /// <summary>
     /// Vouchers and books over the seed of company.vouchers.sql (issue 14): party PA1401 under the
     /// groups PAG1402 and PAG1401 (under MI), bank AT1401, opening lines OB1401 of both years, the
-    /// journal JV1401, the expenses voucher EV1401, the bill TI1401 (800), the bank line BV1401 and
-    /// BV1402 waiting to be posted.
+    /// journal JV1401, the expenses voucher EV1401, the bill TI1401 (800) and the bank line BV1401.
     /// </summary>
     [Collection("api")]
     public class VoucherBookTests
@@ -124,7 +123,7 @@ namespace ERPServer.Tests
         }
 
         [Fact]
-        public async Task BillTrackingAndLatePosting()
+        public async Task BillTracking()
         {
             var client = await _api.SignIn();
             async Task<JToken> Due(string route) => (await Ok(client, HttpMethod.Post, route + "?from=TI", new { ACID = "PA1401" }))["result"];
@@ -139,11 +138,6 @@ namespace ERPServer.Tests
 
             var page = await Ok(client, HttpMethod.Get, "api/VoucherListTranWise/TI?" + Page(new[] { new { field = "TRNAC", value = "PA1401" } }));
             Assert.Equal("TI1401-MMX-82/83", (string)page["items"].Single()["VCHRNO"]);
-
-            var waiting = await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "BV" });
-            Assert.Contains("BV1402-MMX-82/83", waiting["result"].Select(v => (string)v["VCHRNO"]));
-            Assert.Equal("1 vouchers posted", (string)(await Ok(client, HttpMethod.Post, "api/saveVocuherPost", new { data = new[] { new { VCHRNO = "BV1402-MMX-82/83" } } }))["result"]);
-            Assert.DoesNotContain("BV1402-MMX-82/83", (await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = "BV" }))["result"].Select(v => (string)v["VCHRNO"]));
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace ImsPosLibraryCore.BusinessModels
         public string MWAREHOUSE { get; set; }
         public string BATCHNO { get; set; }
         public string JOBNO { get; set; }
+        public string SALESMANID { get; set; }
         public string guid { get; set; }
         public string tag { get; set; }
         public int STATUS { get; set; }
@@ -146,6 +147,9 @@ namespace ImsPosLibraryCore.BusinessModels
         public string FIXEDWAREHOUSE { get; set; }
         public string BATCH { get; set; }
         public string BATCHID { get; set; }
+        public string BC { get; set; }
+        public DateTime? EXPDATE { get; set; }
+        public decimal PrimaryDiscount { get; set; }
         public string REMARKS { get; set; }
         public Discount IndividualDiscount { get; set; }
         public Product Product { get; set; }

@@ -16,7 +16,7 @@ namespace ERPServer.DataAccess
     /// <summary>
     /// The look-ups and actions that many screens share: vouchers by type, item units, prices,
     /// batches and stock, barcodes, pick-list masters, day end and the data repairs.
-    /// Vouchers are RMD_TRNMAIN with their lines in TRNPROD; stock is STOCKSUMMARY by batch
+    /// Vouchers are RMD_TRNMAIN or TRNMAIN with their lines in TRNPROD; stock is STOCKSUMMARY by batch
     /// (BATCHPRICE_MASTER).
     /// </summary>
     public partial class CommonDal
@@ -64,10 +64,22 @@ namespace ERPServer.DataAccess
             return token is JObject o ? (string)o.GetValue(name, StringComparison.OrdinalIgnoreCase) : null;
         }
 
+        /// <summary>The main tables that keep vouchers, as one (VCHRNO, REFBILL, BILLTO, VoucherType).</summary>
+        private const string MainRows = "(SELECT VCHRNO, REFBILL, BILLTO, VoucherType FROM RMD_TRNMAIN UNION SELECT VCHRNO, REFBILL, BILLTO, VoucherType FROM TRNMAIN)";
+
+        /// <summary>The voucher's main row and the table that keeps it (RMD_TRNMAIN, else TRNMAIN), or nulls.</summary>
+        private static async Task<(string table, IDictionary<string, object> main)> FindMain(SqlConnection con, string vchrno)
+        {
+            foreach (string table in new[] { "RMD_TRNMAIN", "TRNMAIN" })
+                if (await con.QueryFirstOrDefaultAsync("SELECT * FROM " + table + " WHERE VCHRNO = @vchrno", new { vchrno }) is IDictionary<string, object> main)
+                    return (table, main);
+            return (null, null);
+        }
+
         /// <summary>A voucher's main row and lines, or null.</summary>
         private static async Task<object> ReadVoucher(SqlConnection con, string vchrno)
         {
-            var main = await con.QueryFirstOrDefaultAsync("SELECT * FROM RMD_TRNMAIN WHERE VCHRNO = @vchrno", new { vchrno });
+            var (_, main) = await FindMain(con, vchrno);
             if (main == null)
                 return null;
             var prodList = await con.QueryAsync("SELECT * FROM TRNPROD WHERE VCHRNO = @vchrno", new { vchrno });
@@ -92,15 +104,15 @@ namespace ERPServer.DataAccess
             using (var from = new SqlConnection(fromConnection))
             using (var to = new SqlConnection(toConnection))
             {
-                if (await to.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM RMD_TRNMAIN WHERE VCHRNO = @vchrno", new { vchrno }) > 0)
+                if ((await FindMain(to, vchrno)).main != null)
                     return false;
-                var main = (IDictionary<string, object>)await from.QueryFirstOrDefaultAsync("SELECT * FROM RMD_TRNMAIN WHERE VCHRNO = @vchrno", new { vchrno });
+                var (table, main) = await FindMain(from, vchrno);
                 if (main == null)
                     throw new Exception("Voucher " + vchrno + " not found");
                 await to.OpenAsync();
                 using (var tran = to.BeginTransaction())
                 {
-                    await to.ExecuteAsync(InsertSql("RMD_TRNMAIN", main), new DynamicParameters(main), tran);
+                    await to.ExecuteAsync(InsertSql(table, main), new DynamicParameters(main), tran);
                     foreach (IDictionary<string, object> line in await from.QueryAsync("SELECT * FROM TRNPROD WHERE VCHRNO = @vchrno", new { vchrno }))
                         await to.ExecuteAsync(InsertSql("TRNPROD", line), new DynamicParameters(line), tran);
                     tran.Commit();
@@ -153,7 +165,7 @@ namespace ERPServer.DataAccess
         {
             string vchrno = Field(voucher, "VCHRNO");
             return RunNow(user, con => Ok(con.Query(@"SELECT P.MCODE, SUM(CASE WHEN P.VCHRNO = @vchrno THEN P.QUANTITY ELSE -P.QUANTITY END) QUANTITY
-                FROM TRNPROD P LEFT JOIN RMD_TRNMAIN T ON T.VCHRNO = P.VCHRNO
+                FROM TRNPROD P LEFT JOIN " + MainRows + @" T ON T.VCHRNO = P.VCHRNO
                 WHERE P.VCHRNO = @vchrno OR T.REFBILL = @vchrno GROUP BY P.MCODE", new { vchrno })));
         }
 
@@ -442,7 +454,7 @@ namespace ERPServer.DataAccess
         private Task<FunctionResponse> ProdItems(ConnectingUser user, string condition, string billTo, string warehouse, int currentPage, int maxResultCount, string sort, string filters)
         {
             return _dbConnectionInfo.getPagedList(user, @"SELECT P.MCODE, M.DESCA, P.BATCH, SUM(P.QUANTITY) QUANTITY FROM TRNPROD P
-                INNER JOIN RMD_TRNMAIN T ON T.VCHRNO = P.VCHRNO INNER JOIN MENUITEM M ON M.MCODE = P.MCODE
+                INNER JOIN " + MainRows + @" T ON T.VCHRNO = P.VCHRNO INNER JOIN MENUITEM M ON M.MCODE = P.MCODE
                 WHERE " + condition + " AND (@billTo IS NULL OR T.BILLTO = @billTo) GROUP BY P.MCODE, M.DESCA, P.BATCH",
                 currentPage, maxResultCount, sort, filters, "DESCA", new { billTo, warehouse });
         }

@@ -11,14 +11,15 @@ namespace ERPServer.DataAccess
 {
     /// <summary>
     /// Documents between the head office and its branches: the branches' proforma invoices
-    /// (INVMAIN/INVPROD, numbers "PP..."), the HO's tax invoices (INVMAIN/INVPROD, "TI..."), orders
-    /// from branches and the mobile app (RMD_ORDERMAIN/RMD_ORDERPROD), the SAP invoices of the
-    /// master database (SAP_SYNC_ProductMaster), and the calls to the order and offline-sync services.
+    /// (INVMAIN/INVPROD, numbers "PP...", their approval state in APPROVALSTATUS), the HO's tax
+    /// invoices (INVMAIN/INVPROD, "TI..."), orders from branches and the mobile app
+    /// (RMD_ORDERMAIN/RMD_ORDERPROD), the SAP invoices of the master database
+    /// (SAP_SYNC_ProductMaster), and the calls to the order and offline-sync services.
     /// </summary>
     public class HOPerformaInvoiceDAL
     {
-        private const string PerformaQuery = "SELECT I.[VCHRNO], I.[TRNDATE], I.[COMPANYID], B.[NAME] AS [BRANCHNAME], I.[BILLTO], I.[NETAMNT], I.[STATUS], I.[REMARKS] FROM [dbo].[INVMAIN] I LEFT JOIN [dbo].[BRANCH] B ON B.[BRANCHID] = I.[COMPANYID] WHERE I.[VCHRNO] LIKE 'PP%'";
-        private const string InvoiceQuery = "SELECT [VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [COMPANYID], [BILLTO], [NETAMNT], [STATUS], [REMARKS] FROM [dbo].[INVMAIN]";
+        private const string PerformaQuery = "SELECT I.[VCHRNO], I.[TRNDATE], I.[COMPANYID], B.[NAME] AS [BRANCHNAME], I.[BILLTO], I.[NETAMNT], I.[APPROVALSTATUS] AS [STATUS], I.[REMARKS] FROM [dbo].[INVMAIN] I LEFT JOIN [dbo].[BRANCH] B ON B.[BRANCHID] = I.[COMPANYID] WHERE I.[VCHRNO] LIKE 'PP%'";
+        private const string InvoiceQuery = "SELECT [VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [COMPANYID], [BILLTO], [NETAMNT], [APPROVALSTATUS] AS [STATUS], [REMARKS] FROM [dbo].[INVMAIN]";
         private const string InvoiceProdQuery = "SELECT P.[VCHRNO], P.[MCODE], M.[DESCA], P.[WAREHOUSE], P.[QUANTITY], P.[RATE], P.[AMOUNT] FROM [dbo].[INVPROD] P LEFT JOIN [dbo].[MENUITEM] M ON M.[MCODE] = P.[MCODE] WHERE P.[VCHRNO] = @voucherNo";
         private const string OrderQuery = "SELECT [VCHRNO], [TRNDATE], [FROMCOMPANYID], [ORDERFROM], [BILLTO], [NETAMNT], [STATUS] FROM [dbo].[RMD_ORDERMAIN]";
         private const string OrderProdQuery = "SELECT P.[VCHRNO], P.[MCODE], M.[DESCA], P.[QUANTITY], P.[RATE], P.[AMOUNT] FROM [dbo].[RMD_ORDERPROD] P LEFT JOIN [dbo].[MENUITEM] M ON M.[MCODE] = P.[MCODE] WHERE P.[VCHRNO] = @voucherNo";
@@ -44,7 +45,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getApprovedPerformaPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
         {
-            return _dbConnectionInfo.getPagedList(conUser, PerformaQuery + " AND I.[STATUS] = 'APPROVED'", currentPage, maxResultCount, sort, filters, "-TRNDATE");
+            return _dbConnectionInfo.getPagedList(conUser, PerformaQuery + " AND I.[APPROVALSTATUS] = 'APPROVED'", currentPage, maxResultCount, sort, filters, "-TRNDATE");
         }
 
         public Task<FunctionResponse> getPerformaInvoice(ConnectingUser conUser, string voucherNo)
@@ -66,7 +67,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(conUser, async con =>
             {
-                int rows = await con.ExecuteAsync("UPDATE [dbo].[INVMAIN] SET [STATUS] = '" + status + "', [REMARKS] = @remarks" + where, param);
+                int rows = await con.ExecuteAsync("UPDATE [dbo].[INVMAIN] SET [APPROVALSTATUS] = '" + status + "', [REMARKS] = @remarks" + where, param);
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = "Performa invoice not found" };
                 return new FunctionResponse { status = "ok", result = "Performa invoice " + status.ToLowerInvariant() };
@@ -83,8 +84,8 @@ namespace ERPServer.DataAccess
             {
                 var body = VoucherStore.Data(data);
                 string vchrno = (string)body["VCHRNO"] ?? "";
-                string table = vchrno.StartsWith("PP", StringComparison.OrdinalIgnoreCase) ? "[dbo].[INVMAIN]" : "[dbo].[TRNMAIN]";
-                int rows = await con.ExecuteAsync("UPDATE " + table + " SET [STATUS] = 'CANCELLED', [REMARKS] = @REMARKS WHERE [VCHRNO] = @VCHRNO", new { VCHRNO = vchrno, REMARKS = (string)body["REMARKS"] });
+                string target = vchrno.StartsWith("PP", StringComparison.OrdinalIgnoreCase) ? "[dbo].[INVMAIN] SET [APPROVALSTATUS]" : "[dbo].[TRNMAIN] SET [STATUS]";
+                int rows = await con.ExecuteAsync("UPDATE " + target + " = 'CANCELLED', [REMARKS] = @REMARKS WHERE [VCHRNO] = @VCHRNO", new { VCHRNO = vchrno, REMARKS = (string)body["REMARKS"] });
                 if (rows == 0)
                     return new FunctionResponse { status = "error", result = "Invoice not found" };
                 return new FunctionResponse { status = "ok", result = "Invoice cancelled", result2 = vchrno };

@@ -12,12 +12,13 @@ namespace ImsPosLibraryCore.Models
     /// <summary>
     /// Saves and reads vouchers: the header in TRNMAIN, the item lines in TRNPROD (DoSaveProd) and
     /// the ledger lines in TRNTRAN (DoSaveTran), numbered prefix + n + "-" + division + "-" +
-    /// fiscal year; stock settlements in STOCKSETTLEMENT.
+    /// fiscal year; the header also where its type is read from (Headers), each line's stock move
+    /// in STOCKSUMMARY (DoSaveProdSummary); stock settlements in STOCKSETTLEMENT.
     /// </summary>
     public class TrnmainSaveAndLoad
     {
-        private const string MainColumns = "VCHRNO, DIVISION, PhiscalID, VOUCHERPREFIX, CHALANNO, TRNDATE, TRN_DATE, BSDATE, TRNMODE, TRNAC, PARAC, BILLTO, BILLTOADD, BILLTOTEL, BILLTOMOB, REFBILL, REFORDBILL, REMARKS, TOTAMNT, DCAMNT, VATAMNT, TAXABLE, NONTAXABLE, NETAMNT, CREDITDAYS, COMPANYID, TRNUSER, EDATE, EDITTIME, EditUser, INVOICETYPE, MWAREHOUSE, BATCHNO, JOBNO, guid, STATUS, VoucherStatus";
-        private const string ProdColumns = "VCHRNO, DIVISION, PhiscalID, MCODE, ITEMDESC, UNIT, ALTUNIT, WAREHOUSE, Quantity, RealQty, AltQty, REALQTY_IN, ALTQTY_IN, FREEQTY, RATE, ALTRATE, PRATE, MRP, AMOUNT, INDDISCOUNTRATE, INDDISCOUNT, VAT, NETAMOUNT, BATCH, BATCHID, REMARKS";
+        private const string MainColumns = "VCHRNO, DIVISION, PhiscalID, VOUCHERPREFIX, CHALANNO, TRNDATE, TRN_DATE, BSDATE, TRNMODE, TRNAC, PARAC, BILLTO, BILLTOADD, BILLTOTEL, BILLTOMOB, REFBILL, REFORDBILL, REMARKS, TOTAMNT, DCAMNT, VATAMNT, TAXABLE, NONTAXABLE, NETAMNT, CREDITDAYS, COMPANYID, TRNUSER, EDATE, EDITTIME, EditUser, INVOICETYPE, MWAREHOUSE, BATCHNO, JOBNO, guid, STATUS, VoucherStatus, VoucherType, SALESMANID, POSTED";
+        private const string ProdColumns = "VCHRNO, DIVISION, PhiscalID, MCODE, ITEMDESC, UNIT, ALTUNIT, WAREHOUSE, Quantity, RealQty, AltQty, REALQTY_IN, ALTQTY_IN, FREEQTY, RATE, ALTRATE, PRATE, MRP, AMOUNT, INDDISCOUNTRATE, INDDISCOUNT, VAT, NETAMOUNT, BATCH, BATCHID, REMARKS, BC, EXPDATE, PrimaryDiscount";
         private const string TranColumns = "VCHRNO, DIVISION, PhiscalID, A_ACID, DRAMNT, CRAMNT, B_ACID, NARATION";
 
         private readonly TrnMainBaseModel _model;
@@ -40,10 +41,32 @@ namespace ImsPosLibraryCore.Models
         public bool DoSaveRmdJournal { get; set; }
         public bool DoUpdateVoucherStatus { get; set; }
 
+        /// <summary>An INSERT of the columns, each from the value of its name (COLUMN=Value where they differ).</summary>
         private static string Insert(string table, string columns)
         {
-            var names = columns.Split(',').Select(c => c.Trim()).ToList();
-            return $"INSERT INTO {table} ({string.Join(", ", names.Select(n => "[" + n + "]"))}) VALUES ({string.Join(", ", names.Select(n => "@" + n))})";
+            var names = columns.Split(',').Select(c => c.Trim().Split('=')).ToList();
+            return $"INSERT INTO {table} ({string.Join(", ", names.Select(n => "[" + n[0] + "]"))}) VALUES ({string.Join(", ", names.Select(n => "@" + n[^1]))})";
+        }
+
+        /// <summary>
+        /// The tables besides TRNMAIN that keep the header of a voucher of this type, where the
+        /// checks and lists read it, with the columns written there.
+        /// </summary>
+        private List<(string Table, string Columns)> Headers()
+        {
+            var t = _model.VoucherType;
+            var headers = new List<(string, string)>();
+            if (t is VoucherTypeEnum.PROFORMAINVOICE or VoucherTypeEnum.PROFORMAREVERSE or VoucherTypeEnum.DN or VoucherTypeEnum.DNCANCEL or VoucherTypeEnum.ESEWAREQUEST)
+                headers.Add(("INVMAIN", MainColumns));
+            if (t is VoucherTypeEnum.PURCHASEINVOICE or VoucherTypeEnum.DN)
+                headers.Add(("PURMAIN", "VCHRNO, TRNDATE, REFBILL, PARAC, NETAMNT"));
+            if (t == VoucherTypeEnum.GRN)
+                headers.Add(("GRNMAIN", "VCHRNO, TRNDATE, REFBILL, PARAC, REMARKS, SUPPLIER=BILLTO, WAREHOUSE=MWAREHOUSE"));
+            if (t is VoucherTypeEnum.PURCHASEORDER or VoucherTypeEnum.OP)
+                headers.Add(("RMD_ORDERMAIN", "VCHRNO, DIVISION, TRNDATE, TRNAC, BILLTO, NETAMNT, REFBILL, BATCHNO"));
+            if (DoSaveRmdJournal || t == VoucherTypeEnum.JOURNALVOUCHER)
+                headers.Add(("RMD_TRNMAIN", "VCHRNO, DIVISION, PhiscalID, TRNDATE, BILLTO, NETAMNT, REFBILL, VoucherType=VoucherPrefix"));
+            return headers;
         }
 
         private void Defaults(ConnectingUser user)
@@ -100,15 +123,24 @@ namespace ImsPosLibraryCore.Models
                     con.Open();
                     using (var tran = con.BeginTransaction())
                     {
+                        var headers = Headers();
+                        bool invoice = headers.Any(h => h.Table == "INVMAIN");
                         if (_model.Mode == "EDIT")
                         {
                             if (con.ExecuteScalar<int>("SELECT COUNT(*) FROM TRNMAIN WHERE VCHRNO = @VCHRNO", new { _model.VCHRNO }, tran) == 0)
                                 return new FunctionResponse { status = "error", result = "Voucher " + _model.VCHRNO + " not found" };
-                            con.Execute("DELETE FROM TRNMAIN WHERE VCHRNO = @VCHRNO; DELETE FROM TRNPROD WHERE VCHRNO = @VCHRNO; DELETE FROM TRNTRAN WHERE VCHRNO = @VCHRNO", new { _model.VCHRNO }, tran);
+                            con.Execute("DELETE FROM TRNMAIN WHERE VCHRNO = @VCHRNO; DELETE FROM TRNPROD WHERE VCHRNO = @VCHRNO; DELETE FROM TRNTRAN WHERE VCHRNO = @VCHRNO; DELETE FROM STOCKSUMMARY WHERE VCHRNO = @VCHRNO"
+                                + string.Concat(headers.Select(h => "; DELETE FROM " + h.Table + " WHERE VCHRNO = @VCHRNO")) + (invoice ? "; DELETE FROM INVPROD WHERE VCHRNO = @VCHRNO" : ""), new { _model.VCHRNO }, tran);
                         }
                         else
                             _model.VCHRNO = NextNumber(con, "TRNMAIN", _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID, tran);
-                        con.Execute(Insert("TRNMAIN", MainColumns), _model, tran);
+                        // The type's name, as the lists compare it; posted at once unless the prefix posts late.
+                        var main = new DynamicParameters(_model);
+                        main.Add("VoucherType", _model.VoucherType.ToString());
+                        main.Add("POSTED", con.ExecuteScalar<int>("SELECT COUNT(*) FROM LATEPOSTSETTING WHERE VOUCHERTYPE = @VoucherPrefix AND ENABLELATEPOST = 1", new { _model.VoucherPrefix }, tran) > 0 ? 0 : 1);
+                        con.Execute(Insert("TRNMAIN", MainColumns), main, tran);
+                        foreach (var (table, columns) in headers)
+                            con.Execute(Insert(table, columns), main, tran);
                         if (DoSaveProd)
                             foreach (var p in _model.ProdListWithDetailInfo ?? _model.ProdList)
                             {
@@ -117,7 +149,13 @@ namespace ImsPosLibraryCore.Models
                                 args.Add("VCHRNO", _model.VCHRNO);
                                 args.Add("DIVISION", _model.DIVISION);
                                 args.Add("PhiscalID", _model.PhiscalID);
+                                args.Add("COMPANYID", _model.COMPANYID);
+                                args.Add("STAMP", DateTime.Now);
                                 con.Execute(Insert("TRNPROD", ProdColumns), args, tran);
+                                if (invoice)
+                                    con.Execute(Insert("INVPROD", ProdColumns), args, tran);
+                                if (DoSaveProdSummary)
+                                    con.Execute(Insert("STOCKSUMMARY", "VCHRNO, MCODE, DIVISION, WAREHOUSE, BATCHID, BC, INQTY=REALQTY_IN, OUTQTY=RealQty, COMPANYID, STAMP"), args, tran);
                             }
                         if (DoSaveTran)
                             foreach (var t in _model.TrntranList ?? new System.Collections.ObjectModel.ObservableCollection<TrnTran>())
