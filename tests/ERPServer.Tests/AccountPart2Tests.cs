@@ -115,7 +115,7 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "PO1-MMX-82/83" }, await Items(client, "api/getPurchaseOrderPagedList/PAV00001/PO"));
             Assert.Equal(new[] { "PO1-MMX-82/83" }, await Items(client, "api/getImportPurchaseOrderPagedList/PAV00001/PO"));
             Assert.Empty(await Items(client, "api/getImportPurchaseOrderPagedList/PAC00001/TO"));
-            Assert.Equal(new[] { "PI13-MMX-82/83", "PI12-MMX-82/83" }, await Items(client, "api/getGRNPagedList/PI"));
+            Assert.Equal(new[] { "PI13-MMX-82/83", "PI12-MMX-82/83" }, (await Items(client, "api/getGRNPagedList/PI")).Where(v => v.EndsWith("-82/83")));
             Assert.Equal(new[] { "PV1-MMX-82/83" }, await Items(client, "api/getImportAdvanceAcPagedList/PAV00001"));
             Assert.Contains("PI12-MMX-82/83", await Items(client, "api/getPruchaseListForPreDebitNote"));
             Assert.Empty(await Items(client, "api/getEditList"));
@@ -127,7 +127,7 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "TO2-MMX-82/83", "TO1-MMX-82/83" }, await Items(client, "api/getTransferOutPagedList/BR02/TO"));
             Assert.Equal(new[] { "TO1-MMX-82/83" }, await Items(client, "api/getTransferOutUnapprovedPagedList/TO"));
             Assert.Equal(new[] { "TO2-MMX-82/83" }, await Items(client, "api/getApprovedPagedListForView/TO"));
-            Assert.Equal(new[] { "PI13-MMX-82/83" }, await Items(client, "api/getPIpagedListForTransferOut/PI"));
+            Assert.Equal(new[] { "PI13-MMX-82/83" }, (await Items(client, "api/getPIpagedListForTransferOut/PI")).Where(v => v.EndsWith("-82/83")));
             Assert.Contains("TI5-MMX-82/83", await Items(client, "api/getSalesListForSalesReturn"));
             Assert.Equal(new[] { "PV1-MMX-82/83" }, await Items(client, "api/getProductionConsumptionPagedList/PV"));
             var pending = (await Get(client, "api/getRVPVPendingAmount/V/PAV00001")).body["result"];

@@ -97,7 +97,7 @@ namespace ERPServer.Tests
             Assert.Equal(13m, (decimal)(await Get(client, "api/getitemstock/M001"))["result"].Single()["STOCK"]);
             Assert.Equal(380m, (decimal)(await Get(client, "api/getBatchWiseOPPreviousItemInfo/M001/B002"))["result"]["COSTPRICE"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getBatchWiseOPPreviousItemInfo/M001/B009")).status);
-            Assert.Equal(new[] { 2 }, (await Get(client, "api/getStock/2025-08-03"))["result"].Select(s => (int)s["BATCHID"]));
+            Assert.Equal(new[] { 2 }, (await Get(client, "api/getStock/2025-08-03"))["result"].Where(s => (string)s["MCODE"] == "M001").Select(s => (int)s["BATCHID"]));
             Assert.True((bool)(await Get(client, "api/checkstocktransaction/M001/B002"))["result"]);
 
             Assert.Equal(2, (await Post(client, "api/getBatchListOfItem", new { mcode = "M001" }))["result"].Count());

@@ -179,8 +179,8 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "PF1101-MMX-82/83" }, (await Post(client, "checkForceClosedVoucher.json", new { VoucherType = "PERFORMAINVOICE" }))["result"].Values<string>());
             Assert.Equal("error", (string)(await Post(client, "checkForceClosedVoucher.json", "null"))["status"]);
 
-            await Post(client, "api/saveWarehouse", new { mode = "add", data = new { NAME = "Sales Floor 1101", DIVISION = "MMX", WarehouseType = "sellable", ISDEFAULT = "T", STATUS = 1 } });
-            Assert.Equal("Sales Floor 1101", (string)(await Post(client, "GetStockofItem.json", new { }))["result"]["NAME"]);
+            await Post(client, "api/saveWarehouse", new { mode = "add", data = new { NAME = "Floor 1101", DIVISION = "MMX", WarehouseType = "sellable", ISDEFAULT = "T", STATUS = 1 } });
+            Assert.Equal("Floor 1101", (string)(await Post(client, "GetStockofItem.json", new { }))["result"]["NAME"]);
         }
 
         [Fact]
