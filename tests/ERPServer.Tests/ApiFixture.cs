@@ -1,9 +1,12 @@
 using System.Data.SqlClient;
+using System.Net;
 using System.Net.Http.Json;
 using System.Runtime.InteropServices;
+using System.Text;
 using Dapper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SmtpStandIn;
 using SqlServerStandIn;
@@ -98,6 +101,27 @@ namespace ERPServer.Tests
             while (token.Type == JTokenType.String && ((string)token).TrimStart() is var inner && (inner.StartsWith("{") || inner.StartsWith("[")))
                 token = JToken.Parse(inner);
             return token;
+        }
+
+        /// <summary>
+        /// Sends the body (JSON text as given, else serialized) and gives the status and the answer:
+        /// its JSON (see Read), or its text where it is not JSON.
+        /// </summary>
+        public static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
+        {
+            var request = new HttpRequestMessage(method, route);
+            if (body != null)
+                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = await client.SendAsync(request);
+            string text = await response.Content.ReadAsStringAsync();
+            try
+            {
+                return (response.StatusCode, await Read(response));
+            }
+            catch (JsonReaderException)
+            {
+                return (response.StatusCode, text);
+            }
         }
 
         public void Dispose()

@@ -1,6 +1,4 @@
 using System.Net;
-using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -21,45 +19,36 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
-
         private static async Task<JToken> Get(HttpClient client, string route)
         {
-            var (status, body) = await Send(client, HttpMethod.Get, route);
+            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
             Assert.Equal(HttpStatusCode.OK, status);
             return body;
         }
 
         private static async Task<JToken> Post(HttpClient client, string route, object body)
         {
-            return (await Send(client, HttpMethod.Post, route, body)).body;
+            return (await ApiFixture.Send(client, HttpMethod.Post, route, body)).body;
         }
 
         [Fact]
         public async Task VouchersByType()
         {
             var client = await _api.SignIn();
-            var checkIns = (await Send(client, HttpMethod.Get, "api/queryTrnMainList", new { mode = "query" })).body["result"];
+            var checkIns = (await ApiFixture.Send(client, HttpMethod.Get, "api/queryTrnMainList", new { mode = "query" })).body["result"];
             Assert.Contains("CI1-MMX-82/83", checkIns.Select(v => (string)v["VCHRNO"]));
             Assert.All(checkIns, v => Assert.Equal("CHECKIN_INVOICE", (string)v["VoucherType"]));
-            var other = await Send(client, HttpMethod.Get, "api/queryTrnMainList", new { mode = "list" });
+            var other = await ApiFixture.Send(client, HttpMethod.Get, "api/queryTrnMainList", new { mode = "list" });
             Assert.Equal((HttpStatusCode.BadRequest, "invalid mode"), (other.status, (string)other.body));
 
             Assert.Contains(Sale, (await Get(client, "api/getTrnMainOrderedList/TI")).Select(v => (string)v["VCHRNO"]));
-            var unknown = await Send(client, HttpMethod.Get, "api/getTrnMainOrderedList/XX");
+            var unknown = await ApiFixture.Send(client, HttpMethod.Get, "api/getTrnMainOrderedList/XX");
             Assert.Equal((HttpStatusCode.BadRequest, "invalid mode"), (unknown.status, (string)unknown.body));
 
             Assert.Contains("Cash", (await Get(client, "api/gettransactionmodes"))["result"].Select(m => (string)m["MODENAME"]));
             Assert.Equal("valid", (string)(await Get(client, "api/checkLogin"))["result"]);
             Assert.Equal("Sales Invoice", (string)(await Post(client, "api/getVoucherTypeList", new { voucherType = 1 }))[0]["NAME"]);
-            var noBody = await Send(client, HttpMethod.Post, "api/getVoucherTypeList", "null");
+            var noBody = await ApiFixture.Send(client, HttpMethod.Post, "api/getVoucherTypeList", "null");
             Assert.Equal((HttpStatusCode.BadRequest, "Invalid body"), (noBody.status, (string)noBody.body));
             Assert.Contains("M001", (await Post(client, "api/getLoadOpening", new { }))["result"].Select(o => (string)o["MCODE"]));
         }
@@ -96,7 +85,7 @@ namespace ERPServer.Tests
             var client = await _api.SignIn();
             Assert.Equal(13m, (decimal)(await Get(client, "api/getitemstock/M001"))["result"].Single()["STOCK"]);
             Assert.Equal(380m, (decimal)(await Get(client, "api/getBatchWiseOPPreviousItemInfo/M001/B002"))["result"]["COSTPRICE"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getBatchWiseOPPreviousItemInfo/M001/B009")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/getBatchWiseOPPreviousItemInfo/M001/B009")).status);
             Assert.Equal(new[] { 2 }, (await Get(client, "api/getStock/2025-08-03"))["result"].Where(s => (string)s["MCODE"] == "M001").Select(s => (int)s["BATCHID"]));
             Assert.True((bool)(await Get(client, "api/checkstocktransaction/M001/B002"))["result"]);
 
@@ -123,7 +112,7 @@ namespace ERPServer.Tests
             var moved = await Get(client, "api/getMenuitemFromProdForIssueReturnPagedList/Main%20Store?currentPage=1&maxResultCount=10");
             Assert.Contains("B002", moved["items"].Select(i => (string)i["BATCH"]));
             Assert.Equal(13m, (decimal)(await Post(client, "api/getItemDetailFromCode", new { mcode = "M001", supcode = "all", warehouse = "Main Store" }))["result"]["STOCK"]);
-            var noSupplier = await Send(client, HttpMethod.Post, "api/getItemDetailFromCode", new { mcode = "M001" });
+            var noSupplier = await ApiFixture.Send(client, HttpMethod.Post, "api/getItemDetailFromCode", new { mcode = "M001" });
             Assert.Equal(HttpStatusCode.BadRequest, noSupplier.status);
             Assert.Contains("M001", (await Post(client, "api/getItemForPropertySetting", new { MGROUP = "TEA" }))["result"].Select(i => (string)i["MCODE"]));
 
@@ -143,7 +132,7 @@ namespace ERPServer.Tests
             var client = await _api.SignIn();
             Assert.Equal(900m, (decimal)(await Get(client, "api/GetSODetailForSaleInvoice?voucherNo=" + Uri.EscapeDataString(Sale)))["result"]["main"]["NETAMNT"]);
             Assert.Equal("B001", (string)(await Get(client, "api/getPurchaseOrderForPOCancel?voucherNo=PI2-MMX-82/83"))["result"]["prodList"].Single()["BATCH"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getPurchaseOrderForPOCancel?voucherNo=PO9")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/getPurchaseOrderForPOCancel?voucherNo=PO9")).status);
             Assert.Equal(Sale, (string)(await Post(client, "api/getsalesbillDataFromCentralServer", new { billno = Sale }))["result"]["main"]["VCHRNO"]);
             Assert.Equal("error", (string)(await Post(client, "api/getsalesbillDataFromCentralServer", new { }))["status"]);
             Assert.Equal(2m, (decimal)(await Post(client, "api/getVoucherForReverse", new { VCHRNO = Sale }))["result"]["prodList"][0]["QUANTITY"]);
@@ -151,7 +140,7 @@ namespace ERPServer.Tests
             // The central server is this database in the tests: there is nothing to take in or send.
             Assert.Equal("0 sales vouchers imported", (string)await Post(client, "api/importSales", new { }));
             Assert.Equal(Sale + " already synced", (string)await Post(client, "api/syncBranchTransferout", new { mode = "add", data = new { VCHRNO = Sale } }));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/syncBranchTransferout", new { mode = "add" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/syncBranchTransferout", new { mode = "add" })).status);
         }
 
         [Fact]
@@ -174,7 +163,7 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             Assert.Equal("Day end of 2026-01-05 done", (string)(await Post(client, "api/doDayend", new { data = "2026-01-05" }))["result"]);
-            var again = await Send(client, HttpMethod.Post, "api/doDayend", new { data = "2026-01-04" });
+            var again = await ApiFixture.Send(client, HttpMethod.Post, "api/doDayend", new { data = "2026-01-04" });
             Assert.Equal((HttpStatusCode.BadRequest, "error"), (again.status, (string)again.body["status"]));
 
             Assert.Equal("ok", (string)(await Get(client, "api/fixBatchError/TI"))["status"]);

@@ -25,25 +25,16 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
-
         private static async Task<JToken> Get(HttpClient client, string route)
         {
-            var (status, body) = await Send(client, HttpMethod.Get, route);
+            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
             Assert.Equal(HttpStatusCode.OK, status);
             return body;
         }
 
         private static async Task<JToken> Post(HttpClient client, string route, object body)
         {
-            var (status, body2) = await Send(client, HttpMethod.Post, route, body);
+            var (status, body2) = await ApiFixture.Send(client, HttpMethod.Post, route, body);
             Assert.Equal(HttpStatusCode.OK, status);
             return body2;
         }
@@ -78,7 +69,7 @@ namespace ERPServer.Tests
             Assert.All(sales, s => Assert.Equal("SALESINVOICE", (string)s["VoucherType"]));
             var returns = (await Get(client, "GetItemPagedList?prefix=YY&currentPage=1&maxResultCount=10&filters=" + Filter("VCHRNO", "CN0901-MMX-M1")))["items"];
             Assert.Equal("CREDITNOTE", (string)returns.Single()["VoucherType"]);
-            var unknown = await Send(client, HttpMethod.Get, "GetItemPagedList?prefix=XX&currentPage=1&maxResultCount=10");
+            var unknown = await ApiFixture.Send(client, HttpMethod.Get, "GetItemPagedList?prefix=XX&currentPage=1&maxResultCount=10");
             Assert.Equal((HttpStatusCode.BadRequest, "invalid mode"), (unknown.status, (string)unknown.body));
 
             string today = DateTime.Today.ToString("yyyy-MM-dd");
@@ -97,7 +88,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await Post(client, "api/saveForceClosedVoucher", new { VCHRNO = "TI0901-MMX-M1", REMARKS = "closed 0901" }))["status"]);
             var closed = (await Post(client, "api/getInvoiceData", new { VCHRNO = "TI0901-MMX-M1" }))["result"]["main"];
             Assert.Equal(("FORCECLOSED", "closed 0901"), ((string)closed["STATUS"], (string)closed["REMARKS"]));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/saveForceClosedVoucher", new { VCHRNO = "XX0901", REMARKS = "x" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/saveForceClosedVoucher", new { VCHRNO = "XX0901", REMARKS = "x" })).status);
         }
 
         [Fact]
@@ -111,10 +102,10 @@ namespace ERPServer.Tests
             Assert.Contains("CN0901-MMX-82/83", Field((await Get(client, "api/getReverseEntryPagedList?" + page))["items"], "VCHRNO"));
             Assert.Equal("CN0901-MMX-82/83", (string)(await Get(client, "api/getReverseInvoice?voucherNo=" + Sale))["result"].Single()["VCHRNO"]);
 
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/checkDuplicateReverseEntry", new { REFBILL = Sale })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/checkDuplicateReverseEntry", new { REFBILL = Sale })).status);
             Assert.Equal("ok", (string)(await Post(client, "api/checkDuplicateReverseEntry", new { REFBILL = "RV0901-MMX-82/83" }))["status"]);
             Assert.Equal(Sale, (string)(await Post(client, "api/checkExistingRefVoucher", new { REFBILL = Sale }))["result"]["VCHRNO"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/checkExistingRefVoucher", new { REFBILL = "XX0901" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/checkExistingRefVoucher", new { REFBILL = "XX0901" })).status);
             // The year-end job rewrites OPENINGSTOCK: the seeded opening of D0901 is put back first.
             using (var con = new SqlConnection(_api.CompanyConnectionString))
                 con.Execute("IF NOT EXISTS (SELECT 1 FROM OPENINGSTOCK WHERE DIVISION = 'D0901') INSERT INTO OPENINGSTOCK (PhiscalID, DIVISION, MCODE, WAREHOUSE, QUANTITY) VALUES ('82/83', 'D0901', 'M0901', 'Main Store', 1)");
@@ -137,7 +128,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await Post(client, "api/ReverseProformaInvoice", new { barcode = "PP0903-B0901-82/83" }))["status"]);
             foreach (var body in new object[] { new { barcode = "PP0903-B0901-82/83" }, "null" })
             {
-                var refused = await Send(client, HttpMethod.Post, "api/ReverseProformaInvoice", body);
+                var refused = await ApiFixture.Send(client, HttpMethod.Post, "api/ReverseProformaInvoice", body);
                 Assert.Equal((HttpStatusCode.BadRequest, "Invalid voucher"), (refused.status, (string)refused.body));
             }
         }
@@ -208,7 +199,7 @@ namespace ERPServer.Tests
             Assert.DoesNotContain("SS0902-MMX-82/83", unapproved);
             Assert.Contains("SS0903-MMX-82/83", Field((await Get(client, "api/getSTOCK_SETTLEMENT_MAIN_TMPPagedList?" + page))["items"], "VCHRNO"));
             Assert.Equal("Customer 0901", (string)(await Get(client, "api/getMasterPagedListOfAny?tag=account&" + page + "&filters=" + Filter("ACID", "PA0901")))["items"].Single()["ACNAME"]);
-            var unknown = await Send(client, HttpMethod.Get, "api/getMasterPagedListOfAny?tag=nothing&" + page);
+            var unknown = await ApiFixture.Send(client, HttpMethod.Get, "api/getMasterPagedListOfAny?tag=nothing&" + page);
             Assert.Equal((HttpStatusCode.BadRequest, "tag not found"), (unknown.status, (string)unknown.body));
         }
 
@@ -219,7 +210,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await Get(client, "api/updateDivison/D0901/Store0901/user0901"))["status"]);
             using (var con = new SqlConnection(_api.CompanyConnectionString))
                 Assert.Equal("D0901", con.ExecuteScalar<string>("SELECT DIVISION FROM USERPROFILES WHERE USERNAME = 'user0901'"));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/updateDivison/D0901/Store0901/nobody0901")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/updateDivison/D0901/Store0901/nobody0901")).status);
             var year = await Get(client, "api/updatePhiscalYear/XX0901");
             Assert.Equal(("ok", "Fiscal year XX0901 not found"), ((string)year["status"], (string)year["result"]));
 
@@ -231,7 +222,7 @@ namespace ERPServer.Tests
             foreach (var route in new[] { "api/discountAuthorization", "api/authorizeSalesBelowCrate", "api/authorizeSODiscountLimit" })
             {
                 Assert.Equal("ok", (string)(await Post(client, route, new { username = "user0901", password = "pw0901", discount = 5 }))["status"]);
-                Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, route, new { username = "user0901", password = "wrong" })).status);
+                Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, route, new { username = "user0901", password = "wrong" })).status);
             }
 
             string root = AppContext.BaseDirectory;

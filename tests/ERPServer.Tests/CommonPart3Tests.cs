@@ -25,18 +25,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
-
         private static async Task<JToken> Get(HttpClient client, string route)
         {
-            var (status, body) = await Send(client, HttpMethod.Get, route);
+            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
             Assert.Equal(HttpStatusCode.OK, status);
             return body;
         }
@@ -59,9 +50,9 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "SC1002", "SC1001" }, page["items"].Select(s => (string)s["SCHEMENO"]));
 
             Assert.Equal("Issue Ten Mart", (string)(await Result(client, "api/checkCustomerStatus?TRNAC=PA1001"))["ACNAME"]);
-            var inactive = await Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1002");
+            var inactive = await ApiFixture.Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1002");
             Assert.Equal((HttpStatusCode.BadRequest, "Customer Issue Ten Closed Shop is inactive"), (inactive.status, (string)inactive.body));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1099")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1099")).status);
             Assert.Equal(2000m, (decimal)await Result(client, "api/getNetAmountCustomerWise?BILLTO=Issue%20Ten%20Mart&NETAMNT=500"));
             Assert.True((bool)await Result(client, "api/checkOrderSalesStatus?vchrno=SO1001-MMX-82/83"));
             Assert.False((bool)await Result(client, "api/checkOrderSalesStatus?vchrno=TI1001-MMX-82/83"));
@@ -79,9 +70,9 @@ namespace ERPServer.Tests
 
             var officer = (await Get(client, "api/getSalesHierarchyMaster")).Single(h => (string)h["CODE"] == "SO1001");
             officer["NAME"] = "Issue 10 Officer East";
-            Assert.Equal("ok", (string)(await Send(client, HttpMethod.Post, "api/updateSalesHierarchy", officer)).body["status"]);
+            Assert.Equal("ok", (string)(await ApiFixture.Send(client, HttpMethod.Post, "api/updateSalesHierarchy", officer)).body["status"]);
             Assert.Equal("Issue 10 Officer East", (string)(await Get(client, "api/getSalesHierarchyMaster")).Single(h => (string)h["CODE"] == "SO1001")["NAME"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/updateSalesHierarchy", new { ID = -1, NAME = "x" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/updateSalesHierarchy", new { ID = -1, NAME = "x" })).status);
             Assert.Equal("SO1001", (string)(await Result(client, "api/getSalesOfficer/PA1001")).Single()["CODE"]);
             Assert.Equal("SO1001", (string)(await Result(client, "api/getTerritoryManager/SO/TM1001")).Single()["CODE"]);
             Assert.Equal("PA1003", (string)(await Result(client, $"api/getStockiestData/{officer["ID"]}")).Single()["ACID"]);
@@ -99,11 +90,11 @@ namespace ERPServer.Tests
             Assert.Contains("MSS1002", inactive["items"].Select(m => (string)m["MSS_ID"]));
             Assert.DoesNotContain("MSS1001", inactive["items"].Select(m => (string)m["MSS_ID"]));
 
-            var save = await Send(client, HttpMethod.Post, "api/SaveproducToMSS", new { MSS_ID = "MSS1001", items = new[] { new { MCODE = "M1001" }, new { MCODE = "M001" } } });
+            var save = await ApiFixture.Send(client, HttpMethod.Post, "api/SaveproducToMSS", new { MSS_ID = "MSS1001", items = new[] { new { MCODE = "M1001" }, new { MCODE = "M001" } } });
             Assert.Equal("ok", (string)save.body["status"]);
             using (var con = new SqlConnection(_api.CompanyConnectionString))
                 Assert.Equal(new[] { "M001", "M1001" }, con.Query<string>("SELECT MCODE FROM MSS_PRODUCT WHERE MSS_ID = 'MSS1001' ORDER BY MCODE"));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/SaveproducToMSS", new { MSS_ID = "MSS1099", items = new object[0] })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/SaveproducToMSS", new { MSS_ID = "MSS1099", items = new object[0] })).status);
         }
 
         [Fact]
@@ -114,11 +105,11 @@ namespace ERPServer.Tests
             Assert.Equal(12m, (decimal)(await Result(client, "api/getRemainingSOStockList?mcode=M1001")).Single()["QUANTITY"]);
             Assert.Equal("ok", (string)(await Get(client, $"api/SendStockNotification?mcode=M1001&vchrno={order}"))["status"]);
             Assert.Equal(1, (int)(await Result(client, "api/getRemainingSOStockList?mcode=M1001")).Single()["NOTIFIED"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/SendStockNotification?mcode=M1001&vchrno=SO1099")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/SendStockNotification?mcode=M1001&vchrno=SO1099")).status);
             var free = await Result(client, $"api/freeStockCalculation?mcode=M1001&qty=1&rate=150&amount=150&vchrno={order}");
             Assert.Equal((30m, 18m), ((decimal)free["STOCK"], (decimal)free["FREESTOCK"]));
             Assert.Equal("ok", (string)(await Get(client, "api/deleteSOstockFromRemStockList/M1001"))["status"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/deleteSOstockFromRemStockList/M1001")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/deleteSOstockFromRemStockList/M1001")).status);
             Assert.Equal(30m, (decimal)(await Result(client, "api/freeStockCalculation?mcode=M1001"))["FREESTOCK"]);
 
             Assert.Equal("ok", (string)(await Get(client, "api/dayClose"))["status"]);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text;
 using ClosedXML.Excel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -23,33 +22,16 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            string text = await response.Content.ReadAsStringAsync();
-            try
-            {
-                return (response.StatusCode, await ApiFixture.Read(response));
-            }
-            catch (JsonReaderException)
-            {
-                return (response.StatusCode, text);
-            }
-        }
-
         private static async Task<JToken> Get(HttpClient client, string route)
         {
-            var (status, body) = await Send(client, HttpMethod.Get, route);
+            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
             Assert.Equal(HttpStatusCode.OK, status);
             return body;
         }
 
         private static async Task<JToken> Post(HttpClient client, string route, object body)
         {
-            var (status, answer) = await Send(client, HttpMethod.Post, route, body);
+            var (status, answer) = await ApiFixture.Send(client, HttpMethod.Post, route, body);
             Assert.Equal(HttpStatusCode.OK, status);
             return answer;
         }
@@ -76,7 +58,7 @@ namespace ERPServer.Tests
 
             await Post(client, "api/removeStockiest?ACID=PA1105&COMPANYID=C001", null);
             Assert.DoesNotContain("PA1105", Values((await Post(client, $"api/getStockiest/{so}", null))["result"], "ACID"));
-            var again = await Send(client, HttpMethod.Post, "api/removeStockiest?ACID=PA1105&COMPANYID=C001");
+            var again = await ApiFixture.Send(client, HttpMethod.Post, "api/removeStockiest?ACID=PA1105&COMPANYID=C001");
             Assert.Equal((HttpStatusCode.BadRequest, "Stockist PA1105 not found"), (again.status, (string)again.body));
         }
 
@@ -89,7 +71,7 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "PF1101-MMX-82/83", "TI1101-MMX-82/83" },
                 Values((await Get(client, "api/getTranAccToCustPagedList/PA1101?currentPage=1&maxResultCount=10&sort=VCHRNO"))["items"], "VCHRNO"));
 
-            var taken = await Send(client, HttpMethod.Get, "api/getDuplicateVAT?vat=VAT1101");
+            var taken = await ApiFixture.Send(client, HttpMethod.Get, "api/getDuplicateVAT?vat=VAT1101");
             Assert.Equal((HttpStatusCode.BadRequest, "error"), (taken.status, (string)taken.body["status"]));
             Assert.Equal("ok", (string)(await Get(client, "api/getDuplicateVAT?vat=VAT1199"))["status"]);
             Assert.Equal("PA1103", (string)(await Get(client, "api/getDirectDealer"))["result"]["ACID"]);
@@ -137,7 +119,7 @@ namespace ERPServer.Tests
             Assert.Equal(2, ids.Count);
 
             Assert.Equal("ok", (string)(await Post(client, "api/approvePriceFromDistributor", new[] { new { ID = ids[0] } }))["status"]);
-            var none = await Send(client, HttpMethod.Post, "api/approvePriceFromDistributor", "[]");
+            var none = await ApiFixture.Send(client, HttpMethod.Post, "api/approvePriceFromDistributor", "[]");
             Assert.Equal((HttpStatusCode.BadRequest, "No price IDs provided."), (none.status, (string)none.body));
             var approved = await Get(client, $"api/getApprovedPriceFromCentral?currentPage=1&maxResultCount=10&filters={Filter("STATE", "ST1101")}");
             Assert.Equal(ids[0], (int)approved["items"].Single()["ID"]);
@@ -153,7 +135,7 @@ namespace ERPServer.Tests
 
             Assert.Equal("ok", (string)(await Post(client, "api/approveOpeningVoucher", new { VchrNo = "OP1101-MMX-82/83" }))["status"]);
             Assert.Equal(new[] { 1, 0 }, (await Get(client, openings))["items"].Select(v => (int)v["APPROVED"]));
-            var noNumber = await Send(client, HttpMethod.Post, "api/approveOpeningVoucher", new { });
+            var noNumber = await ApiFixture.Send(client, HttpMethod.Post, "api/approveOpeningVoucher", new { });
             Assert.Equal((HttpStatusCode.BadRequest, "Voucher number is required."), (noNumber.status, (string)noNumber.body));
         }
 
@@ -165,7 +147,7 @@ namespace ERPServer.Tests
             Assert.True((int)counts["VOUCHERS"] > 0 && (decimal)counts["STOCK"] > 0);
             Assert.Equal(2099, ((DateTime)(await Get(client, "api/getExpiryDate?MFGDATE=2025-01-01&mcode=M001"))["result"]["EXPDATE"]).Year);
             Assert.Equal("B002", (string)(await Get(client, "api/getolderMcodeBatchforCalnevio?mcode=M001"))["result"]["BATCHCODE"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getolderMcodeBatchforCalnevio")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/getolderMcodeBatchforCalnevio")).status);
         }
 
         [Fact]
@@ -187,7 +169,7 @@ namespace ERPServer.Tests
         public async Task BranchTransfers()
         {
             var client = await _api.SignIn();
-            var transferIn = await Send(client, HttpMethod.Post, "saveSingleVoucherByTransferIn", new { VCHRNO = "TI2-MMX-82/83" });
+            var transferIn = await ApiFixture.Send(client, HttpMethod.Post, "saveSingleVoucherByTransferIn", new { VCHRNO = "TI2-MMX-82/83" });
             Assert.Equal((HttpStatusCode.BadRequest, "Invalid voucher"), (transferIn.status, (string)transferIn.body));
 
             var synced = await Post(client, "SyncBranchTransferOut?mode=add&data.VCHRNO=" + Uri.EscapeDataString("TI2-MMX-82/83"), null);

@@ -22,18 +22,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await ApiFixture.Send(client, HttpMethod.Post, route, body)).body;
 
-        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await Send(client, HttpMethod.Post, route, body)).body;
-
-        private static async Task<JToken> Get(HttpClient client, string route, object body = null) => (await Send(client, HttpMethod.Get, route, body)).body;
+        private static async Task<JToken> Get(HttpClient client, string route, object body = null) => (await ApiFixture.Send(client, HttpMethod.Get, route, body)).body;
 
         private static string Page(string sort, string field, string value) =>
             $"?currentPage=1&maxResultCount=10&sort={sort}&filters={Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field, @operator = "startswith", value } }))}";
@@ -62,7 +53,7 @@ namespace ERPServer.Tests
             Assert.Equal("TI12-MMX-82/83", (string)(await Post(client, "api/getProductCustomerHistory", new { MCODE = "M101", BILLTO = "Phone Buyer" }))["result"][0]["VCHRNO"]);
             Assert.Equal("M101", (string)(await Get(client, "api/getMCODEusingBARCODE/8800000000101"))["result"]["MCODE"]);
             Assert.Equal("M101", (string)(await Post(client, "api/getMCODEusingBCODE", new { BCODE = "8800000000101" }))["result"]["MCODE"]);
-            var unknown = await Send(client, HttpMethod.Get, "api/getMCODEusingBARCODE/000");
+            var unknown = await ApiFixture.Send(client, HttpMethod.Get, "api/getMCODEusingBARCODE/000");
             Assert.Equal(HttpStatusCode.BadRequest, unknown.status);
             Assert.Equal("error", (string)unknown.body["status"]);
         }
@@ -79,7 +70,7 @@ namespace ERPServer.Tests
             await Post(client, "api/saveCategory", new { mode = "edit", data = new { CATEGORYID = id, NAME = "Tabs" } });
             Assert.Equal("Tabs", (string)(await Post(client, "api/getCategoryMaster", new { data = new { CATEGORYID = id } }))["result"]["NAME"]);
             Assert.Equal("Category deleted", (string)(await Post(client, "api/deleteCategoryMaster", new { data = new { CATEGORYID = id } }))["result"]);
-            var gone = await Send(client, HttpMethod.Post, "api/getCategoryMaster", new { data = new { CATEGORYID = id } });
+            var gone = await ApiFixture.Send(client, HttpMethod.Post, "api/getCategoryMaster", new { data = new { CATEGORYID = id } });
             Assert.Equal((HttpStatusCode.BadRequest, "Category not found"), (gone.status, (string)gone.body));
             Assert.Equal("M101", (string)(await Post(client, "api/getitemfromMenuCat", new { MCAT = "Phones" }))[0]["MCODE"]);
 
@@ -116,7 +107,7 @@ namespace ERPServer.Tests
             await Post(client, "api/saveProductBrand", new { mode = "add", data = new { BrandId = "BV1", BrandName = "BR Retail", TYPE = "VERTICAL", PARENTBRANDCODE = "BD1" } });
             Assert.Contains("BD1", (await Get(client, "api/getDivisionData"))["result"].Select(b => (string)b["BrandId"]));
             Assert.Equal("BV1", (string)(await Get(client, "api/getVerticalData?parentBrandCode=BD1"))["result"].Single()["BrandId"]);
-            var missing = await Send(client, HttpMethod.Post, "api/saveProductBrand", new { mode = "edit", data = new { BrandId = "NONE", BrandName = "x" } });
+            var missing = await ApiFixture.Send(client, HttpMethod.Post, "api/saveProductBrand", new { mode = "edit", data = new { BrandId = "NONE", BrandName = "x" } });
             Assert.Equal((HttpStatusCode.BadRequest, "Brand not found"), (missing.status, (string)missing.body));
 
             await Post(client, "api/saveBrandType", new { mode = "add", data = new { BrandTypeCode = "BT1", BrandTypeName = "BT Own", Status = 1 } });
@@ -160,7 +151,7 @@ namespace ERPServer.Tests
             Assert.Equal("ok", (string)(await Post(client, "api/removeBrandImage?Brand_Code=BC1", null))["status"]);
             Assert.False(File.Exists(path));
             Assert.Null((string)(await Get(_api.Anonymous(), "api/get-brand-image-by-id?brand_code=BC1"))["result"]["image_path"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/removeBrandImage?Brand_Code=BC1")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/removeBrandImage?Brand_Code=BC1")).status);
         }
 
         [Fact]
@@ -170,7 +161,7 @@ namespace ERPServer.Tests
             var group = new { GroupId = "CG1", GroupName = "Basic", Colors = new[] { new { ColorCode = "R", ColorName = "Red" }, new { ColorCode = "B", ColorName = "Blue" } } };
             await Post(client, "api/saveNewProductColorGroup", new { Mode = "add", ProductColorGroup = group });
             await Post(client, "api/saveNewProductColorGroup", new { Mode = "add", ProductColorGroup = new { GroupId = "CG2", GroupName = "Metal", Colors = new[] { new { ColorCode = "S", ColorName = "Silver" } } } });
-            var twice = await Send(client, HttpMethod.Post, "api/saveNewProductColorGroup", new { Mode = "add", ProductColorGroup = group });
+            var twice = await ApiFixture.Send(client, HttpMethod.Post, "api/saveNewProductColorGroup", new { Mode = "add", ProductColorGroup = group });
             Assert.Equal((HttpStatusCode.BadRequest, "error"), (twice.status, (string)twice.body["status"]));
             Assert.Equal(new[] { "B", "R" }, (await Get(client, "api/getAllProductColorGroup"))["result"].Single(g => (string)g["GroupId"] == "CG1")["Colors"].Select(c => (string)c["ColorCode"]));
             await Post(client, "api/updateProductColorGroup", new { Mode = "edit", ProductColorGroup = new { GroupId = "CG1", GroupName = "Primary", Colors = new[] { new { ColorCode = "R", ColorName = "Red" }, new { ColorCode = "G", ColorName = "Green" } } } });
@@ -201,14 +192,14 @@ namespace ERPServer.Tests
                 Assert.Equal(new[] { "M", "S" }, (await Get(client, $"api/getAllProduct{kind}Group"))["result"].Single(g => (string)g["GroupId"] == kind + "1")[list].Select(s => (string)s[code]));
                 var edit = Group(kind + "1", "Smaller", "S", "XS");
                 edit["Mode"] = "edit";
-                Assert.Equal(HttpStatusCode.OK, (await Send(client, HttpMethod.Put, $"api/updateProduct{kind}Group", edit)).status);
-                var read = await Get(client, $"api/getProduct{kind}GroupById", kind + "1");
+                Assert.Equal(HttpStatusCode.OK, (await ApiFixture.Send(client, HttpMethod.Put, $"api/updateProduct{kind}Group", edit)).status);
+                var read = await Get(client, $"api/getProduct{kind}GroupById", new JValue(kind + "1"));
                 Assert.Equal("Smaller", (string)read["result"]["GroupName"]);
                 Assert.Equal(new[] { "S", "XS" }, read["result"][list].Select(s => (string)s[code]));
-                Assert.Equal("ok", (string)(await Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}", new JObject { ["GroupId"] = kind + "1", [code] = "XS" })).body["status"]);
-                Assert.Single((await Get(client, $"api/getProduct{kind}GroupById", kind + "1"))["result"][list]);
-                Assert.Equal("ok", (string)(await Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}Group", kind + "2")).body["status"]);
-                var gone = await Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}Group", kind + "2");
+                Assert.Equal("ok", (string)(await ApiFixture.Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}", new JObject { ["GroupId"] = kind + "1", [code] = "XS" })).body["status"]);
+                Assert.Single((await Get(client, $"api/getProduct{kind}GroupById", new JValue(kind + "1")))["result"][list]);
+                Assert.Equal("ok", (string)(await ApiFixture.Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}Group", new JValue(kind + "2"))).body["status"]);
+                var gone = await ApiFixture.Send(client, HttpMethod.Delete, $"api/deleteProduct{kind}Group", new JValue(kind + "2"));
                 Assert.Equal((HttpStatusCode.BadRequest, kind + " group not found"), (gone.status, (string)gone.body));
             }
         }

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -20,18 +19,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await ApiFixture.Send(client, HttpMethod.Post, route, body)).body;
 
-        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await Send(client, HttpMethod.Post, route, body)).body;
-
-        private static async Task<JToken> Get(HttpClient client, string route) => (await Send(client, HttpMethod.Get, route)).body;
+        private static async Task<JToken> Get(HttpClient client, string route) => (await ApiFixture.Send(client, HttpMethod.Get, route)).body;
 
         private static string Page(string field, object value) =>
             $"?currentPage=1&maxResultCount=10&sort=&filters={Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field, @operator = "eq", value } }))}";
@@ -55,7 +45,7 @@ namespace ERPServer.Tests
             Assert.Equal(7m, (decimal)read["result"]["Discount"]);
             Assert.Equal("S21 Tea Week", (string)read["result"]["SchemeName"]);
             Assert.Equal("Scheme deleted", (string)(await Post(client, "api/deleteScheme", new { data = new { SchemeID = old } }))["result"]);
-            var gone = await Send(client, HttpMethod.Post, "api/getSchemeByID", new { data = new { SchemeID = old } });
+            var gone = await ApiFixture.Send(client, HttpMethod.Post, "api/getSchemeByID", new { data = new { SchemeID = old } });
             Assert.Equal((HttpStatusCode.BadRequest, "Scheme not found"), (gone.status, (string)gone.body));
 
             var items = await Get(client, "api/getMenuitemPagedListForScheme/MG2101" + Page("MCODE", "M2102"));
@@ -63,7 +53,7 @@ namespace ERPServer.Tests
 
             int combo = (int)(await Post(client, "api/saveComboList", new[] { new { ComboName = "C21 Tea Pair", MCODE = "M2101", Quantity = 1, Rate = 90 }, new { ComboName = "C21 Tea Pair", MCODE = "M2102", Quantity = 1, Rate = 90 } }))["result2"];
             await Post(client, "api/saveComboList", new[] { new { ComboId = combo, ComboName = "C21 Tea Trio", MCODE = "M2101", Quantity = 2, Rate = 85 }, new { ComboId = combo, ComboName = "C21 Tea Trio", MCODE = "M2102", Quantity = 1, Rate = 85 } });
-            var combos = await Send(client, HttpMethod.Post, "api/GETcombolist");
+            var combos = await ApiFixture.Send(client, HttpMethod.Post, "api/GETcombolist");
             Assert.Equal(2, (int)combos.body.Single(c => (int)c["ComboId"] == combo)["ItemCount"]);
             Assert.Equal("C21 Tea Trio", (string)combos.body.Single(c => (int)c["ComboId"] == combo)["ComboName"]);
             Assert.Equal(new[] { "Jasmine Tea 100g", "Mint Tea 100g" }, (await Post(client, "api/getItemfromComboId", new { ComboId = combo })).Select(i => (string)i["DESCA"]).OrderBy(d => d));
@@ -111,7 +101,7 @@ namespace ERPServer.Tests
             Assert.True((bool)view["result"]["SCHEME_MASTER"]["COMBI"]);
             Assert.Equal(new[] { "M2101", "M2102" }, view["result"]["SCHEME_BRAND_DETAIL"].Select(b => (string)b["MCODE"]).OrderBy(m => m));
             Assert.Equal("error", (string)(await Post(client, "api/dmsScheme/schemeView", new { schemeNo = "SCH2199" }))["status"]);
-            var failed = await Send(client, HttpMethod.Post, "api/dmsScheme/schemeView", new { schemeNo = new { no = 1 } });
+            var failed = await ApiFixture.Send(client, HttpMethod.Post, "api/dmsScheme/schemeView", new { schemeNo = new { no = 1 } });
             Assert.Equal(HttpStatusCode.OK, failed.status);
             Assert.Equal("error", (string)failed.body["status"]);
             Assert.False(string.IsNullOrEmpty((string)failed.body["message"]));
@@ -148,7 +138,7 @@ namespace ERPServer.Tests
             Assert.Equal("Point setting not found", (string)(await Post(client, "api/getPointMaster", new { data = new { PointSettingID = keys[0] } })));
 
             Assert.Equal("Membership deleted", (string)(await Post(client, "api/deleteMembershipMaster", new { data = new { MembershipID = silver } }))["result"]);
-            var gone = await Send(client, HttpMethod.Post, "api/getMembershipMaster", new { data = new { MembershipID = silver } });
+            var gone = await ApiFixture.Send(client, HttpMethod.Post, "api/getMembershipMaster", new { data = new { MembershipID = silver } });
             Assert.Equal((HttpStatusCode.BadRequest, "Membership not found"), (gone.status, (string)gone.body));
         }
     }

@@ -1,8 +1,6 @@
 using System.Data.SqlClient;
 using System.Net;
-using System.Text;
 using Dapper;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,21 +20,11 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            string text = await response.Content.ReadAsStringAsync();
-            return (response.StatusCode, text.StartsWith("{") || text.StartsWith("[") || text.StartsWith("\"") ? await ApiFixture.Read(response) : new JValue(text));
-        }
-
         [Fact]
         public async Task AOneDayRangeListsTheVouchersOfThatDay()
         {
             var client = await _api.SignIn();
-            var sale = await Send(client, HttpMethod.Post, "api/saveTransaction", new
+            var sale = await ApiFixture.Send(client, HttpMethod.Post, "api/saveTransaction", new
             {
                 data = new
                 {
@@ -48,7 +36,7 @@ namespace ERPServer.Tests
             string today = DateTime.Today.ToString("yyyy-MM-dd"), vchrno = (string)sale.body["savedvchrno"];
             foreach (var (day, voucher) in new[] { (today, vchrno), ("2019-08-01", "TI1-MMX-019/20") })
             {
-                var range = await Send(client, HttpMethod.Post, "api/getEwayFromDateRange", new { data = new { from = day, to = day, type = "Sales" } });
+                var range = await ApiFixture.Send(client, HttpMethod.Post, "api/getEwayFromDateRange", new { data = new { from = day, to = day, type = "Sales" } });
                 Assert.Contains(voucher, range.body["result"].Select(r => (string)r["VCHRNO"]));
             }
         }
@@ -67,12 +55,12 @@ namespace ERPServer.Tests
                 con.Execute("INSERT INTO STOCKSUMMARY (MCODE, DIVISION, WAREHOUSE, BATCHID, BC, INQTY, OUTQTY, STAMP) VALUES ('M3506', 'MMX', 'Main Store', @id, @bc, @qty, 0, '2025-08-01')",
                     new[] { new { id = ids[0], bc = "BC3501", qty = 8 }, new { id = ids[1], bc = "BC3502", qty = 5 } });
             }
-            var move = await Send(client, HttpMethod.Post, "api/saveBatchIDTransfer", new { data = new { MCODE = "M3506", WAREHOUSE = "Main Store", FROMBATCHID = ids[0], TOBATCHID = ids[1], QUANTITY = 1 } });
+            var move = await ApiFixture.Send(client, HttpMethod.Post, "api/saveBatchIDTransfer", new { data = new { MCODE = "M3506", WAREHOUSE = "Main Store", FROMBATCHID = ids[0], TOBATCHID = ids[1], QUANTITY = 1 } });
             Assert.Equal(HttpStatusCode.OK, move.status);
 
-            var batches = (await Send(client, HttpMethod.Get, "api/getProuductMultiplePriceBatchWise?mcode=M3506&warehouse=Main%20Store")).body["result"];
+            var batches = (await ApiFixture.Send(client, HttpMethod.Get, "api/getProuductMultiplePriceBatchWise?mcode=M3506&warehouse=Main%20Store")).body["result"];
             Assert.Equal(new[] { ("B3501", "BC3501", 7m), ("B3502", "BC3502", 6m) }, batches.Select(b => ((string)b["BATCH"], (string)b["BC"], (decimal)b["STOCK"])).OrderBy(b => b.Item1));
-            var moved = (await Send(client, HttpMethod.Get, "api/getStock/" + DateTime.Today.ToString("yyyy-MM-dd"))).body["result"].Where(s => (string)s["MCODE"] == "M3506");
+            var moved = (await ApiFixture.Send(client, HttpMethod.Get, "api/getStock/" + DateTime.Today.ToString("yyyy-MM-dd"))).body["result"].Where(s => (string)s["MCODE"] == "M3506");
             Assert.Equal(new[] { (ids[0], 7m), (ids[1], 6m) }, moved.Select(s => ((int)s["BATCHID"], (decimal)s["STOCK"])).OrderBy(s => s.Item1));
         }
 
@@ -80,10 +68,10 @@ namespace ERPServer.Tests
         public async Task TheYearAndDivisionChosenHoldForTheNextRequests()
         {
             var client = await _api.SignIn("user0901", "pw0901");
-            var year = await Send(client, HttpMethod.Get, "api/updatePhiscalYear/83%2F84");
+            var year = await ApiFixture.Send(client, HttpMethod.Get, "api/updatePhiscalYear/83%2F84");
             Assert.Equal("Fiscal year 83/84 selected", (string)year.body["result"]);
-            Assert.Equal(HttpStatusCode.OK, (await Send(client, HttpMethod.Get, "api/updateDivison/D0901/Main%20Store/user0901")).status);
-            var number = await Send(client, HttpMethod.Post, "api/getVoucherNo", new { VoucherType = "SALESINVOICE", VoucherPrefix = "TI" });
+            Assert.Equal(HttpStatusCode.OK, (await ApiFixture.Send(client, HttpMethod.Get, "api/updateDivison/D0901/Main%20Store/user0901")).status);
+            var number = await ApiFixture.Send(client, HttpMethod.Post, "api/getVoucherNo", new { VoucherType = "SALESINVOICE", VoucherPrefix = "TI" });
             Assert.EndsWith("-D0901-83/84", (string)number.body["result"]);
         }
     }

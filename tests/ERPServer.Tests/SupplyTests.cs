@@ -22,18 +22,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, body);
 
-        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => Send(client, HttpMethod.Post, route, body);
-
-        private static Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route) => Send(client, HttpMethod.Get, route);
+        private static Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route) => ApiFixture.Send(client, HttpMethod.Get, route);
 
         private static string Page(string route, object filters = null, string sort = "") =>
             $"{route}?currentPage=1&maxResultCount=10&sort={sort}&filters={Uri.EscapeDataString(filters == null ? "" : JsonConvert.SerializeObject(filters))}";
@@ -171,7 +162,7 @@ namespace ERPServer.Tests
         public async Task ItemsBranchesAndPriceChanges()
         {
             var client = await _api.SignIn();
-            Assert.Contains("M001", (await Send(client, HttpMethod.Get, "api/getAllMcodeNAME", new { })).body.Select(i => (string)i["MCODE"]));
+            Assert.Contains("M001", (await ApiFixture.Send(client, HttpMethod.Get, "api/getAllMcodeNAME", new { })).body.Select(i => (string)i["MCODE"]));
             Assert.Equal("Green Tea 500g", (string)(await Get(client, Page("api/getAllMenuItemPaged", new[] { new { field = "MCODE", value = "M001" } }))).body["items"][0]["DESCA"]);
             Assert.Contains("Lakeside Branch", (await Get(client, Page("api/getAllBranchListPaged"))).body["items"].Select(b => (string)b["NAME"]));
 

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using System.Net;
-using System.Text;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,17 +21,7 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            string text = await response.Content.ReadAsStringAsync();
-            return (response.StatusCode, text.StartsWith("{") || text.StartsWith("[") || text.StartsWith("\"") ? await ApiFixture.Read(response) : new JValue(text));
-        }
-
-        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => Send(client, HttpMethod.Post, route, body);
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, body);
 
         /// <summary>A cash sales invoice of the fiscal year that today lies in.</summary>
         private static JObject Invoice(string billTo, decimal quantity, object extra = null)
@@ -161,7 +150,7 @@ namespace ERPServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/recallholdbill", new { SNO = 16019 })).status);
 
             var filters = Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field = "PARAC", @operator = "eq", value = "PA1601" } }));
-            var list = (await Send(client, HttpMethod.Get, "api/recallallholdbill?currentPage=1&maxResultCount=10&sort=-SNO&filters=" + filters)).body;
+            var list = (await ApiFixture.Send(client, HttpMethod.Get, "api/recallallholdbill?currentPage=1&maxResultCount=10&sort=-SNO&filters=" + filters)).body;
             Assert.True((int)list["resultCount"] >= 2);
             Assert.Equal(new[] { 16012, 16011 }, list["result"].Select(b => (int)b["SNO"]).Where(n => n / 10 == 1601).ToArray());
         }

@@ -21,18 +21,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await ApiFixture.Send(client, HttpMethod.Post, route, body)).body;
 
-        private static async Task<JToken> Post(HttpClient client, string route, object body) => (await Send(client, HttpMethod.Post, route, body)).body;
-
-        private static async Task<JToken> Get(HttpClient client, string route) => (await Send(client, HttpMethod.Get, route)).body;
+        private static async Task<JToken> Get(HttpClient client, string route) => (await ApiFixture.Send(client, HttpMethod.Get, route)).body;
 
         private static string Page(string field, string value, string sort = "") =>
             $"currentPage=1&maxResultCount=10&sort={sort}&filters={Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field, @operator = "startswith", value } }))}";
@@ -50,7 +41,7 @@ namespace ERPServer.Tests
             await Post(client, "api/saveRouteMaster", new { mode = "edit", data = new { RouteCode = "TR01", RouteName = "TR East", status = 1, Friday = true } });
             var route = (await Post(client, "api/getRouteMaster", new { data = new { RouteCode = "TR01" } }))["result"];
             Assert.Equal(("TR East", true, false), ((string)route["RouteName"], (bool)route["Friday"], (bool)route["Monday"]));
-            var missing = await Send(client, HttpMethod.Post, "api/getRouteMaster", new { data = new { RouteCode = "TR99" } });
+            var missing = await ApiFixture.Send(client, HttpMethod.Post, "api/getRouteMaster", new { data = new { RouteCode = "TR99" } });
             Assert.Equal((HttpStatusCode.BadRequest, "Route not found"), (missing.status, (string)missing.body));
 
             var excel = await client.PostAsync("api/getRouteExcel", null);
@@ -66,7 +57,7 @@ namespace ERPServer.Tests
             Assert.Equal((true, false), ((bool)schedule["Sunday"], (bool)schedule["Tuesday"]));
             Assert.Equal(new[] { 71 }, (await Get(client, "api/getRoutePlan?RouteCode=TR01"))["result"].Select(s => (int)s["SalesmanID"]));
             Assert.Equal(new[] { "TR01" }, (await Get(client, "api/getPagedRouteListBySalesManId/71?currentPage=1&maxResultCount=10"))["items"].Select(r => (string)r["RouteCode"]));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getRouteSchedule?routeCode=TR02&SalesmanID=71")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/getRouteSchedule?routeCode=TR02&SalesmanID=71")).status);
         }
 
         [Fact]
@@ -86,7 +77,7 @@ namespace ERPServer.Tests
             Assert.Equal("BA 1 KHA 2020", (string)chart["Vechicleno"]);
             Assert.Equal("M001", (string)chart["SalesVoucher"].Single()["SalesVoucherItem"].Single()["ItemCode"]);
             Assert.DoesNotContain(Sale, (await Get(client, "api/getVoucherInfoForLoadChart")).Select(v => (string)v["SalesVoucherNumber"]));
-            var missing = await Send(client, HttpMethod.Post, "api/getLoadChart", new { data = new { VoucherNumber = "LC-none" } });
+            var missing = await ApiFixture.Send(client, HttpMethod.Post, "api/getLoadChart", new { data = new { VoucherNumber = "LC-none" } });
             Assert.Equal((HttpStatusCode.BadRequest, "Load chart not found"), (missing.status, (string)missing.body));
 
             Assert.Contains(Sale, (await Post(client, "api/loadDeliveryChalanInvoice", new { PARAC = "RTL01" }))["result"].Select(v => (string)v["VCHRNO"]));
@@ -98,12 +89,12 @@ namespace ERPServer.Tests
             Assert.Equal((Sale, "M001"), ((string)voucherWise["voucher"]["VCHRNO"], (string)voucherWise["items"].Single()["ItemCode"]));
             Assert.Equal("Delivery chalan cancelled", (string)(await Post(client, "api/cancelLoadDeliveryChalan", new { CHALANNO = chalan }))["result"]);
             Assert.Equal(0, (int)(await Get(client, "api/getRefBillNoCount?REFBILL=REF-T23"))["result"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/cancelLoadDeliveryChalan", new { CHALANNO = chalan })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/cancelLoadDeliveryChalan", new { CHALANNO = chalan })).status);
 
             Assert.Contains(Sale, (await Get(client, "api/getRefbillList/RTL01?currentPage=1&maxResultCount=10"))["items"].Select(v => (string)v["VCHRNO"]));
             var sheet = await Post(client, "api/getCollectionSheet", new { vouchers = new[] { Sale } });
             Assert.Equal(("Corner Retailer", 1350m), ((string)sheet["result"].Single()["ACNAME"], (decimal)sheet["result2"]));
-            var noSheet = await Send(client, HttpMethod.Post, "api/getCollectionSheet", new { vouchers = new string[0] });
+            var noSheet = await ApiFixture.Send(client, HttpMethod.Post, "api/getCollectionSheet", new { vouchers = new string[0] });
             Assert.Equal((HttpStatusCode.BadRequest, "error"), (noSheet.status, (string)noSheet.body["status"]));
         }
 
@@ -116,7 +107,7 @@ namespace ERPServer.Tests
             Assert.Contains("VH-T23-1", (await Get(client, "api/getAllVehicleList")).Select(v => (string)v["VEHICLENO"]));
             await Post(client, "api/SaveVehicle", new { mode = "edit", data = new { VEHICLEID = id, VEHICLENO = "VH-T23-2", VEHICLETYPE = "Pickup" } });
             Assert.Equal("Pickup", (string)(await Post(client, "api/getVehicleFromID", new { data = new { VEHICLEID = id } }))["result"]["VEHICLETYPE"]);
-            var missing = await Send(client, HttpMethod.Post, "api/getVehicleFromID", new { data = new { VEHICLEID = -1 } });
+            var missing = await ApiFixture.Send(client, HttpMethod.Post, "api/getVehicleFromID", new { data = new { VEHICLEID = -1 } });
             Assert.Equal((HttpStatusCode.BadRequest, "Vehicle not found"), (missing.status, (string)missing.body));
 
             await Post(client, "api/saveLoadSheetVehicleInfo", new { VehicleNumber = "LS-T23-1", DriverName = "Ram", DriverLicenseNumber = "DL-1", Transporter = "Valley Transport" });
@@ -125,7 +116,7 @@ namespace ERPServer.Tests
             var page = await Get(client, "api/getVehicleDriverInfo?" + Page("VehicleNumber", "LS-T23", "-VehicleNumber").Replace("filters=", "filter="));
             Assert.Equal(new[] { "LS-T23-2", "LS-T23-1" }, page["items"].Select(v => (string)v["VehicleNumber"]));
             Assert.Equal("Ram Bahadur", (string)(await Get(client, "api/getVehicleInfoByNumber?vehicleNumber=LS-T23-1&driverLicenseNumber=DL-1"))["result"].Single()["DriverName"]);
-            var unknown = await Send(client, HttpMethod.Get, "api/getVehicleInfoByNumber?vehicleNumber=LS-T23-1&driverLicenseNumber=DL-9");
+            var unknown = await ApiFixture.Send(client, HttpMethod.Get, "api/getVehicleInfoByNumber?vehicleNumber=LS-T23-1&driverLicenseNumber=DL-9");
             Assert.Equal((HttpStatusCode.BadRequest, "Vehicle not found"), (unknown.status, (string)unknown.body["result"]));
             Assert.Contains("LS-T23-2", (await Get(client, "api/getVehicleNoDetail"))["result"].Select(v => (string)v["VehicleNumber"]));
             Assert.Contains("Shyam", (await Get(client, "api/getDriverNameDetail"))["result"].Select(v => (string)v["DriverName"]));
@@ -140,14 +131,14 @@ namespace ERPServer.Tests
             await Post(client, "api/saveschedule", new { mode = "edit", data = new { ScheduleID = id, ScheduleName = "T23 Happy Hour", DiscountRate = 15 } });
             Assert.Contains("T23 Happy Hour", (await Get(client, "api/getSchedule")).Select(s => (string)s["ScheduleName"]));
             Assert.Equal(15m, (decimal)(await Post(client, "api/getScheduleEdit", new { data = new { ScheduleID = id } }))["result"]["DiscountRate"]);
-            var missing = await Send(client, HttpMethod.Post, "api/getScheduleEdit", new { data = new { ScheduleID = -1 } });
+            var missing = await ApiFixture.Send(client, HttpMethod.Post, "api/getScheduleEdit", new { data = new { ScheduleID = -1 } });
             Assert.Equal((HttpStatusCode.BadRequest, "Schedule not found"), (missing.status, (string)missing.body));
 
             await Post(client, "api/saveMerchandizer", new { mode = "add", data = new { MERCHANDISERID = "MD-T23", DMCODE = "DST01", NAME = "Sita" } });
             await Post(client, "api/saveMerchandizer", new { mode = "edit", data = new { MERCHANDISERID = "MD-T23", NAME = "Sita Rai" } });
             Assert.Contains("Sita Rai", (await Get(client, "api/getMerchandiserList")).Select(m => (string)m["NAME"]));
             Assert.Equal("Sita Rai", (string)(await Get(client, "api/getMechandiserMaster?MERCHANDISERID=MD-T23&DMCODE=DST01"))["result"]["NAME"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Get, "api/getMechandiserMaster?MERCHANDISERID=MD-T23&DMCODE=DST99")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/getMechandiserMaster?MERCHANDISERID=MD-T23&DMCODE=DST99")).status);
 
             await Post(client, "api/saveLocation", new { mode = "add", data = new { NAME = "T23 Dock", TYPE = "T23", LOCATIONGROUP = "T23 Yard" } });
             await Post(client, "api/saveLocation", new { mode = "add", data = new { NAME = "T23 Gate", TYPE = "T23" } });
@@ -155,7 +146,7 @@ namespace ERPServer.Tests
             Assert.Contains("T23 Yard", (await Get(client, "api/getLocationGroupList")).Select(g => (string)g));
             Assert.Equal("T23 Yard", (string)(await Get(client, "api/getLocationByName?name=T23 Dock"))["result"]["LOCATIONGROUP"]);
             Assert.Equal("Location deleted", (string)(await Post(client, "api/deleteLocation", new { data = new { NAME = "T23 Gate" } }))["result"]);
-            Assert.Equal("Location not found", (string)(await Send(client, HttpMethod.Get, "api/getLocationByName?name=T23 Gate")).body);
+            Assert.Equal("Location not found", (string)(await ApiFixture.Send(client, HttpMethod.Get, "api/getLocationByName?name=T23 Gate")).body);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using System.Net;
-using System.Text;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -23,18 +22,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
-
         private static async Task<JToken> Ok(HttpClient client, HttpMethod method, string route, object body = null)
         {
-            var (status, answer) = await Send(client, method, route, body);
+            var (status, answer) = await ApiFixture.Send(client, method, route, body);
             Assert.True(status == HttpStatusCode.OK, answer.ToString());
             return answer;
         }
@@ -57,7 +47,7 @@ namespace ERPServer.Tests
             await Ok(client, HttpMethod.Post, "api/saveFirstTenderType", new { mode = "edit", data = new { PAYMENTMODEID = "PM1411", PAYMENTMODENAME = "Cheque 1411b", TYPE = "Bank", STATUS = 1 } });
             var one = (await Ok(client, HttpMethod.Post, "api/getTenderTypeList", new { PAYMENTMODEID = "PM1411" }))["result"];
             Assert.Equal(("Cheque 1411b", "admin", "admin"), ((string)one["PAYMENTMODENAME"], (string)one["CreateBy"], (string)one["UpdatedBy"]));
-            Assert.Equal((HttpStatusCode.BadRequest, "Tender type not found"), ((await Send(client, HttpMethod.Post, "api/getTenderTypeList", new { PAYMENTMODEID = "PM1499" })) is var (s, b) ? (s, (string)b) : default));
+            Assert.Equal((HttpStatusCode.BadRequest, "Tender type not found"), ((await ApiFixture.Send(client, HttpMethod.Post, "api/getTenderTypeList", new { PAYMENTMODEID = "PM1499" })) is var (s, b) ? (s, (string)b) : default));
 
             var wallets = (await Ok(client, HttpMethod.Get, "api/GetTenderTypes"))["result"].Select(w => (string)w["WalletName"]).ToList();
             Assert.Contains("Wallet 1412", wallets);
@@ -78,7 +68,7 @@ namespace ERPServer.Tests
 
             Assert.Equal("Chalan series deleted", (string)(await Ok(client, HttpMethod.Delete, "api/deleteChalanSeries?groupId=DC1402"))["result"]);
             Assert.Empty((await Ok(client, HttpMethod.Get, "api/getChalanSeriesByVoucherType?vType=DC1402"))["result"]);
-            var again = await Send(client, HttpMethod.Delete, "api/deleteChalanSeries?groupId=DC1402");
+            var again = await ApiFixture.Send(client, HttpMethod.Delete, "api/deleteChalanSeries?groupId=DC1402");
             Assert.Equal((HttpStatusCode.BadRequest, "Chalan series not found"), (again.status, (string)again.body));
         }
 
@@ -91,7 +81,7 @@ namespace ERPServer.Tests
             Assert.Contains(vchrno, (await Ok(client, HttpMethod.Post, "api/getopeningstock", new { })).Select(v => (string)v["VCHRNO"]));
             var voucher = (await Ok(client, HttpMethod.Post, "api/getopeningstockbyvno", new { VCHRNO = vchrno }))["result"];
             Assert.Equal((100m, "M1401", 4m), ((decimal)voucher["main"]["NETAMNT"], (string)voucher["prodList"].Single()["MCODE"], (decimal)voucher["prodList"].Single()["REALQTY_IN"]));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/getopeningstockbyvno", new { VCHRNO = "OP1499-MMX-82/83" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/getopeningstockbyvno", new { VCHRNO = "OP1499-MMX-82/83" })).status);
 
             var accounts = await Ok(client, HttpMethod.Post, "api/getacopeningbl", new { });
             Assert.Equal(1500m, (decimal)accounts.Single(a => (string)a["ACID"] == "AT1401")["DRAMNT"]);
@@ -133,7 +123,7 @@ namespace ERPServer.Tests
             Assert.Equal(500m, (decimal)(await Due("api/DueVoucherList_Supplier")).Single(b => (string)b["VCHRNO"] == "TI1401-MMX-82/83")["DUEAMNT"]);
             await Ok(client, HttpMethod.Post, "api/saveBillTracking", new { data = new[] { new { VCHRNO = "RV1401-MMX-82/83", REFBILL = "TI1401-MMX-82/83", ACID = "PA1401", AMOUNT = 800 } } });
             Assert.DoesNotContain("TI1401-MMX-82/83", (await Due("api/DueVoucherList")).Select(b => (string)b["VCHRNO"]));
-            var empty = await Send(client, HttpMethod.Post, "api/saveVocuherTrackList", new { data = new object[0] });
+            var empty = await ApiFixture.Send(client, HttpMethod.Post, "api/saveVocuherTrackList", new { data = new object[0] });
             Assert.Equal((HttpStatusCode.BadRequest, "No bill to track"), (empty.status, (string)empty.body));
 
             var page = await Ok(client, HttpMethod.Get, "api/VoucherListTranWise/TI?" + Page(new[] { new { field = "TRNAC", value = "PA1401" } }));
@@ -147,13 +137,13 @@ namespace ERPServer.Tests
             var journals = await Ok(client, HttpMethod.Get, "api/getJournalList", new { VoucherType = "JV" });
             Assert.Contains("JV1401-MMX-82/83", journals.Select(j => (string)j["VCHRNO"]));
             Assert.All(journals, j => Assert.Equal("JV", (string)j["VoucherType"]));
-            var wrong = await Send(client, HttpMethod.Get, "api/getJournalList", new { NOSUCHCOLUMN = 1 });
+            var wrong = await ApiFixture.Send(client, HttpMethod.Get, "api/getJournalList", new { NOSUCHCOLUMN = 1 });
             Assert.Equal(HttpStatusCode.BadRequest, wrong.status);
             Assert.Contains("NOSUCHCOLUMN", (string)wrong.body);
 
             var journal = (await Ok(client, HttpMethod.Post, "api/getJournal", new { VCHRNO = "JV1401-MMX-82/83" }))["result"];
             Assert.Equal(new[] { 500m, 0m }, journal["tranList"].OrderBy(l => (string)l["A_ACID"] == "AT1401").Select(l => (decimal)l["DRAMNT"]));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/getJournal", new { VCHRNO = "EV1401-MMX-82/83" })).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/getJournal", new { VCHRNO = "EV1401-MMX-82/83" })).status);
 
             Assert.Contains("EV1401-MMX-82/83", (await Ok(client, HttpMethod.Get, "api/getExpensesVoucherList")).Select(v => (string)v["VCHRNO"]));
             Assert.Equal(120m, (decimal)(await Ok(client, HttpMethod.Post, "api/getExpensesVoucher", new { VCHRNO = "EV1401-MMX-82/83" }))["result"]["main"]["NETAMNT"]);
@@ -169,9 +159,9 @@ namespace ERPServer.Tests
                 con.Execute("DELETE FROM DAYCLOSE WHERE CLOSEDATE = @day", new { day = DateTime.Today });
             Assert.Equal("ok", (string)(await Ok(client, HttpMethod.Get, "api/checkDayClose?date=" + today))["status"]);
             Assert.Equal($"Day {today} closed", (string)(await Ok(client, HttpMethod.Post, "api/saveDayCloseInfo"))["result"]["result"]);
-            var closed = await Send(client, HttpMethod.Get, "api/checkDayClose?date=" + today);
+            var closed = await ApiFixture.Send(client, HttpMethod.Get, "api/checkDayClose?date=" + today);
             Assert.Equal((HttpStatusCode.BadRequest, "error", $"Day {today} is closed"), (closed.status, (string)closed.body["status"], (string)closed.body["result"]));
-            Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, HttpMethod.Post, "api/saveDayCloseInfo")).status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/saveDayCloseInfo")).status);
 
             await Ok(client, HttpMethod.Get, "api/disableTransactionSync");
             var report = await Ok(client, HttpMethod.Get, "api/getTransactionSyncReport");

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -23,18 +22,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Send(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var request = new HttpRequestMessage(method, route);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
-
         private static async Task<JToken> Ok(HttpClient client, HttpMethod method, string route, object body = null)
         {
-            var (status, answer) = await Send(client, method, route, body);
+            var (status, answer) = await ApiFixture.Send(client, method, route, body);
             Assert.True(status == HttpStatusCode.OK, answer.ToString());
             return answer;
         }
@@ -77,7 +67,7 @@ namespace ERPServer.Tests
 
             async Task<(HttpStatusCode, string)> Refused(JObject voucher)
             {
-                var (status, body) = await Send(client, HttpMethod.Post, "api/saveTransaction", new { data = voucher });
+                var (status, body) = await ApiFixture.Send(client, HttpMethod.Post, "api/saveTransaction", new { data = voucher });
                 return (status, body.ToString());
             }
         }
@@ -95,7 +85,7 @@ namespace ERPServer.Tests
             Assert.StartsWith("PQ", (string)reversed["savedvchrno"]);
             Assert.Equal(("Branch 3201", proforma), ((string)reversed["result"]["TrnMain"]["BILLTO"], (string)reversed["result"]["TrnMain"]["REFBILL"]));
             Assert.Equal(("Main Warehouse", 2m), ((string)reversed["result"]["ProdList"].Single()["WAREHOUSE"], (decimal)reversed["result"]["ProdList"].Single()["QUANTITY"]));
-            var again = await Send(client, HttpMethod.Post, "api/saveTransaction", new { data = reverse });
+            var again = await ApiFixture.Send(client, HttpMethod.Post, "api/saveTransaction", new { data = reverse });
             Assert.Equal((HttpStatusCode.BadRequest, proforma + " is already cancelled."), (again.status, again.body.ToString()));
         }
 
