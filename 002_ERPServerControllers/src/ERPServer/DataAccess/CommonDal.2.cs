@@ -456,7 +456,7 @@ namespace ERPServer.DataAccess
         {
             return _dbConnectionInfo.Run(user, async con =>
             {
-                int rows = await con.ExecuteAsync("UPDATE INVMAIN SET STATUS = 'REVERSED' WHERE VCHRNO = @barcode AND ISNULL(STATUS, '') <> 'REVERSED'", new { barcode });
+                int rows = await con.ExecuteAsync("UPDATE INVMAIN SET APPROVALSTATUS = 'REVERSED' WHERE VCHRNO = @barcode AND ISNULL(APPROVALSTATUS, '') <> 'REVERSED'", new { barcode });
                 return rows == 0 ? Error("Invalid voucher") : Ok("Proforma " + barcode + " reversed");
             });
         }
@@ -464,7 +464,7 @@ namespace ERPServer.DataAccess
         private Task<FunctionResponse> ProformasExpiring(ConnectingUser user, DateTime day)
         {
             return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT * FROM INVMAIN WHERE CAST(EXPDATE AS DATE) >= @day AND CAST(EXPDATE AS DATE) < @next AND ISNULL(STATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) })));
+                "SELECT * FROM INVMAIN WHERE CAST(EXPDATE AS DATE) >= @day AND CAST(EXPDATE AS DATE) < @next AND ISNULL(APPROVALSTATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) })));
         }
 
         public Task<FunctionResponse> getTodayExpirePerforma(ConnectingUser user)
