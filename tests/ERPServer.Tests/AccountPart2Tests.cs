@@ -20,17 +20,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body)
-        {
-            var response = await client.PostAsync(route, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, JsonConvert.SerializeObject(body));
 
-        private static async Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route)
-        {
-            var response = await client.GetAsync(route);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route) => ApiFixture.Send(client, HttpMethod.Get, route);
 
         private static async Task<IEnumerable<string>> Items(HttpClient client, string route, string field = "VCHRNO") =>
             (await Get(client, route + (route.Contains('?') ? "&" : "?") + "currentPage=1&maxResultCount=50")).body["items"].Select(i => (string)i[field]);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -20,17 +19,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body)
-        {
-            var response = await client.PostAsync(route, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, JsonConvert.SerializeObject(body));
 
-        private static async Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route)
-        {
-            var response = await client.GetAsync(route);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route) => ApiFixture.Send(client, HttpMethod.Get, route);
 
         private static string Filter(string field, string value, string op = "eq") =>
             Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field, @operator = op, value } }));

@@ -124,6 +124,14 @@ namespace ERPServer.Tests
             }
         }
 
+        /// <summary>Sends as Send does and asserts that the answer is 200 OK; gives its body.</summary>
+        public static async Task<JToken> Ok(HttpClient client, HttpMethod method, string route, object body = null)
+        {
+            var (status, answer) = await Send(client, method, route, body);
+            Assert.True(status == HttpStatusCode.OK, answer.ToString());
+            return answer;
+        }
+
         public void Dispose()
         {
             _factory.Dispose();

@@ -25,12 +25,7 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<JToken> Get(HttpClient client, string route)
-        {
-            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
-            Assert.Equal(HttpStatusCode.OK, status);
-            return body;
-        }
+        private static Task<JToken> Get(HttpClient client, string route) => ApiFixture.Ok(client, HttpMethod.Get, route);
 
         private static async Task<JToken> Result(HttpClient client, string route)
         {

@@ -22,19 +22,9 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<JToken> Get(HttpClient client, string route)
-        {
-            var (status, body) = await ApiFixture.Send(client, HttpMethod.Get, route);
-            Assert.Equal(HttpStatusCode.OK, status);
-            return body;
-        }
+        private static Task<JToken> Get(HttpClient client, string route) => ApiFixture.Ok(client, HttpMethod.Get, route);
 
-        private static async Task<JToken> Post(HttpClient client, string route, object body)
-        {
-            var (status, answer) = await ApiFixture.Send(client, HttpMethod.Post, route, body);
-            Assert.Equal(HttpStatusCode.OK, status);
-            return answer;
-        }
+        private static Task<JToken> Post(HttpClient client, string route, object body) => ApiFixture.Ok(client, HttpMethod.Post, route, body);
 
         private static string Filter(string field, string value, string op = "eq") =>
             Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field, @operator = op, value } }));

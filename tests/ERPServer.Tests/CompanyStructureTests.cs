@@ -21,11 +21,7 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body)
-        {
-            var response = await client.PostAsync(route, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, JsonConvert.SerializeObject(body));
 
         private static async Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route, string sort = null, object filters = null, int page = 1, int size = 10)
         {

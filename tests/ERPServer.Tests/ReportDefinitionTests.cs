@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -23,11 +22,7 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body)
-        {
-            var response = await client.PostAsync(route, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Post(HttpClient client, string route, object body) => ApiFixture.Send(client, HttpMethod.Post, route, JsonConvert.SerializeObject(body));
 
 
         /// <summary>Saves a voucher of one line of item M1601 at 100, with VAT at vat percent, and gives its number.</summary>

@@ -28,11 +28,7 @@ namespace ERPServer.Tests
             return (response.StatusCode, await ApiFixture.Read(response));
         }
 
-        private static async Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route)
-        {
-            var response = await client.GetAsync(route);
-            return (response.StatusCode, await ApiFixture.Read(response));
-        }
+        private static Task<(HttpStatusCode status, JToken body)> Get(HttpClient client, string route) => ApiFixture.Send(client, HttpMethod.Get, route);
 
         /// <summary>The answer is an Excel workbook (a zip file).</summary>
         private static async Task AssertWorkbook(HttpResponseMessage response)

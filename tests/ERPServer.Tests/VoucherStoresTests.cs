@@ -22,13 +22,6 @@ namespace ERPServer.Tests
             _api = api;
         }
 
-        private static async Task<JToken> Ok(HttpClient client, HttpMethod method, string route, object body = null)
-        {
-            var (status, answer) = await ApiFixture.Send(client, method, route, body);
-            Assert.True(status == HttpStatusCode.OK, answer.ToString());
-            return answer;
-        }
-
         /// <summary>A new voucher of the type, dated today, of one line of M1601 at 100.</summary>
         private static JObject Voucher(string type, string prefix, decimal quantity, object extra = null)
         {
@@ -45,7 +38,7 @@ namespace ERPServer.Tests
         }
 
         private static async Task<string> Save(HttpClient client, JObject voucher) =>
-            (string)(await Ok(client, HttpMethod.Post, "api/saveTransaction", new { data = voucher }))["savedvchrno"];
+            (string)(await ApiFixture.Ok(client, HttpMethod.Post, "api/saveTransaction", new { data = voucher }))["savedvchrno"];
 
         [Fact]
         public async Task SecondProformaPurchaseAndGrnOfOneReferenceAreRefusedAndTheGrnIsListed()
@@ -62,7 +55,7 @@ namespace ERPServer.Tests
             var grn = Voucher("GRN", "GR", 1, new { REFBILL = "PI3201-MMX-83/84", REMARKS = "GRN 3201" });
             string received = await Save(client, grn);
             Assert.Equal((HttpStatusCode.BadRequest, "Invoice number PI3201-MMX-83/84 already exist for Soap Supplier 1602"), await Refused(grn));
-            var listed = (await Ok(client, HttpMethod.Post, "api/getGRNList", new { }))["result"].Single(g => (string)g["VCHRNO"] == received);
+            var listed = (await ApiFixture.Ok(client, HttpMethod.Post, "api/getGRNList", new { }))["result"].Single(g => (string)g["VCHRNO"] == received);
             Assert.Equal(("Soap Supplier 1602", "Store 3201", "GRN 3201"), ((string)listed["SUPPLIER"], (string)listed["WAREHOUSE"], (string)listed["REMARKS"]));
 
             async Task<(HttpStatusCode, string)> Refused(JObject voucher)
@@ -77,11 +70,11 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             string proforma = await Save(client, Voucher("PROFORMAINVOICE", "PP", 2, new { BILLTO = "Branch 3201" }));
-            Assert.Equal("Performa invoice rejected", (string)await Ok(client, HttpMethod.Get, $"api/RejectHOPerformaInvoice?voucherNo={Uri.EscapeDataString(proforma)}&remarks=3201&companyid=C001"));
-            Assert.Equal("REJECTED", (string)(await Ok(client, HttpMethod.Get, "api/getHOPerformaInvoice?voucherNo=" + Uri.EscapeDataString(proforma)))["result"]["STATUS"]);
+            Assert.Equal("Performa invoice rejected", (string)await ApiFixture.Ok(client, HttpMethod.Get, $"api/RejectHOPerformaInvoice?voucherNo={Uri.EscapeDataString(proforma)}&remarks=3201&companyid=C001"));
+            Assert.Equal("REJECTED", (string)(await ApiFixture.Ok(client, HttpMethod.Get, "api/getHOPerformaInvoice?voucherNo=" + Uri.EscapeDataString(proforma)))["result"]["STATUS"]);
 
             var reverse = Voucher("PROFORMAINVOICE", "PP", 2, new { REFBILL = proforma, AdditionalObj = new { INVOICETYPE = "REVERSE" } });
-            var reversed = await Ok(client, HttpMethod.Post, "api/saveTransaction", new { data = reverse });
+            var reversed = await ApiFixture.Ok(client, HttpMethod.Post, "api/saveTransaction", new { data = reverse });
             Assert.StartsWith("PQ", (string)reversed["savedvchrno"]);
             Assert.Equal(("Branch 3201", proforma), ((string)reversed["result"]["TrnMain"]["BILLTO"], (string)reversed["result"]["TrnMain"]["REFBILL"]));
             Assert.Equal(("Main Warehouse", 2m), ((string)reversed["result"]["ProdList"].Single()["WAREHOUSE"], (decimal)reversed["result"]["ProdList"].Single()["QUANTITY"]));
@@ -94,14 +87,14 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             string bill = await Save(client, Voucher("SALESINVOICE", "TI", 5, new { BILLTO = "Walk-in 3201" }));
-            var found = await Ok(client, HttpMethod.Post, "api/getVoucherForReverse", new { VCHRNO = bill });
+            var found = await ApiFixture.Ok(client, HttpMethod.Post, "api/getVoucherForReverse", new { VCHRNO = bill });
             Assert.Equal(("Walk-in 3201", 5m), ((string)found["result"]["main"]["BILLTO"], (decimal)found["result"]["prodList"].Single()["QUANTITY"]));
             string filters = Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field = "VCHRNO", @operator = "eq", value = bill } }));
-            var listed = (await Ok(client, HttpMethod.Get, "GetItemPagedList?prefix=TI&currentPage=1&maxResultCount=10&filters=" + filters))["items"].Single();
+            var listed = (await ApiFixture.Ok(client, HttpMethod.Get, "GetItemPagedList?prefix=TI&currentPage=1&maxResultCount=10&filters=" + filters))["items"].Single();
             Assert.Equal("SALESINVOICE", (string)listed["VoucherType"]);
 
             await Save(client, Voucher("CREDITNOTE", "CN", 2, new { REFBILL = bill }));
-            var left = await Ok(client, HttpMethod.Post, "api/getTotalQtyWithReverseDelivery", new { VCHRNO = bill });
+            var left = await ApiFixture.Ok(client, HttpMethod.Post, "api/getTotalQtyWithReverseDelivery", new { VCHRNO = bill });
             Assert.Equal(3m, (decimal)left["result"].Single()["QUANTITY"]);
         }
 
@@ -117,8 +110,8 @@ namespace ERPServer.Tests
             journal["ProdList"] = new JArray();
             string saved = await Save(client, journal);
             Assert.Matches(@"^JV\d+-MMX-83/84$", saved);
-            Assert.Contains(saved, (await Ok(client, HttpMethod.Get, "api/getJournalList", new { VoucherType = "JV" })).Select(j => (string)j["VCHRNO"]));
-            var read = (await Ok(client, HttpMethod.Post, "api/getJournal", new { VCHRNO = saved }))["result"];
+            Assert.Contains(saved, (await ApiFixture.Ok(client, HttpMethod.Get, "api/getJournalList", new { VoucherType = "JV" })).Select(j => (string)j["VCHRNO"]));
+            var read = (await ApiFixture.Ok(client, HttpMethod.Post, "api/getJournal", new { VCHRNO = saved }))["result"];
             Assert.Equal(3201m, (decimal)read["main"]["NETAMNT"]);
             Assert.Equal(new[] { 0m, 3201m }, read["tranList"].Select(l => (decimal)l["DRAMNT"]).OrderBy(d => d));
         }
@@ -127,7 +120,7 @@ namespace ERPServer.Tests
         public async Task PurchaseMovesStockAndItsEditReplacesTheMove()
         {
             var client = await _api.SignIn();
-            async Task<decimal> Stock() => (await Ok(client, HttpMethod.Get, "api/getitemstock/M1601"))["result"]
+            async Task<decimal> Stock() => (await ApiFixture.Ok(client, HttpMethod.Get, "api/getitemstock/M1601"))["result"]
                 .Where(s => (string)s["WAREHOUSE"] == "Store 3202").Sum(s => (decimal)s["STOCK"]);
             var purchase = Voucher("PURCHASEINVOICE", "PI", 7, new { REFBILL = "INV3202", MWAREHOUSE = "Store 3202", BILLTO = "Supplier 3202" });
             string saved = await Save(client, purchase);
@@ -137,7 +130,7 @@ namespace ERPServer.Tests
             purchase["ProdList"][0]["Quantity"] = 4m;
             Assert.Equal(saved, await Save(client, purchase));
             Assert.Equal(4m, await Stock());
-            var bought = await Ok(client, HttpMethod.Get, "api/getMenuitemFromProdForReturnPagedList?currentPage=1&maxResultCount=10&billTo=Supplier%203202");
+            var bought = await ApiFixture.Ok(client, HttpMethod.Get, "api/getMenuitemFromProdForReturnPagedList?currentPage=1&maxResultCount=10&billTo=Supplier%203202");
             Assert.Equal(("M1601", 4m), ((string)bought["items"].Single()["MCODE"], (decimal)bought["items"].Single()["QUANTITY"]));
         }
 
@@ -146,7 +139,7 @@ namespace ERPServer.Tests
         {
             var client = await _api.SignIn();
             string today = DateTime.Today.ToString("yyyy-MM-dd");
-            await Ok(client, HttpMethod.Post, "api/saveAchievement", new { mode = "add", data = new { SSMCODE = "SM3201", FromDate = today, ToDate = DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"), SalesValueTarget = 9000 } });
+            await ApiFixture.Ok(client, HttpMethod.Post, "api/saveAchievement", new { mode = "add", data = new { SSMCODE = "SM3201", FromDate = today, ToDate = DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"), SalesValueTarget = 9000 } });
             string sale = await Save(client, Voucher("SALESINVOICE", "TI", 3, new
             {
                 SALESMANID = "SM3201", BILLTO = "Walk-in 3203",
@@ -158,10 +151,10 @@ namespace ERPServer.Tests
                 ProdList = new[] { new { MCODE = "M1601", Quantity = 2m, RATE = 100m, AMOUNT = 200m, EXPDATE = DateTime.Today.AddDays(1) } }
             }));
 
-            var target = (await Ok(client, HttpMethod.Get, $"api/getDashboardSalesByValueTarget?date={today}&salesmanId=SM3201&reporttype=V")).Single();
+            var target = (await ApiFixture.Ok(client, HttpMethod.Get, $"api/getDashboardSalesByValueTarget?date={today}&salesmanId=SM3201&reporttype=V")).Single();
             Assert.Equal((9000m, 300m), ((decimal)target["TARGET"], (decimal)target["SALES"]));
-            Assert.Contains(purchase, (await Ok(client, HttpMethod.Get, "api/getDashboardHighExpiry?phiscalid=83/84")).Select(l => (string)l["VCHRNO"]));
-            var scheme = (await Ok(client, HttpMethod.Get, "api/getDashboardHighScheme?phiscalid=83/84")).First();
+            Assert.Contains(purchase, (await ApiFixture.Ok(client, HttpMethod.Get, "api/getDashboardHighExpiry?phiscalid=83/84")).Select(l => (string)l["VCHRNO"]));
+            var scheme = (await ApiFixture.Ok(client, HttpMethod.Get, "api/getDashboardHighScheme?phiscalid=83/84")).First();
             Assert.Equal((sale, 3201m), ((string)scheme["VCHRNO"], (decimal)scheme["PrimaryDiscount"]));
         }
 
@@ -169,15 +162,15 @@ namespace ERPServer.Tests
         public async Task PurchaseOfALatePostingPrefixWaitsToBePosted()
         {
             var client = await _api.SignIn();
-            await Ok(client, HttpMethod.Post, "api/saveEnableLatePost", new { mode = "add", data = new { VOUCHERTYPE = "PI", ENABLELATEPOST = 1 } });
+            await ApiFixture.Ok(client, HttpMethod.Post, "api/saveEnableLatePost", new { mode = "add", data = new { VOUCHERTYPE = "PI", ENABLELATEPOST = 1 } });
             string purchase = await Save(client, Voucher("PURCHASEINVOICE", "PI", 1, new { REFBILL = "INV3204" }));
             string sale = await Save(client, Voucher("SALESINVOICE", "TI", 1, new { BILLTO = "Walk-in 3204" }));
             async Task<IEnumerable<string>> Waiting(string prefix) =>
-                (await Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = prefix }))["result"].Select(v => (string)v["VCHRNO"]);
+                (await ApiFixture.Ok(client, HttpMethod.Post, "api/getIndLateVoucherPosts", new { VOUCHERPREFIX = prefix }))["result"].Select(v => (string)v["VCHRNO"]);
             Assert.Contains(purchase, await Waiting("PI"));
             Assert.DoesNotContain(sale, await Waiting("TI"));
 
-            Assert.Equal("1 vouchers posted", (string)(await Ok(client, HttpMethod.Post, "api/saveVocuherPost", new { data = new[] { new { VCHRNO = purchase } } }))["result"]);
+            Assert.Equal("1 vouchers posted", (string)(await ApiFixture.Ok(client, HttpMethod.Post, "api/saveVocuherPost", new { data = new[] { new { VCHRNO = purchase } } }))["result"]);
             Assert.DoesNotContain(purchase, await Waiting("PI"));
         }
     }
