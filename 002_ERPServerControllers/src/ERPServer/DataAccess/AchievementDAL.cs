@@ -32,8 +32,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getTargetList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(TargetQuery + " ORDER BY [FromDate] DESC, [SSMCODE]") });
+            return _dbConnectionInfo.getList(conUser, TargetQuery + " ORDER BY [FromDate] DESC, [SSMCODE]");
         }
 
         public Task<FunctionResponse> getAchievementMaster(ConnectingUser conUser, object queryObj)

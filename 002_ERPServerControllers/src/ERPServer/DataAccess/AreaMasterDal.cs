@@ -21,7 +21,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAreaMasterList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<AreaDto>(AreaQuery + " ORDER BY [AREA_NAME]") });
+            return _dbConnectionInfo.getList<AreaDto>(conUser, AreaQuery + " ORDER BY [AREA_NAME]");
         }
 
         public Task<FunctionResponse> getAreaMasterPagedList(ConnectingUser conUser, PagedQueryRequestDto options)

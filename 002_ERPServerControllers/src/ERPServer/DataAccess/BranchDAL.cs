@@ -21,8 +21,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getBranchList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<Branch>(BranchQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList<Branch>(conUser, BranchQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getCompanyPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -22,7 +22,7 @@ namespace ERPServer.DataAccess
 
         private Task<FunctionResponse> List(ConnectingUser conUser, string where, object param = null)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<BrandDto>(BrandQuery + where + " ORDER BY [BrandName]", param) });
+            return _dbConnectionInfo.getList<BrandDto>(conUser, BrandQuery + where + " ORDER BY [BrandName]", param);
         }
 
         public Task<FunctionResponse> getBrandList(ConnectingUser conUser)

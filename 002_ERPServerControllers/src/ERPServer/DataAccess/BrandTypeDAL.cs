@@ -25,7 +25,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getBrandTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<BrandTypeDto>(BrandTypeQuery + " ORDER BY [BrandTypeName]") });
+            return _dbConnectionInfo.getList<BrandTypeDto>(conUser, BrandTypeQuery + " ORDER BY [BrandTypeName]");
         }
 
         public Task<FunctionResponse> getBrandTypePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -29,12 +29,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getCategoryList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<CATEGORY>(CategoryQuery + " WHERE ISNULL([STATUS], 1) = 1 ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList<CATEGORY>(conUser, CategoryQuery + " WHERE ISNULL([STATUS], 1) = 1 ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getAllCategoryList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<CATEGORY>(CategoryQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList<CATEGORY>(conUser, CategoryQuery + " ORDER BY [NAME]");
         }
 
         /// <summary>

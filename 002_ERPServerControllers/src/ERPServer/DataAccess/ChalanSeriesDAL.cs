@@ -25,7 +25,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllChalanSeries(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<ChalanSeriesDTO>(SeriesQuery + " ORDER BY [VName]") });
+            return _dbConnectionInfo.getList<ChalanSeriesDTO>(conUser, SeriesQuery + " ORDER BY [VName]");
         }
 
         public Task<FunctionResponse> getChalanSeriesPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
@@ -35,7 +35,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getChalanSeriesByVoucherType(ConnectingUser conUser, string vType)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<ChalanSeriesDTO>(SeriesQuery + " WHERE [VType] = @vType ORDER BY [VName]", new { vType }) });
+            return _dbConnectionInfo.getList<ChalanSeriesDTO>(conUser, SeriesQuery + " WHERE [VType] = @vType ORDER BY [VName]", new { vType });
         }
 
         public Task<FunctionResponse> deleteChalanSeries(ConnectingUser conUser, string groupId)

@@ -21,8 +21,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getClaimTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<ClaimTypeDto>(ClaimTypeQuery + " ORDER BY [ClaimTypeName]") });
+            return _dbConnectionInfo.getList<ClaimTypeDto>(conUser, ClaimTypeQuery + " ORDER BY [ClaimTypeName]");
         }
 
         public Task<FunctionResponse> getClaimTypePagedList(ConnectingUser conUser, PagedQueryRequestDto query)

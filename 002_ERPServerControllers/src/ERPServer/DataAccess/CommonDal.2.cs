@@ -132,16 +132,16 @@ namespace ERPServer.DataAccess
             var fromDate = DateField(filter, "fromDate") ?? FirstSqlDate;
             var toDate = (DateField(filter, "toDate") ?? DateTime.MaxValue.Date.AddDays(-1)).Date.AddDays(1);
             string voucherType = NullIfEmpty(Field(filter, "VoucherType"));
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
+            return _dbConnectionInfo.getList(user,
                 "SELECT * FROM TRNMAIN WHERE CAST(TRNDATE AS DATE) >= @fromDate AND CAST(TRNDATE AS DATE) < @toDate AND (@voucherType IS NULL OR VoucherType = @voucherType) ORDER BY TRNDATE, VCHRNO",
-                new { fromDate, toDate, voucherType })));
+                new { fromDate, toDate, voucherType });
         }
 
         /// <summary>The units (base and alternate) of the bill's items.</summary>
         public Task<FunctionResponse> getBillUnits(ConnectingUser user, string vchrno)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(@"SELECT M.MCODE, M.BASEUNIT UNIT, 1 CONFACTOR FROM MENUITEM M WHERE M.MCODE IN (SELECT MCODE FROM TRNPROD WHERE VCHRNO = @vchrno)
-                UNION SELECT A.MCODE, A.ALTUNIT, A.CONFACTOR FROM MULTIALTUNIT A WHERE ISNULL(A.ISDISCONTINUE, 0) = 0 AND A.MCODE IN (SELECT MCODE FROM TRNPROD WHERE VCHRNO = @vchrno)", new { vchrno })));
+            return _dbConnectionInfo.getList(user, @"SELECT M.MCODE, M.BASEUNIT UNIT, 1 CONFACTOR FROM MENUITEM M WHERE M.MCODE IN (SELECT MCODE FROM TRNPROD WHERE VCHRNO = @vchrno)
+                UNION SELECT A.MCODE, A.ALTUNIT, A.CONFACTOR FROM MULTIALTUNIT A WHERE ISNULL(A.ISDISCONTINUE, 0) = 0 AND A.MCODE IN (SELECT MCODE FROM TRNPROD WHERE VCHRNO = @vchrno)", new { vchrno });
         }
 
         /// <summary>Fails when a voucher already reverses the bill (REFBILL).</summary>
@@ -169,7 +169,7 @@ namespace ERPServer.DataAccess
         /// <summary>The vouchers that reverse the voucher.</summary>
         public Task<FunctionResponse> getReverseInvoice(ConnectingUser user, string voucherNo)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM TRNMAIN WHERE REFBILL = @voucherNo", new { voucherNo })));
+            return _dbConnectionInfo.getList(user, "SELECT * FROM TRNMAIN WHERE REFBILL = @voucherNo", new { voucherNo });
         }
 
         /// <summary>Closes the voucher by force, with the reason in REMARKS.</summary>
@@ -300,7 +300,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getWarrantyInfoList(ConnectingUser user, string IMEINO)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM WARRANTYINFO WHERE IMEINO = @IMEINO", new { IMEINO })));
+            return _dbConnectionInfo.getList(user, "SELECT * FROM WARRANTYINFO WHERE IMEINO = @IMEINO", new { IMEINO });
         }
 
         // ---- items ----
@@ -318,7 +318,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getStockBatchMCodeWise(ConnectingUser user, string mcode)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(StockQuery + StockGroup, new { mcode })));
+            return _dbConnectionInfo.getList(user, StockQuery + StockGroup, new { mcode });
         }
 
         /// <summary>The item with its stock; with a voucher, result2 holds the item's lines on it.</summary>
@@ -348,16 +348,16 @@ namespace ERPServer.DataAccess
         /// <summary>The brands of the items of the main category.</summary>
         public Task<FunctionResponse> getBrandDisplay(ConnectingUser user, string mcat)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<string>(
-                "SELECT DISTINCT B.BRAND FROM MULTIBRANDMODEL B INNER JOIN MENUITEM M ON M.MCODE = B.MCODE WHERE M.MCAT = @mcat ORDER BY B.BRAND", new { mcat })));
+            return _dbConnectionInfo.getList<string>(user,
+                "SELECT DISTINCT B.BRAND FROM MULTIBRANDMODEL B INNER JOIN MENUITEM M ON M.MCODE = B.MCODE WHERE M.MCAT = @mcat ORDER BY B.BRAND", new { mcat });
         }
 
         /// <summary>Each batch with its stock, for the stock variance count.</summary>
         public Task<FunctionResponse> getBatchListinStockVarianceAsync(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(@"SELECT P.ID BATCHID, P.MCODE, M.DESCA, P.BATCHCODE BATCH, P.EXPDATE, ISNULL(SUM(S.INQTY - S.OUTQTY), 0) STOCK
+            return _dbConnectionInfo.getList(user, @"SELECT P.ID BATCHID, P.MCODE, M.DESCA, P.BATCHCODE BATCH, P.EXPDATE, ISNULL(SUM(S.INQTY - S.OUTQTY), 0) STOCK
                 FROM BATCHPRICE_MASTER P INNER JOIN MENUITEM M ON M.MCODE = P.MCODE LEFT JOIN STOCKSUMMARY S ON S.BATCHID = P.ID
-                GROUP BY P.ID, P.MCODE, M.DESCA, P.BATCHCODE, P.EXPDATE ORDER BY P.MCODE, P.ID")));
+                GROUP BY P.ID, P.MCODE, M.DESCA, P.BATCHCODE, P.EXPDATE ORDER BY P.MCODE, P.ID");
         }
 
         /// <summary>The item's stock less what the orders not delivered yet hold.</summary>
@@ -406,7 +406,7 @@ namespace ERPServer.DataAccess
         /// <summary>The divisions with their accounts.</summary>
         public Task<FunctionResponse> getAccListDivision(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT D.INITIAL DIVISION, D.NAME, D.ACID, A.ACNAME FROM DIVISION D LEFT JOIN RMD_ACLIST A ON A.ACID = D.ACID ORDER BY D.INITIAL")));
+            return _dbConnectionInfo.getList(user, "SELECT D.INITIAL DIVISION, D.NAME, D.ACID, A.ACNAME FROM DIVISION D LEFT JOIN RMD_ACLIST A ON A.ACID = D.ACID ORDER BY D.INITIAL");
         }
 
         private Task<FunctionResponse> GstSummary(ConnectingUser user, string groupBy, string condition, DateTime startDate, DateTime endDate, object param)
@@ -416,7 +416,7 @@ namespace ERPServer.DataAccess
             values.Add("endDate", endDate.Date.AddDays(1));
             string select = groupBy == null ? "SELECT * FROM (" + BillLines + ") AS L WHERE " + condition + " ORDER BY TRNDATE, VCHRNO"
                 : "SELECT " + groupBy + ", COUNT(DISTINCT VCHRNO) BILLS, SUM(AMOUNT) AMOUNT, SUM(GSTAMNT) GSTAMNT FROM (" + BillLines + ") AS L WHERE " + condition + " GROUP BY " + groupBy + " ORDER BY " + groupBy;
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(select, values)));
+            return _dbConnectionInfo.getList(user, select, values);
         }
 
         /// <summary>The GST of the bill lines of the period by GST type.</summary>
@@ -463,8 +463,8 @@ namespace ERPServer.DataAccess
 
         private Task<FunctionResponse> ProformasExpiring(ConnectingUser user, DateTime day)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT * FROM INVMAIN WHERE CAST(EXPDATE AS DATE) >= @day AND CAST(EXPDATE AS DATE) < @next AND ISNULL(APPROVALSTATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) })));
+            return _dbConnectionInfo.getList(user,
+                "SELECT * FROM INVMAIN WHERE CAST(EXPDATE AS DATE) >= @day AND CAST(EXPDATE AS DATE) < @next AND ISNULL(APPROVALSTATUS, '') <> 'REVERSED' ORDER BY VCHRNO", new { day, next = day.AddDays(1) });
         }
 
         public Task<FunctionResponse> getTodayExpirePerforma(ConnectingUser user)
@@ -491,7 +491,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSchemeListMaster(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM SCHEME ORDER BY SchemeName")));
+            return _dbConnectionInfo.getList(user, "SELECT * FROM SCHEME ORDER BY SchemeName");
         }
 
         // ---- user choices, settings, approvals ----
@@ -555,8 +555,8 @@ namespace ERPServer.DataAccess
         /// <summary>The rights of the user's role.</summary>
         public Task<FunctionResponse> getRoleUserRights(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT R.* FROM USERRIGHTS R INNER JOIN USERPROFILES U ON U.ROLE = R.ROLE WHERE U.USERNAME = @user", new { user.user })));
+            return _dbConnectionInfo.getList(user,
+                "SELECT R.* FROM USERRIGHTS R INNER JOIN USERPROFILES U ON U.ROLE = R.ROLE WHERE U.USERNAME = @user", new { user.user });
         }
 
         public Task<FunctionResponse> getSettings(ConnectingUser user)

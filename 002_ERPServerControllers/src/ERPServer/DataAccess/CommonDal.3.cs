@@ -22,7 +22,7 @@ namespace ERPServer.DataAccess
     {
         private Task<FunctionResponse> Rows(ConnectingUser user, string sql, object param = null)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(sql, param)));
+            return _dbConnectionInfo.getList(user, sql, param);
         }
 
         private Task<FunctionResponse> Table(ConnectingUser user, string name, string sql)

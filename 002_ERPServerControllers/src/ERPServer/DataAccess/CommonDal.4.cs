@@ -47,8 +47,8 @@ namespace ERPServer.DataAccess
         /// <summary>The stockists the officer (SALESHIERARCHY_MASTER.ID) looks after.</summary>
         public Task<FunctionResponse> getStockiest(ConnectingUser user, string SOCODE)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(@"SELECT S.ACID, A.ACNAME, S.SOCODE, S.COMPANYID FROM SALESHIERARCHY_ACLIST S
-                LEFT JOIN RMD_ACLIST A ON A.ACID = S.ACID WHERE S.SOCODE = @SOCODE ORDER BY A.ACNAME", new { SOCODE })));
+            return _dbConnectionInfo.getList(user, @"SELECT S.ACID, A.ACNAME, S.SOCODE, S.COMPANYID FROM SALESHIERARCHY_ACLIST S
+                LEFT JOIN RMD_ACLIST A ON A.ACID = S.ACID WHERE S.SOCODE = @SOCODE ORDER BY A.ACNAME", new { SOCODE });
         }
 
         public Task<FunctionResponse> addStockiestData(ConnectingUser user, object param)
@@ -73,8 +73,8 @@ namespace ERPServer.DataAccess
         /// <summary>The officers of the customer.</summary>
         public Task<FunctionResponse> getSalesHierarchy(ConnectingUser user, string ACID)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(@"SELECT M.ID, M.CODE, M.NAME, M.TYPE, M.PARENT, S.ACID, S.COMPANYID FROM SALESHIERARCHY_ACLIST S
-                INNER JOIN SALESHIERARCHY_MASTER M ON M.ID = S.SOCODE WHERE S.ACID = @ACID ORDER BY M.NAME", new { ACID })));
+            return _dbConnectionInfo.getList(user, @"SELECT M.ID, M.CODE, M.NAME, M.TYPE, M.PARENT, S.ACID, S.COMPANYID FROM SALESHIERARCHY_ACLIST S
+                INNER JOIN SALESHIERARCHY_MASTER M ON M.ID = S.SOCODE WHERE S.ACID = @ACID ORDER BY M.NAME", new { ACID });
         }
 
         // ---- customer look-ups ----
@@ -141,8 +141,8 @@ namespace ERPServer.DataAccess
 
         private Task<FunctionResponse> Distinct(ConnectingUser user, string column)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<string>(
-                $"SELECT DISTINCT {column} FROM SEGMENT_SUBBRAND_PACKAGE WHERE ISNULL({column}, '') <> '' ORDER BY {column}")));
+            return _dbConnectionInfo.getList<string>(user,
+                $"SELECT DISTINCT {column} FROM SEGMENT_SUBBRAND_PACKAGE WHERE ISNULL({column}, '') <> '' ORDER BY {column}");
         }
 
         public Task<FunctionResponse> getSegmentData(ConnectingUser user) => Distinct(user, "SEGMENT");
@@ -155,9 +155,9 @@ namespace ERPServer.DataAccess
 
         private Task<FunctionResponse> Channels(ConnectingUser user, string type, string parent)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<ChannelHierarchy>(@"SELECT ChannelCode, ChannelName, ParentChannelCode, ChannelSubTypeCode,
+            return _dbConnectionInfo.getList<ChannelHierarchy>(user, @"SELECT ChannelCode, ChannelName, ParentChannelCode, ChannelSubTypeCode,
                 STATUS, STAMP, CreateBy AS CreatedBy, UpdatedBy, ChannelType FROM CHANNEL WHERE ChannelType = @type AND (@parent IS NULL OR ParentChannelCode = @parent) ORDER BY ChannelName",
-                new { type, parent })));
+                new { type, parent });
         }
 
         public Task<FunctionResponse> getSegment(ConnectingUser user) => Channels(user, "Segment", null);
@@ -252,8 +252,8 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> checkForceClosedVoucher(ConnectingUser user, dynamic data)
         {
             string type = Field(data, "VoucherType");
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<string>(
-                "SELECT VCHRNO FROM TRNMAIN WHERE FORCECLOSED = 1 AND VoucherType = @type ORDER BY VCHRNO", new { type })));
+            return _dbConnectionInfo.getList<string>(user,
+                "SELECT VCHRNO FROM TRNMAIN WHERE FORCECLOSED = 1 AND VoucherType = @type ORDER BY VCHRNO", new { type });
         }
 
         // ---- item look-ups ----
@@ -325,7 +325,7 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> viewPIWiseBranchTransferOutVoucherData(ConnectingUser user, dynamic VoucherObj)
         {
             string vchrno = Field(VoucherObj, "VCHRNO");
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM RMD_TRNMAIN WHERE REFBILL = @vchrno", new { vchrno })));
+            return _dbConnectionInfo.getList(user, "SELECT * FROM RMD_TRNMAIN WHERE REFBILL = @vchrno", new { vchrno });
         }
 
         /// <summary>The purchase invoice's voucher with its lines.</summary>

@@ -40,7 +40,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllRateGroupList(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<RateGroup>("SELECT RateGroupID, RateGroupName, DIVISION FROM RATEGROUP ORDER BY RateGroupName")));
+            return _dbConnectionInfo.getList<RateGroup>(user, "SELECT RateGroupID, RateGroupName, DIVISION FROM RATEGROUP ORDER BY RateGroupName");
         }
 
         public Task<FunctionResponse> getRateGroupByID(ConnectingUser user, FunctionRequest<RateGroupID> queryObj)
@@ -65,8 +65,8 @@ namespace ERPServer.DataAccess
         /// <summary>The rate groups of the division, which the report names to choose from.</summary>
         public Task<FunctionResponse> GetRateGroupReportList(ConnectingUser user, string REPORTNAME, string DIVISION)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync<RateGroup>(
-                "SELECT RateGroupID, RateGroupName, DIVISION FROM RATEGROUP WHERE DIVISION = @DIVISION ORDER BY RateGroupName", new { DIVISION })));
+            return _dbConnectionInfo.getList<RateGroup>(user,
+                "SELECT RateGroupID, RateGroupName, DIVISION FROM RATEGROUP WHERE DIVISION = @DIVISION ORDER BY RateGroupName", new { DIVISION });
         }
     }
 }

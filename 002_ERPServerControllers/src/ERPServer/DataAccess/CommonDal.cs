@@ -131,15 +131,15 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getItemList(ConnectingUser user, string tableName, string columns, VoucherTypeClass voucherType, dynamic OrderBy = null)
         {
             string sql = "SELECT " + columns + " FROM " + tableName + _dbConnectionInfo.generateWhereClause(voucherType) + _dbConnectionInfo.generateOrderByClause(OrderBy);
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(sql)));
+            return _dbConnectionInfo.getList(user, sql);
         }
 
         /// <summary>The opening stock of the user's division in the current fiscal year.</summary>
         public Task<FunctionResponse> loadOpeingDataAsync(ConnectingUser user)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
+            return _dbConnectionInfo.getList(user,
                 "SELECT * FROM OPENINGSTOCK WHERE PhiscalID = @PhiscalID AND DIVISION = @DIVISION",
-                new { user.userProfile.CompanyInfo.PhiscalID, DIVISION = user.userProfile.userDivision })));
+                new { user.userProfile.CompanyInfo.PhiscalID, DIVISION = user.userProfile.userDivision });
         }
 
         public FunctionResponse getVTypeList(ConnectingUser user, int vType)
@@ -350,9 +350,9 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getBatchListOfItem(ConnectingUser user, string mcode, string[] warehouses, bool onlynonexpireditem, string warehouse)
         {
             var types = warehouses.SelectMany(w => w.Split(new[] { "','" }, StringSplitOptions.None)).ToList();
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(StockQuery
+            return _dbConnectionInfo.getList(user, StockQuery
                 + " AND (W.WarehouseType IN @types OR S.WAREHOUSE = @warehouse) AND (@onlynonexpireditem = 0 OR P.EXPDATE IS NULL OR P.EXPDATE >= GETDATE())" + StockGroup,
-                new { mcode, types, warehouse, onlynonexpireditem })));
+                new { mcode, types, warehouse, onlynonexpireditem });
         }
 
         public Task<FunctionResponse> getProdcutDetailsOfItem(ConnectingUser user, List<ProductDetail> productDetails)
@@ -370,9 +370,9 @@ namespace ERPServer.DataAccess
         /// <summary>The stock changed since the date (all where none is given).</summary>
         public Task<FunctionResponse> GetStocks(ConnectingUser user, DateTime? lastPulledDate)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
+            return _dbConnectionInfo.getList(user,
                 "SELECT MCODE, WAREHOUSE, BATCHID, BC, SUM(INQTY - OUTQTY) STOCK, MAX(STAMP) STAMP FROM STOCKSUMMARY GROUP BY MCODE, WAREHOUSE, BATCHID, BC HAVING (@lastPulledDate IS NULL OR MAX(STAMP) >= @lastPulledDate)",
-                new { lastPulledDate })));
+                new { lastPulledDate });
         }
 
         /// <summary>Whether any voucher line moved the item's batch.</summary>
@@ -385,8 +385,8 @@ namespace ERPServer.DataAccess
         /// <summary>The batches in stock in the division (and branch) with their schemes.</summary>
         public Task<FunctionResponse> SchemeWithBatch(ConnectingUser user, string mcode, string division, string branch)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                StockQuery + " AND S.DIVISION = @division AND (@branch IS NULL OR S.BRANCH = @branch)" + StockGroup, new { mcode, division, branch })));
+            return _dbConnectionInfo.getList(user,
+                StockQuery + " AND S.DIVISION = @division AND (@branch IS NULL OR S.BRANCH = @branch)" + StockGroup, new { mcode, division, branch });
         }
 
         // ---- item pick lists ----
@@ -467,8 +467,8 @@ namespace ERPServer.DataAccess
             if (values.Keys.Any(k => !k.All(c => char.IsLetterOrDigit(c) || c == '_')))
                 return Task.FromResult(Error("Invalid filter"));
             string where = string.Concat(values.Keys.Select(k => " AND [" + k + "] = @" + k));
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
-                "SELECT MCODE, DESCA, MGROUP, SUPCODE, PTYPE, BASEUNIT FROM MENUITEM WHERE ISNULL(DISCONTINUE, 0) = 0" + where, new DynamicParameters(values))));
+            return _dbConnectionInfo.getList(user,
+                "SELECT MCODE, DESCA, MGROUP, SUPCODE, PTYPE, BASEUNIT FROM MENUITEM WHERE ISNULL(DISCONTINUE, 0) = 0" + where, new DynamicParameters(values));
         }
 
         // ---- barcodes ----
@@ -548,7 +548,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getTransporterMaster(ConnectingUser user, string tableName)
         {
-            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync("SELECT * FROM " + tableName + " ORDER BY NAME")));
+            return _dbConnectionInfo.getList(user, "SELECT * FROM " + tableName + " ORDER BY NAME");
         }
 
         /// <summary>Whether any transporter is kept.</summary>

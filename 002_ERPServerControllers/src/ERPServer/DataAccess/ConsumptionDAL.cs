@@ -63,14 +63,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllConsumption(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(ConsumptionQuery + " ORDER BY [TRNDATE] DESC, [VCHRNO]") });
+            return _dbConnectionInfo.getList(conUser, ConsumptionQuery + " ORDER BY [TRNDATE] DESC, [VCHRNO]");
         }
 
         public Task<FunctionResponse> getAllMcodeNAME(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [MCODE], [DESCA] FROM [dbo].[MENUITEM] ORDER BY [DESCA]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [MCODE], [DESCA] FROM [dbo].[MENUITEM] ORDER BY [DESCA]");
         }
 
         public Task<FunctionResponse> getAllMenuItemPaged(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -29,7 +29,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getDefaultReportFormatList(ConnectingUser user)
         {
-            return _db.Run(user, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<DefaultReportFormat>(FormatQuery + " ORDER BY [ReportName]") });
+            return _db.getList<DefaultReportFormat>(user, FormatQuery + " ORDER BY [ReportName]");
         }
 
         public Task<FunctionResponse> getDefaultReportFormatByNameAsync(ConnectingUser user, string ReportName)

@@ -81,14 +81,12 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getSalesModeList(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT DISTINCT [TRNMODE] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE 'TI%' AND [TRNMODE] IS NOT NULL ORDER BY [TRNMODE]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT DISTINCT [TRNMODE] FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE 'TI%' AND [TRNMODE] IS NOT NULL ORDER BY [TRNMODE]");
         }
 
         public Task<FunctionResponse> getGRNList(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [VCHRNO], [TRNDATE], [REFBILL], [SUPPLIER], [WAREHOUSE], [REMARKS] FROM [dbo].[GRNMAIN] ORDER BY [TRNDATE] DESC, [VCHRNO]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [VCHRNO], [TRNDATE], [REFBILL], [SUPPLIER], [WAREHOUSE], [REMARKS] FROM [dbo].[GRNMAIN] ORDER BY [TRNDATE] DESC, [VCHRNO]");
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getFreeStockList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<FreeStockDto>(FreeStockQuery + " ORDER BY [PRODUCTNAME], [BATCH]") });
+            return _dbConnectionInfo.getList<FreeStockDto>(conUser, FreeStockQuery + " ORDER BY [PRODUCTNAME], [BATCH]");
         }
 
         /// <summary>

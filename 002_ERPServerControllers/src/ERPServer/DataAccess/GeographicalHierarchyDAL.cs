@@ -21,12 +21,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getGeographicalHierarchyList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<GeographicalHierarchyDto>(GeographyQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList<GeographicalHierarchyDto>(conUser, GeographyQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getProductCategoryLine(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [PCL], [PCLNAME] FROM [dbo].[PCL] ORDER BY [PCLNAME]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [PCL], [PCLNAME] FROM [dbo].[PCL] ORDER BY [PCLNAME]");
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getPerformaList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(PerformaQuery + " ORDER BY I.[TRNDATE] DESC, I.[VCHRNO]") });
+            return _dbConnectionInfo.getList(conUser, PerformaQuery + " ORDER BY I.[TRNDATE] DESC, I.[VCHRNO]");
         }
 
         public Task<FunctionResponse> getPerformaPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -51,8 +51,7 @@ namespace ERPServer.DataAccess
 
         public async Task<FunctionResponse> getIncentiveMetricsById(ConnectingUser conUser, string incentiveId, string year, string month)
         {
-            return WithMessage(await _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(MetricsQuery + " WHERE [INCENTIVEID] = @incentiveId AND [YEAR] = @year AND [MONTH] = @month ORDER BY [METRICNAME]", new { incentiveId, year, month }) }));
+            return WithMessage(await _dbConnectionInfo.getList(conUser, MetricsQuery + " WHERE [INCENTIVEID] = @incentiveId AND [YEAR] = @year AND [MONTH] = @month ORDER BY [METRICNAME]", new { incentiveId, year, month }));
         }
 
         public async Task<FunctionResponse> deleteIncentiveMetrics(ConnectingUser conUser, string metricsId, string year, int month)

@@ -19,8 +19,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getIndentList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(IndentQuery + " ORDER BY [TRNDATE] DESC, [VCHRNO]") });
+            return _dbConnectionInfo.getList(conUser, IndentQuery + " ORDER BY [TRNDATE] DESC, [VCHRNO]");
         }
 
         /// <summary>

@@ -33,14 +33,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllSetCalender(ConnectingUser conUser, string phiscalId)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(CalenderQuery + " WHERE [PhiscalID] = @phiscalId ORDER BY [CALENDERDATE], [LEVELID]", new { phiscalId }) });
+            return _dbConnectionInfo.getList(conUser, CalenderQuery + " WHERE [PhiscalID] = @phiscalId ORDER BY [CALENDERDATE], [LEVELID]", new { phiscalId });
         }
 
         public Task<FunctionResponse> getSetCalenderByMonth(ConnectingUser conUser, string levelId, string phiscalId, int month, int year)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(CalenderQuery + " WHERE [LEVELID] = @levelId AND [PhiscalID] = @phiscalId AND [MONTH] = @month AND [YEAR] = @year ORDER BY [CALENDERDATE]", new { levelId, phiscalId, month, year }) });
+            return _dbConnectionInfo.getList(conUser, CalenderQuery + " WHERE [LEVELID] = @levelId AND [PhiscalID] = @phiscalId AND [MONTH] = @month AND [YEAR] = @year ORDER BY [CALENDERDATE]", new { levelId, phiscalId, month, year });
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getVoucherItemsForLoadChart(ConnectingUser conUser, string voucherNo)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<SalesVoucherItem>(ItemQuery + " WHERE [VCHRNO] = @voucherNo", new { voucherNo }) });
+            return _dbConnectionInfo.getList<SalesVoucherItem>(conUser, ItemQuery + " WHERE [VCHRNO] = @voucherNo", new { voucherNo });
         }
 
         public Task<FunctionResponse> getLoadChartVoucherPagedList(ConnectingUser conUser, PagedQueryRequestDto query)

@@ -49,12 +49,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getLocationNameList(ConnectingUser conUser, string TYPE)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<string>("SELECT [NAME] FROM [dbo].[LOCATION] WHERE [TYPE] = @TYPE ORDER BY [NAME]", new { TYPE }) });
+            return _dbConnectionInfo.getList<string>(conUser, "SELECT [NAME] FROM [dbo].[LOCATION] WHERE [TYPE] = @TYPE ORDER BY [NAME]", new { TYPE });
         }
 
         public Task<FunctionResponse> getLocationGroupList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<string>("SELECT DISTINCT [LOCATIONGROUP] FROM [dbo].[LOCATION] WHERE [LOCATIONGROUP] IS NOT NULL ORDER BY [LOCATIONGROUP]") });
+            return _dbConnectionInfo.getList<string>(conUser, "SELECT DISTINCT [LOCATIONGROUP] FROM [dbo].[LOCATION] WHERE [LOCATIONGROUP] IS NOT NULL ORDER BY [LOCATIONGROUP]");
         }
     }
 }

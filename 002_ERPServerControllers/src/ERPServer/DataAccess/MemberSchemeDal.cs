@@ -19,7 +19,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getMemberSchemeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(MemberSchemeQuery + " ORDER BY [SCHEMENAME]") });
+            return _dbConnectionInfo.getList(conUser, MemberSchemeQuery + " ORDER BY [SCHEMENAME]");
         }
 
         public Task<FunctionResponse> saveMemberScheme(ConnectingUser conUser, object param)

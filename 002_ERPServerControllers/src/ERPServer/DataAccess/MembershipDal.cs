@@ -20,7 +20,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getMembershipList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<Membership>(MembershipQuery + " ORDER BY [MembershipName]") });
+            return _dbConnectionInfo.getList<Membership>(conUser, MembershipQuery + " ORDER BY [MembershipName]");
         }
 
         public Task<FunctionResponse> saveMembership(ConnectingUser conUser, FunctionRequest<Membership> param)

@@ -24,7 +24,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getMerchandiserList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(MerchandiserQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList(conUser, MerchandiserQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getMerchandiserMaster(ConnectingUser conUser, string MERCHANDISERID, string DMCODE)

@@ -36,8 +36,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getnormsetting(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(ReceipeQuery + " ORDER BY M.[DESCA]") });
+            return _dbConnectionInfo.getList(conUser, ReceipeQuery + " ORDER BY M.[DESCA]");
         }
 
         /// <summary>
@@ -112,8 +111,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> CheckReceipe(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<string>("SELECT DISTINCT [MCODE] FROM [dbo].[RECEIPE_MAIN]") });
+            return _dbConnectionInfo.getList<string>(conUser, "SELECT DISTINCT [MCODE] FROM [dbo].[RECEIPE_MAIN]");
         }
 
         /// <summary>
@@ -131,8 +129,7 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getReceipeProdList(ConnectingUser conUser, object data)
         {
             string mcode = (string)JObject.FromObject(data)["data"]["MCODE"];
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(ProdQuery + " JOIN [dbo].[RECEIPE_MAIN] R ON R.[ENOID] = P.[ENOID] WHERE R.[MCODE] = @mcode", new { mcode }) });
+            return _dbConnectionInfo.getList(conUser, ProdQuery + " JOIN [dbo].[RECEIPE_MAIN] R ON R.[ENOID] = P.[ENOID] WHERE R.[MCODE] = @mcode", new { mcode });
         }
 
         public Task<FunctionResponse> getMenuItemList(ConnectingUser conUser, PagedQueryRequestDto query)

@@ -21,7 +21,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getOrganizationHierarchyList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<OrganizationHierarchyDto>(OrganizationQuery + " ORDER BY [OrgName]") });
+            return _dbConnectionInfo.getList<OrganizationHierarchyDto>(conUser, OrganizationQuery + " ORDER BY [OrgName]");
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getOranizationHierarchyParentList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [OrgCode], [OrgName] FROM [dbo].[ORGANIZATIONHIERARCHY] ORDER BY [OrgName]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [OrgCode], [OrgName] FROM [dbo].[ORGANIZATIONHIERARCHY] ORDER BY [OrgName]");
         }
 
         public Task<FunctionResponse> getOrganizationHierarchyPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

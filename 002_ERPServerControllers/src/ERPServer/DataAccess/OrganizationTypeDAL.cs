@@ -21,7 +21,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getOrganizationTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<OrganizationTypeMasterDto>(OrganizationTypeQuery + " ORDER BY [OrgTypeName]") });
+            return _dbConnectionInfo.getList<OrganizationTypeMasterDto>(conUser, OrganizationTypeQuery + " ORDER BY [OrgTypeName]");
         }
 
         public Task<FunctionResponse> getOrganizationTypePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -18,7 +18,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getPTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [PTYPEID], [PTYPENAME], [STATUS] FROM [dbo].[PTYPE] ORDER BY [PTYPENAME]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [PTYPEID], [PTYPENAME], [STATUS] FROM [dbo].[PTYPE] ORDER BY [PTYPENAME]");
         }
 
         /// <summary>

@@ -21,12 +21,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getPointSettingList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(PointQuery + " ORDER BY p.[PointSettingID]") });
+            return _dbConnectionInfo.getList(conUser, PointQuery + " ORDER BY p.[PointSettingID]");
         }
 
         public Task<FunctionResponse> getMemberShipCategoryList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [MembershipID], [MembershipName] FROM [dbo].[MEMBERSHIP] ORDER BY [MembershipName]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [MembershipID], [MembershipName] FROM [dbo].[MEMBERSHIP] ORDER BY [MembershipName]");
         }
 
         public Task<FunctionResponse> getPointSettingPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

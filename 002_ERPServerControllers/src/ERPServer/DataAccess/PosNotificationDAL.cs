@@ -26,8 +26,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getNotificationList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(NotificationQuery + " ORDER BY [TIMESTAMP] DESC", new { company = Company(conUser) }) });
+            return _dbConnectionInfo.getList(conUser, NotificationQuery + " ORDER BY [TIMESTAMP] DESC", new { company = Company(conUser) });
         }
 
         public Task<FunctionResponse> getNotificationPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -27,7 +27,7 @@ namespace ERPServer.DataAccess
 
         private Task<FunctionResponse> Query(ConnectingUser user, string sql, object param = null)
         {
-            return _dbConnectionInfo.Run(user, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(sql, param) });
+            return _dbConnectionInfo.getList(user, sql, param);
         }
 
         private Task<FunctionResponse> Scalar<T>(ConnectingUser user, string sql, object param)

@@ -47,7 +47,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> GetEntries<TEntry>(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<TEntry>(EntryQuery + $" ORDER BY [GroupId], [{_code}]") });
+            return _dbConnectionInfo.getList<TEntry>(conUser, EntryQuery + $" ORDER BY [GroupId], [{_code}]");
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getReportColumnFormate(ConnectingUser user, string reportName)
         {
-            return _db.Run(user, async con => Ok(await con.QueryAsync<ReportColumnFormat>(ColumnFormatQuery + " WHERE [REPORTNAME] = @reportName ORDER BY [SNO]", new { reportName })));
+            return _db.getList<ReportColumnFormat>(user, ColumnFormatQuery + " WHERE [REPORTNAME] = @reportName ORDER BY [SNO]", new { reportName });
         }
 
         public FunctionResponse saveReportColumnFormat(ConnectingUser user, List<ReportColumnFormat> formats)
@@ -313,32 +313,32 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getLedgerVoucherData(ConnectingUser user, string DATE1, string DATE2, string ACID, string DIV, string summaryReport, string type)
         {
-            return _db.Run(user, async con => Ok(await con.QueryAsync(
+            return _db.getList(user,
                 "SELECT M.[TRNDATE], T.[VCHRNO], M.[BILLTO], M.[DIVISION], T.[DRAMNT], T.[CRAMNT] FROM [dbo].[TRNTRAN] T JOIN [dbo].[TRNMAIN] M ON M.[VCHRNO] = T.[VCHRNO] " +
                 "WHERE T.[A_ACID] = @ACID AND M.[TRNDATE] >= @DATE1 AND M.[TRNDATE] <= @DATE2 AND (@DIV IS NULL OR @DIV = '' OR M.[DIVISION] = @DIV) ORDER BY M.[TRNDATE], T.[VCHRNO]",
-                new { ACID, DATE1 = DateTime.Parse(DATE1), DATE2 = DateTime.Parse(DATE2).Date.AddDays(1).AddTicks(-1), DIV })));
+                new { ACID, DATE1 = DateTime.Parse(DATE1), DATE2 = DateTime.Parse(DATE2).Date.AddDays(1).AddTicks(-1), DIV });
         }
 
         /// <summary>The vouchers of a type (the voucher number's prefix) between two dates.</summary>
         public Task<FunctionResponse> getVoucherRegisterData(ConnectingUser user, string VTYPE, string DATE1, string DATE2, string SHOWNARATION, string DIV)
         {
             string remarks = SHOWNARATION == "1" || string.Equals(SHOWNARATION, "true", StringComparison.OrdinalIgnoreCase) ? ", [REMARKS]" : "";
-            return _db.Run(user, async con => Ok(await con.QueryAsync(
+            return _db.getList(user,
                 "SELECT [TRNDATE], [VCHRNO], [BILLTO], [DIVISION], [NETAMNT]" + remarks + " FROM [dbo].[TRNMAIN] WHERE [VCHRNO] LIKE @VTYPE AND [TRNDATE] >= @DATE1 AND [TRNDATE] <= @DATE2 AND (@DIV IS NULL OR @DIV = '' OR [DIVISION] = @DIV) ORDER BY [TRNDATE], [VCHRNO]",
-                new { VTYPE = (VTYPE ?? "") + "%", DATE1 = DateTime.Parse(DATE1), DATE2 = DateTime.Parse(DATE2).Date.AddDays(1).AddTicks(-1), DIV })));
+                new { VTYPE = (VTYPE ?? "") + "%", DATE1 = DateTime.Parse(DATE1), DATE2 = DateTime.Parse(DATE2).Date.AddDays(1).AddTicks(-1), DIV });
         }
 
         /// <summary>Debit and credit totals of each account whose group (by ACID prefix) sits under parents.</summary>
         private Task<FunctionResponse> AccountTotals(ConnectingUser user, object param, string parents)
         {
             string div = Value(param, "DIV") ?? Value(param, "DIVISION");
-            return _db.Run(user, async con => Ok(await con.QueryAsync(
+            return _db.getList(user,
                 "SELECT A.[ACID], A.[ACNAME], SUM(ISNULL(T.[DRAMNT], 0)) AS DRAMNT, SUM(ISNULL(T.[CRAMNT], 0)) AS CRAMNT, SUM(ISNULL(T.[DRAMNT], 0) - ISNULL(T.[CRAMNT], 0)) AS BALANCE " +
                 "FROM [dbo].[TRNTRAN] T JOIN [dbo].[TRNMAIN] M ON M.[VCHRNO] = T.[VCHRNO] JOIN [dbo].[RMD_ACLIST] A ON A.[ACID] = T.[A_ACID] " +
                 "WHERE M.[TRNDATE] >= @DATE1 AND M.[TRNDATE] <= @DATE2 AND (@div IS NULL OR M.[DIVISION] = @div)" +
                 (parents == null ? "" : " AND EXISTS (SELECT 1 FROM [dbo].[RMD_ACLIST] G WHERE G.[TYPE] = 'G' AND G.[LEVELS] = 1 AND G.[PARENT] IN " + parents + " AND A.[ACID] LIKE G.[ACID] + '%')") +
                 " GROUP BY A.[ACID], A.[ACNAME] ORDER BY A.[ACID]",
-                new { DATE1 = DateTime.Parse(Value(param, "DATE1")), DATE2 = DateTime.Parse(Value(param, "DATE2")).Date.AddDays(1).AddTicks(-1), div })));
+                new { DATE1 = DateTime.Parse(Value(param, "DATE1")), DATE2 = DateTime.Parse(Value(param, "DATE2")).Date.AddDays(1).AddTicks(-1), div });
         }
 
         public Task<FunctionResponse> getTrialBalanceData(ConnectingUser user, object param) => AccountTotals(user, param, null);
@@ -353,12 +353,12 @@ namespace ERPServer.DataAccess
             string warehouse = Value(param, "WAREHOUSE");
             string mcode = Value(param, "MCODE");
             string date = Value(param, "DATE") ?? Value(param, "DATE2");
-            return _db.Run(user, async con => Ok(await con.QueryAsync(
+            return _db.getList(user,
                 "SELECT S.[MCODE], I.[DESCA], SUM(S.[QTY]) AS STOCK FROM (" +
                 "SELECT [MCODE], [WAREHOUSE], [QUANTITY] AS QTY FROM [dbo].[OPENINGSTOCK] " +
                 "UNION ALL SELECT P.[MCODE], P.[WAREHOUSE], ISNULL(P.[REALQTY_IN], 0) - ISNULL(P.[RealQty], 0) FROM [dbo].[TRNPROD] P JOIN [dbo].[TRNMAIN] M ON M.[VCHRNO] = P.[VCHRNO] WHERE M.[TRNDATE] <= @date" +
                 ") S LEFT JOIN [dbo].[MENUITEM] I ON I.[MCODE] = S.[MCODE] WHERE (@warehouse IS NULL OR S.[WAREHOUSE] = @warehouse) AND (@mcode IS NULL OR S.[MCODE] = @mcode) GROUP BY S.[MCODE], I.[DESCA] ORDER BY S.[MCODE]",
-                new { warehouse, mcode, date = date == null ? DateTime.Now : DateTime.Parse(date).Date.AddDays(1).AddTicks(-1) })));
+                new { warehouse, mcode, date = date == null ? DateTime.Now : DateTime.Parse(date).Date.AddDays(1).AddTicks(-1) });
         }
 
         /// <summary>
@@ -368,13 +368,13 @@ namespace ERPServer.DataAccess
         public Task<FunctionResponse> getStockVarianceRpoert(ConnectingUser user, FunctionRequest<StockVariance> param)
         {
             var f = param?.data ?? new StockVariance();
-            return _db.Run(user, async con => Ok(await con.QueryAsync(
+            return _db.getList(user,
                 "SELECT M.[VCHRNO], M.[TRNDATE], P.[MCODE], SUM(ISNULL(P.[RealQty], 0)) AS SENTQTY, " +
                 "ISNULL((SELECT SUM(ISNULL(R.[REALQTY_IN], 0)) FROM [dbo].[TRNPROD] R JOIN [dbo].[TRNMAIN] RM ON RM.[VCHRNO] = R.[VCHRNO] WHERE RM.[REFBILL] = M.[VCHRNO] AND R.[MCODE] = P.[MCODE]), 0) AS RECEIVEDQTY " +
                 "FROM [dbo].[TRNMAIN] M JOIN [dbo].[TRNPROD] P ON P.[VCHRNO] = M.[VCHRNO] WHERE M.[VCHRNO] LIKE 'TO%' " +
                 "AND (@VCHRNO IS NULL OR M.[VCHRNO] = @VCHRNO) AND (@DIVISION IS NULL OR M.[DIVISION] = @DIVISION) AND (@DATE1 IS NULL OR M.[TRNDATE] >= @DATE1) AND (@DATE2 IS NULL OR M.[TRNDATE] <= @DATE2) " +
                 "GROUP BY M.[VCHRNO], M.[TRNDATE], P.[MCODE] ORDER BY M.[VCHRNO], P.[MCODE]",
-                new { f.VCHRNO, f.DIVISION, DATE1 = f.DATE1 == null ? (DateTime?)null : DateTime.Parse(f.DATE1), DATE2 = f.DATE2 == null ? (DateTime?)null : DateTime.Parse(f.DATE2).Date.AddDays(1).AddTicks(-1) })));
+                new { f.VCHRNO, f.DIVISION, DATE1 = f.DATE1 == null ? (DateTime?)null : DateTime.Parse(f.DATE1), DATE2 = f.DATE2 == null ? (DateTime?)null : DateTime.Parse(f.DATE2).Date.AddDays(1).AddTicks(-1) });
         }
 
         /// <summary>The image of an item, wwwroot/ProductImage/{mcode}.*, as base64.</summary>

@@ -25,8 +25,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getRouteMasterList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<RouteMasterDto>(RouteQuery + " ORDER BY [RouteName]") });
+            return _dbConnectionInfo.getList<RouteMasterDto>(conUser, RouteQuery + " ORDER BY [RouteName]");
         }
 
         public Task<FunctionResponse> getRouteMasterPagedList(ConnectingUser conUser, PagedQueryRequestDto query)
@@ -89,8 +88,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getRoutePlan(ConnectingUser conUser, string RouteCode)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync<RouteSchedule>(ScheduleQuery + " WHERE [RouteCode] = @RouteCode ORDER BY [SalesmanID]", new { RouteCode }) });
+            return _dbConnectionInfo.getList<RouteSchedule>(conUser, ScheduleQuery + " WHERE [RouteCode] = @RouteCode ORDER BY [SalesmanID]", new { RouteCode });
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getParentSalesAreaTypeCode(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [SalesAreaTypeCode], [SalesAreaTypeName] FROM [dbo].[SALESAREATYPE] ORDER BY [SalesAreaTypeName]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [SalesAreaTypeCode], [SalesAreaTypeName] FROM [dbo].[SALESAREATYPE] ORDER BY [SalesAreaTypeName]");
         }
 
         public Task<FunctionResponse> getSalesAreaTypePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -20,7 +20,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesHierarchyList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(SalesHierarchyQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList(conUser, SalesHierarchyQuery + " ORDER BY [NAME]");
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getSalesHierarchyParent(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [ID], [NAME] FROM [dbo].[SALESHIERARCHY_MASTER] ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [ID], [NAME] FROM [dbo].[SALESHIERARCHY_MASTER] ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getSalesHierarchyPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

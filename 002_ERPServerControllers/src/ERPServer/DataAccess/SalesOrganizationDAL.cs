@@ -20,7 +20,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesOrganizationList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<SalesOrganizationDto>(SalesOrganizationQuery + " ORDER BY [Name]") });
+            return _dbConnectionInfo.getList<SalesOrganizationDto>(conUser, SalesOrganizationQuery + " ORDER BY [Name]");
         }
 
         public Task<FunctionResponse> getSalesOrganizationPagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -23,8 +23,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesTerminalList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync(TerminalQuery + " ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList(conUser, TerminalQuery + " ORDER BY [NAME]");
         }
 
         public Task<FunctionResponse> getSalesCounterList(ConnectingUser conUser, PagedQueryRequestDto options)

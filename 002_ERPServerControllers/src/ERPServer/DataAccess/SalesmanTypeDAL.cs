@@ -20,7 +20,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesmanTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync<SalesManTypeDto>(SalesmanTypeQuery + " ORDER BY [Name]") });
+            return _dbConnectionInfo.getList<SalesManTypeDto>(conUser, SalesmanTypeQuery + " ORDER BY [Name]");
         }
 
         public Task<FunctionResponse> getSalesmanTypePagedList(ConnectingUser conUser, PagedQueryRequestDto query)

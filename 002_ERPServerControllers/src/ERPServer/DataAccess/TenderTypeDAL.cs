@@ -27,7 +27,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllTenderTypeList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(TenderTypeQuery + " ORDER BY [PAYMENTMODENAME]") });
+            return _dbConnectionInfo.getList(conUser, TenderTypeQuery + " ORDER BY [PAYMENTMODENAME]");
         }
 
         public Task<FunctionResponse> getTenderTypePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)

@@ -18,8 +18,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getTerminalCategoryList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [CATEGORY], [DESCRIPTION] FROM [dbo].[TERMINALCATEGORY] ORDER BY [CATEGORY]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [CATEGORY], [DESCRIPTION] FROM [dbo].[TERMINALCATEGORY] ORDER BY [CATEGORY]");
         }
 
         public Task<FunctionResponse> saveTerminalCategory(ConnectingUser conUser, object param)

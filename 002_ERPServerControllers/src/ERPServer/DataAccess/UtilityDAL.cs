@@ -59,8 +59,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getVerticals(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                new FunctionResponse { status = "ok", result = await con.QueryAsync("SELECT [INITIAL], [NAME] FROM [dbo].[DIVISION] ORDER BY [NAME]") });
+            return _dbConnectionInfo.getList(conUser, "SELECT [INITIAL], [NAME] FROM [dbo].[DIVISION] ORDER BY [NAME]");
         }
 
         /// <summary>

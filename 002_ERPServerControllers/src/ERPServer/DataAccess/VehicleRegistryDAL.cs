@@ -19,7 +19,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getAllVehicleList(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con => new FunctionResponse { status = "ok", result = await con.QueryAsync(VehicleQuery + " ORDER BY [VEHICLENO]") });
+            return _dbConnectionInfo.getList(conUser, VehicleQuery + " ORDER BY [VEHICLENO]");
         }
 
         /// <summary>
