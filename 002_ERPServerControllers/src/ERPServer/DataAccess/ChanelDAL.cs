@@ -57,8 +57,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getChanel(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync(ChannelQuery + " WHERE [ChannelCode] = @ChannelCode", new { ChannelCode = RequestBody.Field(queryObj, "ChannelCode") }), "Channel"));
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, ChannelQuery + " WHERE [ChannelCode] = @ChannelCode", new { ChannelCode = RequestBody.Field(queryObj, "ChannelCode") }, "Channel not found");
         }
 
         public Task<FunctionResponse> saveChanel(ConnectingUser conUser, FunctionRequest<ChanelDto> param)

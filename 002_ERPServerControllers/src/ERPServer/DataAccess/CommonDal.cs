@@ -137,9 +137,9 @@ namespace ERPServer.DataAccess
         /// <summary>The opening stock of the user's division in the current fiscal year.</summary>
         public Task<FunctionResponse> loadOpeingDataAsync(ConnectingUser user)
         {
-            return _dbConnectionInfo.getList(user,
+            return _dbConnectionInfo.Run(user, async con => Ok(await con.QueryAsync(
                 "SELECT * FROM OPENINGSTOCK WHERE PhiscalID = @PhiscalID AND DIVISION = @DIVISION",
-                new { user.userProfile.CompanyInfo.PhiscalID, DIVISION = user.userProfile.userDivision });
+                new { user.userProfile.CompanyInfo.PhiscalID, DIVISION = user.userProfile.userDivision })));
         }
 
         public FunctionResponse getVTypeList(ConnectingUser user, int vType)

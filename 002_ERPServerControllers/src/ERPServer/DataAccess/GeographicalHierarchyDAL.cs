@@ -48,8 +48,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getGeographicalHierarchy(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<GeographicalHierarchyDto>(GeographyQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }), "Geographical hierarchy"));
+            return _dbConnectionInfo.getRecord<GeographicalHierarchyDto>(conUser, GeographyQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }, "Geographical hierarchy not found");
         }
 
         public Task<FunctionResponse> saveGeographcialHierarchy(ConnectingUser conUser, FunctionRequest<GeographicalHierarchyDto> param)

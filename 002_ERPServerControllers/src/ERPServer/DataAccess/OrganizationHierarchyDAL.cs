@@ -39,8 +39,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getOrganizationHierarchy(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<OrganizationHierarchyDto>(OrganizationQuery + " WHERE [OrgCode] = @OrgCode", new { OrgCode = RequestBody.Field(queryObj, "OrgCode") }), "Organization"));
+            return _dbConnectionInfo.getRecord<OrganizationHierarchyDto>(conUser, OrganizationQuery + " WHERE [OrgCode] = @OrgCode", new { OrgCode = RequestBody.Field(queryObj, "OrgCode") }, "Organization not found");
         }
 
         public Task<FunctionResponse> saveOrganizationHierarchy(ConnectingUser conUser, FunctionRequest<OrganizationHierarchyDto> param)

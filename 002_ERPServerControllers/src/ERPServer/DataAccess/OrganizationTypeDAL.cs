@@ -31,8 +31,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getOrganizationType(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<OrganizationTypeMasterDto>(OrganizationTypeQuery + " WHERE [OrgTypeCode] = @OrgTypeCode", new { OrgTypeCode = RequestBody.Field(queryObj, "OrgTypeCode") }), "Organization type"));
+            return _dbConnectionInfo.getRecord<OrganizationTypeMasterDto>(conUser, OrganizationTypeQuery + " WHERE [OrgTypeCode] = @OrgTypeCode", new { OrgTypeCode = RequestBody.Field(queryObj, "OrgTypeCode") }, "Organization type not found");
         }
 
         public Task<FunctionResponse> saveOrganizationType(ConnectingUser conUser, FunctionRequest<OrganizationTypeMasterDto> param)

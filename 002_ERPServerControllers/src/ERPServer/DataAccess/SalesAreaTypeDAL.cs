@@ -34,8 +34,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesAreaType(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<SalesAreaTypeDto>(SalesAreaTypeQuery + " WHERE [SalesAreaTypeCode] = @SalesAreaTypeCode", new { SalesAreaTypeCode = RequestBody.Field(queryObj, "SalesAreaTypeCode") }), "Sales area type"));
+            return _dbConnectionInfo.getRecord<SalesAreaTypeDto>(conUser, SalesAreaTypeQuery + " WHERE [SalesAreaTypeCode] = @SalesAreaTypeCode", new { SalesAreaTypeCode = RequestBody.Field(queryObj, "SalesAreaTypeCode") }, "Sales area type not found");
         }
 
         public Task<FunctionResponse> saveSalesAreaType(ConnectingUser conUser, FunctionRequest<SalesAreaTypeDto> param)

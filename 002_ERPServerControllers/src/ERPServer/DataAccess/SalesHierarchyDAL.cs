@@ -38,8 +38,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesHierarchy(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync(SalesHierarchyQuery + " WHERE [ID] = @ID", new { ID = RequestBody.Field(queryObj, "ID") }), "Sales hierarchy"));
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, SalesHierarchyQuery + " WHERE [ID] = @ID", new { ID = RequestBody.Field(queryObj, "ID") }, "Sales hierarchy not found");
         }
 
         public Task<FunctionResponse> saveSalesHierarchy(ConnectingUser conUser, FunctionRequest<SalesHierarchyDto> param)

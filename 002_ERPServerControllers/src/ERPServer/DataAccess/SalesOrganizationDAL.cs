@@ -30,8 +30,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesOrganization(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<SalesOrganizationDto>(SalesOrganizationQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }), "Sales organization"));
+            return _dbConnectionInfo.getRecord<SalesOrganizationDto>(conUser, SalesOrganizationQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }, "Sales organization not found");
         }
 
         public Task<FunctionResponse> saveSalesOrganization(ConnectingUser conUser, FunctionRequest<SalesOrganizationDto> param)

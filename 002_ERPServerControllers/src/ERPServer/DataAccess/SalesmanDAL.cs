@@ -81,8 +81,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesman(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync(SalesmanQuery + " WHERE [SALESMANID] = @SALESMANID", new { SALESMANID = RequestBody.Field(queryObj, "SALESMANID") }), "Salesman"));
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, SalesmanQuery + " WHERE [SALESMANID] = @SALESMANID", new { SALESMANID = RequestBody.Field(queryObj, "SALESMANID") }, "Salesman not found");
         }
 
         public Task<FunctionResponse> saveSalesman(ConnectingUser conUser, object param)

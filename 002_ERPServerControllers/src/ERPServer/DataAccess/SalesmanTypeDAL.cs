@@ -31,8 +31,7 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getSalesmanType(ConnectingUser conUser, object queryObj)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-                RequestBody.Found(await con.QueryFirstOrDefaultAsync<SalesManTypeDto>(SalesmanTypeQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }), "Salesman type"));
+            return _dbConnectionInfo.getRecord<SalesManTypeDto>(conUser, SalesmanTypeQuery + " WHERE [Id] = @Id", new { Id = RequestBody.Field(queryObj, "Id") }, "Salesman type not found");
         }
 
         public Task<FunctionResponse> saveSalesmanType(ConnectingUser conUser, FunctionRequest<SalesManTypeDto> param)
