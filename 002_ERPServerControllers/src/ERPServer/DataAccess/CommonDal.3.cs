@@ -205,7 +205,7 @@ namespace ERPServer.DataAccess
         /// <summary>The item's stock less what its open sales-order lines hold.</summary>
         public FunctionResponse freeStockCalculation(ConnectingUser user, string mcode, string batch, double qty, double rate, double amount, string unit, string prefix, string vchrno)
         {
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 decimal stock = con.ExecuteScalar<decimal>("SELECT ISNULL(SUM(ISNULL(REALQTY_IN, 0) - ISNULL(RealQty, 0)), 0) FROM TRNPROD WHERE MCODE = @mcode", new { mcode });
                 decimal held = con.ExecuteScalar<decimal>("SELECT ISNULL(SUM(QUANTITY), 0) FROM SO_REMAINING_STOCK WHERE MCODE = @mcode", new { mcode });
@@ -218,7 +218,7 @@ namespace ERPServer.DataAccess
         {
             string division = user.userProfile?.userDivision;
             DateTime today = DateTime.Today;
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 con.Execute(@"IF NOT EXISTS (SELECT 1 FROM DAYCLOSE WHERE DIVISION = @division AND CLOSEDATE = @today)
                     INSERT INTO DAYCLOSE (DIVISION, CLOSEDATE, USERNAME) VALUES (@division, @today, @user)", new { division, today, user.user });
@@ -245,7 +245,7 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse saveFtpsTransactionDal(ConnectingUser user, List<SAP_Transaction_Details> items)
         {
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 con.Open();
                 using (var tran = con.BeginTransaction())

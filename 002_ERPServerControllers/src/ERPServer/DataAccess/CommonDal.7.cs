@@ -26,7 +26,7 @@ namespace ERPServer.DataAccess
             if (values.Count == 0 || values.Keys.Any(k => !k.All(c => char.IsLetterOrDigit(c) || c == '_')))
                 return Error("Invalid query");
             string where = string.Join(" AND ", values.Keys.Select(k => "[" + k + "] = @" + k));
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 var row = con.QueryFirstOrDefault("SELECT " + columns + " FROM " + tableName + " WHERE " + where, new DynamicParameters(values));
                 return row == null ? Error(tableName + " not found") : Ok(row);

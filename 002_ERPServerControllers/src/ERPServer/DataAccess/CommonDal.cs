@@ -42,22 +42,6 @@ namespace ERPServer.DataAccess
 
         private static FunctionResponse Error(object result) => new FunctionResponse { status = "error", result = result };
 
-        /// <summary>The synchronous form of DbConnectionInfo.Run, for the callers that do not await.</summary>
-        private static FunctionResponse RunNow(ConnectingUser user, Func<SqlConnection, FunctionResponse> work)
-        {
-            try
-            {
-                using (var con = new SqlConnection(user.userConnectionString))
-                {
-                    return work(con);
-                }
-            }
-            catch (Exception ex)
-            {
-                return Error(ex.Message);
-            }
-        }
-
         private static string Field(object body, string name)
         {
             JToken token = body == null ? null : JToken.FromObject(body);
@@ -144,7 +128,7 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getVTypeList(ConnectingUser user, int vType)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT * FROM VOUCHERTYPE WHERE VTYPE = @vType ORDER BY NAME", new { vType })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT * FROM VOUCHERTYPE WHERE VTYPE = @vType ORDER BY NAME", new { vType })));
         }
 
         /// <summary>The request's user is signed in and still a user of the company.</summary>
@@ -152,7 +136,7 @@ namespace ERPServer.DataAccess
         {
             if (user?.userConnectionString == null)
                 return false;
-            var answer = RunNow(user, con => Ok(con.ExecuteScalar<int>("SELECT COUNT(*) FROM USERPROFILES WHERE USERNAME = @user", new { user.user })));
+            var answer = _dbConnectionInfo.RunNow(user, con => Ok(con.ExecuteScalar<int>("SELECT COUNT(*) FROM USERPROFILES WHERE USERNAME = @user", new { user.user })));
             return answer.status == "ok" && answer.result > 0;
         }
 
@@ -164,7 +148,7 @@ namespace ERPServer.DataAccess
         public FunctionResponse getTotalQtyWithReverseDelivery(ConnectingUser user, dynamic voucher)
         {
             string vchrno = Field(voucher, "VCHRNO");
-            return RunNow(user, con => Ok(con.Query(@"SELECT P.MCODE, SUM(CASE WHEN P.VCHRNO = @vchrno THEN P.QUANTITY ELSE -P.QUANTITY END) QUANTITY
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query(@"SELECT P.MCODE, SUM(CASE WHEN P.VCHRNO = @vchrno THEN P.QUANTITY ELSE -P.QUANTITY END) QUANTITY
                 FROM TRNPROD P LEFT JOIN " + MainRows + @" T ON T.VCHRNO = P.VCHRNO
                 WHERE P.VCHRNO = @vchrno OR T.REFBILL = @vchrno GROUP BY P.MCODE", new { vchrno })));
         }
@@ -253,13 +237,13 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getAltUnitsOfItem(ConnectingUser user, string mcode)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT MCODE, ALTUNIT, CONFACTOR, RATE, ISDEFAULT, BRCODE, BASEUOM FROM MULTIALTUNIT WHERE ISNULL(ISDISCONTINUE, 0) = 0 AND MCODE = @mcode", new { mcode })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT MCODE, ALTUNIT, CONFACTOR, RATE, ISDEFAULT, BRCODE, BASEUOM FROM MULTIALTUNIT WHERE ISNULL(ISDISCONTINUE, 0) = 0 AND MCODE = @mcode", new { mcode })));
         }
 
         /// <summary>The base unit and the alternate units.</summary>
         public FunctionResponse getAllUnitsOfItem(ConnectingUser user, string mcode)
         {
-            return RunNow(user, con => Ok(con.Query(@"SELECT MCODE, BASEUNIT ALTUNIT, 1 CONFACTOR, RATE_A RATE, 1 AS ISDEFAULT, BARCODE BRCODE, BASEUNIT BASEUOM FROM MENUITEM WHERE MCODE = @mcode
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query(@"SELECT MCODE, BASEUNIT ALTUNIT, 1 CONFACTOR, RATE_A RATE, 1 AS ISDEFAULT, BARCODE BRCODE, BASEUNIT BASEUOM FROM MENUITEM WHERE MCODE = @mcode
                 UNION ALL
                 SELECT MCODE, ALTUNIT, CONFACTOR, RATE, CASE WHEN ISDEFAULT = 1 THEN 2 ELSE 0 END ISDEFAULT, BRCODE, BASEUOM FROM MULTIALTUNIT WHERE ISNULL(ISDISCONTINUE, 0) = 0 AND MCODE = @mcode", new { mcode })));
         }
@@ -267,7 +251,7 @@ namespace ERPServer.DataAccess
         /// <summary>The item's rates and each batch's selling price and MRP.</summary>
         public FunctionResponse GetAllSellingPriceOfItem(ConnectingUser user, string mcode)
         {
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 var item = con.QueryFirstOrDefault("SELECT MCODE, RATE_A, RATE_B, MRP FROM MENUITEM WHERE MCODE = @mcode", new { mcode });
                 if (item == null)
@@ -278,7 +262,7 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getRategroupwiserate(ConnectingUser user, string mcode, string division)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT RATEGROUPID, MCODE, DIVISION, RATE FROM RATEGROUPRATE WHERE MCODE = @mcode AND (@division IS NULL OR DIVISION = @division)", new { mcode, division })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT RATEGROUPID, MCODE, DIVISION, RATE FROM RATEGROUPRATE WHERE MCODE = @mcode AND (@division IS NULL OR DIVISION = @division)", new { mcode, division })));
         }
 
         /// <summary>
@@ -290,7 +274,7 @@ namespace ERPServer.DataAccess
             var p = itemParam?.data;
             if (p == null)
                 return Error("Invalid body");
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 var discount = con.QueryFirstOrDefault<ItemDiscount>(@"SELECT * FROM ITEMDISCOUNT WHERE MCODE = @MCODE AND CUSTID = @CUSTID AND STATUS = 1
                     AND (@UNIT IS NULL OR ISNULL(UNIT, @UNIT) = @UNIT)", new { p.MCODE, p.CUSTID, p.UNIT });
@@ -306,14 +290,14 @@ namespace ERPServer.DataAccess
         /// <summary>The batches in stock in the warehouse (of the barcode where given) with their prices.</summary>
         public FunctionResponse getMulitplePriceOfItemBatchWise(ConnectingUser user, string mcode, string voucherPrefix, string warehouse, string barcode)
         {
-            return RunNow(user, con => Ok(con.Query(StockQuery + " AND (@warehouse IS NULL OR S.WAREHOUSE = @warehouse) AND (@barcode IS NULL OR S.BC = @barcode)" + StockGroup,
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query(StockQuery + " AND (@warehouse IS NULL OR S.WAREHOUSE = @warehouse) AND (@barcode IS NULL OR S.BC = @barcode)" + StockGroup,
                 new { mcode, warehouse, barcode })));
         }
 
         /// <summary>As getMulitplePriceOfItemBatchWise, with what the voucher being edited took counted back in stock.</summary>
         public FunctionResponse getMulitplePriceOfItemBatchWiseINEdit(ConnectingUser user, string mcode, string VCHRNO, string warehouse)
         {
-            return RunNow(user, con =>
+            return _dbConnectionInfo.RunNow(user, con =>
             {
                 var batches = con.Query(StockQuery.Replace("SUM(S.INQTY - S.OUTQTY) STOCK", "SUM(S.INQTY - S.OUTQTY) + ISNULL((SELECT SUM(L.QUANTITY) FROM TRNPROD L WHERE L.VCHRNO = @VCHRNO AND L.MCODE = S.MCODE AND L.BATCH = P.BATCHCODE), 0) STOCK")
                     + " AND (@warehouse IS NULL OR S.WAREHOUSE = @warehouse)" + StockGroup.Replace("HAVING SUM(S.INQTY - S.OUTQTY) > 0", ""), new { mcode, VCHRNO, warehouse });
@@ -340,7 +324,7 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getitemstock(ConnectingUser user, string mcode)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT MCODE, WAREHOUSE, SUM(INQTY - OUTQTY) STOCK FROM STOCKSUMMARY WHERE MCODE = @mcode GROUP BY MCODE, WAREHOUSE", new { mcode })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT MCODE, WAREHOUSE, SUM(INQTY - OUTQTY) STOCK FROM STOCKSUMMARY WHERE MCODE = @mcode GROUP BY MCODE, WAREHOUSE", new { mcode })));
         }
 
         /// <summary>
@@ -504,14 +488,14 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse gettransactionmodes(ConnectingUser user)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT * FROM TRANSACTIONMODE")));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT * FROM TRANSACTIONMODE")));
         }
 
         private const string PaymentModeQuery = "SELECT PAYMENTMODENAME, ACID, ACNAME FROM PAYMENTMODE WHERE PAYMENTMODENAME = @paymentmodename";
 
         public FunctionResponse getPaymentModeAccountList(ConnectingUser user, string paymentmodename)
         {
-            return RunNow(user, con => Ok(con.Query(PaymentModeQuery, new { paymentmodename })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query(PaymentModeQuery, new { paymentmodename })));
         }
 
         public Task<FunctionResponse> getpaymentmodepagedlist(ConnectingUser user, string paymentmodename, int currentPage, int maxResultCount, string sort, string filters)
@@ -522,13 +506,13 @@ namespace ERPServer.DataAccess
         /// <summary>The branches under the branch of the user's division.</summary>
         public FunctionResponse getChildbranches(ConnectingUser user)
         {
-            return RunNow(user, con => Ok(con.Query<Models.Branch>("SELECT * FROM BRANCH WHERE PARENTBRANCHID IN (SELECT BRANCHID FROM BRANCH WHERE DIVISION = @division)",
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query<Models.Branch>("SELECT * FROM BRANCH WHERE PARENTBRANCHID IN (SELECT BRANCHID FROM BRANCH WHERE DIVISION = @division)",
                 new { division = user.userProfile.userDivision })));
         }
 
         public FunctionResponse getActivePCLList(ConnectingUser user)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT * FROM PCL WHERE STATUS = 1")));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT * FROM PCL WHERE STATUS = 1")));
         }
 
         public FunctionResponse getActiveSalesAreaList(ConnectingUser user)
@@ -538,12 +522,12 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getTypeWiseActiveSalesAreaList(ConnectingUser user, string typecode)
         {
-            return RunNow(user, con => Ok(con.Query("SELECT * FROM SALESAREA WHERE STATUS = 1 AND (@typecode IS NULL OR SalesAreaTypeCode = @typecode)", new { typecode })));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query("SELECT * FROM SALESAREA WHERE STATUS = 1 AND (@typecode IS NULL OR SalesAreaTypeCode = @typecode)", new { typecode })));
         }
 
         public FunctionResponse getActiveSalesAreaTypeList(ConnectingUser user)
         {
-            return RunNow(user, con => Ok(con.Query<SalesAreaTypeDto>("SELECT * FROM SALESAREATYPE WHERE STATUS = 1")));
+            return _dbConnectionInfo.RunNow(user, con => Ok(con.Query<SalesAreaTypeDto>("SELECT * FROM SALESAREATYPE WHERE STATUS = 1")));
         }
 
         public Task<FunctionResponse> getTransporterMaster(ConnectingUser user, string tableName)

@@ -55,20 +55,14 @@ namespace ERPServer.DataAccess
             }
         }
 
-        private static FunctionResponse RunSync(ConnectingUser user, Func<SqlConnection, FunctionResponse> work)
+        /// <summary>Runs work on the user's database once REPORTMASTER holds the definitions (the synchronous form of Reports).</summary>
+        private FunctionResponse RunSync(ConnectingUser user, Func<SqlConnection, FunctionResponse> work)
         {
-            try
+            return _db.RunNow(user, con =>
             {
-                using (var con = new SqlConnection(user.userConnectionString))
-                {
-                    Catalogue(con);
-                    return work(con);
-                }
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
+                Catalogue(con);
+                return work(con);
+            });
         }
 
         /// <summary>Runs work on the user's database once REPORTMASTER holds the definitions.</summary>

@@ -26,22 +26,9 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[DISCOUNTSCHEDULE]", "ScheduleID", "Schedule");
         }
 
-        private static FunctionResponse Run(ConnectingUser conUser, Func<SqlConnection, FunctionResponse> work)
-        {
-            try
-            {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                    return work(con);
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
-        }
-
         public FunctionResponse getAllSchedule(ConnectingUser conUser)
         {
-            return Run(conUser, con => new FunctionResponse { status = "ok", result = con.Query<DiscountScheme>(ScheduleQuery + " ORDER BY [ScheduleName]") });
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse { status = "ok", result = con.Query<DiscountScheme>(ScheduleQuery + " ORDER BY [ScheduleName]") });
         }
 
         /// <summary>
@@ -49,7 +36,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse getScheduleEdit(ConnectingUser conUser, object queryObj)
         {
-            return Run(conUser, con =>
+            return _dbConnectionInfo.RunNow(conUser, con =>
             {
                 var schedule = con.QueryFirstOrDefault<DiscountScheme>(ScheduleQuery + " WHERE [ScheduleID] = @ScheduleID", new { ScheduleID = RequestBody.Value(queryObj, "ScheduleID") });
                 if (schedule == null)

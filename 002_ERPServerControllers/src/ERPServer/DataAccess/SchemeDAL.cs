@@ -23,19 +23,6 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private static FunctionResponse Run(ConnectingUser conUser, Func<SqlConnection, FunctionResponse> work)
-        {
-            try
-            {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                    return work(con);
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
-        }
-
         public Task<FunctionResponse> saveScheme(ConnectingUser conUser, FunctionRequest<Scheme> param)
         {
             return _dbConnectionInfo.SaveInDatabase(conUser, param, "[dbo].[SCHEME]", "SchemeID", "Scheme");
@@ -65,7 +52,7 @@ namespace ERPServer.DataAccess
 
         public FunctionResponse getAllSchemeList(ConnectingUser conUser)
         {
-            return Run(conUser, con => new FunctionResponse { status = "ok", result = con.Query<Scheme>(SchemeQuery + " ORDER BY [SchemeName]") });
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse { status = "ok", result = con.Query<Scheme>(SchemeQuery + " ORDER BY [SchemeName]") });
         }
 
         /// <summary>
@@ -73,7 +60,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse GetAllScheme(ConnectingUser conUser)
         {
-            return Run(conUser, con => new FunctionResponse
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse
             {
                 status = "ok",
                 result = con.Query<Scheme>(SchemeQuery + " WHERE [STATUS] = 1 AND (CAST([DateStart] AS DATE) <= CAST(GETDATE() AS DATE) OR [DateStart] IS NULL) AND (CAST([DateEnd] AS DATE) >= CAST(GETDATE() AS DATE) OR [DateEnd] IS NULL) ORDER BY [SchemeName]")
@@ -104,7 +91,7 @@ namespace ERPServer.DataAccess
                 }
             }
             string where = conditions.Count == 0 ? "" : " WHERE " + string.Join(" AND ", conditions);
-            return Run(conUser, con => new FunctionResponse { status = "ok", result = con.Query<Scheme>(SchemeQuery + where + " ORDER BY [SchemeName]", param) });
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse { status = "ok", result = con.Query<Scheme>(SchemeQuery + where + " ORDER BY [SchemeName]", param) });
         }
 
         /// <summary>
@@ -152,7 +139,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse getComboList(ConnectingUser conUser, object queryObj)
         {
-            return Run(conUser, con => new FunctionResponse
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse
             {
                 status = "ok",
                 result = con.Query("SELECT [ComboId], [ComboName], [MCODE], [Quantity], [Rate], [Discount] FROM [dbo].[SCHEMECOMBO] WHERE [ComboId] = @ComboId", new { ComboId = RequestBody.Value(queryObj, "ComboId") })
@@ -164,7 +151,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse GETcombolist(ConnectingUser conUser)
         {
-            return Run(conUser, con => new FunctionResponse
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse
             {
                 status = "ok",
                 result = con.Query("SELECT [ComboId], MAX([ComboName]) AS ComboName, COUNT(*) AS ItemCount FROM [dbo].[SCHEMECOMBO] GROUP BY [ComboId] ORDER BY [ComboId]")
@@ -176,7 +163,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse getItemFromComboId(ConnectingUser conUser, object queryObj)
         {
-            return Run(conUser, con => new FunctionResponse
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse
             {
                 status = "ok",
                 result = con.Query("SELECT c.[MCODE], m.[DESCA], m.[MENUCODE], c.[Quantity], c.[Rate], c.[Discount] FROM [dbo].[SCHEMECOMBO] c LEFT JOIN [dbo].[MENUITEM] m ON m.[MCODE] = c.[MCODE] WHERE c.[ComboId] = @ComboId", new { ComboId = RequestBody.Value(queryObj, "ComboId") })

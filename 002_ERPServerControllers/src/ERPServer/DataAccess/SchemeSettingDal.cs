@@ -24,22 +24,9 @@ namespace ERPServer.DataAccess
             _dbConnectionInfo = dbConnectionInfo;
         }
 
-        private static FunctionResponse Run(ConnectingUser conUser, Func<SqlConnection, FunctionResponse> work)
+        private FunctionResponse List(ConnectingUser conUser, string sql, object param = null)
         {
-            try
-            {
-                using (var con = new SqlConnection(conUser.userConnectionString))
-                    return work(con);
-            }
-            catch (Exception ex)
-            {
-                return new FunctionResponse { status = "error", result = ex.Message };
-            }
-        }
-
-        private static FunctionResponse List(ConnectingUser conUser, string sql, object param = null)
-        {
-            return Run(conUser, con => new FunctionResponse { status = "ok", result = con.Query(sql, param) });
+            return _dbConnectionInfo.RunNow(conUser, con => new FunctionResponse { status = "ok", result = con.Query(sql, param) });
         }
 
         /// <summary>
@@ -83,7 +70,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public FunctionResponse getScheme(ConnectingUser conUser, object queryObj)
         {
-            return Run(conUser, con =>
+            return _dbConnectionInfo.RunNow(conUser, con =>
             {
                 var setting = con.QueryFirstOrDefault(SettingQuery + " WHERE [SchemeSettingID] = @id", new { id = RequestBody.Value(queryObj, "SchemeSettingID") });
                 if (setting == null)

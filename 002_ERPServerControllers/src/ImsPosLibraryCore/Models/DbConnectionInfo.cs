@@ -136,6 +136,22 @@ namespace ImsPosLibraryCore.Models
             }
         }
 
+        /// <summary>The synchronous form of Run, for the callers that do not await.</summary>
+        public FunctionResponse RunNow(ConnectingUser conuser, Func<SqlConnection, FunctionResponse> work)
+        {
+            try
+            {
+                using (var con = new SqlConnection(conuser.userConnectionString))
+                {
+                    return work(con);
+                }
+            }
+            catch (Exception ex)
+            {
+                return new FunctionResponse { status = "error", result = ex.Message };
+            }
+        }
+
         public string getInsertStrings(object param, string tableName)
         {
             return InsertSql(Values(param, false).Keys, tableName);
