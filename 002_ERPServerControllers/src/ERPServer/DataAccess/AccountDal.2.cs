@@ -164,15 +164,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getStockistExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("Stockists");
-                using (var reader = await con.ExecuteReaderAsync("SELECT [ACID], [ACNAME], [ADDRESS], [MOBILE], [VATNO] FROM [dbo].[RMD_ACLIST] WHERE [ISSTOCKIST] = 1 ORDER BY [ACNAME]"))
-                    table.Load(reader);
-                var set = new DataSet();
-                set.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = set };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "Stockists", "SELECT [ACID], [ACNAME], [ADDRESS], [MOBILE], [VATNO] FROM [dbo].[RMD_ACLIST] WHERE [ISSTOCKIST] = 1 ORDER BY [ACNAME]");
         }
         #endregion
 

@@ -63,15 +63,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getAchievementExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("Targets");
-                using (var reader = await con.ExecuteReaderAsync(TargetQuery + " ORDER BY [FromDate] DESC, [SSMCODE]"))
-                    table.Load(reader);
-                var set = new DataSet();
-                set.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = set };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "Targets", TargetQuery + " ORDER BY [FromDate] DESC, [SSMCODE]");
         }
     }
 }

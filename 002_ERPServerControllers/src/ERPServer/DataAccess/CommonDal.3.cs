@@ -25,19 +25,6 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.getList(user, sql, param);
         }
 
-        private Task<FunctionResponse> Table(ConnectingUser user, string name, string sql)
-        {
-            return _dbConnectionInfo.Run(user, async con =>
-            {
-                var table = new DataTable(name);
-                using (var reader = await con.ExecuteReaderAsync(sql))
-                    table.Load(reader);
-                var set = new DataSet();
-                set.Tables.Add(table);
-                return Ok(set);
-            });
-        }
-
         public Task<FunctionResponse> getSchemeNumberPagedList(ConnectingUser user, int currentPage, int maxResultCount, string sort, string filters)
         {
             return _dbConnectionInfo.getPagedList(user, "SELECT SCHEMENO, SCHEMEDESCRIPTION, FROMDATE, TODATE, STATUS FROM SCHEME_MASTER",
@@ -230,12 +217,12 @@ namespace ERPServer.DataAccess
 
         public Task<FunctionResponse> getUserProfileForExcel(ConnectingUser user)
         {
-            return Table(user, "Users", "SELECT USERNAME, ROLE, DIVISION, WAREHOUSE, SALESHIERARCHYNAME FROM USERPROFILES ORDER BY USERNAME");
+            return _dbConnectionInfo.getDataSet(user, "Users", "SELECT USERNAME, ROLE, DIVISION, WAREHOUSE, SALESHIERARCHYNAME FROM USERPROFILES ORDER BY USERNAME");
         }
 
         public Task<FunctionResponse> distributorExport(ConnectingUser user)
         {
-            return Table(user, "Distributors", "SELECT ACID, ACNAME, ADDRESS, MOBILE, EMAIL, VATNO FROM RMD_ACLIST WHERE ORG_TYPE = 'distributor' ORDER BY ACNAME");
+            return _dbConnectionInfo.getDataSet(user, "Distributors", "SELECT ACID, ACNAME, ADDRESS, MOBILE, EMAIL, VATNO FROM RMD_ACLIST WHERE ORG_TYPE = 'distributor' ORDER BY ACNAME");
         }
 
         public Task<FunctionResponse> getPriceMaster(ConnectingUser user, string MCODE)

@@ -44,15 +44,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getFreeListExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("FreeStock");
-                using (var reader = await con.ExecuteReaderAsync(FreeStockQuery + " ORDER BY [PRODUCTNAME], [BATCH]"))
-                    table.Load(reader);
-                var data = new DataSet();
-                data.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = data };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "FreeStock", FreeStockQuery + " ORDER BY [PRODUCTNAME], [BATCH]");
         }
     }
 }

@@ -89,15 +89,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getIncentiveMetricsExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("IncentiveMetrics");
-                using (var reader = await con.ExecuteReaderAsync(MetricsQuery + " ORDER BY [YEAR], [MONTH], [METRICSID]"))
-                    table.Load(reader);
-                var set = new DataSet();
-                set.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = set };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "IncentiveMetrics", MetricsQuery + " ORDER BY [YEAR], [MONTH], [METRICSID]");
         }
     }
 }

@@ -95,9 +95,9 @@ namespace ERPServer.DataAccess
             return set;
         }
 
-        private async Task<FunctionResponse> DataSetOf(ConnectingUser user, string sql, object param = null)
+        private Task<FunctionResponse> DataSetOf(ConnectingUser user, string sql, object param = null)
         {
-            return await _db.Run(user, async con => Ok(ToDataSet(await con.ExecuteReaderAsync(sql, param))));
+            return _db.getDataSet(user, "header", sql, param);
         }
 
         // ---- catalogue

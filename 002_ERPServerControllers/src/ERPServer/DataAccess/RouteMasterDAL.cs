@@ -136,14 +136,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getRouteExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("Routes");
-                table.Load(await con.ExecuteReaderAsync(RouteQuery + " ORDER BY [RouteCode]"));
-                var routes = new DataSet();
-                routes.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = routes };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "Routes", RouteQuery + " ORDER BY [RouteCode]");
         }
     }
 }

@@ -136,15 +136,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getSalesmanExcel(ConnectingUser conUser)
         {
-            return _dbConnectionInfo.Run(conUser, async con =>
-            {
-                var table = new DataTable("Salesman");
-                using (var reader = await con.ExecuteReaderAsync(SalesmanQuery + " ORDER BY [SALESMANID]"))
-                    table.Load(reader);
-                var data = new DataSet();
-                data.Tables.Add(table);
-                return new FunctionResponse { status = "ok", result = data };
-            });
+            return _dbConnectionInfo.getDataSet(conUser, "Salesman", SalesmanQuery + " ORDER BY [SALESMANID]");
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
@@ -88,6 +89,22 @@ namespace ImsPosLibraryCore.Models
         public Task<FunctionResponse> getList<T>(ConnectingUser conuser, string sql, object param = null)
         {
             return Run(conuser, async con => new FunctionResponse { status = "ok", result = (await con.QueryAsync<T>(sql, param)).ToList() });
+        }
+
+        /// <summary>
+        /// The rows of sql as an "ok" answer: a DataSet of one table named tableName (a workbook's sheet).
+        /// </summary>
+        public Task<FunctionResponse> getDataSet(ConnectingUser conuser, string tableName, string sql, object param = null)
+        {
+            return Run(conuser, async con =>
+            {
+                var table = new DataTable(tableName);
+                using (var reader = await con.ExecuteReaderAsync(sql, param))
+                    table.Load(reader);
+                var set = new DataSet();
+                set.Tables.Add(table);
+                return new FunctionResponse { status = "ok", result = set };
+            });
         }
 
         /// <summary>
