@@ -20,6 +20,6 @@ trap 'kill $STANDIN $SMTP' EXIT
 while [ ! -s "$CERT" ]; do sleep 0.2; done
 # The program sends mail to the stand-in and trusts its certificate.
 export Smtp__Host=127.0.0.1 Smtp__Port=2525 SSL_CERT_FILE="$CERT"
-mkdir -p /home/ims/FTPSFILES # api/priceMasterUpload saves price files here
+mkdir -p /home/ims/FTPSFILES || true # api/priceMasterUpload saves price files here, where the user may write
 cd 002_ERPServerControllers
 dotnet run --urls "${URLS:-http://127.0.0.1:5000}"

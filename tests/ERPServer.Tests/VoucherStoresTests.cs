@@ -9,7 +9,7 @@ namespace ERPServer.Tests
     /// Vouchers saved through api/saveTransaction reach the tables their checks, lists and look-ups
     /// read by type (issue 32): proformas in INVMAIN, purchases in PURMAIN, GRNs in GRNMAIN, journals
     /// in RMD_TRNMAIN, stock moves in STOCKSUMMARY, the type's name, salesman, expiry, discount and
-    /// posting state in TRNMAIN/TRNPROD. Item M1601 and the parties PA1601/PA1602 are
+    /// posting state in TRNMAIN/TRNPROD; a new number is past those of all these tables (issue 38). Item M1601 and the parties PA1601/PA1602 are
     /// company.transactions.sql's; the rest is saved here under keys with 3201.
     /// </summary>
     [Collection("api")]
@@ -96,6 +96,19 @@ namespace ERPServer.Tests
             await Save(client, Voucher("CREDITNOTE", "CN", 2, new { REFBILL = bill }));
             var left = await ApiFixture.Ok(client, HttpMethod.Post, "api/getTotalQtyWithReverseDelivery", new { VCHRNO = bill });
             Assert.Equal(3m, (decimal)left["result"].Single()["QUANTITY"]);
+        }
+
+        [Fact]
+        public async Task OrderTakesTheNumberGivenPastTheSeededOrdersAndIsListed()
+        {
+            var client = await _api.SignIn();
+            var order = Voucher("PURCHASEORDER", "PO", 4, new { PhiscalID = "82/83", TRNDATE = "2026-03-10" });
+            string given = (string)(await ApiFixture.Ok(client, HttpMethod.Post, "api/getVoucherNo", order))["result"];
+            Assert.Equal("PO902-MMX-82/83", given);
+            Assert.Equal(given, await Save(client, order));
+            Assert.Equal("PO903-MMX-82/83", await Save(client, order));
+            string filters = Uri.EscapeDataString(JsonConvert.SerializeObject(new[] { new { field = "VCHRNO", @operator = "eq", value = given } }));
+            Assert.Single((await ApiFixture.Ok(client, HttpMethod.Get, "api/getordermainListForEdit/PO?currentPage=1&maxResultCount=10&filters=" + filters))["items"]);
         }
 
         [Fact]

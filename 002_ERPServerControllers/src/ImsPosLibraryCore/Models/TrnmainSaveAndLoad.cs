@@ -69,6 +69,9 @@ namespace ImsPosLibraryCore.Models
             return headers;
         }
 
+        /// <summary>TRNMAIN and the tables that the voucher's header is also written to.</summary>
+        private static string[] Tables(List<(string Table, string Columns)> headers) => headers.Select(h => h.Table).Prepend("TRNMAIN").ToArray();
+
         private void Defaults(ConnectingUser user)
         {
             var company = user?.userProfile?.CompanyInfo;
@@ -78,12 +81,12 @@ namespace ImsPosLibraryCore.Models
         }
 
         /// <summary>
-        /// One past the highest number of the prefix's vouchers of the division and fiscal year.
+        /// One past the highest number of the prefix's vouchers of the division and fiscal year in any of the tables.
         /// </summary>
-        private static string NextNumber(SqlConnection con, string table, string prefix, string division, string phiscalId, SqlTransaction tran = null)
+        private static string NextNumber(SqlConnection con, IEnumerable<string> tables, string prefix, string division, string phiscalId, SqlTransaction tran = null)
         {
             string tail = "-" + division + "-" + phiscalId;
-            var numbers = con.Query<string>($"SELECT VCHRNO FROM {table} WHERE VCHRNO LIKE @like", new { like = prefix + "%" + tail }, tran)
+            var numbers = con.Query<string>(string.Join(" UNION ALL ", tables.Select(t => $"SELECT VCHRNO FROM {t} WHERE VCHRNO LIKE @like")), new { like = prefix + "%" + tail }, tran)
                 .Select(v => v.Substring(prefix.Length, v.Length - prefix.Length - tail.Length))
                 .Select(n => int.TryParse(n, out int i) ? i : 0);
             return prefix + (numbers.DefaultIfEmpty(0).Max() + 1) + tail;
@@ -98,8 +101,8 @@ namespace ImsPosLibraryCore.Models
                     return new FunctionResponse { status = "error", result = "Voucher prefix is missing" };
                 using (var con = new SqlConnection(ConnString ?? user.userConnectionString))
                 {
-                    string table = _model.VoucherType == VoucherTypeEnum.StockSettlement ? "STOCKSETTLEMENT" : "TRNMAIN";
-                    _model.VCHRNO = NextNumber(con, table, _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID);
+                    var tables = _model.VoucherType == VoucherTypeEnum.StockSettlement ? new[] { "STOCKSETTLEMENT" } : Tables(Headers());
+                    _model.VCHRNO = NextNumber(con, tables, _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID);
                     return new FunctionResponse { status = "ok", result = _model.VCHRNO };
                 }
             }
@@ -133,7 +136,7 @@ namespace ImsPosLibraryCore.Models
                                 + string.Concat(headers.Select(h => "; DELETE FROM " + h.Table + " WHERE VCHRNO = @VCHRNO")) + (invoice ? "; DELETE FROM INVPROD WHERE VCHRNO = @VCHRNO" : ""), new { _model.VCHRNO }, tran);
                         }
                         else
-                            _model.VCHRNO = NextNumber(con, "TRNMAIN", _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID, tran);
+                            _model.VCHRNO = NextNumber(con, Tables(headers), _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID, tran);
                         // The type's name, as the lists compare it; posted at once unless the prefix posts late.
                         var main = new DynamicParameters(_model);
                         main.Add("VoucherType", _model.VoucherType.ToString());
@@ -285,7 +288,7 @@ namespace ImsPosLibraryCore.Models
                             return new FunctionResponse { status = "error", result = "Stock settlement not found: " + _model.VCHRNO };
                     }
                     else if (string.IsNullOrEmpty(_model.VCHRNO))
-                        _model.VCHRNO = NextNumber(con, "STOCKSETTLEMENT", _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID);
+                        _model.VCHRNO = NextNumber(con, new[] { "STOCKSETTLEMENT" }, _model.VoucherPrefix, _model.DIVISION, _model.PhiscalID);
                     else
                         await con.ExecuteAsync("DELETE FROM STOCKSETTLEMENT WHERE VCHRNO = @VCHRNO", new { _model.VCHRNO });
                     foreach (var p in lines)
