@@ -52,7 +52,6 @@ namespace Application.Service.FileService
                 Directory.CreateDirectory(filepath);
             }
 
-            Path.GetTempFileName();
             // GetFileName keeps only the last segment, so a client name like "x/y/a.png" becomes
             // "a.png". A later upload with the same name replaces the earlier file.
             var fileName = Path.GetFileName(fileToUpload.FileName);
