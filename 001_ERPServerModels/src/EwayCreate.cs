@@ -240,10 +240,9 @@ namespace ERPServer.Models
                         VCHRNO = Convert.ToString((object)data.VCHRNO)
                     };
                     string sql = string.Empty;
-                    // The choice between update and insert depends on TRANSPORTER being non-empty.
-                    // A row that exists with a null or empty TRANSPORTER is inserted again, not
-                    // updated, so one VCHRNO can end up with two rows.
-                    if (!string.IsNullOrEmpty(con.ExecuteScalar<string>("select TRANSPORTER from transporter_eway where vchrno =@VCHRNO", parameters)))
+                    // The choice between update and insert depends on whether a row for the
+                    // VCHRNO already exists.
+                    if (con.ExecuteScalar<int>("select count(1) from transporter_eway where vchrno =@VCHRNO", parameters) > 0)
                     {
                         sql = "update Transporter_Eway set " +
                                 "TRANSPORTER=@TRANSPORTER" +

@@ -169,6 +169,8 @@ namespace ERPServer.Tests
             Assert.Contains("Staff29 Movers", (await Get(client, "api/getAllTransporterName")).Select(t => (string)t["TRANSPORTER"]));
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("api/getAllTodaysEwayBills")).StatusCode);
 
+            // A row saved first without a transporter is updated, not saved twice.
+            await Post(client, "api/updateTableRowData", new { data = new { VCHRNO = sale, TRANSPORTER = "" } });
             var row = await Post(client, "api/updateTableRowData", new { data = new { VCHRNO = sale, TRANSPORTER = "Staff29 Movers", TRANSPORTERID = "TR2901", VEHICLENO = "BA 1 PA 2901", DISTANCE = "120" } });
             Assert.Equal("ok", (string)row.body["status"]);
             Assert.Equal("ok", (string)(await Post(client, "api/updateEway", new { data = new[] { new { VCHRNO = sale, EWAYNO = "EW2901" } } })).body["status"]);
