@@ -208,8 +208,8 @@ namespace ERPServer.Controllers
             }
             catch (Exception e)
             {
-                // The whole exception object is serialized into the 400 body.
-                return new BadRequestObjectResult(JsonConvert.SerializeObject(e));
+                // Any exception becomes a 400 that carries only its message.
+                return new BadRequestObjectResult(JsonConvert.SerializeObject(e.Message));
             }
         }
 
