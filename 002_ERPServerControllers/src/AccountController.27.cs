@@ -90,6 +90,7 @@ namespace ERPServer.Controllers
                 // temp.Result blocks the request thread until the lookup finishes; on failure it
                 // throws an AggregateException, so the catch below returns that wrapper's message,
                 // not the inner one.
+                companyObj = RouteData.Values["companyObj"]?.ToString();
                 Task<FunctionResponse> temp = _divCon.getUniqueSAPIDbyCategory(connectingUser, companyObj);
 
                 if (temp.Result.status == "ok")

@@ -152,7 +152,7 @@ namespace ERPServer.Tests
             Assert.All(users, u => Assert.Null(u["PASSWORD"]));
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/getCostCenterName", new { CostCenterID = 91300 })).status);
             Assert.Equal(new[] { "SAP1001", "SAP1002" }, (await Post(client, "api/getSAPIDbyCategory", new { CATEGORY = "DISTRIBUTOR" })).body["result"].Select(s => (string)s["SAPID"]));
-            Assert.Equal("SAP1002", (string)(await Get(client, "api/getUniqueSAPID/any")).body["SAPID"]);
+            Assert.Equal("SAP2001", (string)(await Get(client, "api/getUniqueSAPID/RETAILER")).body["SAPID"]);
             Assert.Equal("Backup history saved", (string)(await Post(client, "api/saveBackupHistory", new { BACKUPNAME = "erp-13.bak", USERNAME = "admin" })).body["result"]);
 
             // The sheet lists the ledgers (party accounts for "ao") under their groups; no optype is a 400.

@@ -434,12 +434,12 @@ namespace ERPServer.DataAccess
         }
 
         /// <summary>
-        /// The first SAP ID, of the CATEGORY named (else of any), that no account holds yet.
+        /// The first SAP ID, of the category that the route names, that no account holds yet.
         /// </summary>
         public Task<FunctionResponse> getUniqueSAPIDbyCategory(ConnectingUser conUser, dynamic companyObj)
         {
             return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT TOP 1 S.* FROM [dbo].[SAPID] S WHERE (@category IS NULL OR S.[CATEGORY] = @category) AND S.[SAPID] NOT IN (SELECT [SAPID] FROM [dbo].[RMD_ACLIST] WHERE [SAPID] IS NOT NULL) ORDER BY S.[SAPID]",
-                new { category = Field((object)companyObj, "CATEGORY") }, "No free SAP ID");
+                new { category = (string)companyObj }, "No free SAP ID");
         }
 
         /// <summary>
