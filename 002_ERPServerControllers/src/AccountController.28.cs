@@ -13,7 +13,8 @@ namespace ERPServer.Controllers
         /// Takes the bill layout settings as an untyped body and forwards them to the data layer
         /// for the company of the signed-in user.
         /// </summary>
-        public async Task<IActionResult> UpdateBillFormats(dynamic companyObj)
+        [HttpPost]
+        public async Task<IActionResult> UpdateBillFormats([FromBody] dynamic companyObj)
         {
             var connectingUser = _appState.GetConnectingUser(Request);
             var result = await _divCon.updateBillFormats(connectingUser, companyObj);
