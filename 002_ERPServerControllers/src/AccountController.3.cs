@@ -17,7 +17,7 @@ namespace ERPServer.Controllers
     {
         #region Get
         [HttpGet]
-        [AllowAnonymous]
+        [Authorize]
         [Route("api/getCustomerProfileList")]
         public async Task<IActionResult> GetCustomerProfileList()
         {
