@@ -9,6 +9,7 @@ using SixLabors.ImageSharp.Processing;
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace ERPServer.Controllers
@@ -115,6 +116,7 @@ namespace ERPServer.Controllers
         [HttpPost, Authorize, Route("api/addEdit-catalog")]
         public async Task<IActionResult> addEditCatalog([FromForm] Models.Dto.CatalogMaster catalogMaster)
         {
+            string imagePath = null;
             try
             {
                 ImsPosLibraryCore.Models.ConnectingUser connectingUser = _appState.GetConnectingUser(Request);
@@ -123,9 +125,10 @@ namespace ERPServer.Controllers
                 // seen through the other.
                 var catalog = catalogMaster;
 
-                // The image is written, and the old one for this brand removed, before the record
-                // is saved. A failed save therefore has to clean up the new file below.
-                string imagePath = await AddCatalogImage(catalogMaster, catalogMaster.brand_code);
+                // The image is written before the record is saved, and the old one for this brand
+                // is removed only after the save succeeds. A failed save therefore has to clean up
+                // the new file below.
+                imagePath = await AddCatalogImage(catalogMaster, catalogMaster.brand_code);
 
                 catalog.image_path = imagePath;
 
@@ -140,6 +143,10 @@ namespace ERPServer.Controllers
 
                 if (result.status == "ok")
                 {
+                    if (imagePath != null)
+                    {
+                        DeleteOldCatalogImages(catalogMaster.brand_code, imagePath);
+                    }
                     var json = JsonConvert.SerializeObject(result, _serializerSettings);
                     return Ok(json);
                 }
@@ -155,10 +162,9 @@ namespace ERPServer.Controllers
             }
             catch (Exception ex)
             {
-                // image_path may still hold the value posted in the form if the failure came
-                // before it was replaced. DeleteCatalogImage only deletes inside
-                // Uploads/BrandImages.
-                DeleteCatalogImage(catalogMaster.image_path);
+                // Only a file written by this request is removed here. DeleteCatalogImage only
+                // deletes inside Uploads/BrandImages.
+                DeleteCatalogImage(imagePath);
                 return BadRequest(ex.Message);
             }
         }
@@ -236,7 +242,7 @@ namespace ERPServer.Controllers
         private async Task<string> AddCatalogImage(Models.Dto.CatalogMaster file, string brandCode)
         {
 
-            if (file == null)
+            if (file == null || file.image == null)
             {
                 return null;
             }
@@ -254,21 +260,6 @@ namespace ERPServer.Controllers
                 Directory.CreateDirectory(folderPath);
             }
 
-            // Only the first file whose name begins with the brand code is deleted, because of the
-            // break below. Any further matches stay on disk.
-            string[] files = Directory.GetFiles(folderPath);
-
-            //delete image
-            foreach (string filePath in files)
-            {
-                FileInfo fileInfo = new FileInfo(filePath);
-                if (fileInfo.Name.StartsWith(brandCode))
-                {
-                    fileInfo.Delete();
-                    break;
-                }
-            }
-
             // Save the image file to the specified path
 
             var file_extension = Path.GetExtension(file.image.FileName);
@@ -279,11 +270,12 @@ namespace ERPServer.Controllers
             var file_Name = brandCode + DateTime.Now.Ticks.ToString() + file_extension;
 
             string filePath2 = Path.Combine(subfolder, subsubfolder, file_Name);
+            string fullFilePath = Path.Combine(folderPath, file_Name);
 
             // The name is checked again after it is built because the brand code comes straight
             // from the form. A code holding ".." or separators could otherwise point the write
             // outside Uploads/BrandImages.
-            if (!IsInsideFolder(filePath2, Path.Combine(subfolder, subsubfolder)))
+            if (!IsInsideFolder(fullFilePath, folderPath))
             {
                 throw new Exception("Invalid brand code.");
             }
@@ -321,7 +313,7 @@ namespace ERPServer.Controllers
                         memoryStream.Seek(0, SeekOrigin.Begin);
 
 
-                        using (var fileStream = new FileStream(filePath2, FileMode.Create))
+                        using (var fileStream = new FileStream(fullFilePath, FileMode.Create))
                         {
                             await memoryStream.CopyToAsync(fileStream);
                         }
@@ -365,9 +357,10 @@ namespace ERPServer.Controllers
             try
             {
 
-                if (IsInsideFolder(path, Path.Combine("Uploads", "BrandImages")) && System.IO.File.Exists(path))
+                string fullPath = string.IsNullOrEmpty(path) ? path : Path.Combine(_hostingEnvironment.ContentRootPath, path);
+                if (IsInsideFolder(fullPath, Path.Combine(_hostingEnvironment.ContentRootPath, "Uploads", "BrandImages")) && System.IO.File.Exists(fullPath))
                 {
-                    System.IO.File.Delete(path);
+                    System.IO.File.Delete(fullPath);
                     return "File deleted successfully.";
                 }
                 else
@@ -378,6 +371,38 @@ namespace ERPServer.Controllers
             catch (Exception ex)
             {
                 return "Error occurred while deleting the file: " + ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// This does not throw, so a cleanup failure cannot undo a save that already succeeded.
+        /// </summary>
+        private void DeleteOldCatalogImages(string brandCode, string keepPath)
+        {
+            try
+            {
+                string folderPath = Path.Combine(_hostingEnvironment.ContentRootPath, "Uploads", "BrandImages");
+                string keepName = Path.GetFileName(keepPath);
+
+                // Only the first file named brand code plus ticks is deleted, because of the
+                // break below. Any further matches stay on disk.
+                string[] files = Directory.GetFiles(folderPath);
+
+                //delete image
+                foreach (string filePath in files)
+                {
+                    FileInfo fileInfo = new FileInfo(filePath);
+                    string nameNoExt = Path.GetFileNameWithoutExtension(fileInfo.Name);
+                    string suffix = nameNoExt.StartsWith(brandCode) ? nameNoExt.Substring(brandCode.Length) : "";
+                    if (fileInfo.Name != keepName && suffix.Length == DateTime.Now.Ticks.ToString().Length && suffix.All(char.IsDigit))
+                    {
+                        fileInfo.Delete();
+                        break;
+                    }
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 

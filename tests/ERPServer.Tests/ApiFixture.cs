@@ -33,6 +33,9 @@ namespace ERPServer.Tests
         /// <summary>The folder where the mail server stand-in writes each message it receives.</summary>
         public string MailFolder { get; }
 
+        /// <summary>The program's content root.</summary>
+        public string ContentRoot { get; }
+
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
@@ -51,7 +54,7 @@ namespace ERPServer.Tests
             // The program's content root, with DbConnection.txt and the company row pointing at
             // this run's stand-in.
             string server = "127.0.0.1," + _database.Port;
-            string contentRoot = Path.Combine(work, "content");
+            string contentRoot = ContentRoot = Path.Combine(work, "content");
             Directory.CreateDirectory(contentRoot);
             File.Copy(Path.Combine(program, "appsettings.json"), Path.Combine(contentRoot, "appsettings.json"));
             foreach (string file in Directory.GetFiles(Path.Combine(program, "wwwroot"), "*", SearchOption.AllDirectories))

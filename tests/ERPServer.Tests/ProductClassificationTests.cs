@@ -118,9 +118,9 @@ namespace ERPServer.Tests
             Assert.Equal("BT Agent", (string)(await Post(client, "api/getBrandType", new { data = new { BrandTypeCode = "BT2" } }))["result"]["BrandTypeName"]);
         }
 
-        private static MultipartFormDataContent Catalog(string brandCode, bool image)
+        private static MultipartFormDataContent Catalog(string brandCode, bool image, string mode = "add")
         {
-            var form = new MultipartFormDataContent { { new StringContent("add"), "mode" }, { new StringContent(brandCode), "brand_code" }, { new StringContent("How to pour"), "brand_description" } };
+            var form = new MultipartFormDataContent { { new StringContent(mode), "mode" }, { new StringContent(brandCode), "brand_code" }, { new StringContent("How to pour"), "brand_description" } };
             if (image)
             {
                 var png = new ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
@@ -133,7 +133,6 @@ namespace ERPServer.Tests
         [Fact]
         public async Task BrandCatalogImages()
         {
-            Directory.CreateDirectory(Path.Combine("Uploads", "BrandImages"));
             var client = await _api.SignIn();
             var saved = await client.PostAsync("api/addEdit-catalog", Catalog("BC1", true));
             Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
@@ -145,8 +144,14 @@ namespace ERPServer.Tests
             Assert.Equal("How to pour", (string)(await Get(client, "api/get-all-brand-manual" + Page("", "brand_code", "BC1")))["items"][0]["brand_description"]);
             var image = (await Get(_api.Anonymous(), "api/get-brand-image-by-id?brand_code=BC1"))["result"];
             Assert.StartsWith("/9j/", (string)image["image_byte"]);
-            string path = (string)image["image_path"];
+            string path = Path.Combine(_api.ContentRoot, (string)image["image_path"]);
             Assert.True(File.Exists(path));
+
+            // An edit without a new image keeps the one the brand has.
+            var edit = Catalog("BC1", false, "edit");
+            edit.Add(new StringContent((string)image["id"]), "id");
+            Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("api/addEdit-catalog", edit)).StatusCode);
+            Assert.Equal(image["image_byte"], (await Get(_api.Anonymous(), "api/get-brand-image-by-id?brand_code=BC1"))["result"]["image_byte"]);
 
             Assert.Equal("ok", (string)(await Post(client, "api/removeBrandImage?Brand_Code=BC1", null))["status"]);
             Assert.False(File.Exists(path));
