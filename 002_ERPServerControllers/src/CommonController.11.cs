@@ -169,11 +169,17 @@ namespace ERPServer.Controllers
         public IActionResult dayClose()
         {
             ConnectingUser _connectingUser = _appState.GetConnectingUser(this.Request);
-            // The data layer status is not checked. This endpoint returns 200 with status "ok"
-            // whatever dayClose reports, and an exception here is not caught.
+            // The data layer status decides between 200 and 400. An exception here is not caught.
             FunctionResponse fnResponse = _commonDal.dayClose(_connectingUser);
 
-            return new OkObjectResult(new FunctionResponse { status = "ok", result = fnResponse.result });
+            if (fnResponse.status == "ok")
+            {
+                return new OkObjectResult(new FunctionResponse { status = "ok", result = fnResponse.result });
+            }
+            else
+            {
+                return new BadRequestObjectResult(JsonConvert.SerializeObject(fnResponse.result));
+            }
 
         }
 
@@ -369,7 +375,7 @@ namespace ERPServer.Controllers
 
             // This response is returned whenever RunSync completes without throwing, whatever the
             // sync did. If RunSync throws, the exception propagates, because no catch is present.
-            return new FunctionResponse() { status = "error", result = "Error on Sync : " };
+            return new FunctionResponse() { status = "ok", result = "Sync completed" };
         }
 
 

@@ -136,7 +136,7 @@ namespace ERPServer.Tests
                 Assert.Equal(2, con.ExecuteScalar<int>("SELECT COUNT(*) FROM SAP_TRANSACTION_DETAILS WHERE DOCUMENTNO = 'SAP1001-A' AND STAMP IS NOT NULL"));
 
             var sync = await Get(client, "api/AutoSyncService");
-            Assert.Equal(("error", "Error on Sync : "), ((string)sync["status"], (string)sync["result"]));
+            Assert.Equal(("ok", "Sync completed"), ((string)sync["status"], (string)sync["result"]));
         }
 
         [Fact]
