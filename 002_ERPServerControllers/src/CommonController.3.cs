@@ -33,7 +33,7 @@ namespace ERPServer.Controllers
             }
         }
         [Route("api/getVoucherForReverse")]
-        [AllowAnonymous]
+        [Authorize]
         [HttpPost]
         public async Task<IActionResult> getVoucherForReverseAsync([FromBody] dynamic VoucherObj)
         {
@@ -50,7 +50,7 @@ namespace ERPServer.Controllers
         }
 
         [Route("api/importSales")]
-        [AllowAnonymous]
+        [Authorize]
         [HttpPost]
         public IActionResult importSales([FromBody] dynamic data)
         {
