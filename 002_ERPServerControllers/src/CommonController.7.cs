@@ -169,9 +169,8 @@ namespace ERPServer.Controllers
             FunctionResponse res = await _commonDal.updatePhiscalYear(con, Uri.UnescapeDataString(NewPhiscalYear));
             if (res.status == "ok")
                 _appState.saveUserProfile(this.Request, con);
-            // The status is always "ok" here. Only the data layer's result is forwarded, and its
-            // own status is dropped.
-            return new FunctionResponse() { status = "ok", result = res.result };
+            // The data layer's status and result are forwarded to the client.
+            return new FunctionResponse() { status = res.status, result = res.result };
         }
 
         //End Point To check duplicate reverse SInv Bills 

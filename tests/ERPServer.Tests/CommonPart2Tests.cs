@@ -202,7 +202,7 @@ namespace ERPServer.Tests
                 Assert.Equal("D0901", con.ExecuteScalar<string>("SELECT DIVISION FROM USERPROFILES WHERE USERNAME = 'user0901'"));
             Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/updateDivison/D0901/Store0901/nobody0901")).status);
             var year = await Get(client, "api/updatePhiscalYear/XX0901");
-            Assert.Equal(("ok", "Fiscal year XX0901 not found"), ((string)year["status"], (string)year["result"]));
+            Assert.Equal(("error", "Fiscal year XX0901 not found"), ((string)year["status"], (string)year["result"]));
 
             Assert.Equal("AT01002", (string)(await Get(client, "api/getSettings"))["CashAc"]);
             Assert.Contains("unit", Field((await Get(client, "api/getRoleUserRights"))["result"]["result"], "MENUCODE"));
