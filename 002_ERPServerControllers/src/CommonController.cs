@@ -27,7 +27,7 @@ namespace ERPServer.Controllers
         }
 
         [Route("api/queryTrnMainList")]
-        [AllowAnonymous]
+        [Authorize]
         [HttpGet]
         public async Task<IActionResult> queryTrnMainList([FromBody] dynamic query)
         {
@@ -37,7 +37,7 @@ namespace ERPServer.Controllers
                 status = "error",
                 result = "invalid mode"
             };
-            if(query.mode == "query")
+            if(query != null && query.mode == "query")
             {
                  retData = await _commonDal.getItemList(user,"RMD_TRNMAIN","*",new VoucherTypeClass { VoucherType = VoucherTypeEnum.CHECKIN_INVOICE},null);
                 if(retData.status == "ok")
