@@ -47,7 +47,7 @@ namespace ERPServer.Controllers
 
         [HttpPost]
         [Route("api/saveCounterProduct")]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<IActionResult> saveCounterProduct([FromBody] object param)
         {
             ConnectingUser logedinUser = _appState.GetConnectingUser(Request);
