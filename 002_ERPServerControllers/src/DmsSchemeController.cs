@@ -124,7 +124,7 @@ namespace ERPServer.Controllers
                     
 
                         }
-                        if(mcode_proc.Count == 0)
+                        if(!(item.rate > 0 && mcode_proc.Any(x => x.mcode == item.mcode)))
                         {
                             qty = item.qty;
                             amt = (qty * item.rate) - item.primaryDis;

@@ -94,6 +94,9 @@ namespace ERPServer.Tests
             var combi = await Post(client, "api/dmsScheme/searchscheme", new { data = new[] { new { mcode = "M2101", qty = 3, rate = 10 }, new { mcode = "M2102", qty = 4, rate = 10 } } });
             Assert.All(combi["result"], l => Assert.Equal(("SCH2102", 7.0, 70.0, 20.0), ((string)l["SCHEMENO"], (double)l["TotalQty"], (double)l["TotalAmt"], (double)l["DISCOUNTAMOUNT"])));
             Assert.Equal(new[] { 3.0, 4.0 }, combi["result"].Select(l => (double)l["ActualQty"]));
+            // A product outside the combination keeps its own quantity and amount for its scheme.
+            var mixed = await Post(client, "api/dmsScheme/searchscheme", new { data = new[] { new { mcode = "M2101", qty = 3, rate = 10 }, new { mcode = "M001", qty = 5, rate = 100 } } });
+            Assert.Equal(50.0, (double)mixed["result"].Single(l => (string)l["SCHEMENO"] == "SCH2101")["DISCOUNTAMOUNT"]);
             Assert.Empty((await Post(client, "api/dmsScheme/searchscheme", new { data = new[] { new { mcode = "M001", qty = 500, rate = 100 } } }))["result"]);
 
             var view = await Post(client, "api/dmsScheme/schemeView", new { schemeNo = "SCH2102" });
