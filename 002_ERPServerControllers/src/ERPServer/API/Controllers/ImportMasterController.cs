@@ -161,16 +161,16 @@ namespace ERPServer.API.Controllers
                     var response1 = await _importFileHelperDAL.CustomerLoadJSONAndSaveCSV(CorrectedList.ToString(), "Customer.csv", "Customer", COMPANYID, connectingUser);
                     return new OkObjectResult(response1);
                 case "Supplier Master":
-                    var response2 = await _importFileHelperDAL.SupplierLoadJSONAndSaveCSV(CorrectedList.ToString(), "Customer.csv", "Customer", COMPANYID, connectingUser);
+                    var response2 = await _importFileHelperDAL.SupplierLoadJSONAndSaveCSV(CorrectedList.ToString(), "Supplier.csv", "Supplier", COMPANYID, connectingUser);
                     return new OkObjectResult(response2);
                 case "Opening Stocks":
                     var response3 = await _importFileHelperDAL.OpeningStockLoadJSONAndSaveCSV(CorrectedList.ToString(), "Opening Stocks.csv", "Opening Stocks", COMPANYID, connectingUser);
                     return new OkObjectResult(response3);
                 case "MinQty & MaxQty Update":
-                    var response4 = await _importFileHelperDAL.MinMaxQtyLoadJSONAndSaveCSV(CorrectedList.ToString(), "Opening Stocks.csv", "Opening Stocks", COMPANYID, connectingUser);
+                    var response4 = await _importFileHelperDAL.MinMaxQtyLoadJSONAndSaveCSV(CorrectedList.ToString(), "MinQty & MaxQty Update.csv", "MinQty & MaxQty Update", COMPANYID, connectingUser);
                     return new OkObjectResult(response4);
                 case "State Master":
-                    var response5 = await _importFileHelperDAL.StateMasterLoadJSONAndSaveCSV(CorrectedList.ToString(), "Opening Stocks.csv", "Opening Stocks", COMPANYID, connectingUser);
+                    var response5 = await _importFileHelperDAL.StateMasterLoadJSONAndSaveCSV(CorrectedList.ToString(), "State Master.csv", "State Master", COMPANYID, connectingUser);
                     return new OkObjectResult(response5);
                 default:
                     return BadRequest();
@@ -208,7 +208,7 @@ namespace ERPServer.API.Controllers
             return new OkObjectResult(new { message = "ok", response });
         }
 
-        [Route("api/UpdateMargins"), HttpPost]
+        [Route("api/UpdateMargins"), Authorize, HttpPost]
         public async Task<IActionResult> UpdateMargins()
         {
             var connectingUser = _appState.GetConnectingUser(Request);
