@@ -242,7 +242,7 @@ namespace ERPServer.API.Controllers
                     }
                     else
                     {
-                        var Sales = await _importFileHelperDAL.SalesHierarchyAndSaveExcel(file, "Sales Hierarcy Master.xlsx", "Sales Hierarcy Master", COMPANYID, connectingUser);
+                        var Sales = await _importFileHelperDAL.SalesHierarchyAndSaveExcel(file, "Sales Hierarchy Master.xlsx", "Sales Hierarchy Master", COMPANYID, connectingUser);
                         return new OkObjectResult(Sales);
                     }
                 case "Display Master":
@@ -332,7 +332,7 @@ namespace ERPServer.API.Controllers
                     return new OkObjectResult(importFile3);
 
                 case "MinQty & MaxQty Update":
-                    var importFile4 = _importFileHelperDAL.GetErrorListInCsv(COMPANYID, "MinQty & MaxQty Update", "MinQty & MaxQty Update.csv");
+                    var importFile4 = _importFileHelperDAL.GetErrorListInCsv(COMPANYID, "MinQty&MaxQtyUpdate", "MinQty&MaxQty Update.csv");
                     return new OkObjectResult(importFile4);
 
                 case "State Master":
@@ -443,6 +443,7 @@ namespace ERPServer.API.Controllers
         }
 
         [HttpPost]
+        [Authorize]
         [Route("api/UpdateMargins")]
         public async Task<IActionResult> UpdateMargins()
         {
