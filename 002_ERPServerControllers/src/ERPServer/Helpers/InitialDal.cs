@@ -349,7 +349,7 @@ namespace ERPServer.Helpers
             {
                 connstr =getDomainConnectionString();
             }
-            string DirPath = Environment.CurrentDirectory;
+            string DirPath = AppPath;
             string wwwrootPath = Path.Combine(DirPath, "wwwroot");
             string queryFolderPath = Path.Combine(wwwrootPath, folderPath);
             string[] queryFiles = Directory.GetFiles(queryFolderPath, "*.sql");
