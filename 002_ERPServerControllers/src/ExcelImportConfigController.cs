@@ -215,6 +215,7 @@ namespace ERPServer.Controllers
         /// Returns the transfer out PI-wise stock validation status as an Excel file
         /// </summary>
         [HttpGet]
+        [HttpPost]
         [Authorize]
         [Route("api/getTransferOutPIWiseStockValidationExcelStatus")]
         public async Task<IActionResult> getTransferOutPIWiseStockValidationExcelStatus([FromBody] dynamic voucherObject)
