@@ -29,7 +29,7 @@ namespace ERPServer.Controllers
             };
         }
 
-        [HttpGet, Route("api/getExpensesVoucherList"), AllowAnonymous]
+        [Authorize, HttpGet, Route("api/getExpensesVoucherList")]
         public async Task<IActionResult> getExpensesVoucherList()
         {
             ConnectingUser connection = _appState.GetConnectingUser(Request);
