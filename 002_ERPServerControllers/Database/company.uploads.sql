@@ -55,29 +55,6 @@ CREATE TABLE [dbo].[MENUITEM_EXCEL_DUMP] (
     [SubUOM] NVARCHAR(200) NULL
 )
 GO
--- The sheet of an Excel workbook linked as a table, that the catalogue import's item step reads.
-CREATE TABLE [dbo].[Sheet1$] (
-    [Main Group] NVARCHAR(200) NULL,
-    [Main Category] NVARCHAR(200) NULL,
-    [Sub Category] NVARCHAR(200) NULL,
-    [Super Category] NVARCHAR(200) NULL,
-    [Item Code] NVARCHAR(200) NULL,
-    [Item Description] NVARCHAR(200) NULL,
-    [Barcode] NVARCHAR(200) NULL,
-    [Colour] NVARCHAR(200) NULL,
-    [Size] NVARCHAR(200) NULL,
-    [Materials] NVARCHAR(200) NULL,
-    [Gender] NVARCHAR(200) NULL,
-    [Season] NVARCHAR(200) NULL,
-    [Measurement] NVARCHAR(200) NULL,
-    [Qty] DECIMAL(18,2) NULL,
-    [P-Rate] DECIMAL(18,2) NULL,
-    [Ex-Rate] DECIMAL(18,2) NULL,
-    [MRP] DECIMAL(18,2) NULL,
-    [MCAT] NVARCHAR(200) NULL,
-    [VAT] DECIMAL(18,2) NULL
-)
-GO
 CREATE TABLE [dbo].[PRODUCT_MARGIN] (
     [MCODE] VARCHAR(25) NOT NULL,
     [BATCHCODE] VARCHAR(50) NULL,

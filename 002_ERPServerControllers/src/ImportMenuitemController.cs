@@ -213,6 +213,7 @@ namespace ERPServer.Controllers
                         }
                         catch (Exception)
                         {
+                            throw;
                         }
                     }
                     #endregion
@@ -276,7 +277,7 @@ namespace ERPServer.Controllers
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
         public void ImportItem()
@@ -597,14 +598,14 @@ namespace ERPServer.Controllers
                 var itemDetailsList = sqlconn.Query<MenuitemExcelClass>("SELECT DISTINCT ProductsBrands, VERTICAL, DIVISIONS, ItemAlias, ItemName from  MENUITEM_EXCEL_DUMP  WHERE  DIVISIONS IS NOT NULL  AND ItemName IS NOT NULL").ToList();
                 string connectionString = "SELECT [Main Group] AS MainGroup, [Main Category] AS MainCategory, [Sub Category] AS SubCategory, [Super Category] AS SuperCategory, [Item Code] AS ItemCode, [Item Description] as ItemDescription, [Barcode], [Colour], [Size], [Materials], [Gender], [Season], Measurement, Qty, [P-Rate] AS PRate, [Ex-Rate] AS ExRate, MRP, MCAT, VAT  FROM [Sheet1$] WHERE [Main Group] IS NOT NULL AND[Item Description] IS NOT NULL";
                 var Temptable = "select DIVISIONS,Vertical,ProductsBrands,ItemAlias,ISBN,MRP from MENUITEM_EXCEL_DUMP  where Divisions is not null AND ItemName is not null";
-                var itemDetailsList1 = sqlconn.Query<MenuitemExcelClass>(connectionString).ToList(); //[Sheet1$]
+                var itemDetailsList1 = sqlconn.Query<MenuitemExcelClass>(Temptable).ToList(); //MENUITEM_EXCEL_DUMP
                 var itemvalues = sqlconn.Query<MenuitemExcelClass>("select DISTINCT ItemAlias  from MENUITEM_EXCEL_DUMP ").ToList();
 
                 foreach (var itemDetail in itemDetailsList)
                 {
 
                     var parentQuery = @"SELECT SS.MCODE, SS.MGROUP, SS.LEVELS, SS.PATH, SS.FCODE FROM MENUITEM SS WHERE SS.TYPE = 'G' AND SS.PATH = @Parent";
-                    parentQuery = "SELECT MCODE,LEVELS,FCODE FROM MENUITEM  WHERE TYPE= 'G' ";
+                    parentQuery = "SELECT SC.MCODE, SC.MGROUP, SC.LEVELS, SC.PATH, SC.FCODE FROM MENUITEM SC JOIN MENUITEM MC ON SC.PARENT = MC.MCODE JOIN MENUITEM MG ON MC.PARENT = MG.MCODE WHERE SC.TYPE = 'G' AND SC.DESCA = @ProductsBrands AND MC.DESCA = @Vertical AND MG.DESCA = @Divisions";
                     var parentNodes = sqlconn.Query<ERPServer.Models.TMenuitem>(parentQuery, itemDetail).FirstOrDefault();
                     // If no group row is found, the step returns "error" without a message. Items
                     // saved in earlier iterations are kept.

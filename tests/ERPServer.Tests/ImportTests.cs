@@ -147,10 +147,10 @@ namespace ERPServer.Tests
             Assert.Equal(2, con.ExecuteScalar<int>("SELECT COUNT(*) FROM MENUITEM_EXCEL_DUMP WHERE ItemAlias IN ('I2801', 'I2802')"));
             var groups = con.Query<(string DESCA, int LEVELS)>("SELECT DESCA, LEVELS FROM MENUITEM WHERE TYPE = 'G' AND DESCA IN ('Div28', 'Vert28', 'Brand28')").ToList();
             Assert.Equal(new[] { ("Brand28", 3), ("Div28", 1), ("Vert28", 2) }, groups.OrderBy(g => g.DESCA));
-            Assert.Equal(new[] { "Import28 Coffee", "Import28 Tea" }, con.Query<string>("SELECT DESCA FROM MENUITEM WHERE TYPE = 'A' AND MENUCODE IN ('I2801', 'I2802') ORDER BY DESCA"));
+            string brand = con.ExecuteScalar<string>("SELECT MCODE FROM MENUITEM WHERE TYPE = 'G' AND DESCA = 'Brand28'");
+            Assert.Equal(new[] { "Import28 Coffee", "Import28 Tea" }, con.Query<string>("SELECT DESCA FROM MENUITEM WHERE TYPE = 'A' AND MENUCODE IN ('I2801', 'I2802') AND PARENT = @brand ORDER BY DESCA", new { brand }));
 
             // Items under a group, then their opening stock, status and expired stock, by masters' names.
-            string brand = con.ExecuteScalar<string>("SELECT MCODE FROM MENUITEM WHERE TYPE = 'G' AND DESCA = 'Brand28'");
             var items = Workbook(new[] { "DESCA", "PARENT", "MENUCODE" }, new[] { "Import28 Juice", brand, "I2803" }, new[] { "Import28 Orphan", "G2899", "I2804" });
             Assert.Equal(1, (int)(await ApiFixture.Read(await client.PostAsync("api/masterImport2/Product Master Hierarchy", Upload("items28.xlsx", items))))["result"]["refused"]);
             string juice = con.ExecuteScalar<string>("SELECT MCODE FROM MENUITEM WHERE MENUCODE = 'I2803' AND PARENT = @brand", new { brand });
