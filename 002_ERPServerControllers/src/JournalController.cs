@@ -32,9 +32,16 @@ namespace ERPServer.Controllers
         [Authorize]
         [HttpGet]
         [Route("api/getJournalList")]
-        public async Task<IActionResult> GetJournalList([FromBody] dynamic query)
+        public async Task<IActionResult> GetJournalList([FromBody(EmptyBodyBehavior = Microsoft.AspNetCore.Mvc.ModelBinding.EmptyBodyBehavior.Allow)] dynamic query)
         {
             var conUser = _appState.GetConnectingUser(this.Request);
+            if (query == null)
+            {
+                var fromQuery = new Newtonsoft.Json.Linq.JObject();
+                foreach (var pair in this.Request.Query)
+                    fromQuery[pair.Key] = pair.Value.ToString();
+                query = fromQuery;
+            }
             // Lists rows from the "RMD_TRNMAIN" source through the shared item-list lookup, scoped
             // to the connecting user resolved from this request.
             var result = await _commonDal.getItemList(conUser, "RMD_TRNMAIN", query);

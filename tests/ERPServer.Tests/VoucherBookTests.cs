@@ -130,6 +130,8 @@ namespace ERPServer.Tests
             var journals = await ApiFixture.Ok(client, HttpMethod.Get, "api/getJournalList", new { VoucherType = "JV" });
             Assert.Contains("JV1401-MMX-82/83", journals.Select(j => (string)j["VCHRNO"]));
             Assert.All(journals, j => Assert.Equal("JV", (string)j["VoucherType"]));
+            // A plain GET, without a body, takes its filter from the query string.
+            Assert.Equal(journals.ToString(), (await ApiFixture.Ok(client, HttpMethod.Get, "api/getJournalList?VoucherType=JV")).ToString());
             var wrong = await ApiFixture.Send(client, HttpMethod.Get, "api/getJournalList", new { NOSUCHCOLUMN = 1 });
             Assert.Equal(HttpStatusCode.BadRequest, wrong.status);
             Assert.Contains("NOSUCHCOLUMN", (string)wrong.body);
