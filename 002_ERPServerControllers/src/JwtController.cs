@@ -24,10 +24,10 @@ namespace ERPServer.Controllers
         private readonly JwtIssuerOptions _jwtOptions;
         private readonly ILogger _logger;
         private readonly JsonSerializerSettings _serializerSettings;
-        static Login _login;
-        static UserProfile _userProfile;
+        Login _login;
+        UserProfile _userProfile;
         private readonly ERPServer.DataAccess.UserManagerDal _userManagerDal;
-        static AppState _appState;
+        AppState _appState;
 
         public JwtController(IOptions<JwtIssuerOptions> jwtOptions, ILoggerFactory loggerFactory, Login login, AppState appState,ERPServer.DataAccess.UserManagerDal userManagerDal)
         {
@@ -179,7 +179,7 @@ namespace ERPServer.Controllers
                                  new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero))
                                 .TotalSeconds);
 
-        private static async Task<FunctionResponse> GetClaimsIdentity(ApplicationUser user, string subdomain = "")
+        private async Task<FunctionResponse> GetClaimsIdentity(ApplicationUser user, string subdomain = "")
         {
 
             FunctionResponse response = await _login.getLoginInfo(user);
@@ -220,7 +220,7 @@ namespace ERPServer.Controllers
             }
         }
 
-        [HttpGet, AllowAnonymous, Route("api/TestEmail")]
+        [HttpGet, Authorize, Route("api/TestEmail")]
         public void SendEmail(string _senderEmailAddress,string _senderPassword, string receiverEmailAddress, string subject, string body)
         {
 
@@ -454,7 +454,7 @@ namespace ERPServer.Controllers
                 return new BadRequestObjectResult(JsonConvert.SerializeObject(ex.Message));
             }
         }
-        private static async Task<FunctionResponse> ReloginGetClaimsIdentity(ConnectingUser conUser, ApplicationUser user, string subdomain = "")
+        private async Task<FunctionResponse> ReloginGetClaimsIdentity(ConnectingUser conUser, ApplicationUser user, string subdomain = "")
         {
 
             FunctionResponse response = await _login.getReLoginInfo(conUser, user);
@@ -608,7 +608,7 @@ namespace ERPServer.Controllers
 
         }
 
-        private static async Task<FunctionResponse> getRedirectUserCredentials(Login.TOKEN tokenObj)
+        private async Task<FunctionResponse> getRedirectUserCredentials(Login.TOKEN tokenObj)
         {
             FunctionResponse response = await _login.getUserCredentialsFromToken(tokenObj);
             return response;

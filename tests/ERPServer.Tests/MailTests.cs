@@ -19,7 +19,7 @@ namespace ERPServer.Tests
         public async Task TestEmailLandsInTheMailServer()
         {
             string subject = "Hi" + Guid.NewGuid().ToString("N");
-            (await _api.Anonymous().GetAsync(Query("someone@example.com", subject))).EnsureSuccessStatusCode();
+            (await (await _api.SignIn()).GetAsync(Query("someone@example.com", subject))).EnsureSuccessStatusCode();
             var message = Directory.GetFiles(_api.MailFolder, "*.eml").Select(File.ReadAllText).Single(m => m.Contains(subject));
             Assert.Contains("From: sender@example.com", message);
             Assert.Contains("To: someone@example.com", message);
@@ -31,7 +31,7 @@ namespace ERPServer.Tests
         public async Task EmptyReceiverSendsNothing()
         {
             string subject = "Empty" + Guid.NewGuid().ToString("N");
-            (await _api.Anonymous().GetAsync(Query("", subject))).EnsureSuccessStatusCode();
+            (await (await _api.SignIn()).GetAsync(Query("", subject))).EnsureSuccessStatusCode();
             Assert.DoesNotContain(Directory.GetFiles(_api.MailFolder, "*.eml").Select(File.ReadAllText), m => m.Contains(subject));
         }
     }
