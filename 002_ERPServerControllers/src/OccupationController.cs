@@ -50,6 +50,7 @@ namespace ERPServer.Controllers
 
         #region HTTPPOSTRequests
 
+        [Authorize]
         [HttpPost]
         [Route("api/saveOccupation")]
         public async Task<IActionResult> saveOccupation([FromBody] Object param)
