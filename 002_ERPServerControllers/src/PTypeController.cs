@@ -46,7 +46,7 @@ namespace ERPServer.Controllers
         }
 
 
-        [HttpPost]
+        [HttpPost, Authorize]
         [Route("api/savePType")]
         public async Task<IActionResult> savePType([FromBody]object param)
         {
