@@ -38,6 +38,7 @@ namespace ERPServer.Controllers
         }
 
         [HttpGet]
+        [Authorize]
         [Route("api/getConnection")]
         public   string getConnection()
         {
