@@ -46,6 +46,7 @@ namespace ERPServer.Controllers
 
         }
 
+        [Authorize]
         [HttpPost]
         [Route("api/saveSalesTerminal")]
         public async Task<IActionResult> saveSalesTerminal([FromBody] dynamic param)
