@@ -168,22 +168,25 @@ namespace ERPServer.Controllers
                 // Looks up an existing hold bill with the same SNO, so saving an SNO that is
                 // already held replaces it instead of adding a second copy.
                 var result = await conn.QueryFirstOrDefaultAsync<HOLDBILL_MAIN>(query, new { holdbillData.SNO });
+                await conn.OpenAsync();
+                using var tran = conn.BeginTransaction();
                 if (result != null)
                 {
                     // The header and its lines are deleted in one batch, so recalled lines never
                     // mix with lines from an earlier save of the same SNO.
                     query = "DELETE FROM HOLDBILL_MAIN  WHERE [SNO]=@SNO";
                     query = query + " DELETE FROM HOLDBILL_SUB  WHERE [SNO]=@SNO";
-                    await conn.ExecuteAsync(query, new { holdbillData.SNO });
+                    await conn.ExecuteAsync(query, new { holdbillData.SNO }, tran);
                 }
                 query = "INSERT INTO [dbo].[HOLDBILL_MAIN]([SNO],[ENTRY_DATE],[PARAC],[BILL_AMOUNT],[USER],[COUNTER],[DISCAMT],[MANUAL_NO],[DISCPER],[TERMS],[DELIVERY_AT],[BROKER],[SUBTOTAL],MEMONO,SALESMAN,VOUT)VALUES(@SNO,@ENTRY_DATE,@PARAC,@BILL_AMOUNT,@USER,@COUNTER,@DISCAMT,@MANUAL_NO,@DISCPER,@TERMS,@DELIVERY_AT,@BROKER,@SUBTOTAL,@MEMONO,@SALESMAN,@VOUT)";
-                // The header row is written before its lines, and each statement runs on its own
-                // with no shared transaction.
-                await conn.ExecuteAsync(query, holdbillData);
+                // The header row is written before its lines, and the delete and inserts share
+                // one transaction.
+                await conn.ExecuteAsync(query, holdbillData, tran);
                 query = "INSERT INTO [dbo].[HOLDBILL_SUB] ([ID],[SNO],[PRODUCT] ,[ENTRY_ID],[SUPP_REF_NAME],[SUPP_REF_CODE],[MRP],[OTHER_COST],[BARCODE],[TOTALQTY],[RATE],[DISC_PER] ,[DISC_AMT] ,[ADJ_AMT] ,[TAX_PER] ,[TAX_AMT],[CESS_PER] , [CESS_AMT]  ,[COST_RATE]  ,[AMOUNT] ,[NET_RATE] ,[FREE] ,[UNIT]  ,[EXTRA_TAX_PER] ,[EXTRA_TAX_AMT]  ,[DISCMODE] )  VALUES (@ID,@SNO,@PRODUCT,@ENTRY_ID,@SUPP_REF_NAME,@SUPP_REF_CODE,@MRP,@OTHER_COST,@BARCODE,@TOTALQTY,@RATE,@DISC_PER,@DISC_AMT,@ADJ_AMT,@TAX_PER,@TAX_AMT,@CESS_PER,@CESS_AMT,@COST_RATE,@AMOUNT,@NET_RATE,@FREE,@UNIT, @EXTRA_TAX_PER, @EXTRA_TAX_AMT, @DISCMODE)";
                 // Dapper runs this INSERT once for each element of HOLDBILL_SUB, binding that
                 // line's properties; the SNO and ID on each line come from the client as sent.
-                await conn.ExecuteAsync(query, holdbillData.HOLDBILL_SUB);
+                await conn.ExecuteAsync(query, holdbillData.HOLDBILL_SUB, tran);
+                tran.Commit();
                 return Ok();
 
             }
