@@ -88,11 +88,9 @@ namespace ERPServer.Controllers
                 // exports with the same filename overwrite each other.
                 string path = Path.GetTempPath() + filename + ".xlsx";
 
-                // Lines equal on code, description, unit, quantity and rate collapse into one row,
-                // keeping only the first; a second line differing only in discount, VAT or remarks
-                // is dropped from the sheet.
-                List<TrnProd> products = prodlist.GroupBy(tp => new { tp.MENUCODE, tp.ITEMDESC, tp.ALTUNIT, tp.Quantity, tp.ALTRATE })
-                        .Select(g => g.First()).ToList();
+                // Every line is exported as its own row; lines equal on code, description, unit,
+                // quantity and rate are kept separately so the sheet totals match the invoice.
+                List<TrnProd> products = prodlist.ToList();
 
                 DataTable table = new DataTable();
                 table.Columns.AddRange(new DataColumn[] { new DataColumn("ITEM CODE"),
