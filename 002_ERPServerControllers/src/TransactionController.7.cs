@@ -88,7 +88,8 @@ namespace ERPServer.Controllers
 
                             item.SELECTEDBATCH = conn.QueryFirstOrDefault<ImsPosLibraryCore.Models.Models.BatchStock>(selBatchQry, new { COMPANYID = conUser.userProfile.CompanyInfo.COMPANYID, MCODE = item.MCODE, BATCH = item.BATCH, BATCHID = item.BATCHID });
 
-                            item.ProductRates = priceCalculator.GetSalesRate_static(item.MCODE, item.BATCH, Convert.ToDouble(item.SELECTEDBATCH.MRP), Convert.ToDouble(item.SELECTEDITEM.GST) / 100, 0d, 0d, billMain.PARAC, item.SELECTEDITEM.MCAT, conUser, item.MFGDATE, item.EXPDATE);
+                            if (item.SELECTEDBATCH != null && item.SELECTEDITEM != null)
+                                item.ProductRates = priceCalculator.GetSalesRate_static(item.MCODE, item.BATCH, Convert.ToDouble(item.SELECTEDBATCH.MRP), Convert.ToDouble(item.SELECTEDITEM.GST) / 100, 0d, 0d, billMain.PARAC, item.SELECTEDITEM.MCAT, conUser, item.MFGDATE, item.EXPDATE);
                             string altUnit = (
                         @"SELECT * FROM (
 SELECT MCODE,BASEUNIT ALTUNIT,1 CONFACTOR,RATE_A RATE,1 AS ISDEFAULT , BARCODE BRCODE,BASEUNIT BASEUOM FROM MENUITEM WHERE MCODE=@MCODE  
