@@ -1,4 +1,4 @@
--- Reports and printing (issue 26): the report catalogue (its rows are the definitions that
+-- Reports and printing: the report catalogue (its rows are the definitions that
 -- the program adds, ReportDal.Catalogue), column formats, default report formats, the print log,
 -- schemes for export and the ledger report's procedure.
 CREATE TABLE [dbo].[REPORTMASTER] ([name] VARCHAR(100) NOT NULL PRIMARY KEY, [title] NVARCHAR(200) NULL, [reportQuery] NVARCHAR(MAX) NULL, [reportGrid] NVARCHAR(MAX) NULL, [reportDrill] NVARCHAR(MAX) NULL, [procName] VARCHAR(100) NULL, [ProcParamVsReportParam] NVARCHAR(MAX) NULL, [controls] NVARCHAR(MAX) NULL)

@@ -1,4 +1,4 @@
--- The procedures of the report definitions (issue 33) that REPORTMASTER gets from the program:
+-- The procedures of the report definitions that REPORTMASTER gets from the program:
 -- each takes the parameters that its definition's ProcParamVsReportParam maps and returns its
 -- reportGrid's columns, from the vouchers (TRNMAIN, TRNTRAN) between DATE1 and DATE2. Sales
 -- invoices are VCHRNO 'TI%', credit notes 'CN%', purchase invoices 'PI%', debit notes 'DN%';

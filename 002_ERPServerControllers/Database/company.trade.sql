@@ -1,6 +1,6 @@
--- Common look-ups and actions, part 3: schemes, MSS lists, the customers of the sales officers,
--- stock held by sales orders, day closes, SAP transactions and the price master; the seed of
--- issue 10 (keys with 1001 .. 1003 in them), in the tables that the scripts before this one make.
+-- Common look-ups and actions: schemes, MSS lists, the customers of the sales officers,
+-- stock held by sales orders, day closes, SAP transactions and the price master; their seed
+-- (keys with 1001 .. 1003 in them), in the tables that the scripts before this one make.
 CREATE TABLE [dbo].[SALESHIERARCHY_ACLIST] ([ACID] VARCHAR(25) NOT NULL, [SOCODE] INT NULL, [COMPANYID] VARCHAR(50) NULL)
 GO
 CREATE TABLE [dbo].[MSS_MASTER] ([MSS_ID] VARCHAR(25) NOT NULL PRIMARY KEY, [NAME] NVARCHAR(100) NULL, [STATUS] INT NULL)
@@ -42,26 +42,26 @@ CREATE TABLE [dbo].[PRICE_MASTER] (
     [EXPDATE] DATETIME NULL
 )
 GO
-INSERT INTO [dbo].[SCHEME_MASTER] ([SCHEMENO], [SCHEMEDESCRIPTION], [FROMDATE], [TODATE], [STATUS]) VALUES ('SC1001', N'Issue 10 festive scheme', '2025-09-01', '2025-12-31', 1)
-INSERT INTO [dbo].[SCHEME_MASTER] ([SCHEMENO], [SCHEMEDESCRIPTION], [FROMDATE], [TODATE], [STATUS]) VALUES ('SC1002', N'Issue 10 winter scheme', '2025-12-01', '2026-02-28', 0)
-INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE]) VALUES ('PA1001', N'Issue Ten Mart', 'PAC', 'A', 'C', 1)
-INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE]) VALUES ('PA1002', N'Issue Ten Closed Shop', 'PAC', 'A', 'C', 0)
-INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE], [ISSTOCKIST], [ORG_TYPE]) VALUES ('PA1003', N'Issue Ten Distributor', 'PAC', 'A', 'C', 1, 1, 'distributor')
-INSERT INTO [dbo].[RMD_ORDERMAIN] ([VCHRNO], [DIVISION], [TRNDATE], [TRNAC], [BILLTO], [NETAMNT]) VALUES ('SO1001-MMX-82/83', 'MMX', '2025-09-01', 'PA1001', N'Issue Ten Mart', 1500)
-INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [REFORDBILL]) VALUES ('TI1001-MMX-82/83', 'MMX', '82/83', '2025-09-02', N'Issue Ten Mart', 1500, 'PA1001', 'SO1001-MMX-82/83')
-INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT]) VALUES ('PI1001-MMX-82/83', 'MMX', '82/83', '2025-08-20', N'Issue Ten Supplier', 4000)
-INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [RATE_A], [MRP]) VALUES ('M1001', N'Issue 10 Tea 100g', 150, 160)
+INSERT INTO [dbo].[SCHEME_MASTER] ([SCHEMENO], [SCHEMEDESCRIPTION], [FROMDATE], [TODATE], [STATUS]) VALUES ('SC1001', N'Trade festive scheme', '2025-09-01', '2025-12-31', 1)
+INSERT INTO [dbo].[SCHEME_MASTER] ([SCHEMENO], [SCHEMEDESCRIPTION], [FROMDATE], [TODATE], [STATUS]) VALUES ('SC1002', N'Trade winter scheme', '2025-12-01', '2026-02-28', 0)
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE]) VALUES ('PA1001', N'Trade Mart', 'PAC', 'A', 'C', 1)
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE]) VALUES ('PA1002', N'Trade Closed Shop', 'PAC', 'A', 'C', 0)
+INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [PTYPE], [ISACTIVE], [ISSTOCKIST], [ORG_TYPE]) VALUES ('PA1003', N'Trade Distributor', 'PAC', 'A', 'C', 1, 1, 'distributor')
+INSERT INTO [dbo].[RMD_ORDERMAIN] ([VCHRNO], [DIVISION], [TRNDATE], [TRNAC], [BILLTO], [NETAMNT]) VALUES ('SO1001-MMX-82/83', 'MMX', '2025-09-01', 'PA1001', N'Trade Mart', 1500)
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT], [TRNAC], [REFORDBILL]) VALUES ('TI1001-MMX-82/83', 'MMX', '82/83', '2025-09-02', N'Trade Mart', 1500, 'PA1001', 'SO1001-MMX-82/83')
+INSERT INTO [dbo].[TRNMAIN] ([VCHRNO], [DIVISION], [PhiscalID], [TRNDATE], [BILLTO], [NETAMNT]) VALUES ('PI1001-MMX-82/83', 'MMX', '82/83', '2025-08-20', N'Trade Supplier', 4000)
+INSERT INTO [dbo].[MENUITEM] ([MCODE], [DESCA], [RATE_A], [MRP]) VALUES ('M1001', N'Trade Tea 100g', 150, 160)
 INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE], [AMOUNT], [REALQTY_IN], [RealQty]) VALUES ('PI1001-MMX-82/83', 'M1001', 'Main Store', 40, 100, 4000, 40, 0)
 INSERT INTO [dbo].[TRNPROD] ([VCHRNO], [MCODE], [WAREHOUSE], [QUANTITY], [RATE], [AMOUNT], [REALQTY_IN], [RealQty]) VALUES ('TI1001-MMX-82/83', 'M1001', 'Main Store', 10, 150, 1500, 0, 10)
 INSERT INTO [dbo].[SO_REMAINING_STOCK] ([VCHRNO], [MCODE], [QUANTITY], [NOTIFIED]) VALUES ('SO1001-MMX-82/83', 'M1001', 12, 0)
-INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ChannelType], [STATUS]) VALUES ('CH1001', N'Issue 10 General Trade', 'Channel', 1)
-INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ParentChannelCode], [ChannelType], [STATUS]) VALUES ('TT1001', N'Issue 10 Grocery', 'CH1001', 'TradeType', 1)
-INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ParentChannelCode], [ChannelType], [STATUS]) VALUES ('OT1001', N'Issue 10 Corner Shop', 'TT1001', 'OutletType', 1)
-INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [EMAIL], [STATUS]) VALUES (N'Issue 10 Manager', 'TM1001', 'TM', NULL, 'tm1001@example.com', 1)
-INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [EMAIL], [STATUS]) VALUES (N'Issue 10 Officer', 'SO1001', 'SO', 'TM1001', 'so1001@example.com', 1)
+INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ChannelType], [STATUS]) VALUES ('CH1001', N'Trade General Trade', 'Channel', 1)
+INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ParentChannelCode], [ChannelType], [STATUS]) VALUES ('TT1001', N'Trade Grocery', 'CH1001', 'TradeType', 1)
+INSERT INTO [dbo].[CHANNEL] ([ChannelCode], [ChannelName], [ParentChannelCode], [ChannelType], [STATUS]) VALUES ('OT1001', N'Trade Corner Shop', 'TT1001', 'OutletType', 1)
+INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [EMAIL], [STATUS]) VALUES (N'Trade Manager', 'TM1001', 'TM', NULL, 'tm1001@example.com', 1)
+INSERT INTO [dbo].[SALESHIERARCHY_MASTER] ([NAME], [CODE], [TYPE], [PARENT], [EMAIL], [STATUS]) VALUES (N'Trade Officer', 'SO1001', 'SO', 'TM1001', 'so1001@example.com', 1)
 INSERT INTO [dbo].[SALESHIERARCHY_ACLIST] ([ACID], [SOCODE]) SELECT 'PA1001', [ID] FROM [dbo].[SALESHIERARCHY_MASTER] WHERE [CODE] = 'SO1001'
 INSERT INTO [dbo].[SALESHIERARCHY_ACLIST] ([ACID], [SOCODE]) SELECT 'PA1003', [ID] FROM [dbo].[SALESHIERARCHY_MASTER] WHERE [CODE] = 'SO1001'
-INSERT INTO [dbo].[MSS_MASTER] ([MSS_ID], [NAME], [STATUS]) VALUES ('MSS1001', N'Issue 10 core range', 1)
-INSERT INTO [dbo].[MSS_MASTER] ([MSS_ID], [NAME], [STATUS]) VALUES ('MSS1002', N'Issue 10 old range', 0)
+INSERT INTO [dbo].[MSS_MASTER] ([MSS_ID], [NAME], [STATUS]) VALUES ('MSS1001', N'Trade core range', 1)
+INSERT INTO [dbo].[MSS_MASTER] ([MSS_ID], [NAME], [STATUS]) VALUES ('MSS1002', N'Trade old range', 0)
 INSERT INTO [dbo].[PRICE_MASTER] ([STATE], [MCODE], [MRP], [SELLINGPRICE], [LANDINGCOST], [COSTPRICE], [STATUS], [COMPANYID]) VALUES ('Bagmati', 'M001', 500, 450, 420, 400, 1, 'C001')
 INSERT INTO [dbo].[PRICE_MASTER] ([STATE], [MCODE], [MRP], [SELLINGPRICE], [LANDINGCOST], [COSTPRICE], [STATUS], [COMPANYID]) VALUES ('Gandaki', 'M001', 500, 460, 425, 400, 1, 'C001')

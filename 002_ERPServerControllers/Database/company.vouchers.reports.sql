@@ -1,4 +1,4 @@
--- The vouchers and sales hierarchy of the report jobs (issue 26): in a script of its own, named to run after the scripts
+-- The vouchers and sales hierarchy of the report jobs: in a script of its own, named to run after the scripts
 -- that make TRNMAIN, TRNPROD, TRNTRAN, MENUITEM and SALESHIERARCHY_MASTER (company.reports.sql runs before them).
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [LEVELS]) VALUES ('AT2601', N'Report Party 26', 'AT', 'A', 2)
 INSERT INTO [dbo].[RMD_ACLIST] ([ACID], [ACNAME], [PARENT], [TYPE], [LEVELS]) VALUES ('DI2601', N'Report Sales 26', 'DI', 'A', 2)

@@ -1,4 +1,4 @@
--- CommonController, part 2: purchase invoices waiting to be taken in, stock settlements
+-- CommonController: purchase invoices waiting to be taken in, stock settlements
 -- (waiting for approval and drafts), warranties by IMEI and schemes; and the seed that its
 -- look-ups read: items M0901 (merged into M0902) and a customer PA0901 with ledger lines, a
 -- sales invoice with GST lines and its reversal, a purchase invoice with barcodes, transfers,

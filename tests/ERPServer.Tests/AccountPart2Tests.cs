@@ -158,7 +158,7 @@ namespace ERPServer.Tests
             // The sheet lists the ledgers (party accounts for "ao") under their groups; no optype is a 400.
             var sheet = (await (await client.GetAsync("api/downloadledgerAcForOpeningBalance?optype=ao")).Content.ReadAsStringAsync()).Split('\n');
             Assert.Equal("G1,G2,G3,ACCOUNTID,ACCOUNTNAME,DEBIT,CREDIT,NARATION", sheet[0].TrimEnd());
-            Assert.Contains(sheet, l => l.Contains(",Sundry Debtors,PA1001,Issue Ten Mart,,,"));
+            Assert.Contains(sheet, l => l.Contains(",Sundry Debtors,PA1001,Trade Mart,,,"));
             Assert.DoesNotContain(sheet, l => l.Contains("AT2501"));
             Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/downloadledgerAcForOpeningBalance")).StatusCode);
         }

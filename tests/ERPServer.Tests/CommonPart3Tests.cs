@@ -44,11 +44,11 @@ namespace ERPServer.Tests
             Assert.Equal(2, (int)page["totalCount"]);
             Assert.Equal(new[] { "SC1002", "SC1001" }, page["items"].Select(s => (string)s["SCHEMENO"]));
 
-            Assert.Equal("Issue Ten Mart", (string)(await Result(client, "api/checkCustomerStatus?TRNAC=PA1001"))["ACNAME"]);
+            Assert.Equal("Trade Mart", (string)(await Result(client, "api/checkCustomerStatus?TRNAC=PA1001"))["ACNAME"]);
             var inactive = await ApiFixture.Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1002");
-            Assert.Equal((HttpStatusCode.BadRequest, "Customer Issue Ten Closed Shop is inactive"), (inactive.status, (string)inactive.body));
+            Assert.Equal((HttpStatusCode.BadRequest, "Customer Trade Closed Shop is inactive"), (inactive.status, (string)inactive.body));
             Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Get, "api/checkCustomerStatus?TRNAC=PA1099")).status);
-            Assert.Equal(2000m, (decimal)await Result(client, "api/getNetAmountCustomerWise?BILLTO=Issue%20Ten%20Mart&NETAMNT=500"));
+            Assert.Equal(2000m, (decimal)await Result(client, "api/getNetAmountCustomerWise?BILLTO=Trade%20Mart&NETAMNT=500"));
             Assert.True((bool)await Result(client, "api/checkOrderSalesStatus?vchrno=SO1001-MMX-82/83"));
             Assert.False((bool)await Result(client, "api/checkOrderSalesStatus?vchrno=TI1001-MMX-82/83"));
         }
@@ -61,12 +61,12 @@ namespace ERPServer.Tests
             Assert.Equal("TT1001", (string)(await Result(client, "api/getTradeType?channelParentCode=CH1001")).Single()["ChannelCode"]);
             Assert.Equal("OT1001", (string)(await Result(client, "api/getOutletType?channelParentCode=TT1001")).Single()["ChannelCode"]);
             Assert.Contains("TT1001", (await Result(client, "api/getTradeId")).Select(c => (string)c["TRADEID"]));
-            Assert.Equal("Issue 10 Grocery", (string)await Result(client, "api/getTradeName?tradeid=TT1001"));
+            Assert.Equal("Trade Grocery", (string)await Result(client, "api/getTradeName?tradeid=TT1001"));
 
             var officer = (await Get(client, "api/getSalesHierarchyMaster")).Single(h => (string)h["CODE"] == "SO1001");
-            officer["NAME"] = "Issue 10 Officer East";
+            officer["NAME"] = "Trade Officer East";
             Assert.Equal("ok", (string)(await ApiFixture.Send(client, HttpMethod.Post, "api/updateSalesHierarchy", officer)).body["status"]);
-            Assert.Equal("Issue 10 Officer East", (string)(await Get(client, "api/getSalesHierarchyMaster")).Single(h => (string)h["CODE"] == "SO1001")["NAME"]);
+            Assert.Equal("Trade Officer East", (string)(await Get(client, "api/getSalesHierarchyMaster")).Single(h => (string)h["CODE"] == "SO1001")["NAME"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await ApiFixture.Send(client, HttpMethod.Post, "api/updateSalesHierarchy", new { ID = -1, NAME = "x" })).status);
             Assert.Equal("SO1001", (string)(await Result(client, "api/getSalesOfficer/PA1001")).Single()["CODE"]);
             Assert.Equal("SO1001", (string)(await Result(client, "api/getTerritoryManager/SO/TM1001")).Single()["CODE"]);

@@ -8,7 +8,7 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// Vouchers and books over the seed of company.vouchers.sql (issue 14): party PA1401 under the
+    /// Vouchers and books over the seed of company.vouchers.sql: party PA1401 under the
     /// groups PAG1402 and PAG1401 (under MI), bank AT1401, opening lines OB1401 of both years, the
     /// journal JV1401, the expenses voucher EV1401, the bill TI1401 (800) and the bank line BV1401.
     /// </summary>

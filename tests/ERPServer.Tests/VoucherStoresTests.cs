@@ -7,9 +7,9 @@ namespace ERPServer.Tests
 {
     /// <summary>
     /// Vouchers saved through api/saveTransaction reach the tables their checks, lists and look-ups
-    /// read by type (issue 32): proformas in INVMAIN, purchases in PURMAIN, GRNs in GRNMAIN, journals
+    /// read by type: proformas in INVMAIN, purchases in PURMAIN, GRNs in GRNMAIN, journals
     /// in RMD_TRNMAIN, stock moves in STOCKSUMMARY, the type's name, salesman, expiry, discount and
-    /// posting state in TRNMAIN/TRNPROD; a new number is past those of all these tables (issue 38). Item M1601 and the parties PA1601/PA1602 are
+    /// posting state in TRNMAIN/TRNPROD; a new number is past those of all these tables. Item M1601 and the parties PA1601/PA1602 are
     /// company.transactions.sql's; the rest is saved here under keys with 3201.
     /// </summary>
     [Collection("api")]

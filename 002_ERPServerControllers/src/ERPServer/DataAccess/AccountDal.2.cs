@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace ERPServer.DataAccess
 {
     /// <summary>
-    /// Accounts, part 2: ledgers saved and removed, the party lists (importers, distributors,
+    /// Accounts: ledgers saved and removed, the party lists (importers, distributors,
     /// stockists), customer profiles, the item and voucher lists of the voucher forms (TRNMAIN by
     /// VOUCHERPREFIX, party TRNAC, BILLTOADD, APPROVED, REFBILL), bill formats and the small
     /// look-ups (geo, area, payment terms, SAP IDs, backup history, import details).

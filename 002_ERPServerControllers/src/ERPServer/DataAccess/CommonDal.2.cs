@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace ERPServer.DataAccess
 {
     /// <summary>
-    /// CommonController, part 2: the vouchers and bills of TRNMAIN/TRNPROD (mobile bills,
+    /// CommonController: the vouchers and bills of TRNMAIN/TRNPROD (mobile bills,
     /// reversals, force-close, GST of the lines), the ledger (TRNTRAN), proformas (INVMAIN), the
     /// pending purchase invoices and stock settlements, warranties, schemes, the master lists and
     /// the user's choices and authorizations.

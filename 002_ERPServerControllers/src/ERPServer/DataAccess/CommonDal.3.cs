@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace ERPServer.DataAccess
 {
     /// <summary>
-    /// Common look-ups and actions, part 3: schemes (SCHEME_MASTER), customer checks before billing
+    /// Common look-ups and actions: schemes (SCHEME_MASTER), customer checks before billing
     /// (RMD_ACLIST, TRNMAIN), trade channels (CHANNEL: ChannelType "Channel", "TradeType" and
     /// "OutletType" under ParentChannelCode), the sales hierarchy and its customers
     /// (SALESHIERARCHY_MASTER, SALESHIERARCHY_ACLIST: SOCODE the officer's ID), MSS lists (MSS_MASTER,
