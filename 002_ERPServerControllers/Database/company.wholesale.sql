@@ -1,4 +1,4 @@
--- Wholesale look-ups (CommonDal.4): officers' stockists, segments, MSS and distributors' prices;
+-- Wholesale look-ups (CommonDal.WholesaleLookups): officers' stockists, segments, MSS and distributors' prices;
 -- the seed: customers, a direct dealer and stockists (PA1101..PA1105), an officer (SO1101) with
 -- PA1101, channels, an MSS with M001, two unapproved prices, and vouchers: a force-closed
 -- proforma, two openings of PA1104 and a bill of PA1101.

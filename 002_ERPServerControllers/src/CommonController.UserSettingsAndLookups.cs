@@ -271,7 +271,7 @@ namespace ERPServer.Controllers
             }
             return new BadRequestObjectResult(JsonConvert.SerializeObject(res.result));
         }
-        #if false // the fuller copy stands in CommonController.17.cs
+        #if false // the fuller copy stands in CommonController.ForceCloseAndPriceList.cs
         [Authorize]
         [HttpPost]
         [Route("api/checkForceClosedVoucher")]

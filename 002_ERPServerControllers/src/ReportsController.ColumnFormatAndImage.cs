@@ -57,7 +57,7 @@ namespace ERPServer.Controllers
             }
         }
 
-        #if false // the fuller copy stands in ReportsController.11.cs
+        #if false // the fuller copy stands in ReportsController.LibraryAndColumnFormats.cs
         [HttpPost] //api/saveReportColumnFormat
         [Authorize]
         [Route("api/saveReportColumnFormat")]

@@ -71,7 +71,7 @@ namespace ERPServer.Controllers
             }
 
         }
-        #if false // the fuller copy stands in ReportsController.11.cs
+        #if false // the fuller copy stands in ReportsController.LibraryAndColumnFormats.cs
         [HttpPost("api/updateReportColumnFormat")]
         [Authorize]
         public async Task<IActionResult> updateReportColumnFormat([FromBody] List<ReportColumnFormat> param)

@@ -21,7 +21,7 @@ namespace ERPServer.Controllers
 {
     public partial class CommonController : Controller
     {
-        #if false // the routed copy stands in CommonController.6.cs
+        #if false // the routed copy stands in CommonController.GstReportsAndInvoices.cs
         /// <summary>
         /// Returns a paged list for the connecting user; any status other than "ok" becomes a
         /// BadRequest.
@@ -47,7 +47,7 @@ namespace ERPServer.Controllers
             }
         }
 
-        // the fuller, routed copy stands in CommonController.22.cs (GetItemPagedList)
+        // the fuller, routed copy stands in CommonController.ItemPagedList.cs (GetItemPagedList)
         public async Task<IActionResult> getItemPagedList(string prefix, int currentPage, int maxResultCount, string sort, string filters, dynamic OrderBy, string? billTo, bool isForCancelOrder)
         {
             var connectingUser = _appState.GetConnectingUser(Request);

@@ -59,7 +59,7 @@ namespace ERPServer.Controllers
 
         #region LIST
 
-        #if false // the routed copy stands in CommonController.6.cs
+        #if false // the routed copy stands in CommonController.GstReportsAndInvoices.cs
         [HttpGet("[action]")]
         public async Task<IActionResult> getUnapprovedStockSettlementPagedList(int currentPage, int maxResultCount, string sort, string filters, dynamic OrderBy, string billTo, bool isForCancelOrder)
         {
