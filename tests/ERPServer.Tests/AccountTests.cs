@@ -6,7 +6,7 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// Accounts, part 1: the account tree saved and walked, the lists and pages, the party groups,
+    /// Accounts: the account tree saved and walked, the lists and pages, the party groups,
     /// customer profiles, banks, late posting and the voucher look-ups.
     /// </summary>
     [Collection("api")]

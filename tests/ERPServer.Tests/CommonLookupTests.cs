@@ -5,7 +5,7 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// CommonController, part 1: the shared look-ups over the seed of company.stock.sql (M001 with
+    /// CommonController: the shared look-ups over the seed of company.stock.sql (M001 with
     /// the unit BOX, batches B001 (8 in stock) and B002 (5, expired), the invoices PI2, TI2 and CI1).
     /// </summary>
     [Collection("api")]

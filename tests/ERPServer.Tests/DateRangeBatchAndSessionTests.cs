@@ -7,15 +7,15 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// Small mends: one-day date ranges, batch stock after a batch move, and the fiscal year and
+    /// One-day date ranges, batch stock after a batch move, and the fiscal year and
     /// division chosen for a session.
     /// </summary>
     [Collection("api")]
-    public class SmallMendsTests
+    public class DateRangeBatchAndSessionTests
     {
         private readonly ApiFixture _api;
 
-        public SmallMendsTests(ApiFixture api)
+        public DateRangeBatchAndSessionTests(ApiFixture api)
         {
             _api = api;
         }

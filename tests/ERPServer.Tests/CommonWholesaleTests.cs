@@ -7,17 +7,17 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// CommonController, part 4, over the seed of company.wholesale.sql (customers PA1101, PA1102,
+    /// CommonController, over the seed of company.wholesale.sql (customers PA1101, PA1102,
     /// dealer PA1103, stockists PA1104, PA1105, officer SO1101 of PA1101, channels SG1101 > CN1101 >
     /// SC1101, MSS1101, prices of state ST1101, vouchers PF1101, OP1101, OP1102, TI1101) and M001's
     /// batches of company.stock.sql.
     /// </summary>
     [Collection("api")]
-    public class CommonPart4Tests
+    public class CommonWholesaleTests
     {
         private readonly ApiFixture _api;
 
-        public CommonPart4Tests(ApiFixture api)
+        public CommonWholesaleTests(ApiFixture api)
         {
             _api = api;
         }

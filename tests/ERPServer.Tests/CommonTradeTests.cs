@@ -10,17 +10,17 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// CommonController, part 3, over the seed of company.trade.sql: schemes SC1001/SC1002, customers
+    /// CommonController, over the seed of company.trade.sql: schemes SC1001/SC1002, customers
     /// PA1001 (active), PA1002 (inactive), distributor PA1003, the order SO1001 billed by TI1001,
     /// channel CH1001 > TT1001 > OT1001, officer SO1001 under TM1001, MSS1001 (active), MSS1002,
     /// item M1001 (30 in stock, 12 held by SO1001) and the prices of M001.
     /// </summary>
     [Collection("api")]
-    public class CommonPart3Tests
+    public class CommonTradeTests
     {
         private readonly ApiFixture _api;
 
-        public CommonPart3Tests(ApiFixture api)
+        public CommonTradeTests(ApiFixture api)
         {
             _api = api;
         }

@@ -7,15 +7,15 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// Accounts, part 2: ledgers saved, found, deactivated and deleted; the party, item and voucher
+    /// Accounts: ledgers saved, found, deactivated and deleted; the party, item and voucher
     /// lists; customer profiles; bill formats; the look-ups and logs.
     /// </summary>
     [Collection("api")]
-    public class AccountPart2Tests
+    public class AccountLookupTests
     {
         private readonly ApiFixture _api;
 
-        public AccountPart2Tests(ApiFixture api)
+        public AccountLookupTests(ApiFixture api)
         {
             _api = api;
         }

@@ -10,17 +10,17 @@ using Xunit;
 namespace ERPServer.Tests
 {
     /// <summary>
-    /// CommonController, part 2, over the seed of company.vouchers2.sql (items M0901/M0902,
+    /// CommonController, over the seed of company.vouchers2.sql (items M0901/M0902,
     /// customer PA0901, TI0901 and its reversal CN0901, PI0901 with its transfers, proformas
     /// PP0901-PP0903, settlements SS0901-SS0903) and the mobile bills that the tests save.
     /// </summary>
     [Collection("api")]
-    public class CommonPart2Tests
+    public class CommonVoucherTests
     {
         private const string Sale = "TI0901-MMX-82/83";
         private readonly ApiFixture _api;
 
-        public CommonPart2Tests(ApiFixture api)
+        public CommonVoucherTests(ApiFixture api)
         {
             _api = api;
         }
