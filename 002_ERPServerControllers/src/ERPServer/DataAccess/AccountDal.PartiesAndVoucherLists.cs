@@ -438,7 +438,7 @@ namespace ERPServer.DataAccess
         /// </summary>
         public Task<FunctionResponse> getUniqueSAPIDbyCategory(ConnectingUser conUser, dynamic companyObj)
         {
-            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT TOP 1 S.* FROM [dbo].[SAPID] S WHERE (@category IS NULL OR S.[CATEGORY] = @category) AND S.[SAPID] NOT IN (SELECT [SAPID] FROM [dbo].[RMD_ACLIST] WHERE [SAPID] IS NOT NULL) ORDER BY S.[SAPID]",
+            return _dbConnectionInfo.getRecord<dynamic>(conUser, "SELECT TOP 1 S.* FROM [dbo].[SAPID] S WHERE S.[CATEGORY] = @category AND S.[SAPID] NOT IN (SELECT [SAPID] FROM [dbo].[RMD_ACLIST] WHERE [SAPID] IS NOT NULL) ORDER BY S.[SAPID]",
                 new { category = (string)companyObj }, "No free SAP ID");
         }
 
