@@ -77,7 +77,8 @@ namespace ERPServer.Tests
             _mail = MailStandIn.Start(0, MailFolder, certificate);
             setenv("SSL_CERT_FILE", certificate, 1);
             _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseContentRoot(contentRoot)
-                .UseSetting("Smtp:Host", "127.0.0.1").UseSetting("Smtp:Port", _mail.Port.ToString()));
+                .UseSetting("Smtp:Host", "127.0.0.1").UseSetting("Smtp:Port", _mail.Port.ToString())
+                .UseSetting("OfflineSyncHosts:0", "127.0.0.1"));
         }
 
         public HttpClient Anonymous() => _factory.CreateClient();

@@ -114,6 +114,9 @@ namespace ERPServer.Tests
             Assert.Equal(HttpStatusCode.BadRequest, refused.status);
             Assert.StartsWith("http://127.0.0.1:", (string)refused.body);
             Assert.Equal(HttpStatusCode.BadRequest, (await Post(client, "api/syncforofflinedownloadschemes", new { url = "x" })).status);
+            var elsewhere = await Post(client, "api/syncforofflinedownloadaccount", new[] { $"http://localhost:{port}/" + "posdownload" });
+            Assert.Equal(HttpStatusCode.BadRequest, elsewhere.status);
+            Assert.Contains("OfflineSyncHosts", (string)elsewhere.body);
         }
 
         [Fact]
