@@ -50,6 +50,7 @@ namespace ERPServer.Controllers
             return new BadRequestObjectResult(JsonConvert.SerializeObject(response.result, _serializerSettings));
         }
 
+        [Authorize]
         [HttpPost]
         [Route("api/saveMemberScheme")]
         public async Task<IActionResult> saveMemberScheme([FromBody] object param)

@@ -1,6 +1,7 @@
 using ERPServer.DataAccess;
 using ERPServer.Options;
 using ImsPosLibraryCore.Models;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 namespace ERPServer.Controllers
@@ -10,6 +11,7 @@ namespace ERPServer.Controllers
     /// reply into JSON. A reply whose status is "ok" goes back whole with 200; any other status
     /// sends only its result with 400.
     /// </summary>
+    [Authorize]
     public class UserManagerController : Controller
     {
         UserManagerDal _userManager;

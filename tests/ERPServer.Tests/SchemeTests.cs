@@ -128,6 +128,7 @@ namespace ERPServer.Tests
 
             await Post(client, "api/saveMemberScheme", new { mode = "add", data = new { SCHEMEID = "MS21", SCHEMENAME = "MS21 Loyal", DISCOUNT = 3, VALIDITY = 12, STATUS = 1 } });
             await Post(client, "api/saveMemberScheme", new { mode = "edit", data = new { SCHEMEID = "MS21", VALIDITY = 24 } });
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.Anonymous().PostAsync("api/saveMemberScheme", new StringContent("{}", System.Text.Encoding.UTF8, "application/json"))).StatusCode);
             Assert.Contains("MS21 Loyal", (await Get(client, "api/getMemberSchemeList")).Select(s => (string)s["SCHEMENAME"]));
             Assert.Equal(24, (int)(await Post(client, "api/getMemberScheme", new { data = new { SCHEMEID = "MS21" } }))["result"]["VALIDITY"]);
 

@@ -42,6 +42,8 @@ namespace ERPServer.Tests
             var client = await _api.SignIn();
             var response = await client.PostAsJsonAsync("api/saveUser", new { mode = "add", data = new { username = "admin", password = "x" } });
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            var anonymous = await _api.Anonymous().PostAsJsonAsync("api/saveUser", new { mode = "add", data = new { username = "nobody", password = "x" } });
+            Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
         }
 
         [Fact]
