@@ -181,9 +181,9 @@ namespace ERPServer.Controllers
         {
             FunctionResponse result;
             ConnectingUser user = _appState.GetConnectingUser(Request);
-            // This passes the same arguments to the same data-access call as
-            // getAllWarehousePagedList, so both routes return the same data for the same query.
-            result = await _wareCon.getWarehousePagedList(user, query.currentPage, query.maxResultCount, query.sort, query.filters);
+            // The same paging arguments as getAllWarehousePagedList, for the warehouses that are
+            // not sellable.
+            result = await _wareCon.getUnsalableWarehousePagedList(user, query.currentPage, query.maxResultCount, query.sort, query.filters);
 
             if (result.status == "ok")
             {

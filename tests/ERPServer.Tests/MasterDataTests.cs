@@ -62,7 +62,9 @@ namespace ERPServer.Tests
             var page = (await Get(client, "api/getAllWarehousePagedList", "-NAME", new[] { new { field = "DIVISION", value = "MMX" } })).body;
             Assert.Equal(new[] { "Shop Floor", "Repair Bay" }, page["items"].Select(w => (string)w["NAME"]).Where(n => n is "Shop Floor" or "Repair Bay"));
             Assert.DoesNotContain("Repair Bay", (await Get(client, "api/getSellableWarehouseForPI")).body["items"].Select(w => (string)w["NAME"]));
-            Assert.Contains("Repair Bay", (await Get(client, "api/getUnsalableWarehousePagedList")).body["items"].Select(w => (string)w["NAME"]));
+            var unsalable = (await Get(client, "api/getUnsalableWarehousePagedList")).body["items"].Select(w => (string)w["NAME"]);
+            Assert.Contains("Repair Bay", unsalable);
+            Assert.DoesNotContain("Shop Floor", unsalable);
             Assert.Contains("unsalable", (await Get(client, "api/getWarehouseTypePagedList")).body["items"].Select(t => (string)t["WarehouseType"]));
 
             await Post(client, "api/saveWarehouse", new { mode = "edit", data = new { NAME = "Repair Bay", ADDRESS = "Back yard" } });

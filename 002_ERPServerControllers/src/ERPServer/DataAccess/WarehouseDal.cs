@@ -40,6 +40,11 @@ namespace ERPServer.DataAccess
             return _dbConnectionInfo.getPagedList(conUser, WarehouseQuery + " WHERE [WarehouseType] = @WarehouseType", currentPage, maxResultCount, sort, filters, "NAME", new { WarehouseType = "sellable" });
         }
 
+        public Task<FunctionResponse> getUnsalableWarehousePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
+        {
+            return _dbConnectionInfo.getPagedList(conUser, WarehouseQuery + " WHERE [WarehouseType] <> @WarehouseType", currentPage, maxResultCount, sort, filters, "NAME", new { WarehouseType = "sellable" });
+        }
+
         public Task<FunctionResponse> getWarehouseTypePagedList(ConnectingUser conUser, int currentPage, int maxResultCount, string sort, string filters)
         {
             return _dbConnectionInfo.getPagedList(conUser, "SELECT DISTINCT [WarehouseType] FROM [dbo].[RMD_WAREHOUSE] WHERE [WarehouseType] IS NOT NULL", currentPage, maxResultCount, sort, filters, "WarehouseType");
