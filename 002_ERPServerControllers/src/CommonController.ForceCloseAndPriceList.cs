@@ -1,6 +1,7 @@
 using DocumentFormat.OpenXml.Wordprocessing;
 using ERPServer.DataAccess;
 using ERPServer.Models;
+using ERPServer.Models.Dto;
 using ERPServer.Models.DataTables;
 using ImsPosLibraryCore.Core;
 using ImsPosLibraryCore.DataAccessLayer;
@@ -108,11 +109,11 @@ namespace ERPServer.Controllers
         {
             try
             {
-                // The request body is never read; the answer depends only on the connecting user.
+                // The body lists the items, as api/getProductDetailsListOfItem takes them.
                 ConnectingUser connUser = _appState.GetConnectingUser(Request);
                 // The DAL response is returned as is, with 200 OK even when its status is not
                 // "ok".
-                FunctionResponse res = _commonDal.getDefaultSellableWarehouse(connUser);
+                FunctionResponse res = await _commonDal.getProdcutDetailsOfItem(connUser, JsonConvert.DeserializeObject<List<ProductDetail>>(JsonConvert.SerializeObject(data)));
 
                 return new OkObjectResult(res);
             }

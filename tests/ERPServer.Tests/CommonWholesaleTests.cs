@@ -151,8 +151,7 @@ namespace ERPServer.Tests
             Assert.Equal(new[] { "PF1101-MMX-82/83" }, (await Post(client, "checkForceClosedVoucher.json", new { VoucherType = "PERFORMAINVOICE" }))["result"].Values<string>());
             Assert.Equal("error", (string)(await Post(client, "checkForceClosedVoucher.json", "null"))["status"]);
 
-            await Post(client, "api/saveWarehouse", new { mode = "add", data = new { NAME = "Floor 1101", DIVISION = "MMX", WarehouseType = "sellable", ISDEFAULT = "T", STATUS = 1 } });
-            Assert.Equal("Floor 1101", (string)(await Post(client, "GetStockofItem.json", new { }))["result"]["NAME"]);
+            Assert.Equal(5m, (decimal)(await Post(client, "GetStockofItem.json", new[] { new { MCODE = "M001", BATCH = "B002" } }))["result"].Single()["STOCK"]);
         }
 
         [Fact]
