@@ -60,7 +60,7 @@ namespace ERPServer.Controllers
             // A prefix that maps to no voucher type skips the lookup, so the response keeps its
             // "invalid mode" error and a BadRequest is returned.
             var vt = GlobalClass.GetVoucherType(prefix);
-            if (vt != ImsPosLibraryCore.Models.VoucherTypeEnum.None)
+            if (vt != ImsPosLibraryCore.Models.VoucherTypeEnum.NONE)
             {
                 var vTable = TransactionTableResolver.GetPrimaryMain(vt, connectingUser);
                 response = await _commonDal.getItemPagedList(connectingUser, vTable, currentPage, maxResultCount, sort, filters, "*",

@@ -278,9 +278,7 @@ namespace ERPServer.Controllers
         public async Task<IActionResult> checkForceClosedVoucher([FromBody] object data)
         {
             ConnectingUser con = _appState.GetConnectingUser(this.Request);
-            // This uses the same data-layer check as checkExistingRefVoucher, so both routes
-            // return the same answer for the same body.
-            FunctionResponse res = await _commonDal.checkExistingVoucher(con, data);
+            FunctionResponse res = await _commonDal.checkForceClosedVoucher(con, data);
 
             if (res.status == "ok")
             {
