@@ -286,17 +286,6 @@ namespace ERPServer.DataAccess
             });
         }
 
-        /// <summary>The default sellable warehouse of the user's division.</summary>
-        public FunctionResponse getDefaultSellableWarehouse(ConnectingUser user)
-        {
-            return _dbConnectionInfo.RunNow(user, con =>
-            {
-                var warehouse = con.QueryFirstOrDefault("SELECT TOP 1 NAME, DIVISION, WarehouseType, ISDEFAULT FROM RMD_WAREHOUSE WHERE WarehouseType = 'sellable' AND ISDEFAULT = 'T' AND DIVISION = @division ORDER BY NAME",
-                    new { division = user.userProfile?.userDivision });
-                return warehouse == null ? Error("No default sellable warehouse") : Ok(warehouse);
-            });
-        }
-
         // ---- branch transfers ----
 
         public FunctionResponse SyncBranchTransferOut(ConnectingUser user, FunctionRequest<sync> syncObj)
