@@ -77,8 +77,9 @@ public partial class HOPerformaInvoiceController : Controller
     private string getbaseUrl(string aa)
     {
         // Only a host that the OfflineSyncHosts setting names is called.
-        if (!(HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetSection("OfflineSyncHosts").Get<string[]>() ?? new string[0]).Contains(new Uri(aa).Host, StringComparer.OrdinalIgnoreCase))
-            throw new Exception("The host " + new Uri(aa).Host + " is not in the OfflineSyncHosts setting");
+        string host = new Uri(aa).Host;
+        if (!(HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetSection("OfflineSyncHosts").Get<string[]>() ?? new string[0]).Contains(host, StringComparer.OrdinalIgnoreCase))
+            throw new Exception("The host " + host + " is not in the OfflineSyncHosts setting");
         return aa.Substring(0, aa.Length-11);
     }
 }
